@@ -1,0 +1,71 @@
+using System;
+
+namespace BrameRo
+{
+    static class CTickToCandleConverter
+    {
+        //++
+        static CCandle GetLastCandle()
+        {
+			return (CCandle)(Program.m_oForm1.m_oGraphic.m_oSymbol.m_arData[Program.m_oForm1.m_oGraphic.m_oSymbol.m_arData.Count - 1]);
+        }
+        //++
+        static DateTime GetCorrectCandleTime(DateTime dtValueTime, int nPeriodMinutes, DateTime dtLastCanleCorrectTime)
+        {
+            DateTime dtCorrectTime = dtLastCanleCorrectTime;
+            bool IsFindSuit = true;
+            while (IsFindSuit)
+            {
+                dtCorrectTime += Program.m_oForm1.m_oGraphic.m_oSymbol.PeriodInTimeSpan(dtValueTime);
+
+                if ((dtCorrectTime - dtValueTime) > TimeSpan.FromSeconds(0))
+                    IsFindSuit = false;
+            }
+
+            return dtCorrectTime;
+        }
+        //++
+        public static void OnTickResive(CSymbol m_oSymbol)
+        {
+            CQuotesInstrument oQuotesInstrument = m_oSymbol.oInstrument;
+            if (!oQuotesInstrument.bValidValue)
+                return;
+
+            CCandle oCandle = null;
+            if (m_oSymbol.m_arData.Count > 0)
+            {
+                oCandle = (CCandle)(m_oSymbol.m_arData[m_oSymbol.m_arData.Count - 1]);
+                TimeSpan oTS;
+                if (!m_oSymbol.IntoDay)
+                    oTS = m_oSymbol.PeriodInTimeSpan(oQuotesInstrument.dtValueTime);
+                else
+                    oTS = TimeSpan.FromMinutes(0);
+                if ((oQuotesInstrument.dtValueTime - oCandle.dtDateTime) > oTS) oCandle = null;
+                if (oCandle == null)
+                {
+                    oCandle = new CCandle();
+                    oCandle.dtDateTime = GetCorrectCandleTime(oQuotesInstrument.dtValueTime, m_oSymbol.nPeriodMinutes, ((CCandle)(m_oSymbol.m_arData[m_oSymbol.m_arData.Count - 1])).dtDateTime);
+                    oCandle.fOpen = oQuotesInstrument.fValue;
+                    oCandle.fHigh = oQuotesInstrument.fValue;
+                    oCandle.fLow = oQuotesInstrument.fValue;
+                    oCandle.fClose = oQuotesInstrument.fValue;
+                    m_oSymbol.m_arData.Add(oCandle);
+
+					oCandle.nVolume = (int)(oQuotesInstrument.fTickVolume);
+                    // check the limit for feeds
+                    m_oSymbol.CheckTheLimit();
+                }
+                else
+                {
+                    oCandle.fClose = oQuotesInstrument.fValue;
+                    if (oQuotesInstrument.fValue > oCandle.fHigh)
+                        oCandle.fHigh = oQuotesInstrument.fValue;
+                    if (oQuotesInstrument.fValue < oCandle.fLow)
+                        oCandle.fLow = oQuotesInstrument.fValue;
+					oCandle.nVolume += (int)(oQuotesInstrument.fTickVolume);
+                }
+            }
+        }
+        //++
+    }
+}
