@@ -111,8 +111,8 @@ namespace BrameRo
         {
             // Each call creates new Bitmaps. This runs at start-up and again on every language
             // change.
-            pictureBox1.Image = new Bitmap(Program.ApplicationCustumisation.GetPict(Custumisation.PictName.LogoForLoginForm));
-            pictureBox2.Image = new Bitmap(Program.ApplicationCustumisation.GetPict(Custumisation.PictName.LogoForGraphic));
+            pictureBox1.Image = new Bitmap(Program.ApplicationCustumisation.GetPict(Custumisation.PictName.BigLogo));
+            pictureBox2.Image = new Bitmap(Program.ApplicationCustumisation.GetPict(Custumisation.PictName.Lightning));
             // Config.LanguageID indexes Custumisation.AllLang, so the combo order has to match
             // that array.
             lCompanyName.Text = Custumisation.AllLang[BrameRo.Config.LanguageID].qsNameCompany;

@@ -58,6 +58,12 @@ namespace BrameRo
                 }
             }
         }
+        /// <summary>
+        /// For XmlSerializer, which fills the fields from config.xml.
+        /// </summary>
+        public CAlert()
+        {
+        }
         public CAlert(string sInstrumentName, char cField, float fValue, 
             string sSignalFileName, AlertRule UpAlert,
             AlertState GoingToState, MusicState mMusicState)

@@ -470,7 +470,7 @@ namespace BrameRo
                                                     oROperation.m_fRate = (float)oReader.ReadUInt16() / (float)System.Math.Pow(10, oROperation.m_oInstrument.nPrecisionDigits);
 
 
-                                                oROperation.m_nID = (int)oReader.ReadByte();
+                                                oROperation.m_nID = oReader.ReadByte();
                                                 oROperation.m_fProfit = (float)oReader.ReadSingle();
                                                 oROperation.m_fComission = (float)oReader.ReadSingle();
                                                 oROperation.m_fDeposit = (float)oReader.ReadSingle();

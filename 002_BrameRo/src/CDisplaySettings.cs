@@ -34,4 +34,24 @@ namespace BrameRo
         DM_DISPLAYQUERYORIENTATION = 0x01000000
     }
     #endregion
+    #region DM_Orient
+    /// <summary>
+    /// Orientation of a printed page in the display settings; no value is used here.
+    /// </summary>
+    public enum DM_Orient : short
+    {
+    }
+    #endregion
+    #region DisplayModeOrient
+    /// <summary>
+    /// Screen rotation; the values must match the platform constants.
+    /// </summary>
+    public enum DisplayModeOrient : uint
+    {
+        DMDO_0 = 0,
+        DMDO_90 = 1,
+        DMDO_180 = 2,
+        DMDO_270 = 4
+    }
+    #endregion
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Net.Sockets;
 
-using BrameRo.GUI;
-using BrameRo.QuotesFlows;
 
 namespace BrameRo
 {

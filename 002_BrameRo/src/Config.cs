@@ -182,6 +182,7 @@ namespace BrameRo
 		public bool LocatorEnable = false;
 		public string msTickGraphInstrument = "";
 		public SHOW_TYPE m_nShowType = SHOW_TYPE.SHOW_ASK;
+		public ACCOUNT_TYPE AccountType = ACCOUNT_TYPE.VIRTUAL;
 
 		/// <summary>
 		/// Static members are never written by XmlSerializer, so the language choice is not kept in

@@ -165,8 +165,8 @@ namespace BrameRo
 
 		private void InitializeCustumisation()
 		{
-			this.pictureBox1.Image = new Bitmap(Program.ApplicationCustumisation.GetPict(Custumisation.PictName.AppIcon));
-			this.pictureBox2.Image =  new Bitmap(Program.ApplicationCustumisation.GetPict(Custumisation.PictName.DefCompanyLogo));
+			this.pictureBox1.Image = new Bitmap(Program.ApplicationCustumisation.GetPict(Custumisation.PictName.SmallLogo));
+			this.pictureBox2.Image =  new Bitmap(Program.ApplicationCustumisation.GetPict(Custumisation.PictName.BigLogo));
 
 			// Every text lookup indexes AllLang by Config.LanguageID, so that ID must be a valid
 			// index before this form is built.

@@ -2398,7 +2398,7 @@ namespace BrameRo
         {
             foreach (CAlert oAlert in Program.m_config.arAlerts)
             {
-                if (oAlert.m_CurrentState != CAlert.AlertState.Upped)
+                if (oAlert.m_CurrentState != CAlert.AlertState.Done)
                 {
                     oAlert.m_CurrentState = CAlert.AlertState.Pause;
                 }
@@ -2411,7 +2411,7 @@ namespace BrameRo
         {
             foreach (CAlert oAlert in Program.m_config.arAlerts)
             {
-                if (oAlert.m_CurrentState != CAlert.AlertState.Upped)
+                if (oAlert.m_CurrentState != CAlert.AlertState.Done)
                 {
                     oAlert.m_CurrentState = CAlert.AlertState.InWork;
                 }
@@ -2821,7 +2821,7 @@ namespace BrameRo
                     if (oAlert.m_CurrentState == CAlert.AlertState.InWork)
                     {
                         CQuotesInstrument oInstr = Program.GetInstrument(oAlert.m_sInstrumentName, oAlert.m_cInstrumentField);
-                        if (!oAlert.m_UpAlert)
+                        if (oAlert.m_UpAlert == CAlert.AlertRule.More)
                         {
                             if (oInstr.fValue >= oAlert.m_fValue)
                             {

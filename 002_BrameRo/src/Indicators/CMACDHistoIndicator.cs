@@ -4,7 +4,6 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Collections.Generic;
-using BrameRo.CustumisationsM;
 
 namespace BrameRo.Indicators
 {

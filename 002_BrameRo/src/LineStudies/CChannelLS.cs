@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using BrivivoCustoms;
 
 namespace BrameRo.LineStudies
 {
@@ -38,6 +37,13 @@ namespace BrameRo.LineStudies
         /// Static, so the count is shared by every channel instance, not kept per drawing.
         /// </summary>
         static int m_nCount = 0;
+
+        public CChannelLS(CGraphic oGraphic)
+            : base(Program.m_oLocalization.sChannelLS + " " + (++m_nCount), oGraphic, 0)
+        {
+            for (int i = 0; i < 3; i++)
+                m_arControlPoints.Add(new CControlPoint(float.MinValue, 0));
+        }
 
         public CChannelLS()
         {

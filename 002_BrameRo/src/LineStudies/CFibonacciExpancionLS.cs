@@ -49,6 +49,13 @@ namespace BrameRo.LineStudies
                 m_nCount = value;
             }
         }
+        public CFibonacciExpancionLS(CGraphic oGraphic)
+            : base(Program.m_oLocalization.sFibonacciExpancionLS + " " + (++m_nCount), oGraphic, 0)
+        {
+            for (int i = 0; i < 3; i++)
+                m_arControlPoints.Add(new CControlPoint(float.MinValue, 0));
+        }
+
         public CFibonacciExpancionLS()
         {
         }

@@ -42,6 +42,13 @@ namespace BrameRo.LineStudies
             set { m_nCount = value; }
         }
 
+        public CFibonacciFanLS(CGraphic oGraphic)
+            : base(Program.m_oLocalization.sFibonacciFanLS + " " + (++m_nCount), oGraphic, 0)
+        {
+            for (int i = 0; i < 2; i++)
+                m_arControlPoints.Add(new CControlPoint(float.MinValue, 0));
+        }
+
         public CFibonacciFanLS() { }
 
         //Форма создания вееров Фибоначчи

@@ -41,6 +41,13 @@ namespace BrameRo.LineStudies
         private System.Windows.Forms.TextBox oCPValueTextBox2;
         #endregion
 
+        public CFibonacciLevelsLS(CGraphic oGraphic)
+            : base(Program.m_oLocalization.sFibonacciLevelsLS + " " + (++m_nCount), oGraphic, 0)
+        {
+            for (int i = 0; i < 2; i++)
+                m_arControlPoints.Add(new CControlPoint(float.MinValue, 0));
+        }
+
         public CFibonacciLevelsLS() :base()
         {
         }

@@ -10,6 +10,12 @@ namespace BrameRo.LineStudies
     //описывает горизонтальную линию
     public class CHorizontalLineLS : CLineStudy
     {
+        public CHorizontalLineLS(CGraphic oGraphic)
+            : base(Program.m_oLocalization.sHorizontalLineLS + " " + (++m_nCount), oGraphic, 0)
+        {
+            m_arControlPoints.Add(new CControlPoint(float.MinValue, 0));
+        }
+
         //--
         //конструктор
         public CHorizontalLineLS()

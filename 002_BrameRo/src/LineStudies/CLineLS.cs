@@ -38,6 +38,13 @@ namespace BrameRo.LineStudies
 
         #endregion
 
+        public CLineLS(CGraphic oGraphic)
+            : base(Program.m_oLocalization.sLineLS + " " + (++m_nCount), oGraphic, 0)
+        {
+            for (int i = 0; i < 2; i++)
+                m_arControlPoints.Add(new CControlPoint(float.MinValue, 0));
+        }
+
         public CLineLS()
         {
         }

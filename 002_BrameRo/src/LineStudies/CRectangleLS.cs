@@ -37,6 +37,13 @@ namespace BrameRo.LineStudies
             get { return CRectangleLS.m_nCount; }
             set { CRectangleLS.m_nCount = value; }
         }
+        public CRectangleLS(CGraphic oGraphic)
+            : base(Program.m_oLocalization.sRectangleLS + " " + (++m_nCount), oGraphic, 0)
+        {
+            for (int i = 0; i < 2; i++)
+                m_arControlPoints.Add(new CControlPoint(float.MinValue, 0));
+        }
+
         public CRectangleLS()
         {
         }

@@ -9,6 +9,14 @@ namespace BrameRo.LineStudies
     //описывает текстовую метку
     public class CTextLS : CLineStudy
     {
+        public CTextLS(CGraphic oGraphic)
+            : base(Program.m_oLocalization.sTextLS + " " + (++m_nCount), oGraphic, 0)
+        {
+            // the font size control starts at 3
+            m_nWidth = 8;
+            m_arControlPoints.Add(new CControlPoint(float.MinValue, 0));
+        }
+
         //--
         //конструктор
         public CTextLS()

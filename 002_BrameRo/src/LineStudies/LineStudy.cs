@@ -168,6 +168,12 @@ namespace BrameRo.LineStudies
 			set { m_nCount = value; }
 		}
 
+		public CVerticalLineLS(CGraphic oGraphic)
+		    : base(Program.m_oLocalization.sVerticalLineLS + " " + (++m_nCount), oGraphic, 0)
+		{
+			m_arControlPoints.Add(new CControlPoint(float.MinValue, 0));
+		}
+
 		public CVerticalLineLS()
 		{
 		}

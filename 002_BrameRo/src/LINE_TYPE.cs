@@ -1,0 +1,11 @@
+namespace BrameRo
+{
+	/// <summary>
+	/// How an indicator line is drawn.
+	/// </summary>
+	public enum LINE_TYPE
+	{
+		LINE,
+		HISTOGRAM
+	}
+}
