@@ -1875,7 +1875,7 @@ namespace BrameRo
 					else
 					{
 						Rectangle r1;
-						r1 = new Rectangle(rAreas.Left + m_nLeftScaleWidth, rAreas.Bottom, rAreas.Width + m_nRightScaleWidth + m_nLeftScaleWidth, 0);
+						r1 = new Rectangle(rAreas.Left - m_nLeftScaleWidth, rAreas.Bottom, rAreas.Width + m_nRightScaleWidth + m_nLeftScaleWidth, 0);
 						foreach (CIndicator oIndicator in Program.m_config.m_arIndicators)
 						{
 							if (!oIndicator.m_bSymbolArea)

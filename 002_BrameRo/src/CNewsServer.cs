@@ -369,7 +369,7 @@ break;
 
                                     nSeek = sReceive.IndexOf("\r\n");
                                     sReceive = sReceive.Substring(nSeek, sReceive.Length - nSeek);
-                                    sReceive = sReceive.Replace(@"\r\n", "");
+                                    sReceive = sReceive.Replace("\r\n", "");
                                     m_sExtendedNews = sReceive;
                                     ShowNewsForm();
                                     m_nState = SERVER_STATE.READY;

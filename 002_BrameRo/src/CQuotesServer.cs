@@ -534,10 +534,9 @@ namespace BrameRo
 										
 										//---
 										m_oLastChangedInstrument = oCQuotesInstrument;
-										// Requires the main form, its graphic and the graphic's
-										// symbol to exist. A null here throws to the outer catch,
-										// and the remaining lines of this chunk are not processed.
-										if ((sInstrument == Program.m_oForm1.m_oGraphic.m_oSymbol.oInstrument.sName) &&
+										// Only while the main form shows the chart.
+										if (Program.m_oForm1 != null && Program.m_oForm1.m_oGraphic != null &&
+											(sInstrument == Program.m_oForm1.m_oGraphic.m_oSymbol.oInstrument.sName) &&
 											(oCQuotesInstrument.cField ==Program.m_oForm1.m_oGraphic.m_oSymbol.oInstrument.cField))
 										{								
 											CTickHistory	oHistory = new CTickHistory();

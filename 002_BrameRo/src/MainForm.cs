@@ -708,7 +708,7 @@ namespace BrameRo
                     {
                         Program.m_config.arTickGraphField.Add("A");
                     }
-                    if (Program.m_config.msTickGraphInstrument == null)
+                    if (string.IsNullOrEmpty(Program.m_config.msTickGraphInstrument))
                     {
                         Program.m_config.msTickGraphInstrument = "CHF";
                         marInstrForsubscription.Add(new CInstr("CHF", 'A'));
@@ -2724,10 +2724,10 @@ namespace BrameRo
                             Program.m_oQuotesServer.SubscribeInstrument(oInstr.sName, 'B');
                         }
                     }
+                    Program.m_oQuotesServer.UpdateInstrumentsData();
+                    UpdateAlerts();
                     return true;
                 }
-                Program.m_oQuotesServer.UpdateInstrumentsData();
-                UpdateAlerts();
             }
             catch (System.FormatException)
             {
@@ -2772,7 +2772,7 @@ namespace BrameRo
             {
                 if (Program.m_config.arAlerts.Count > AlertsListView.Items.Count)
                 {
-                    AppNewAlertToList(Program.m_config.arAlerts[Program.m_config.arAlerts.Count - 1]);
+                    AppNewAlertToList(Program.m_config.arAlerts[AlertsListView.Items.Count]);
                     UpdateAlerts();
                 }
                 else
@@ -2848,9 +2848,7 @@ namespace BrameRo
             System.Windows.Forms.ListView.SelectedIndexCollection indices = AlertsListView.SelectedIndices;
             if (indices.Count != 0)
             {
-                CAlert oAlert = Program.m_config.arAlerts[indices[0]];
-                AddAlertForm oForm = new AddAlertForm(oAlert);
-                TryAddNewAlert(oForm);
+                onChangeAlert(Program.m_config.arAlerts[indices[0]], indices[0]);
             }
         }
     }

@@ -564,7 +564,8 @@ namespace BrameRo.Indicators
             if (nMaxTimeShift < m_nTimeShift3) nMaxTimeShift = m_nTimeShift3;
 
             //Добавляем отступ от края графика от расчитанного смещения
-            m_oGraphic.m_oSymbol.nFreeSpaceCandles += nMaxTimeShift;
+            if (m_oGraphic.m_oSymbol.nFreeSpaceCandles < nMaxTimeShift)
+                m_oGraphic.m_oSymbol.nFreeSpaceCandles = nMaxTimeShift;
         }
 
         /// <summary>

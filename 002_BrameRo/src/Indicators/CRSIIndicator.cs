@@ -495,7 +495,7 @@ namespace BrameRo.Indicators
 					parTemp.Add((float)m_arIndicatorLines[0].m_arData[i]);
 				parTemp.Add(arTemp[0]);
 
-				arTemp = CMathematics.CalculateMA(parTemp, (MA_TYPE)MetodsFieldCombo.SelectedIndex, (int)MetodsFieldLevel.Value, arTemp.Count - (int)MetodsFieldLevel.Value, arTemp.Count - 1);
+				arTemp = CMathematics.CalculateMA(parTemp, (MA_TYPE)MetodsFieldCombo.SelectedIndex, (int)MetodsFieldLevel.Value, parTemp.Count - (int)MetodsFieldLevel.Value, parTemp.Count - 1);
 				
 				m_arIndicatorLines[0].m_arData.Add(arTemp[arTemp.Count - 1]);
 			}

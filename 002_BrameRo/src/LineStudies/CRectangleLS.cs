@@ -204,9 +204,7 @@ namespace BrameRo.LineStudies
                 // rectangle.
                 Region nRegion = g.Clip.Clone();
                 g.Clip = new Region(r);
-                // Width and height may be negative when the second point is left of or above the
-                // first.
-                g.DrawRectangle(new Pen(m_nColor, m_nWidth), nX, nY, (nX2-nX), (nY2-nY));
+                g.DrawRectangle(new Pen(m_nColor, m_nWidth), Math.Min(nX, nX2), Math.Min(nY, nY2), Math.Abs(nX2-nX), Math.Abs(nY2-nY));
                 g.Clip = nRegion;
             }            
         }
