@@ -700,7 +700,7 @@ namespace BrameRo
                 if (Program.m_config.TickGraphicsEnable)
                 {
                     ticksListView.Height = QuotesPage.Height - QuotesPage.Height / 2;
-                    mTickGraphic = new CTickGraphics(new Rectangle(QuotesPage.Left, QuotesPage.Top + QuotesPage.Height / 2,
+                    mTickGraphic = new CTickGraphics(new Rectangle(0, QuotesPage.Height / 2,
                                 QuotesPage.Width, QuotesPage.Height - QuotesPage.Height / 2), this);
                     InstrComboBox.Visible = true;
                     mTickGraphic.ClearArea();
@@ -829,7 +829,7 @@ namespace BrameRo
                 //графики
                 if (Program.m_config.GraphicsEnable)
                 {
-                    m_oGraphic = new CGraphic(new Rectangle(GraphPage.Left, GraphPage.Top,
+                    m_oGraphic = new CGraphic(new Rectangle(0, 0,
                                                             GraphPage.Width, GraphPage.Height), this);
                     m_oGraphic.CalculateIndicators();
                     m_oGraphic.Update();
