@@ -627,8 +627,8 @@ namespace BrameRo
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             resources.ApplyResources(this, "$this");
-            this.Controls.Add(this.toolBar1);
             this.Controls.Add(this.tabControl);
+            this.Controls.Add(this.toolBar1);
             this.Name = "MainForm";
             this.Closing += new System.ComponentModel.CancelEventHandler(this.OnClosing);
             this.tabControl.ResumeLayout(false);
