@@ -16,8 +16,8 @@ for i in $(seq 100); do
     kill -0 $stand_ins 2>/dev/null || { cat "$log"; exit 1; }
     sleep 0.1
 done
+export MONO_IOMAP=all FONTCONFIG_FILE="$PWD/fonts.conf"
 cd "$bin"
-export MONO_IOMAP=all
 if [ -n "${DISPLAY:-}" ]; then
     mono BrameRo.exe
 else

@@ -117,10 +117,10 @@ namespace StandIns
                         {
                             oServe(oSocket);
                         }
-                        catch (Exception e)
-                        {
-                            Console.WriteLine(nPort + ": " + e.Message);
-                        }
+                        catch (IOException)
+                        { }
+                        catch (SocketException)
+                        { }
                         finally
                         {
                             oSocket.Close();
