@@ -39,7 +39,7 @@ namespace StandIns
             Ports("HistoryServer", s => new CHistoryClient(s).Run("history stand-in"));
             Ports("NewsServer", s => Serve(new CNewsClient(s), CNewsClient.m_arClients, "news stand-in"));
             Uri oVersionFile = new Uri(Field("ServerVersionFile"));
-            if (oVersionFile.IsLoopback)
+            if (oVersionFile.Scheme == Uri.UriSchemeHttp && oVersionFile.IsLoopback)
                 m_arPorts[oVersionFile.Port] = s => CVersionFile.Serve(s, Path.Combine(sFolder, "version.txt"));
 
             foreach (KeyValuePair<int, Action<Socket>> oPort in m_arPorts)

@@ -44,7 +44,9 @@ namespace BrameRo.Tests
                     oField.SetValue(m_oConfig, arPorts[sServer]);
                 }
             }
-            m_oConfig.ServerVersionFile = "http://127.0.0.1:" + FreePort() + "/version.txt";
+            // The version file as a file: MainForm.CheckUpdate never closes its response, and under
+            // Mono a later request of the process to the same web server can then hang.
+            m_oConfig.ServerVersionFile = new Uri(Path.GetFullPath(Path.Combine(m_sFolder, "../../../../../stubs/version.txt"))).AbsoluteUri;
             if (oSetup != null)
                 oSetup(m_oConfig);
             string sConfig = Path.Combine(m_sFolder, "config.xml");
@@ -76,6 +78,7 @@ namespace BrameRo.Tests
             Program.m_sDealerMessage = "";
             Program.m_bDealerMessageShown = false;
             Program.m_bSomeoneConnected = false;
+            Program.m_oSpeshalForm = null;
             Program.m_oAuthentificationFormEndDialogEvent.Reset();
             m_oMain = new Thread(Program.Main);
             m_oMain.SetApartmentState(ApartmentState.STA);
