@@ -2798,7 +2798,6 @@ namespace BrameRo
 
         private void PlayMusic(CAlert oAlert)
         {
-            WCE_PlaySound(oAlert.m_sSignalFileName, IntPtr.Zero, (int)(FlagsForSound.SND_FILENAME | FlagsForSound.SND_ASYNC)); //play asynchronously
             switch (oAlert.m_MusicState)
             {
                 case CAlert.MusicState.PlayAlways:

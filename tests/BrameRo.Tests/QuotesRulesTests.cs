@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace BrameRo.Tests
@@ -78,34 +79,63 @@ namespace BrameRo.Tests
             Config.LanguageID = 1;
         }
 
+        /// <summary>
+        /// The coredll stand-in's record of the device calls oAction made.
+        /// </summary>
+        internal static string[] CoreDllCalls(Action oAction)
+        {
+            string sLog = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("COREDLL_LOG", sLog);
+            try
+            {
+                oAction();
+                return File.ReadAllLines(sLog);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("COREDLL_LOG", null);
+                File.Delete(sLog);
+            }
+        }
+
         [Fact]
         public void AlertFiresWhenItsFieldReachesThePriceAndTakesItsStateAfter()
         {
             NewSession();
             CAlert oMore = new CAlert("EUR", 'B', 1.2f, "ring.wav", CAlert.AlertRule.More, CAlert.AlertState.Done, CAlert.MusicState.PlayOne);
+            CAlert oSilent = new CAlert("EUR", 'B', 1.2f, "quiet.wav", CAlert.AlertRule.More, CAlert.AlertState.Done, CAlert.MusicState.PlayNone);
             CAlert oLess = new CAlert("EUR", 'A', 1.1f, "bell.wav", CAlert.AlertRule.Less, CAlert.AlertState.Pause, CAlert.MusicState.PlayAlways);
-            CAlert oPaused = new CAlert("EUR", 'B', 1f, "", CAlert.AlertRule.More, CAlert.AlertState.Done, CAlert.MusicState.PlayNone);
+            CAlert oPaused = new CAlert("EUR", 'B', 1f, "paused.wav", CAlert.AlertRule.More, CAlert.AlertState.Done, CAlert.MusicState.PlayOne);
             oPaused.m_CurrentState = CAlert.AlertState.Pause;
-            Program.m_config.arAlerts.AddRange(new[] { oMore, oLess, oPaused });
+            Program.m_config.arAlerts.AddRange(new[] { oMore, oSilent, oLess, oPaused });
             CQuotesInstrument oBid = Program.GetInstrument("EUR", 'B'), oAsk = Program.GetInstrument("EUR", 'A');
             using (MainForm oForm = new MainForm())
             {
                 Program.m_oForm1 = oForm;
-                oBid.fValue = 1.1999f;
-                oAsk.fValue = 1.1001f;
-                oForm.UpdatePositions();
-                Assert.Equal(CAlert.AlertState.InWork, oMore.m_CurrentState);
-                Assert.Equal(CAlert.AlertState.InWork, oLess.m_CurrentState);
+                ListView oList = (ListView)oForm.Controls.Find("AlertsListView", true)[0];
+                string[] arCalls = CoreDllCalls(() =>
+                {
+                    oBid.fValue = 1.1999f;
+                    oAsk.fValue = 1.1001f;
+                    oForm.UpdatePositions();
+                    Assert.Equal(4, oList.Items.Count);
+                    Assert.Equal(CAlert.AlertState.InWork, oMore.m_CurrentState);
+                    Assert.Equal(CAlert.AlertState.InWork, oLess.m_CurrentState);
 
-                oBid.fValue = 1.2f;
-                oForm.UpdatePositions();
-                Assert.Equal(CAlert.AlertState.Done, oMore.m_CurrentState);
-                Assert.Equal(CAlert.AlertState.InWork, oLess.m_CurrentState);
+                    oBid.fValue = 1.2f;
+                    oForm.UpdatePositions();
+                    Assert.Equal(CAlert.AlertState.Done, oMore.m_CurrentState);
+                    Assert.Equal(CAlert.AlertState.Done, oSilent.m_CurrentState);
+                    Assert.Equal(CAlert.AlertState.InWork, oLess.m_CurrentState);
+                    Assert.Equal("Done", oList.Items[0].SubItems[3].Text);
 
-                oAsk.fValue = 1.0999f;
-                oForm.UpdatePositions();
-                Assert.Equal(CAlert.AlertState.Pause, oLess.m_CurrentState);
-                Assert.Equal(CAlert.AlertState.Pause, oPaused.m_CurrentState);
+                    oAsk.fValue = 1.0999f;
+                    oForm.UpdatePositions();
+                    Assert.Equal(CAlert.AlertState.Pause, oLess.m_CurrentState);
+                    Assert.Equal(CAlert.AlertState.Pause, oPaused.m_CurrentState);
+                });
+                // SND_FILENAME | SND_ASYNC once, with SND_LOOP continually, nothing without sound
+                Assert.Equal(new[] { "PlaySound ring.wav 131073", "PlaySound bell.wav 131081" }, arCalls);
             }
             Program.m_oForm1 = null;
         }
