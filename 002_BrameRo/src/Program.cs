@@ -154,9 +154,20 @@ namespace BrameRo
                 m_bExitCalled = true;
             }
             m_bExit = true;
-            List<Form> arForms = new List<Form>();
-            foreach (Form oForm in Application.OpenForms)
-                arForms.Add(oForm);
+            Form[] arForms = null;
+            while (arForms == null)
+            {
+                try
+                {
+                    arForms = new Form[Application.OpenForms.Count];
+                    ((System.Collections.ICollection)Application.OpenForms).CopyTo(arForms, 0);
+                }
+                catch (Exception)
+                {
+                    // another thread opened or closed a window meanwhile
+                    arForms = null;
+                }
+            }
             foreach (Form oForm in arForms)
                 CloseForm(oForm);
         }
@@ -212,7 +223,7 @@ namespace BrameRo
             m_oSpeshalForm.ShowDialog();
             m_oSpeshalForm = null;
             // The main window hides itself when this form was still open at the end of its start.
-            if (m_oForm1 != null && !m_bExit)
+            if (m_oForm1 != null && m_oForm1.IsHandleCreated && !m_bExit)
                 m_oForm1.BeginInvoke(new MethodInvoker(m_oForm1.Show));
         }
 
