@@ -751,6 +751,7 @@ namespace BrameRo
                                         if (nRestriction == 19)
                                             Program.m_oLocalization.arsRejectReasons[nRestriction] = String.Format(Program.m_oLocalization.arsRejectReasons[nRestriction], Custumisation.AllLang[Config.LanguageID].qsNameSiteForexAddress);
                                         MessageBox.Show(Program.m_oLocalization.sRejectRestrictMessage + " " + Program.m_oLocalization.arsRestrictsType[nRestriction]);
+                                        OnResetButtonStatePositionForm();
                                         break;
                                     }
              

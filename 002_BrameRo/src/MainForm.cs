@@ -995,7 +995,7 @@ namespace BrameRo
                     mbCreateQuotesList = false;
                 }
                 List<ListViewItem> ItemToDelete = new List<ListViewItem>();
-                if (ticksListView.Items.Count != Program.m_arQuotesInstruments.Count)
+                if (ticksListView.Items.Count != Program.m_arQuotesInstruments.FindAll(o => o.bIsSubscribed && (o.cField == 'A' || o.cField == 'L')).Count)
                 {
                     //в списке котировок отсутствует инструмент. необходимо добавить
                     ticksListView.Items.Clear();

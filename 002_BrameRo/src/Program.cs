@@ -125,6 +125,10 @@ namespace BrameRo
                 if (m_oNewsServer != null)
                     m_oNewsServer.Start();
             }
+            // A password change asked at login comes first: Mono ignores the closing of a window
+            // while another thread's dialog is the active window.
+            while (m_oSpeshalForm != null)
+                Thread.Sleep(100);
             CloseForm(oAuthenticationForm);
         }
 

@@ -18,6 +18,8 @@ namespace StandIns
         public readonly bool m_bDealer;
         readonly ACCOUNT_TYPE[] m_arTypes;
         CStubAccount m_oAccount;
+        Timer m_oQuote;
+        volatile int m_nRequest;
 
         public CFrameClient(Socket oSocket, bool bDealer, ACCOUNT_TYPE[] arTypes)
         {
@@ -152,18 +154,29 @@ namespace StandIns
                         float fLot = oReader.ReadSingle() / 100;
                         byte nRestrict = CMarket.Check(oAccount, oInstrument == null ? 0 : oInstrument.nID, fLot);
                         if (nRestrict != 0)
+                        {
                             Send(PACKET_ID.ntRejectRestr, w => w.Write(nRestrict));
-                        else
-                            Send(PACKET_ID.ntPrice, w =>
-                            {
-                                w.Write((byte)oInstrument.nID);
-                                w.Write((ushort)oAccount.nLoginID);
-                                w.Write((ushort)oInstrument.Points(DateTime.Now, 'B'));
-                                w.Write((ushort)oInstrument.Points(DateTime.Now, 'A'));
-                                w.Write((byte)10);
-                            });
+                            break;
+                        }
+                        // the dealer quotes after a moment; a request cancelled meanwhile gets none
+                        int nRequest = ++m_nRequest;
+                        m_oQuote = new Timer(o =>
+                        {
+                            if (nRequest == m_nRequest)
+                                Send(PACKET_ID.ntPrice, w =>
+                                {
+                                    w.Write((byte)oInstrument.nID);
+                                    w.Write((ushort)oAccount.nLoginID);
+                                    w.Write((ushort)oInstrument.Points(DateTime.Now, 'B'));
+                                    w.Write((ushort)oInstrument.Points(DateTime.Now, 'A'));
+                                    w.Write((byte)10);
+                                });
+                        }, null, 300, Timeout.Infinite);
                         break;
                     }
+                case PACKET_ID.ntCancelRequest:
+                    m_nRequest++;
+                    break;
                 case PACKET_ID.ntBuyNlf:
                 case PACKET_ID.ntSellNlf:
                     {
@@ -173,6 +186,11 @@ namespace StandIns
                         float fLot = oReader.ReadSingle() / 100 * (nID == PACKET_ID.ntBuyNlf ? 1 : -1);
                         if (Reject(PACKET_ID.ntReject, nInstrumentID, fLot))
                             break;
+                        if (CMarket.OverPositionLimit(oAccount, nInstrumentID, fLot))
+                        {
+                            Send(PACKET_ID.ntReject, w => w.Write(CMarket.RejectReason((byte)RESTRICT_TYPE.rstrMaxLotPos)));
+                            break;
+                        }
                         CStubInstrument oInstrument = CMarket.Find(nInstrumentID);
                         CMarket.Deal(oAccount, oInstrument, fLot, nPrice, null);
                         Send(nID == PACKET_ID.ntBuyNlf ? PACKET_ID.ntBoughtNlf : PACKET_ID.ntSoldNlf, w =>
@@ -308,7 +326,8 @@ namespace StandIns
                             break;
                         float fAmount = fDeposit - oAccount.fDeposit;
                         oAccount.fDeposit = fDeposit;
-                        oAccount.arOperations.Add(new CStubOperation { fLot = fAmount / 1000000, fProfit = fAmount, fDeposit = fDeposit,
+                        // a deposit operation carries its amount as the lot (the report shows it so), no profit
+                        oAccount.arOperations.Add(new CStubOperation { fLot = fAmount / 1000000, fDeposit = fDeposit,
                             nOperation = CMarket.OPERATION_DEPOSIT, sComment = "deposit change" });
                         Send(PACKET_ID.ntChangeDepoConfirm, w => { });
                         SendDeposit();
@@ -344,6 +363,9 @@ namespace StandIns
             m_oAccount = oAccount;
             Send(m_bDealer && oAccount.nType == ACCOUNT_TYPE.CHGK ? PACKET_ID.ntLoginAcceptCHGK : PACKET_ID.ntLoginAccept,
                 w => w.Write((ushort)oAccount.nLoginID));
+            // outside its trading hours the dealing desk tells so, with its message
+            if (m_bDealer && oAccount.bClosed)
+                Send(PACKET_ID.ntNotWorkTime, w => w.Write(m_oEncoding.GetBytes(oAccount.sMessage)));
         }
 
         /// <summary>
@@ -376,8 +398,8 @@ namespace StandIns
                     int nBid = oInstrument.Points(DateTime.Now, 'B');
                     Name(w, oInstrument.sName);
                     w.Write((ushort)(oInstrument.nSpread * 100));
-                    w.Write((short)0);
-                    w.Write((short)0);
+                    w.Write((short)Math.Round(oInstrument.fLongSwap * 100));
+                    w.Write((short)Math.Round(oInstrument.fShortSwap * 100));
                     w.Write((ushort)Math.Round(CMarket.Profit(oInstrument, nBid, nBid + 1, 1) * 100));
                 }
             });
@@ -389,13 +411,13 @@ namespace StandIns
             });
             Send(PACKET_ID.ntPositionsExNlf, w =>
             {
+                // the full profit beside the price move: the swaps the position has earned
                 foreach (KeyValuePair<int, CStubPosition> oPair in oAccount.arPositions)
                 {
-                    CStubInstrument oInstrument = CMarket.Find(oPair.Key);
                     w.Write((byte)oPair.Key);
                     w.Write(oPair.Value.fLot * 100);
                     w.Write((uint)oPair.Value.nRate);
-                    w.Write(CMarket.Profit(oInstrument, oPair.Value.nRate, oInstrument.Points(DateTime.Now, oPair.Value.fLot > 0 ? 'B' : 'A'), oPair.Value.fLot));
+                    w.Write(oPair.Value.fSwap);
                 }
             });
             SendOrders();
@@ -417,7 +439,7 @@ namespace StandIns
                         w.Write(bLot ? 0 : oRestrict.fValue);
                     }
                 });
-            if (oAccount.sMessage != "")
+            if (oAccount.sMessage != "" && !oAccount.bClosed)
                 Send(PACKET_ID.ntMessage, w => w.Write(m_oEncoding.GetBytes(oAccount.sMessage)));
             if (oAccount.bChangePassword)
                 SendCondition(1, "");

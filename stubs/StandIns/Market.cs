@@ -14,6 +14,7 @@ namespace StandIns
         public string sName, sXQuote;
         public int nDivisor, nReverse, nDigits, nID, nSpread;
         public double fStart, fStartWalk;
+        public float fLongSwap, fShortSwap;
 
         public double Bid(DateTime dtTime)
         {
@@ -40,7 +41,7 @@ namespace StandIns
 
     class CStubPosition
     {
-        public float fLot;
+        public float fLot, fSwap;
         public int nRate;
     }
 
@@ -67,7 +68,7 @@ namespace StandIns
         public string sLogin, sPassword, sMessage;
         public ACCOUNT_TYPE nType;
         public float fDeposit, fMinLot, fMaxLot;
-        public bool bChangePassword, bBlocked;
+        public bool bChangePassword, bBlocked, bClosed;
         public int nLoginID;
         public List<CStubRestrict> arRestricts = new List<CStubRestrict>();
         public SortedDictionary<int, CStubPosition> arPositions = new SortedDictionary<int, CStubPosition>();
@@ -88,7 +89,7 @@ namespace StandIns
         /// </summary>
         public static byte RejectReason(byte nRestrict)
         {
-            return (byte)(nRestrict == (byte)RESTRICT_TYPE.rstrMaxLotOper ? 3 : nRestrict == (byte)RESTRICT_TYPE.rstrMinLot ? 4 : 7);
+            return (byte)(nRestrict == (byte)RESTRICT_TYPE.rstrMaxLotOper || nRestrict == (byte)RESTRICT_TYPE.rstrMaxLotPos ? 3 : nRestrict == (byte)RESTRICT_TYPE.rstrMinLot ? 4 : 7);
         }
 
         public static readonly object m_oLock = new object();
@@ -143,7 +144,8 @@ namespace StandIns
             {
                 CStubInstrument oInstrument = new CStubInstrument { sName = arField[0], sXQuote = arField[1] == "-" ? "" : arField[1],
                     nDivisor = int.Parse(arField[2]), nReverse = int.Parse(arField[3]), nDigits = int.Parse(arField[4]),
-                    nID = int.Parse(arField[5]), fStart = Number(arField[6]), nSpread = int.Parse(arField[7]) };
+                    nID = int.Parse(arField[5]), fStart = Number(arField[6]), nSpread = int.Parse(arField[7]),
+                    fLongSwap = Number(arField[8]), fShortSwap = Number(arField[9]) };
                 oInstrument.fStartWalk = Walk(oInstrument.nID, dtNow);
                 m_arInstruments.Add(oInstrument);
             }
@@ -152,14 +154,23 @@ namespace StandIns
                 CStubAccount oAccount = new CStubAccount { sLogin = arField[0], sPassword = arField[1],
                     nType = (ACCOUNT_TYPE)Enum.Parse(typeof(ACCOUNT_TYPE), arField[2]), fDeposit = Number(arField[3]),
                     fMinLot = Number(arField[4]), fMaxLot = Number(arField[5]), bChangePassword = arField[9] == "password",
-                    bBlocked = arField[9] == "blocked", sMessage = string.Join(" ", arField, 10, arField.Length - 10),
+                    bBlocked = arField[9] == "blocked", bClosed = arField[9] == "closed", sMessage = string.Join(" ", arField, 10, arField.Length - 10),
                     nLoginID = m_arAccounts.Count + 1 };
                 foreach (string[] arItem in Items(arField[6]))
                     oAccount.arRestricts.Add(new CStubRestrict { nType = (RESTRICT_TYPE)int.Parse(arItem[0]),
                         nInstrumentID = arItem[1] == "*" ? 0 : Find(arItem[1]).nID, fValue = Number(arItem[2]) });
+                // the history behind the account: its deposit two days ago, its positions opened yesterday
+                oAccount.arOperations.Add(new CStubOperation { dtTime = dtNow.AddDays(-2), fLot = oAccount.fDeposit / 1000000,
+                    fDeposit = oAccount.fDeposit, nOperation = OPERATION_DEPOSIT, sComment = "initial deposit" });
                 foreach (string[] arItem in Items(arField[7]))
-                    oAccount.arPositions[Find(arItem[0]).nID] = new CStubPosition { fLot = Number(arItem[1]),
-                        nRate = (int)Math.Round(Number(arItem[2]) * Find(arItem[0]).nDivisor) };
+                {
+                    CStubInstrument oInstrument = Find(arItem[0]);
+                    float fLot = Number(arItem[1]);
+                    CStubPosition oPosition = oAccount.arPositions[oInstrument.nID] = new CStubPosition { fLot = fLot, nRate = (int)Math.Round(Number(arItem[2]) * oInstrument.nDivisor),
+                        fSwap = (fLot > 0 ? oInstrument.fLongSwap : oInstrument.fShortSwap) * Math.Abs(fLot) };
+                    oAccount.arOperations.Add(new CStubOperation { dtTime = dtNow.AddDays(-1), nInstrumentID = oInstrument.nID, fLot = fLot, nRate = oPosition.nRate,
+                        nOperation = fLot > 0 ? OPERATION_BUY : OPERATION_SELL, fDeposit = oAccount.fDeposit });
+                }
                 foreach (string[] arItem in Items(arField[8]))
                     AddOrder(oAccount, Find(arItem[0]), Number(arItem[1]), (int)Math.Round(Number(arItem[2]) * Find(arItem[0]).nDivisor), 0, ORDER_STATE.ACTIVE);
                 m_arAccounts.Add(oAccount);
@@ -209,6 +220,19 @@ namespace StandIns
         }
 
         /// <summary>
+        /// Whether a deal leaves the instrument's position above its limit (RESTRICT_TYPE 4), which
+        /// the dealer checks when it deals, not when it quotes.
+        /// </summary>
+        public static bool OverPositionLimit(CStubAccount oAccount, int nInstrumentID, float fLot)
+        {
+            CStubPosition oPosition;
+            oAccount.arPositions.TryGetValue(nInstrumentID, out oPosition);
+            float fNet = Math.Abs((oPosition == null ? 0 : oPosition.fLot) + fLot);
+            return oAccount.arRestricts.Exists(o => o.nType == RESTRICT_TYPE.rstrMaxLotPos
+                && (o.nInstrumentID == 0 || o.nInstrumentID == nInstrumentID) && fNet > o.fValue + 1e-5);
+        }
+
+        /// <summary>
         /// The client's profit rule (CPosition.GetProfit): the price move times 1000000 times the
         /// lot, converted into the deposit currency.
         /// </summary>
@@ -238,7 +262,10 @@ namespace StandIns
                 float fClosed = Math.Sign(oPosition.fLot) * Math.Min(Math.Abs(oPosition.fLot), Math.Abs(fLot));
                 fProfit = Profit(oInstrument, oPosition.nRate, nPrice, fClosed);
                 if (Math.Abs(fLot) > Math.Abs(oPosition.fLot))
+                {
                     oPosition.nRate = nPrice;
+                    oPosition.fSwap = 0;
+                }
             }
             else
                 oPosition.nRate = (int)Math.Round((oPosition.nRate * oPosition.fLot + nPrice * fLot) / (oPosition.fLot + fLot));

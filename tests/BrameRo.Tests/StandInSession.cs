@@ -5,6 +5,8 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -24,6 +26,7 @@ namespace BrameRo.Tests
         public readonly Config m_oConfig = new Config();
         private readonly Process m_oStandIns;
         private Thread m_oMain;
+        private static readonly List<Form> m_arSeen = new List<Form>();
 
         /// <summary>
         /// Starts the stand-ins with a config of free ports, also written as the program's
@@ -71,6 +74,13 @@ namespace BrameRo.Tests
         /// </summary>
         public void Start()
         {
+            // A user runs the program again as a new process; here a second run shares the
+            // process with the first. Main of the first has stopped its servers, but their last
+            // receive callbacks may still be queued: run after the new Main has cleared
+            // Program.m_bExit, they reconnect into the new run (the data server with the old
+            // password, whose reject then ends the new run). They are given time to end first.
+            if (m_oMain != null)
+                Thread.Sleep(1000);
             Config.Reload();
             Program.m_oForm1 = null;
             Program.m_oClient = null;
@@ -79,6 +89,11 @@ namespace BrameRo.Tests
             Program.m_bDealerMessageShown = false;
             Program.m_bSomeoneConnected = false;
             Program.m_oSpeshalForm = null;
+            Program.m_oNewPositionForm = null;
+            Program.m_oNewOrderForm = null;
+            Program.m_oNewOCOOrderForm = null;
+            Program.m_oNewIDOrderForm = null;
+            Program.m_oRequestReportForm = null;
             Program.m_oAuthentificationFormEndDialogEvent.Reset();
             m_oMain = new Thread(Program.Main);
             m_oMain.SetApartmentState(ApartmentState.STA);
@@ -118,7 +133,11 @@ namespace BrameRo.Tests
                 foreach (Form oForm in Application.OpenForms)
                 {
                     if (oForm.IsHandleCreated && oForm.Visible && oMatch(oForm))
+                    {
+                        lock (m_arSeen)
+                            m_arSeen.Add(oForm);
                         return oForm;
+                    }
                 }
             }
             catch (InvalidOperationException)
@@ -131,28 +150,143 @@ namespace BrameRo.Tests
             return (T)Find(o => o is T);
         }
 
+        /// <summary>
+        /// A non-public field of a window or its part, as the program's own code holds it.
+        /// </summary>
+        public static T Get<T>(object oObject, string sField)
+        {
+            return (T)oObject.GetType().GetField(sField, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(oObject);
+        }
+
+        /// <summary>
+        /// Calls a non-public method (an event's raiser, such as a list's OnItemActivate).
+        /// </summary>
+        public static object Call(object oObject, string sMethod, params object[] arArgs)
+        {
+            for (Type oType = oObject.GetType(); ; oType = oType.BaseType)
+            {
+                MethodInfo oMethod = oType.GetMethod(sMethod, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (oMethod != null)
+                    return oMethod.Invoke(oObject, arArgs);
+            }
+        }
+
+        /// <summary>
+        /// Runs an action on a window's thread and waits for it.
+        /// </summary>
+        public static void Do(Control oControl, Action oAction)
+        {
+            oControl.Invoke(new MethodInvoker(oAction));
+        }
+
+        /// <summary>
+        /// Runs an action on a window's thread without waiting: for actions that open a dialog.
+        /// </summary>
+        public static void Post(Control oControl, Action oAction)
+        {
+            oControl.BeginInvoke(new MethodInvoker(oAction));
+        }
+
+        /// <summary>
+        /// Mono has no web engine here and a WebBrowser keeps no page: the engine of a browser
+        /// added to the window later is replaced by one that keeps the HTML set as its
+        /// DocumentText; the result reads it.
+        /// </summary>
+        public static Func<string> KeepPage(Form oForm)
+        {
+            CPage oPage = new CPage("IWebBrowser", null);
+            oForm.ControlAdded += (s, e) =>
+            {
+                if (e.Control is WebBrowser)
+                    CPage.m_oEngineField.SetValue(e.Control, oPage.GetTransparentProxy());
+            };
+            return () => oPage.m_sHtml;
+        }
+
+        /// <summary>
+        /// The engine, its document and the document's element: each call answers nothing but the
+        /// page's HTML.
+        /// </summary>
+        private class CPage : RealProxy
+        {
+            public static readonly FieldInfo m_oEngineField = typeof(WebBrowserBase).GetField("webHost", BindingFlags.NonPublic | BindingFlags.Instance);
+            public string m_sHtml;
+            private readonly CPage m_oEngine;
+
+            public CPage(string sInterface, CPage oEngine)
+                : base(m_oEngineField.FieldType.Assembly.GetType("Mono.WebBrowser." + sInterface))
+            {
+                m_oEngine = oEngine ?? this;
+            }
+
+            public override IMessage Invoke(IMessage oMessage)
+            {
+                IMethodCallMessage oCall = (IMethodCallMessage)oMessage;
+                Type oReturns = ((MethodInfo)oCall.MethodBase).ReturnType;
+                object oResult = oReturns.IsValueType && oReturns != typeof(void) ? Activator.CreateInstance(oReturns) : null;
+                switch (oCall.MethodName)
+                {
+                    case "get_Document": oResult = new CPage("DOM.IDocument", m_oEngine).GetTransparentProxy(); break;
+                    case "get_DocumentElement": oResult = new CPage("DOM.IElement", m_oEngine).GetTransparentProxy(); break;
+                    case "set_OuterHTML": m_oEngine.m_sHtml = (string)oCall.InArgs[0]; break;
+                    case "get_OuterHTML": oResult = m_oEngine.m_sHtml; break;
+                }
+                return new ReturnMessage(oResult, null, 0, oCall.LogicalCallContext, oCall);
+            }
+        }
+
         public MainForm WaitForMainForm()
         {
             return WaitFor(() => Program.m_oForm1 != null && Program.m_oForm1.IsHandleCreated && Program.m_oForm1.Visible ? Program.m_oForm1 : null);
         }
 
         /// <summary>
-        /// Waits for a window of the type and closes it.
+        /// Waits for a window of the type and closes it; a dialog ends with the answer, as its
+        /// buttons end it (Mono ignores Close of a dialog while another thread's dialog is the
+        /// active window), and this returns once its loop has ended (Mono serves what is posted
+        /// meanwhile inside that loop, and a main window closed there never ends its own loop).
         /// </summary>
-        public static Form Close(Predicate<Form> oMatch)
+        public static Form Close(Predicate<Form> oMatch, DialogResult nAnswer = DialogResult.Cancel)
         {
             Form oForm = WaitFor(() => Find(oMatch));
-            oForm.Invoke(new MethodInvoker(oForm.Close));
+            oForm.Invoke(new MethodInvoker(() =>
+            {
+                if (oForm.Modal)
+                    oForm.DialogResult = nAnswer;
+                else
+                    oForm.Close();
+            }));
+            WaitFor(() => !oForm.Modal);
             return oForm;
         }
 
         /// <summary>
-        /// Waits for a message box, closes it and returns its text.
+        /// Waits for a message box, answers it and returns its text.
         /// </summary>
-        public static string CloseMessageBox()
+        public static string CloseMessageBox(DialogResult nAnswer = DialogResult.OK)
         {
-            Form oBox = Close(o => o.GetType().Name == "MessageBoxForm");
-            return (string)oBox.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oBox);
+            Form oBox = Close(o => o.GetType().Name == "MessageBoxForm", nAnswer);
+            return Get<string>(oBox, "msgbox_text");
+        }
+
+        /// <summary>
+        /// Whether no dialog is still ending its loop (hidden yet modal; see Close).
+        /// </summary>
+        public static bool DialogsEnded()
+        {
+            try
+            {
+                foreach (Form oForm in Application.OpenForms)
+                {
+                    if (oForm.Modal && !oForm.Visible)
+                        return false;
+                }
+                return true;
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
         }
 
         /// <summary>
@@ -163,20 +297,31 @@ namespace BrameRo.Tests
             Assert.True(m_oMain.Join(30000), "Main did not return");
         }
 
+        /// <summary>
+        /// Ends the program as a server-forced exit does, once no dialog is ending its loop.
+        /// </summary>
+        public void End()
+        {
+            WaitFor(DialogsEnded);
+            Program.Exit();
+            WaitForEnd();
+        }
+
         public void Dispose()
         {
             try
             {
                 if (m_oMain != null && m_oMain.IsAlive)
-                {
-                    Program.Exit();
-                    WaitForEnd();
-                }
+                    End();
             }
             finally
             {
                 m_oStandIns.Kill();
                 m_oStandIns.WaitForExit();
+                // The dialogs the program shows and never disposes would be finalized at the end
+                // of the process, after the graphics library, and fail there.
+                foreach (Form oForm in m_arSeen)
+                    GC.SuppressFinalize(oForm);
             }
         }
     }
