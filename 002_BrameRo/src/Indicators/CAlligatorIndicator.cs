@@ -599,22 +599,22 @@ namespace BrameRo.Indicators
                 // заполняем массивы данных для каждой линии
                 fSeries1 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData,
                     m_nField,
-                    m_oGraphic.m_oSymbol.m_arData.Count - m_nAverangingPeriod1,
+                    0,
                     m_oGraphic.m_oSymbol.m_arData.Count - 1);
 
                 fSeries2 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData,
                  m_nField,
-                 m_oGraphic.m_oSymbol.m_arData.Count - m_nAverangingPeriod2,
+                 0,
                  m_oGraphic.m_oSymbol.m_arData.Count - 1);
 
                 fSeries3 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData,
                  m_nField,
-                 m_oGraphic.m_oSymbol.m_arData.Count - m_nAverangingPeriod3,
+                 0,
                  m_oGraphic.m_oSymbol.m_arData.Count - 1);
 
 
-                // The moving average is run over the short series only, and just its final element
-                // is kept as the newest value of the line. Index [Count - 1] assumes CalculateMA
+                // The moving average is run over all bars, and just its final element is kept as
+                // the newest value of the line. Index [Count - 1] assumes CalculateMA
                 // returns one value per input element.
                 fAlligator1 = CMathematics.CalculateMA(fSeries1, m_nType1, m_nAverangingPeriod1,
                                         0, fSeries1.Count - 1)

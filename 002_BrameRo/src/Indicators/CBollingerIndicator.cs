@@ -341,9 +341,9 @@ namespace BrameRo.Indicators
                         m_arIndicatorLines[i].m_arData.RemoveAt(m_arIndicatorLines[i].m_arData.Count - 1);
 
                 }
-                // Computes the average over just the last m_nPeriod candles; only its final value
-                // is kept.
-                ArrayList arData = CMathematics.CalculateMA(oSymbol.m_arData, m_nField, m_nType, m_nPeriod, oSymbol.m_arData.Count - m_nPeriod, oSymbol.m_arData.Count - 1);
+                // Computes the average over all candles, as an exponential one needs; only its
+                // final value is kept.
+                ArrayList arData = CMathematics.CalculateMA(oSymbol.m_arData, m_nField, m_nType, m_nPeriod, 0, oSymbol.m_arData.Count - 1);
                 m_arIndicatorLines[1].m_arData.Add((float)arData[arData.Count - 1]);
 
                 float fUpLimit = float.MinValue;

@@ -271,10 +271,10 @@ namespace BrameRo.Indicators
                 ArrayList arMACDData2;
                 ArrayList arMACDData3;
                 // рассчитываем новую точку
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, this.m_nField, out arMACDData2, MA_TYPE.EXPONENTIAL, m_nPeriod1, m_oGraphic.m_oSymbol.m_arData.Count - m_nPeriod1, m_oGraphic.m_oSymbol.m_arData.Count - 1);
-                // Same window for the long average; with 100 bars and a period of 7 the range is
-                // bars 93 to 99.
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, this.m_nField, out arMACDData3, MA_TYPE.EXPONENTIAL, m_nPeriod2, m_oGraphic.m_oSymbol.m_arData.Count - m_nPeriod2, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, this.m_nField, out arMACDData2, MA_TYPE.EXPONENTIAL, m_nPeriod1, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                // Both averages run over all bars, since an exponential average depends on the
+                // whole history.
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, this.m_nField, out arMACDData3, MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
                 // float.MinValue marks a point with no value; it stays so unless both averages
                 // produced one.
                 float nValue1 = float.MinValue;
@@ -288,9 +288,9 @@ namespace BrameRo.Indicators
                 }
                 arMACDData.Add(nValue1);
 
-                // The signal point is averaged over the last m_nPeriod3 MACD values, which include
-                // the value just appended, so the append must come first.
-                List<float> Datalist5 = CMathematics.CalculateMA(arMACDData, MA_TYPE.EXPONENTIAL, m_nPeriod3, arMACDData.Count - m_nPeriod3, arMACDData.Count - 1);
+                // The signal point is the m_nType average of the MACD values, which include the
+                // value just appended, so the append must come first.
+                List<float> Datalist5 = CMathematics.CalculateMA(arMACDData, m_nType, m_nPeriod3, 0, arMACDData.Count - 1);
                 // Appending keeps arMACDSignalData index-aligned with arMACDData, which the loop
                 // below reads by the same index.
                 arMACDSignalData.Add(Datalist5[Datalist5.Count - 1]);

@@ -350,13 +350,13 @@ namespace BrameRo.Indicators
 
                 ArrayList arMAData1, arMAData2;
 
-                // Each EMA is computed over only the last nPeriod bars. Example: 200 bars and
-                // period 5 gives indices 195..199. With fewer bars than the period the start index
-                // is negative; whatever error follows is caught below and only logged.
+                // Each EMA is computed over all bars, since it depends on the whole history.
+                // With fewer bars than the period whatever error follows is caught below and only
+                // logged.
                 CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arMAData1,
-                    MA_TYPE.EXPONENTIAL, m_nPeriod1, m_oGraphic.m_oSymbol.m_arData.Count - m_nPeriod1, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                    MA_TYPE.EXPONENTIAL, m_nPeriod1, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
                 CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arMAData2,
-                    MA_TYPE.EXPONENTIAL, m_nPeriod2, m_oGraphic.m_oSymbol.m_arData.Count - m_nPeriod2, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                    MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
 
                 float oldValue = float.MinValue;
                 float fValue1 = (float)arMAData1[arMAData1.Count-1];
@@ -367,12 +367,11 @@ namespace BrameRo.Indicators
                 
                 m_arIndicatorLines[0].m_arData.Add(oldValue);
 
-                // The signal point here is always exponential over the last m_nPeriod3 MACD
-                // values, even when m_nType picks SMA or WMA for the full calculation in
+                // The signal point is the m_nType average of the MACD values, as in
                 // CalculateData.
                 List<float> arValues = CMathematics.CalculateMA(
-                    m_arIndicatorLines[0].m_arData, MA_TYPE.EXPONENTIAL,
-                    m_nPeriod3, m_arIndicatorLines[0].m_arData.Count - m_nPeriod3, m_arIndicatorLines[0].m_arData.Count - 1);
+                    m_arIndicatorLines[0].m_arData, m_nType,
+                    m_nPeriod3, 0, m_arIndicatorLines[0].m_arData.Count - 1);
 
                 m_arIndicatorLines[1].m_arData.Add(arValues[arValues.Count - 1]);                
             }

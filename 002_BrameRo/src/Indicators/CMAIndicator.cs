@@ -243,13 +243,13 @@ namespace BrameRo.Indicators
 
                 float fLastValue = 0;
                 List<float> fMAValues = new List<float>();
-                // Only the last m_nAverangingPeriod bars are read, e.g. 100 bars and period 20
-                // gives indices 80..99; fewer bars than the period gives a negative start index,
-                // which ends in the catch below.
-                fMAValues = LogicMehanic.CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, m_oGraphic.m_oSymbol.m_arData.Count - m_nAverangingPeriod, m_oGraphic.m_oSymbol.m_arData.Count - 1);
-                // The average is recomputed over just that window and only its final element is
-                // kept; m_fYShift is not applied here, unlike in CalculateData.
+                // All bars are read, since an exponential average depends on the whole history.
+                fMAValues = LogicMehanic.CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData, m_nField, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                // The average is recomputed and only its final element is kept, shifted by
+                // m_fYShift as in CalculateData.
                 fLastValue = CMathematics.CalculateMA(fMAValues, m_nType, m_nAverangingPeriod, 0, fMAValues.Count - 1)[fMAValues.Count - 1];
+                if (fLastValue != float.MinValue)
+                { fLastValue += fLastValue * m_fYShift / 100; }
                 m_arIndicatorLines[0].m_arData.Add(fLastValue);
             }
             catch (ArgumentOutOfRangeException e) { Program.Log("MA: Выход за границы массива " + e.Message.ToString()); }

@@ -379,6 +379,8 @@ namespace BrameRo.Indicators
 
 						arTemp.Add(100 - (100 / (1 + fSummUp / fSummDown)));
 
+						fSummUpBackLast = fSummUpBack;
+						fSummDownBackLast = fSummDownBack;
 						fSummUpBack = fSummUp;
 						fSummDownBack = fSummDown;
 
@@ -409,10 +411,10 @@ namespace BrameRo.Indicators
 			for (i = 0; i < arTemp.Count; i++)
 				m_arIndicatorLines[0].m_arData.Add(arTemp[i]);
 
-			// Kept so that CalculateLastValue can restart the exponential step from the state at
-			// the end of the full calculation.
-			fSummUpBackLast = fSummUpBack;
-			fSummDownBackLast = fSummDownBack;
+			// CalculateLastValue recomputes the last candle from the state before it and starts a
+			// new candle from the state after it, so the two are swapped.
+			fSummUp = fSummUpBack; fSummUpBack = fSummUpBackLast; fSummUpBackLast = fSummUp;
+			fSummDown = fSummDownBack; fSummDownBack = fSummDownBackLast; fSummDownBackLast = fSummDown;
 		}
 
 		override public void CalculateLastValue()

@@ -497,10 +497,10 @@ namespace BrameRo.Indicators
 
                 List<float> arResult = new List<float>();
 
-                // Only the last m_nPeriod3 %K values are passed in, and only the final result is
-                // kept as the new %D value.
+                // All %K values are passed in, as an exponential average needs, and only the
+                // final result is kept as the new %D value.
                 arResult = CMathematics.CalculateMA(m_arIndicatorLines[0].m_arData, m_nType, m_nPeriod3,
-                                        m_arIndicatorLines[0].m_arData.Count - m_nPeriod3, m_arIndicatorLines[0].m_arData.Count - 1);
+                                        0, m_arIndicatorLines[0].m_arData.Count - 1);
 
                 m_arIndicatorLines[1].m_arData.Add(arResult[arResult.Count - 1]);
             }

@@ -1,0 +1,270 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using BrameRo.Indicators;
+using Xunit;
+
+namespace BrameRo.Tests
+{
+    /// <summary>
+    /// The chart's rules without servers: the chart as MainForm.CreateForm makes it, indicators
+    /// added from its context menu, candles as the history reply leaves them.
+    /// </summary>
+    public class ChartRulesTests : IDisposable
+    {
+        private static readonly float _ = float.MinValue;
+        private readonly Config m_oConfig = Program.m_config;
+        private readonly MainForm m_oForm = Program.m_oForm1;
+        private readonly CQuotesServer m_oQuotesServer = Program.m_oQuotesServer;
+
+        public void Dispose()
+        {
+            Program.m_config = m_oConfig;
+            Program.m_oForm1 = m_oForm;
+            Program.m_oQuotesServer = m_oQuotesServer;
+            Program.m_arQuotesInstruments.Clear();
+        }
+
+        /// <summary>
+        /// H candles ending at 01:00, 02:00, ... with these closes; open = previous close,
+        /// high = close + 1, low = close - 1, volume = 10 + index.
+        /// </summary>
+        internal static CGraphic NewChart(params float[] arCloses)
+        {
+            Program.m_config = new Config();
+            Program.m_oLocalization = CLocalization.Instance;
+            Program.m_oQuotesServer = new CQuotesServer();
+            Program.m_oQuotesServer.m_oServerLoginedEvent.Set();
+            Program.m_oHistoryServer = null;
+            Program.m_arQuotesInstruments.Clear();
+            MainForm oForm = new MainForm();
+            oForm.m_oGraphicContextMenu = new ContextMenu();
+            Program.m_oForm1 = oForm;
+            oForm.m_oGraphic = new CGraphic(new Rectangle(0, 0, 600, 400), oForm);
+            CSymbol oSymbol = oForm.m_oGraphic.m_oSymbol;
+            oSymbol.m_arData.Clear();
+            for (int i = 0; i < arCloses.Length; i++)
+            {
+                float fOpen = i > 0 ? arCloses[i - 1] : arCloses[0];
+                oSymbol.AddCandle(new CCandle { dtDateTime = new DateTime(2024, 1, 2, 1, 0, 0).AddHours(i), fOpen = fOpen, fClose = arCloses[i], fHigh = arCloses[i] + 1, fLow = arCloses[i] - 1, nVolume = 10 + i }, true);
+            }
+            oSymbol.UpdateEmptyFreeSpaceCandles();
+            oForm.m_oGraphic.Update();
+            return oForm.m_oGraphic;
+        }
+
+        /// <summary>
+        /// Clicks the indicator's item in the context menu's indicator groups.
+        /// </summary>
+        internal static T Add<T>(CGraphic oGraphic, string sItem) where T : CIndicator
+        {
+            oGraphic.m_oForm.m_oGraphicContextMenu.MenuItems[2].MenuItems.Cast<MenuItem>()
+                .SelectMany(o => o.MenuItems.Cast<MenuItem>()).First(o => o.Text == sItem).PerformClick();
+            return (T)Program.m_config.m_arIndicators.Last();
+        }
+
+        private static void AssertLine(float[] arExpected, CIndicator oIndicator, int nLine = 0, int nFrom = 0)
+        {
+            ArrayList arData = oIndicator.m_arIndicatorLines[nLine].m_arData;
+            for (int i = 0; i < arExpected.Length; i++)
+                Assert.Equal(arExpected[i], (float)arData[nFrom + i], 3);
+        }
+
+        [Fact]
+        public void MovingAveragesSimpleWeightedExponentialAndShifted()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 11, 13, 15, 14);
+            CMAIndicator oMA = Add<CMAIndicator>(oGraphic, "Moving Average");
+            oMA.m_nAverangingPeriod = 3;
+            oMA.CalculateData();
+            AssertLine(new[] { _, _, 11, 12, 13, 14 }, oMA);
+            // weights 1, 2, 3 over the last three closes
+            oMA.m_nType = MA_TYPE.WEIGHTED;
+            oMA.CalculateData();
+            AssertLine(new[] { _, _, 67f / 6, 73f / 6, 82f / 6, 85f / 6 }, oMA);
+            // k = 2 / (3 + 1) from the first full window (11 = its mean and its last close)
+            oMA.m_nType = MA_TYPE.EXPONENTIAL;
+            oMA.CalculateData();
+            AssertLine(new[] { _, _, 11, 12, 13.5f, 13.75f }, oMA);
+            // one candle to the right, 10 % up
+            oMA.m_nType = MA_TYPE.SIMPLE;
+            oMA.m_nTimeShift = 1;
+            oMA.m_fYShift = 10;
+            oMA.CalculateData();
+            AssertLine(new[] { _, _, _, 12.1f, 13.2f, 14.3f, 15.4f }, oMA);
+        }
+
+        [Fact]
+        public void MacdSignalAndHistogramFollowAStep()
+        {
+            // EMA5 and EMA7 of a step from 10 to 16: 12 and 11.5, then 13.333 and 12.625
+            CGraphic oGraphic = NewChart(10, 10, 10, 10, 10, 10, 10, 10, 16, 16);
+            CMACDIndicator oMACD = Add<CMACDIndicator>(oGraphic, "MACD");
+            float fMACD8 = 12 - 11.5f, fMACD9 = 40f / 3 - 12.625f;
+            AssertLine(new[] { _, 0, 0, fMACD8, fMACD9 }, oMACD, 0, 5);
+            // signal: SMA3 of the MACD
+            AssertLine(new[] { fMACD8 / 3, (fMACD8 + fMACD9) / 3 }, oMACD, 1, 8);
+            CMACDHistoIndicator oHisto = Add<CMACDHistoIndicator>(oGraphic, "MACD Histogram");
+            AssertLine(new[] { fMACD8 - fMACD8 / 3, fMACD9 - (fMACD8 + fMACD9) / 3 }, oHisto, 0, 8);
+        }
+
+        [Fact]
+        public void RsiSmoothsGainsAndLossesOverFourteenCandles()
+        {
+            // +2, -1, +2, ...: over the first 14 changes gains 14, losses 7; then Wilder's
+            // average: gain (1 * 13 + 2) / 14, loss 0.5 * 13 / 14; then a loss of 1
+            float[] arCloses = new float[17];
+            arCloses[0] = 100;
+            for (int i = 1; i < arCloses.Length; i++)
+                arCloses[i] = arCloses[i - 1] + (i % 2 == 1 ? 2 : -1);
+            CGraphic oGraphic = NewChart(arCloses);
+            CRSIIndicator oRSI = Add<CRSIIndicator>(oGraphic, "RSI");
+            float fGain = 15f / 14, fLoss = 6.5f / 14;
+            float fRSI15 = 100 - 100 / (1 + fGain / fLoss);
+            fGain = fGain * 13 / 14;
+            fLoss = (fLoss * 13 + 1) / 14;
+            AssertLine(new[] { _, 100 - 100 / (1 + 14f / 7), fRSI15, 100 - 100 / (1 + fGain / fLoss) }, oRSI, 0, 13);
+        }
+
+        [Fact]
+        public void StochasticBollingerAndPriceChannelMeasureTheRange()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 11, 13, 15, 14, 12, 13, 14);
+            // %K = 100 * sum(close - lowest low of 5) / sum(highest high - lowest low of 5) over 3
+            // candles: (6 + 4 + 2) / (7 + 6 + 6), (4 + 2 + 2) / (6 + 6 + 5), (2 + 2 + 3) / (6 + 5 + 5)
+            CStochasticIndicator oStochastic = Add<CStochasticIndicator>(oGraphic, "Stochastic");
+            float[] arK = { 1200f / 19, 800f / 17, 700f / 16 };
+            AssertLine(new[] { _, arK[0], arK[1], arK[2] }, oStochastic, 0, 5);
+            AssertLine(new[] { _, arK.Average() }, oStochastic, 1, 7);
+
+            // SMA3 +- 2 population deviations: 11, 13, 15 and 15, 14, 12
+            CBollingerIndicator oBollinger = Add<CBollingerIndicator>(oGraphic, "Bollinger");
+            oBollinger.m_nPeriod = 3;
+            oBollinger.m_fWidth = 2;
+            oBollinger.CalculateData();
+            float fDeviation4 = (float)Math.Sqrt(8 / 3.0), fDeviation6 = (float)Math.Sqrt(14 / 9.0);
+            AssertLine(new[] { 13 + 2 * fDeviation4, 15.6330f, 41f / 3 + 2 * fDeviation6 }, oBollinger, 0, 4);
+            AssertLine(new[] { 13f, 14, 41f / 3 }, oBollinger, 1, 4);
+            AssertLine(new[] { 13 - 2 * fDeviation4, 12.3670f, 41f / 3 - 2 * fDeviation6 }, oBollinger, 2, 4);
+
+            // highest high and lowest low of the last 3 candles
+            CPriceChannelIndicator oChannel = Add<CPriceChannelIndicator>(oGraphic, "Price Channel");
+            AssertLine(new[] { _, 16f, 16, 16, 15, 15 }, oChannel, 0, 3);
+            AssertLine(new[] { _, 10f, 12, 11, 11, 11 }, oChannel, 1, 3);
+        }
+
+        [Fact]
+        public void ZigZagFractalsAndIchimokuMarkHighsAndLows()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 11, 13, 15, 14, 12, 13, 14);
+            // reversals over 1.5: low 10, high 15, low 12, high 14, straight lines between
+            CZigzagIndicator oZigZag = Add<CZigzagIndicator>(oGraphic, "ZigZag");
+            oZigZag.m_fReversalParameter = 1.5f;
+            oZigZag.CalculateData();
+            AssertLine(new[] { 10, 11.25f, 12.5f, 13.75f, 15, 13.5f, 12, 13, 14 }, oZigZag);
+
+            // a high above the two highs on each side, a low below the two lows on each side
+            CFractalIndicator oFractal = Add<CFractalIndicator>(oGraphic, "Fractal");
+            IList arCovers = (IList)typeof(CFractalIndicator).GetField("fractal_data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oFractal);
+            Assert.Equal("NONE NONE NONE NONE TOP NONE BOTTOM NONE NONE", string.Join(" ",
+                arCovers.Cast<object>().Take(9).Select(o => o.GetType().GetField("cover").GetValue(o))));
+
+            // tenkan: middle of the range of 2 candles; kijun: of 3; senkou A: their mean 3 ahead;
+            // senkou B: middle of 4, 3 ahead; chinkou: the close 3 back
+            CIchimokuIndicator oIchimoku = Add<CIchimokuIndicator>(oGraphic, "Ichimoku");
+            oIchimoku.m_nPeriod1 = 2;
+            oIchimoku.m_nPeriod2 = 3;
+            oIchimoku.m_nPeriod3 = 4;
+            oIchimoku.CalculateData();
+            AssertLine(new[] { _, 12f, 14, 14.5f }, oIchimoku, 0, 2);
+            AssertLine(new[] { _, 13f, 14 }, oIchimoku, 1, 3);
+            AssertLine(new[] { _, 13.5f, 14.25f }, oIchimoku, 2, 6);
+            AssertLine(new[] { _, 13f }, oIchimoku, 3, 7);
+            AssertLine(new[] { 13f, 15 }, oIchimoku, 4);
+        }
+
+        /// <summary>
+        /// What each indicator computes for the newest candle on a tick is what a full
+        /// calculation gives, for a tick on the last candle and for one that opens a new candle.
+        /// </summary>
+        [Fact]
+        public void IndicatorsLastValuesFromTicksEqualAFullCalculation()
+        {
+            string[] arItems = { "Moving Average", "Alligator", "Ichimoku", "RAVI", "MACD", "MACD Histogram", "RSI", "Stochastic", "Price Oscillator", "Momentum", "Bollinger", "Price Channel", "Volume" };
+            foreach (MA_TYPE nType in new[] { MA_TYPE.SIMPLE, MA_TYPE.WEIGHTED, MA_TYPE.EXPONENTIAL })
+            {
+                Random oRandom = new Random(5);
+                float[] arCloses = new float[80];
+                for (int i = 0; i < arCloses.Length; i++)
+                    arCloses[i] = 100 + (float)oRandom.NextDouble() * 4;
+                CGraphic oGraphic = NewChart(arCloses);
+                foreach (string sItem in arItems)
+                {
+                    CIndicator oIndicator = Add<CIndicator>(oGraphic, sItem);
+                    foreach (FieldInfo oField in oIndicator.GetType().GetFields().Where(o => o.FieldType == typeof(MA_TYPE)))
+                        oField.SetValue(oIndicator, nType);
+                    if (oIndicator is CMAIndicator)
+                    {
+                        ((CMAIndicator)oIndicator).m_nTimeShift = 2;
+                        ((CMAIndicator)oIndicator).m_fYShift = 1;
+                    }
+                }
+                oGraphic.CalculateIndicators();
+                CQuotesInstrument oQuote = oGraphic.m_oSymbol.oInstrument;
+                foreach (int nMinutes in new[] { -10, 30 })
+                {
+                    oQuote.dtValueTime = new DateTime(2024, 1, 2, 1, 0, 0).AddHours(79).AddMinutes(nMinutes);
+                    oQuote.fValue = 103 + nMinutes / 10f;
+                    oGraphic.TickReceived();
+                    foreach (CIndicator oIndicator in Program.m_config.m_arIndicators)
+                    {
+                        ArrayList[] arTicked = oIndicator.m_arIndicatorLines.Select(o => (ArrayList)o.m_arData.Clone()).ToArray();
+                        oIndicator.CalculateData();
+                        for (int j = 0; j < arTicked.Length; j++)
+                        {
+                            ArrayList arFull = oIndicator.m_arIndicatorLines[j].m_arData;
+                            for (int i = 0; i < Math.Max(arFull.Count, arTicked[j].Count); i++)
+                            {
+                                float fFull = i < arFull.Count ? (float)arFull[i] : _, fTicked = i < arTicked[j].Count ? (float)arTicked[j][i] : _;
+                                Assert.True(fFull == fTicked || Math.Abs(fFull - fTicked) < 1e-3, oIndicator.m_sName + " " + nType + " line " + j + " at " + i + ": " + fTicked + " for " + fFull);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void TicksExtendTheLastCandleOrOpenTheNextAndTheLimitCutsOldCandles()
+        {
+            CGraphic oGraphic = NewChart(Enumerable.Range(0, 120).Select(i => 100f + i % 7).ToArray());
+            CSymbol oSymbol = oGraphic.m_oSymbol;
+            CQuotesInstrument oQuote = oSymbol.oInstrument;
+            Program.m_config.GraphicsCurrentSymbolCandlesCount = 100;
+            // the last candle ends at 00:00 on Jan 7 and covers the hour before
+            oQuote.dtValueTime = new DateTime(2024, 1, 6, 23, 40, 0);
+            oQuote.fTickVolume = 3;
+            oQuote.fValue = 110;
+            oGraphic.TickReceived();
+            CCandle oLast = (CCandle)oSymbol.m_arData[119];
+            Assert.Equal(new object[] { new DateTime(2024, 1, 7), 106f, 110f, 99f, 110f, 129 + 3 },
+                new object[] { oLast.dtDateTime, oLast.fOpen, oLast.fHigh, oLast.fLow, oLast.fClose, oLast.nVolume });
+            Assert.Equal(120 + 5, oSymbol.m_arData.Count);
+
+            // a tick after it opens the candle ending at 01:00; the 121 candles pass the limit of
+            // 100, so the oldest 50 go
+            oQuote.dtValueTime = new DateTime(2024, 1, 7, 0, 5, 0);
+            oQuote.fValue = 90;
+            oGraphic.TickReceived();
+            Assert.Equal(71 + 5, oSymbol.m_arData.Count);
+            Assert.Equal(new DateTime(2024, 1, 4, 3, 0, 0), ((CCandle)oSymbol.m_arData[0]).dtDateTime);
+            oLast = (CCandle)oSymbol.m_arData[70];
+            Assert.Equal(new object[] { new DateTime(2024, 1, 7, 1, 0, 0), 90f, 90f, 90f, 90f, 3 },
+                new object[] { oLast.dtDateTime, oLast.fOpen, oLast.fHigh, oLast.fLow, oLast.fClose, oLast.nVolume });
+            Assert.Equal(float.MinValue, ((CCandle)oSymbol.m_arData[71]).fOpen);
+        }
+    }
+}
