@@ -252,8 +252,8 @@ namespace BrameRo
                                 }
                                 CSymbol oMySymb = Program.m_oForm1.m_oGraphic.m_oSymbol;
                                 // When the chart shown is built from this symbol, the same candles
-                                // are regrouped into the chart's period. The converters change
-                                // dtDateTime on these CCandle objects in place.
+                                // are regrouped into the chart's period. The converters return
+                                // restamped copies, so the source symbol keeps its candles.
                                 if (oMySymb.m_oSourceSymbol == oSymbol)
                                 {
                                     //пересчетное дело
@@ -576,8 +576,7 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
             for (; ; day += oSymbol.PeriodInTimeSpan(OldCanlde.dtDateTime))
                 if (OldCanlde.dtDateTime <= day)
                     break;
-            OldCanlde.dtDateTime = day;
-            return OldCanlde;
+            return new CCandle { dtDateTime = day, fOpen = OldCanlde.fOpen, fHigh = OldCanlde.fHigh, fLow = OldCanlde.fLow, fClose = OldCanlde.fClose, nVolume = OldCanlde.nVolume };
         }
 
         /// <summary>
@@ -591,8 +590,7 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
             if (day < prev_date + interval)
                 day = prev_date;
 
-            old_candle.dtDateTime = day;
-            return old_candle;
+            return new CCandle { dtDateTime = day, fOpen = old_candle.fOpen, fHigh = old_candle.fHigh, fLow = old_candle.fLow, fClose = old_candle.fClose, nVolume = old_candle.nVolume };
         }
 
         public ArrayList UnionCandls(ArrayList m_arData)

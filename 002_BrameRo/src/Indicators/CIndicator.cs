@@ -148,9 +148,9 @@ namespace BrameRo.Indicators
                 oButtonDelete.Click += new EventHandler(this.OnDeleteIndicator);
                 oButtonApply.Click += new EventHandler(this.OnApplyProperties);
 
-                // A height of 0 means the indicator has no area yet; a loaded indicator keeps its
-                // saved fraction and skips this.
-                if (m_nIndicatorAreaHeight == 0)
+                // A fraction of 0 means the indicator has no area yet; a loaded indicator keeps its
+                // saved fraction and area and skips this.
+                if (m_fIndicatorAreaPath == 0)
                 {
                     // A separate panel halves the configured symbol area height and takes the next
                     // area index. The new panel then gets that halved height.
