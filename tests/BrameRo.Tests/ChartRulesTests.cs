@@ -25,6 +25,7 @@ namespace BrameRo.Tests
             Program.m_config = m_oConfig;
             Program.m_oForm1 = m_oForm;
             Program.m_oQuotesServer = m_oQuotesServer;
+            Program.m_oHistoryServer = null;
             Program.m_arQuotesInstruments.Clear();
         }
 
@@ -266,5 +267,17 @@ namespace BrameRo.Tests
                 new object[] { oLast.dtDateTime, oLast.fOpen, oLast.fHigh, oLast.fLow, oLast.fClose, oLast.nVolume });
             Assert.Equal(float.MinValue, ((CCandle)oSymbol.m_arData[71]).fOpen);
         }
-    }
+    
+        [Fact]
+        public void DerivedPeriodsAskTheirSourcePeriodForEnoughCandles()
+        {
+            NewChart(100);
+            Program.m_oHistoryServer = new CHistoryServer();
+            foreach (string sPeriod in new[] { "M15", "H4", "W", "H" })
+                Program.GetSymbol("EUR", 'B', sPeriod).RequestData(100);
+            // not connected: the requests wait in the queue
+            Assert.Equal(new[] { "EUR B M5 300", "EUR B H 400", "EUR B D 700", "EUR B H 100" },
+                typeof(CHistoryServer).GetField("m_arsHisnRequests", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Program.m_oHistoryServer));
+        }
+}
 }
