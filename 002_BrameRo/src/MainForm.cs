@@ -913,6 +913,7 @@ namespace BrameRo
             try
             {
                 string line = reader.ReadLine();
+                response.Close();
 
                 Servers.CVersion vServVersion = new Servers.CVersion(line);//версия на сервере
                 Servers.CVersion vMobileVersion = new Servers.CVersion(BrameRo.Properties.Resources.Version);//версия данного устройства

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -27,6 +28,7 @@ namespace BrameRo.Tests
         private readonly Process m_oStandIns;
         private Thread m_oMain;
         private static readonly List<Form> m_arSeen = new List<Form>();
+        private static readonly HashSet<Form> m_arLeft = new HashSet<Form>();
 
         /// <summary>
         /// Starts the stand-ins with a config of free ports, also written as the program's
@@ -47,8 +49,8 @@ namespace BrameRo.Tests
                     oField.SetValue(m_oConfig, arPorts[sServer]);
                 }
             }
-            // The version file as a file: MainForm.CheckUpdate never closes its response, and under
-            // Mono a later request of the process to the same web server can then hang.
+            // The version file as a file: the sessions of one test process would reach the web
+            // servers of several stand-ins, and Mono may reuse a connection to an ended one.
             m_oConfig.ServerVersionFile = new Uri(Path.GetFullPath(Path.Combine(m_sFolder, "../../../../../stubs/version.txt"))).AbsoluteUri;
             if (oSetup != null)
                 oSetup(m_oConfig);
@@ -81,6 +83,8 @@ namespace BrameRo.Tests
             // password, whose reject then ends the new run). They are given time to end first.
             if (m_oMain != null)
                 Thread.Sleep(1000);
+            // A window an earlier run left open belongs to a thread that has ended: never found.
+            Find(o => !m_arLeft.Add(o));
             Config.Reload();
             Program.m_oForm1 = null;
             Program.m_oClient = null;
@@ -132,7 +136,7 @@ namespace BrameRo.Tests
             {
                 foreach (Form oForm in Application.OpenForms)
                 {
-                    if (oForm.IsHandleCreated && oForm.Visible && oMatch(oForm))
+                    if (!m_arLeft.Contains(oForm) && oForm.IsHandleCreated && oForm.Visible && oMatch(oForm))
                     {
                         lock (m_arSeen)
                             m_arSeen.Add(oForm);
@@ -235,6 +239,84 @@ namespace BrameRo.Tests
             }
         }
 
+        /// <summary>
+        /// Runs a function on a window's thread and returns its value.
+        /// </summary>
+        public static T Do<T>(Control oControl, Func<T> oGet)
+        {
+            return (T)oControl.Invoke(oGet);
+        }
+
+        public static MainForm Open(StandInSession oSession, string sLogin, string sPassword = "demo")
+        {
+            oSession.Start();
+            oSession.LogIn(sLogin, sPassword);
+            if (sLogin == "1001")
+                Close(o => o is MessageForm);
+            return oSession.WaitForMainForm();
+        }
+
+        public static void Press(MainForm oMain, string sButton)
+        {
+            Post(oMain, () => Call(Get<ToolBar>(oMain, "toolBar1"), "OnButtonClick", new ToolBarButtonClickEventArgs(Get<ToolBarButton>(oMain, sButton))));
+        }
+
+        public static void Choose(MainForm oMain, string sMenu, int nItem = -1)
+        {
+            Post(oMain, () =>
+            {
+                Menu oMenu = Get<Menu>(oMain, sMenu);
+                if (oMenu is ContextMenu)
+                    Call(oMenu, "OnPopup", EventArgs.Empty);
+                (nItem < 0 ? (MenuItem)oMenu : oMenu.MenuItems[nItem]).PerformClick();
+            });
+        }
+
+        public static void Select(MainForm oMain, string sList, int nRow, bool bActivate = false)
+        {
+            Do(oMain, () =>
+            {
+                ListView oList = Get<ListView>(oMain, sList);
+                oList.Items[nRow].Selected = true;
+                if (bActivate)
+                    oMain.BeginInvoke(new MethodInvoker(() => Call(oList, "OnItemActivate", EventArgs.Empty)));
+            });
+        }
+
+        public static string[][] Rows(MainForm oMain, string sList)
+        {
+            string[][] arRows = null;
+            Do(oMain, () => arRows = Get<ListView>(oMain, sList).Items.Cast<ListViewItem>().Select(o => o.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text).ToArray()).ToArray());
+            return arRows;
+        }
+
+        public static string[] Row(MainForm oMain, string sList, int nRow)
+        {
+            return Rows(oMain, sList)[nRow];
+        }
+
+        public static void Fill(Form oForm, params string[] arFields)
+        {
+            Do(oForm, () =>
+            {
+                for (int i = 0; i < arFields.Length; i += 2)
+                {
+                    Control oControl = Get<Control>(oForm, arFields[i]);
+                    if (arFields[i + 1].StartsWith("#"))
+                        ((ComboBox)oControl).SelectedIndex = int.Parse(arFields[i + 1].Substring(1));
+                    else if (oControl is CheckBox)
+                        ((CheckBox)oControl).Checked = bool.Parse(arFields[i + 1]);
+                    else
+                        oControl.Text = arFields[i + 1];
+                }
+            });
+        }
+
+        public static void Click(Form oForm, string sButton)
+        {
+            Post(oForm, () => Get<Button>(oForm, sButton).PerformClick());
+        }
+
         public MainForm WaitForMainForm()
         {
             return WaitFor(() => Program.m_oForm1 != null && Program.m_oForm1.IsHandleCreated && Program.m_oForm1.Visible ? Program.m_oForm1 : null);
@@ -295,6 +377,13 @@ namespace BrameRo.Tests
         public void WaitForEnd()
         {
             Assert.True(m_oMain.Join(30000), "Main did not return");
+            // The process of a run ends here; the next run shares it. The main window's timer that
+            // subscribes the tick chart's instrument is stopped, and the calls that wait for the
+            // stopped quotes server's login go on, or each would hold a pool thread for good.
+            FieldInfo oTimer = typeof(MainForm).GetField("mHistoryTickTimer", BindingFlags.NonPublic | BindingFlags.Static);
+            ((IDisposable)oTimer.GetValue(null))?.Dispose();
+            oTimer.SetValue(null, null);
+            Program.m_oQuotesServer?.m_oServerLoginedEvent.Set();
         }
 
         /// <summary>
