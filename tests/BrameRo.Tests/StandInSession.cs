@@ -82,7 +82,7 @@ namespace BrameRo.Tests
             // Program.m_bExit, they reconnect into the new run (the data server with the old
             // password, whose reject then ends the new run). They are given time to end first.
             if (m_oMain != null)
-                Thread.Sleep(1000);
+                Thread.Sleep(3000);
             // A window an earlier run left open belongs to a thread that has ended: never found.
             Find(o => !m_arLeft.Add(o));
             Config.Reload();
