@@ -6,4 +6,17 @@ dotnet build BrameRo.sln -c Debug -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export MONO_IOMAP=all FONTCONFIG_FILE="$PWD/fonts.conf" MONO_WINFORMS_XIM_STYLE=disabled
-xvfb-run -a -s "-screen 0 1024x768x24" mono "$runner" tests/BrameRo.Tests/bin/Debug/net48/BrameRo.Tests.dll "$@"
+run() {
+    timeout 900 xvfb-run -a -s "-screen 0 1024x768x24" mono "$runner" tests/BrameRo.Tests/bin/Debug/net48/BrameRo.Tests.dll "$@"
+}
+if [ $# -gt 0 ]; then
+    run "$@"
+    exit
+fi
+# Each test class in a process of its own: a user starts the program afresh, while the runs of one
+# test process share what an ended run leaves behind (its threads, windows and timers).
+status=0
+for file in tests/BrameRo.Tests/*Tests.cs; do
+    run -class "BrameRo.Tests.$(basename "$file" .cs)" || status=1
+done
+exit $status

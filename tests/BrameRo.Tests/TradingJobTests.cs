@@ -362,11 +362,16 @@ namespace BrameRo.Tests
             {
                 oSession.Start();
                 oSession.LogIn("1003", "start");
+                // the dealer's message, shown while the server's messages wait, may come first
+                bool bMessageFirst = WaitFor(() => Find(o => o is ChangePasswordForm || o is MessageForm)) is MessageForm;
+                if (bMessageFirst)
+                    Close(o => o is MessageForm);
                 ChangePasswordForm oForm = WaitFor(() => Find<ChangePasswordForm>());
                 Fill(oForm, "textBoxPwd", "fresh", "textBoxPwdCnfrm", "fresh");
                 Click(oForm, "sOkPwd");
                 Assert.Equal(Program.m_oLocalization.sPasswordChanged, CloseMessageBox());
-                Close(o => o is MessageForm);
+                if (!bMessageFirst)
+                    Close(o => o is MessageForm);
                 oSession.WaitForMainForm();
                 oSession.End();
                 oSession.Start();
