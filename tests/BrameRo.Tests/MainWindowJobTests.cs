@@ -306,7 +306,7 @@ namespace BrameRo.Tests
             using (StandInSession oSession = new StandInSession())
             {
                 MainForm oForm = Open(oSession, "1001");
-                oForm.BeginInvoke(ToolBarClick(oForm, oForm.QuitToolBarButton));
+                Press(oForm, "QuitToolBarButton");
                 Assert.Equal(Program.m_oLocalization.sExit + " ?", CloseMessageBox(DialogResult.Yes));
                 oSession.WaitForEnd();
                 CQuotesInstrument oQuote = Program.GetInstrument("EUR", 'B');

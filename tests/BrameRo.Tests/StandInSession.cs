@@ -286,11 +286,9 @@ namespace BrameRo.Tests
             });
         }
 
-        public static string[][] Rows(MainForm oMain, string sList)
+        public static string[][] Rows(Form oForm, string sList)
         {
-            string[][] arRows = null;
-            Do(oMain, () => arRows = Get<ListView>(oMain, sList).Items.Cast<ListViewItem>().Select(o => o.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text).ToArray()).ToArray());
-            return arRows;
+            return Do(oForm, () => Get<ListView>(oForm, sList).Items.Cast<ListViewItem>().Select(o => o.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text).ToArray()).ToArray());
         }
 
         public static string[] Row(MainForm oMain, string sList, int nRow)

@@ -302,8 +302,7 @@ namespace BrameRo.Tests
                 MainForm oMain = Open(oSession, "1001");
                 Choose(oMain, "menuItemSwapInfo");
                 InformationForm oForm = WaitFor(() => Find<InformationForm>());
-                string[][] arRows = null;
-                Do(oForm, () => arRows = Get<ListView>(oForm, "listView1").Items.Cast<ListViewItem>().Select(o => o.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text).ToArray()).ToArray());
+                string[][] arRows = Rows(oForm, "listView1");
                 Assert.Equal(new[] { "EUR", "GBP", "CHF", "JPY", "EURCHF" }, arRows.Select(o => o[0]));
                 Assert.Equal(new[] { "EUR", "2.00", "-5.20", "1.10", "100.00" }, arRows[0]);
                 Assert.Equal(new[] { "JPY", "2.00", "4.50", "-9.80" }, arRows[3].Take(4));
