@@ -16,7 +16,7 @@ for i in $(seq 100); do
     kill -0 $stand_ins 2>/dev/null || { cat "$log"; exit 1; }
     sleep 0.1
 done
-export MONO_IOMAP=all FONTCONFIG_FILE="$PWD/fonts.conf"
+export MONO_IOMAP=all FONTCONFIG_FILE="$PWD/fonts.conf" MONO_WINFORMS_XIM_STYLE=disabled
 cd "$bin"
 if [ -n "${DISPLAY:-}" ]; then
     mono BrameRo.exe

@@ -54,7 +54,7 @@ namespace BrameRo
 		public int miTickHistorySize;
 
 		// инструменты
-		List<string> m_arSubscribedInstruments = new List<string>();
+		public List<string> m_arSubscribedInstruments = new List<string>();
 
 		//--- делегаты описаны для оконных задач
 		delegate void CloseMainFormDelegate();

@@ -445,7 +445,8 @@ namespace BrameRo
             if (lbSkip)
                 return;
             DateTime lPrevPrevDate;
-            lPrevPrevDate = new DateTime();
+            // a minute before the first tick, which so opens the first slot
+            lPrevPrevDate = mTickHistory[0].dtValueTime.AddMinutes(-1);
 
             SizeF measure = new SizeF();
             measure = g.MeasureString("000.000.0000", lFont);
@@ -472,8 +473,7 @@ namespace BrameRo
             {
                 CTickHistory lTickHistory = (CTickHistory)mTickHistory[i];
                 lDateTime = lTickHistory.dtValueTime;
-                // A new minute starts a new slot; the first tick differs from the default DateTime
-                // unless its minute is 0.
+                // A new minute starts a new slot.
                 if (lDateTime.Minute != lPrevPrevDate.Minute)
                 {
                     if (lnLastTickX == -1)

@@ -906,7 +906,19 @@ namespace BrameRo
         {
             //Проверка обновления
             WebRequest request = WebRequest.Create(Program.m_config.ServerVersionFile);
-            WebResponse response = request.GetResponse();
+            // Mono's request ends its work through the window thread's synchronization context,
+            // which this call holds: the request waits without it.
+            SynchronizationContext oContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            WebResponse response;
+            try
+            {
+                response = request.GetResponse();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(oContext);
+            }
             Stream stream = response.GetResponseStream();
             Encoding encode = System.Text.Encoding.GetEncoding("windows-1251");
             StreamReader reader = new StreamReader(stream, encode);
@@ -993,6 +1005,8 @@ namespace BrameRo
                 if (mbCreateQuotesList)
                 {
                     createQuotesList(false);
+                    // the rows are rebuilt below with the new columns
+                    ticksListView.Items.Clear();
                     mbCreateQuotesList = false;
                 }
                 List<ListViewItem> ItemToDelete = new List<ListViewItem>();
@@ -1955,10 +1969,11 @@ namespace BrameRo
                 string sDealerMessage = Program.m_sDealerMessage;
                 if (sDealerMessage.Length > 0)
                 {
+                    // set first: the other server's message comes while this one is shown
+                    Program.m_bDealerMessageShown = true;
                     MessageForm form = new MessageForm();
                     form.SetText(sDealerMessage);
                     form.ShowDialog();
-                    Program.m_bDealerMessageShown = true;
                 }
             }
         }
@@ -2031,7 +2046,12 @@ namespace BrameRo
                 //Для корректировки котировок
                 Program.m_oQuotesServer.SubscribeInstrument(Program.m_config.msTickGraphInstrument, 'A');
                 Program.m_oQuotesServer.SubscribeInstrument(Program.m_config.msTickGraphInstrument, 'B');
+                // An instrument the quotes server has requested before brings no LIST reply,
+                // which would update the tick chart.
+                bool bRequested = Program.m_config.arSubscribedInstruments.TrueForAll(Program.m_oQuotesServer.m_arSubscribedInstruments.Contains);
                 Program.m_oQuotesServer.UpdateInstrumentsData();
+                if (bRequested)
+                    UpdateTickData();
                 UpdateSubscribedInstrument();
             }
             else

@@ -58,6 +58,10 @@ namespace BrameRo
         {
             m_bExit = false;
             m_bExitCalled = false;
+            // The servers' receive callbacks wait in Control.Invoke while the window's thread may
+            // wait for a web response, which needs a pool thread too: the pool starts new threads
+            // at once instead of one at a time.
+            ThreadPool.SetMinThreads(64, 64);
             m_config = Config.Instance;
             m_oEncoding = Encoding.GetEncoding(1251);
             m_oLocalization = CLocalization.Instance;
@@ -125,11 +129,25 @@ namespace BrameRo
                 if (m_oNewsServer != null)
                     m_oNewsServer.Start();
             }
-            // A password change asked at login comes first: Mono ignores the closing of a window
-            // while another thread's dialog is the active window.
+            // A password change asked at login comes first.
             while (m_oSpeshalForm != null)
                 Thread.Sleep(100);
-            CloseForm(oAuthenticationForm);
+            CloseForms(() => new Form[] { oAuthenticationForm });
+        }
+
+        /// <summary>
+        /// Closes the windows until none is left open, or a new run has begun: Mono ignores the
+        /// closing of a window while another thread's dialog (a server's message) is up.
+        /// </summary>
+        private static void CloseForms(Func<Form[]> oForms)
+        {
+            bool bExit = m_bExit;
+            for (Form[] arForms = oForms(); bExit == m_bExit && Array.Exists(arForms, o => o.IsHandleCreated); arForms = oForms())
+            {
+                foreach (Form oForm in arForms)
+                    CloseForm(oForm);
+                Thread.Sleep(200);
+            }
         }
 
         private static void CloseForm(Form oForm)
@@ -158,6 +176,13 @@ namespace BrameRo
                 m_bExitCalled = true;
             }
             m_bExit = true;
+            Thread oThread = new Thread(() => CloseForms(OpenForms));
+            oThread.IsBackground = true;
+            oThread.Start();
+        }
+
+        private static Form[] OpenForms()
+        {
             Form[] arForms = null;
             while (arForms == null)
             {
@@ -172,8 +197,7 @@ namespace BrameRo
                     arForms = null;
                 }
             }
-            foreach (Form oForm in arForms)
-                CloseForm(oForm);
+            return arForms;
         }
 
         public static void Log(string sText)

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 namespace BrameRo.Tests
@@ -48,14 +49,27 @@ namespace BrameRo.Tests
                 oSession.Start();
                 oSession.LogIn("1001", "demo");
                 StandInSession.Close(o => o is MessageForm);
-                oSession.WaitForMainForm();
+                // the main window's loop runs
+                StandInSession.Do(oSession.WaitForMainForm(), () => { });
 
-                CDealerServer oSecond = new CDealerServer(new CAccount { sLogin = "1001", sPassword = "demo" });
-                oSecond.Start();
-                Assert.Equal(Program.m_oLocalization.sNeedCloseAnotherLogon, StandInSession.CloseMessageBox());
+                // a second program: both servers tell the first, which ends after the answer to
+                // the message shown last while the other one still holds the main window disabled
+                CAccount oAccount = new CAccount { sLogin = "1001", sPassword = "demo" };
+                CServer[] arSecond = { new CDataServer(oAccount), new CDealerServer(oAccount) };
+                foreach (CServer oSecond in arSecond)
+                {
+                    // the other program's servers log in; what they receive is not read
+                    StandInSession.Call(oSecond, "Connect");
+                    StandInSession.Call(oSecond, "UserLogin");
+                }
+                Form oFirst = StandInSession.WaitFor(() => StandInSession.Find(o => o.GetType().Name == "MessageBoxForm"));
+                StandInSession.WaitFor(() => StandInSession.Find(o => o.GetType().Name == "MessageBoxForm" && o != oFirst));
+                Form oLast = StandInSession.Close(o => o.GetType().Name == "MessageBoxForm" && o.Enabled, DialogResult.OK);
+                Assert.Equal(Program.m_oLocalization.sNeedCloseAnotherLogon, StandInSession.Get<string>(oLast, "msgbox_text"));
                 oSession.WaitForEnd();
                 Assert.True(Program.m_bExit);
-                oSecond.Stop();
+                foreach (CServer oSecond in arSecond)
+                    oSecond.Stop();
             }
         }
     }

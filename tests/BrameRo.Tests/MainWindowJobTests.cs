@@ -71,6 +71,8 @@ namespace BrameRo.Tests
                 ListView oTicks = Get<ListView>(oForm, "ticksListView");
                 Pick(oForm, () => Call(oTicks, "OnColumnClick", new ColumnClickEventArgs(1)), "contextMenuColumns", Program.m_oLocalization.sPercent);
                 WaitFor(() => Do(oForm, () => oTicks.Columns.Cast<ColumnHeader>().Any(o => o.Text == Program.m_oLocalization.sPercent)));
+                // every row, rebuilt with the new column, goes on updating
+                WaitFor(() => Rows(oForm, "ticksListView").All(o => o.Length == Do(oForm, () => oTicks.Columns.Count) && o.Last() != ""));
 
                 Do(oForm, oForm.Close);
                 oSession.WaitForEnd();
@@ -87,12 +89,18 @@ namespace BrameRo.Tests
             using (StandInSession oSession = new StandInSession())
             {
                 MainForm oForm = Open(oSession, "1001");
+                // EURCHF, shown in the quotes list with its prices and taken out again with the
+                // toolbar's menu, has been requested already
+                Do(oForm, () => Call(oForm, "menu_item_Click", new MenuItem("EURCHF"), EventArgs.Empty));
+                WaitFor(() => (Item(oForm, "ticksListView", "EURCHF")?.SubItems[3].Text ?? "") != "");
+                Do(oForm, () => Call(oForm, "menu_item_Click", new MenuItem("EURCHF"), EventArgs.Empty));
+                WaitFor(() => Item(oForm, "ticksListView", "EURCHF") == null);
                 ComboBox oCombo = Get<ComboBox>(oForm, "InstrComboBox");
-                Do(oForm, () => oCombo.SelectedItem = "GBP");
-                CQuotesInstrument oAsk = Program.GetInstrument("GBP", 'A'), oBid = Program.GetInstrument("GBP", 'B');
+                Do(oForm, () => oCombo.SelectedItem = "EURCHF");
+                CQuotesInstrument oAsk = Program.GetInstrument("EURCHF", 'A'), oBid = Program.GetInstrument("EURCHF", 'B');
                 // the quotes thread fills the history lists meanwhile
                 Func<CQuotesInstrument, DateTime[]> oTimes = o => o.mTickHistory.ToArray().Where(t => t != null).Select(t => t.dtValueTime).ToArray();
-                WaitFor(() => oForm.mTickGraphic.msName == "GBP" && oTimes(oAsk).Length > 30 && oTimes(oBid).Length > 30);
+                WaitFor(() => oForm.mTickGraphic.msName == "EURCHF" && oTimes(oAsk).Length > 30 && oTimes(oBid).Length > 30);
                 Assert.True(oTimes(oAsk)[0] < DateTime.Now.AddMinutes(-2));
                 DateTime dtLast = oTimes(oAsk).Last();
                 WaitFor(() => oTimes(oAsk).LastOrDefault() > dtLast);
@@ -101,7 +109,7 @@ namespace BrameRo.Tests
                 Assert.Equal(new[] { "A", "B" }, oForm.mTickGraphic.marTickGraphField);
                 Do(oForm, () => oForm.mTickContextMenu.MenuItems[1].PerformClick());
                 Assert.Equal(new[] { "B" }, oForm.mTickGraphic.marTickGraphField);
-                Assert.Equal("GBP", Program.m_config.msTickGraphInstrument);
+                Assert.Equal("EURCHF", Program.m_config.msTickGraphInstrument);
             }
         }
 

@@ -85,9 +85,6 @@ namespace BrameRo.Tests
                 Thread.Sleep(1000);
             // A window an earlier run left open belongs to a thread that has ended: never found.
             Find(o => !m_arLeft.Add(o));
-            // Threads of ended runs that still wait (dialogs, server waits) hold pool threads that
-            // a new process would not have: the pool starts new ones at once instead of slowly.
-            ThreadPool.SetMinThreads(64, 64);
             Config.Reload();
             Program.m_oForm1 = null;
             Program.m_oClient = null;
