@@ -256,8 +256,9 @@ namespace BrameRo
             }
 
             float TmpSum = 0;
-            // The first Level values are summed and their output slots are left as float.MinValue.
-            for (int i = Start; i < Start + Level; i++)
+            // The first Level values are summed and their output slots are left as float.MinValue;
+            // fewer values than Level leave every slot empty.
+            for (int i = Start; i < Start + Level && i < Values.Count; i++)
             {
                 Result.Add(float.MinValue);
                 TmpSum += Values[i];
@@ -271,7 +272,7 @@ namespace BrameRo
             float Multiplier = 2 / (Level + (float)1);
 
             // Returns early when the data holds no value beyond the warm-up window.
-            if (Values.Count == Start)
+            if (Values.Count <= Start)
                 return Result;
 
             // The last warm-up slot is seeded with the raw value at that position, not with

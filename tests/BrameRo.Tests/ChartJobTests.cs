@@ -417,6 +417,7 @@ namespace BrameRo.Tests
             {
                 Menu(Program.m_oLocalization.sAddIndicator, Program.m_oLocalization.sOscillators, "RSI");
                 Menu(Program.m_oLocalization.sAddIndicator, Program.m_oLocalization.sTrendIndicators, "Moving Average");
+                Menu(Program.m_oLocalization.sAddIndicator, Program.m_oLocalization.sOscillators, "MACD");
                 CMAIndicator oMA = (CMAIndicator)Program.m_config.m_arIndicators[1];
                 Menu(Program.m_oLocalization.sProperties);
                 UI(() => oMA.oAverangingPeriodUpDown.Value = 9);
@@ -431,6 +432,8 @@ namespace BrameRo.Tests
                 Program.Exit();
                 oSession.WaitForEnd();
 
+                // no candles kept: the indicators calculate nothing until the history comes
+                System.IO.Directory.Delete(System.IO.Path.Combine(StandInSession.m_sFolder, "Data"), true);
                 // a new process starts with no pane height known yet
                 CIndicator.AreaHight = 0;
                 Config.m_nAreaHigth = 0;
@@ -439,12 +442,12 @@ namespace BrameRo.Tests
                 StandInSession.Close(o => o is MessageForm);
                 oSession.WaitForMainForm();
                 List<CIndicator> arIndicators = Program.m_config.m_arIndicators;
-                Assert.Equal(new[] { typeof(CRSIIndicator), typeof(CMAIndicator) }, arIndicators.Select(o => o.GetType()));
+                Assert.Equal(new[] { typeof(CRSIIndicator), typeof(CMAIndicator), typeof(CMACDIndicator) }, arIndicators.Select(o => o.GetType()));
                 Assert.Equal(9, ((CMAIndicator)arIndicators[1]).m_nAverangingPeriod);
                 CLineStudy oStudy = Assert.IsType<CLineLS>(Program.m_config.m_arLineStudies.Single());
                 Assert.Equal(arPoints.Select(o => o.nDateTime + " " + o.m_fValue), oStudy.m_arControlPoints.Select(o => o.nDateTime + " " + o.m_fValue));
                 Assert.Same(arIndicators[0], StandInSession.WaitFor(() => UI(() => oStudy.m_oIndicator)));
-                Assert.Equal(new[] { "RSI", "MA" }, UI(() => Chart.m_oPropertiesForm.tabControl1.TabPages.Cast<TabPage>().Skip(1).Take(2).Select(o => o.Text).ToList()));
+                Assert.Equal(new[] { "RSI", "MA", "MACD" }, UI(() => Chart.m_oPropertiesForm.tabControl1.TabPages.Cast<TabPage>().Skip(1).Take(3).Select(o => o.Text).ToList()));
             }
         }
 }
