@@ -866,6 +866,8 @@ namespace BrameRo
                 }
 
                 Show();
+                // A history reply that came before the window had its handle could not redraw it.
+                HistoryDataReceived();
 
                 if (Program.m_config.DealingEnable)
                 {

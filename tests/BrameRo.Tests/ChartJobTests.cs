@@ -432,7 +432,8 @@ namespace BrameRo.Tests
                 Program.Exit();
                 oSession.WaitForEnd();
 
-                // no candles kept: the indicators calculate nothing until the history comes
+                // no candles kept: the indicators calculate nothing until the history comes, then
+                // over all of it
                 System.IO.Directory.Delete(System.IO.Path.Combine(StandInSession.m_sFolder, "Data"), true);
                 // a new process starts with no pane height known yet
                 CIndicator.AreaHight = 0;
@@ -448,6 +449,7 @@ namespace BrameRo.Tests
                 Assert.Equal(arPoints.Select(o => o.nDateTime + " " + o.m_fValue), oStudy.m_arControlPoints.Select(o => o.nDateTime + " " + o.m_fValue));
                 Assert.Same(arIndicators[0], StandInSession.WaitFor(() => UI(() => oStudy.m_oIndicator)));
                 Assert.Equal(new[] { "RSI", "MA", "MACD" }, UI(() => Chart.m_oPropertiesForm.tabControl1.TabPages.Cast<TabPage>().Skip(1).Take(3).Select(o => o.Text).ToList()));
+                StandInSession.WaitFor(() => UI(() => arIndicators[2].m_arIndicatorLines[0].m_arData.Cast<float>().Count(f => f != float.MinValue) > Candles().Count / 2));
             }
         }
 }
