@@ -82,6 +82,9 @@ namespace BrameRo
                 if (oServer != null)
                     oServer.Stop();
             }
+            // The shown chart's candles are kept, as a switch of its symbol keeps them.
+            if (m_oForm1 != null && m_oForm1.m_oGraphic != null)
+                m_oForm1.m_oGraphic.m_oSymbol.Save();
             m_config.Save();
         }
 

@@ -432,9 +432,11 @@ namespace BrameRo.Tests
                 Program.Exit();
                 oSession.WaitForEnd();
 
-                // no candles kept: the indicators calculate nothing until the history comes, then
-                // over all of it
-                System.IO.Directory.Delete(System.IO.Path.Combine(StandInSession.m_sFolder, "Data"), true);
+                // the end keeps the chart's candles; they are dropped here: the indicators calculate
+                // nothing until the history comes, then over all of it
+                string sData = System.IO.Path.Combine(StandInSession.m_sFolder, "Data");
+                Assert.True(System.IO.File.Exists(System.IO.Path.Combine(sData, "CHFBH.dat")));
+                System.IO.Directory.Delete(sData, true);
                 // a new process starts with no pane height known yet
                 CIndicator.AreaHight = 0;
                 Config.m_nAreaHigth = 0;
