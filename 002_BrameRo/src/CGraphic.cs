@@ -2507,6 +2507,9 @@ namespace BrameRo
 				}
 			}
 			
+			// Mono's tab control reads its selection while the selected page goes (the last page
+			// then throws); the first page is selected first, where Windows puts the selection.
+			m_oPropertiesForm.tabControl1.SelectedIndex = 0;
 			m_oPropertiesForm.tabControl1.Controls.Remove(oIndicator.Page);
 
 			if (!oIndicator.m_bSymbolArea)
@@ -2543,6 +2546,7 @@ namespace BrameRo
 
 		public void DeleteLineStudy(CLineStudy oLineStudy)
 		{
+			m_oPropertiesForm.tabControl1.SelectedIndex = 0;
 			m_oPropertiesForm.tabControl1.Controls.Remove(oLineStudy.Page);
 			Program.m_config.m_arLineStudies.Remove(oLineStudy);
 			m_oForm.UpdateGraphic();

@@ -87,14 +87,16 @@ namespace BrameRo.Tests
         }
 
         /// <summary>
-        /// Clicks a button on a page of the open properties dialog.
+        /// Clicks a button on a page of the open properties dialog, focused as a click focuses it.
         /// </summary>
         private static void PageButton(TabPage oPage, string sButton)
         {
             UI(() =>
             {
                 Chart.m_oPropertiesForm.tabControl1.SelectedTab = oPage;
-                oPage.Controls.OfType<Button>().First(o => o.Text == sButton).PerformClick();
+                Button oButton = oPage.Controls.OfType<Button>().First(o => o.Text == sButton);
+                oButton.Focus();
+                oButton.PerformClick();
             });
         }
 
@@ -303,11 +305,12 @@ namespace BrameRo.Tests
                 Func<float> oAverage = () => Candles().Skip(Candles().Count - 5).Average(o => o.fClose);
                 Assert.Equal(UI(oAverage), UI(() => (float)oMA.m_arIndicatorLines[0].m_arData[Candles().Count - 1]), 4);
 
-                CIndicator oRSI = arIndicators.Single(o => o is CRSIIndicator);
+                // the indicator of the last page
+                CIndicator oLast = arIndicators.Last();
                 Menu(Program.m_oLocalization.sProperties);
-                PageButton(oRSI.Page, Program.m_oLocalization.sDelete);
-                Assert.DoesNotContain(oRSI, arIndicators);
-                Assert.DoesNotContain(oRSI.Page, UI(() => Chart.m_oPropertiesForm.tabControl1.TabPages.Cast<TabPage>().ToList()));
+                PageButton(oLast.Page, Program.m_oLocalization.sDelete);
+                Assert.DoesNotContain(oLast, arIndicators);
+                Assert.DoesNotContain(oLast.Page, UI(() => Chart.m_oPropertiesForm.tabControl1.TabPages.Cast<TabPage>().ToList()));
 
                 // a tick moves the last close and the average with it
                 float fClose = UI(() => Candles().Last().fClose);
