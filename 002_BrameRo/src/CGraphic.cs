@@ -2457,7 +2457,7 @@ namespace BrameRo
 				{
 					m_oSymbol.RequestData(m_oPropertiesForm.dateTimePicker1.Value, ((CCandle)m_oSymbol.m_arData[0]).dtDateTime);
 				}
-				else
+				else if (m_oPropertiesForm.dateTimePicker1.Value > ((CCandle)m_oSymbol.m_arData[0]).dtDateTime)
 				{
 					try
 					{
