@@ -45,7 +45,7 @@ namespace BrameRo.Tests
                 else if (sServer != oField.Name)
                 {
                     if (!arPorts.ContainsKey(sServer))
-                        arPorts[sServer] = FreePort();
+                        arPorts[sServer] = FreePort(arPorts);
                     oField.SetValue(m_oConfig, arPorts[sServer]);
                 }
             }
@@ -62,13 +62,17 @@ namespace BrameRo.Tests
             Assert.Equal("ready", m_oStandIns.StandardOutput.ReadLine());
         }
 
-        private static int FreePort()
+        /// <summary>
+        /// A free port that no other server of the config has: the stand-ins serve one server a
+        /// port, and the system may hand out a port again once its listener has stopped.
+        /// </summary>
+        private static int FreePort(Dictionary<string, int> arPorts)
         {
             TcpListener oListener = new TcpListener(IPAddress.Loopback, 0);
             oListener.Start();
             int nPort = ((IPEndPoint)oListener.LocalEndpoint).Port;
             oListener.Stop();
-            return nPort;
+            return arPorts.ContainsValue(nPort) ? FreePort(arPorts) : nPort;
         }
 
         /// <summary>
