@@ -25,14 +25,23 @@ namespace BrameRo.Tests
             if (System.IO.Directory.Exists(System.IO.Path.Combine(StandInSession.m_sFolder, "Data")))
                 System.IO.Directory.Delete(System.IO.Path.Combine(StandInSession.m_sFolder, "Data"), true);
             StandInSession oSession = new StandInSession(oSetup);
-            oSession.Start();
-            oSession.LogIn("1001", "demo");
-            StandInSession.Close(o => o is MessageForm);
-            oSession.WaitForMainForm();
-            StandInSession.WaitFor(() => UI(() => Candles().Count >= 100));
-            // the reply's redraw was queued before this
-            UI(() => { });
-            return oSession;
+            try
+            {
+                oSession.Start();
+                oSession.LogIn("1001", "demo");
+                StandInSession.Close(o => o is MessageForm);
+                oSession.WaitForMainForm();
+                StandInSession.WaitFor(() => UI(() => Candles().Count >= 100));
+                // the reply's redraw was queued before this
+                UI(() => { });
+                return oSession;
+            }
+            catch
+            {
+                // a start that failed ends here, or the next test's program would run beside it
+                oSession.Dispose();
+                throw;
+            }
         }
 
         private static CGraphic Chart { get { return Program.m_oForm1.m_oGraphic; } }
@@ -140,11 +149,14 @@ namespace BrameRo.Tests
                 Assert.All(arCandles.Skip(1).Zip(arCandles, (o1, o0) => o1.dtDateTime - o0.dtDateTime), o => Assert.Equal(TimeSpan.FromMinutes(5), o));
                 Assert.InRange(arCandles.Last().dtDateTime, DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(5));
 
+                // a tick moves the last candle to its price (the quote itself is set before the chart
+                // takes it, and may be the next tick's already)
                 CQuotesInstrument oQuote = Program.GetInstrument("EUR", 'B');
                 float fClose = arCandles.Last().fClose;
-                StandInSession.WaitFor(() => UI(() => oQuote.fValue != fClose && Candles().Last().fClose == oQuote.fValue), 90);
+                StandInSession.WaitFor(() => UI(() => Candles().Last().fClose != fClose), 90);
                 CCandle oLast = UI(() => Candles().Last());
-                Assert.True(oLast.fHigh >= oQuote.fValue && oLast.fLow <= oQuote.fValue);
+                Assert.Contains(oLast.fClose, oQuote.mTickHistory.ToArray().Select(o => o.fValue));
+                Assert.True(oLast.fHigh >= oLast.fClose && oLast.fLow <= oLast.fClose);
 
                 // scrolled to the newest: the scales, the caption and the last price on both scales
                 Click(Chart.m_rect.Width - 2, Chart.m_rect.Height - 2);
@@ -322,11 +334,13 @@ namespace BrameRo.Tests
         [Fact]
         public void LineStudiesArePlacedByClicksInThePriceOrAnIndicatorsPaneEditedAndDeleted()
         {
-            using (LogIn())
+            // no last price's line, which may lie on the studies
+            using (LogIn(o => o.LastCandleIndicatorEnable = false))
             {
                 Menu(Program.m_oLocalization.sAddIndicator, Program.m_oLocalization.sOscillators, "RSI");
                 CIndicator oRSI = Program.m_config.m_arIndicators.Single();
-                Click(Chart.m_rect.Width - 2, Chart.m_rect.Height - 2);
+                // the oldest candles, whose range the ticks do not change
+                Click(1, Chart.m_rect.Height - 2);
                 float fMin = Chart.m_fLocalMin, fMax = Chart.m_fLocalMax;
                 int nClick = 0;
                 foreach (MenuItem oItem in UI(() => Program.m_oForm1.GraphPage.ContextMenu.MenuItems.Cast<MenuItem>().First(o => o.Text == Program.m_oLocalization.sLineStudies).MenuItems.Cast<MenuItem>().ToList()))
@@ -360,13 +374,14 @@ namespace BrameRo.Tests
                 }
                 Assert.Equal(9, Program.m_config.m_arLineStudies.Count);
 
-                // the horizontal line moved on its page to the middle of the pane, drawn in blue
+                // the horizontal line moved on its page to the middle of the pane, drawn in blue (on the
+                // left scale, where no candle or other study is)
                 CHorizontalLineLS oLine = (CHorizontalLineLS)Program.m_config.m_arLineStudies[0];
                 Menu(Program.m_oLocalization.sProperties);
                 UI(() => Get<TextBox>(oLine, "oCPValueTextBox").Text = ((fMin + fMax) / 2).ToString("F4", System.Globalization.CultureInfo.InvariantCulture));
                 PageButton(oLine.Page, Program.m_oLocalization.sApply);
                 Assert.Equal((float)Math.Round((fMin + fMax) / 2, 4), oLine.m_arControlPoints[0].m_fValue, 4);
-                Assert.Equal(Color.Blue.ToArgb(), Picture().GetPixel(Chart.rAreasRect.Left + 2, PriceY(oLine.m_arControlPoints[0].m_fValue)).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), Picture().GetPixel(Chart.rAreasRect.Left - Chart.m_nLeftScaleWidth, PriceY(oLine.m_arControlPoints[0].m_fValue)).ToArgb());
 
                 CLineStudy oRectangle = Program.m_config.m_arLineStudies.Last();
                 Menu(Program.m_oLocalization.sProperties);
@@ -381,9 +396,11 @@ namespace BrameRo.Tests
         {
             using (LogIn())
             {
-                Click(Chart.m_rect.Width - 2, Chart.m_rect.Height - 2);
+                // the oldest candles, whose range the ticks do not change
+                Click(1, Chart.m_rect.Height - 2);
                 float fPrice = (float)Math.Round((Chart.m_fLocalMin + Chart.m_fLocalMax) / 2, 4);
-                float fStep = (Chart.m_fLocalMax - Chart.m_fLocalMin) / Program.m_config.m_nSymbolAreaHeight;
+                // a pixel's price, and half the last of the 4 digits the dialogs show
+                float fStep = (Chart.m_fLocalMax - Chart.m_fLocalMin) / Program.m_config.m_nSymbolAreaHeight + 0.00005f;
                 int nY = PriceY(fPrice);
                 Func<Form, string, float> oPrice = (oForm, sBox) => float.Parse(UI(() => Get<TextBox>(oForm, sBox).Text), System.Globalization.CultureInfo.InvariantCulture);
                 Click(CandleX(Chart.m_nStartIndex + 5), nY, MouseButtons.Right);
