@@ -25,14 +25,23 @@ namespace BrameRo.Tests
             if (System.IO.Directory.Exists(System.IO.Path.Combine(StandInSession.m_sFolder, "Data")))
                 System.IO.Directory.Delete(System.IO.Path.Combine(StandInSession.m_sFolder, "Data"), true);
             StandInSession oSession = new StandInSession(oSetup);
-            oSession.Start();
-            oSession.LogIn("1001", "demo");
-            StandInSession.Close(o => o is MessageForm);
-            oSession.WaitForMainForm();
-            StandInSession.WaitFor(() => UI(() => Candles().Count >= 100));
-            // the reply's redraw was queued before this
-            UI(() => { });
-            return oSession;
+            try
+            {
+                oSession.Start();
+                oSession.LogIn("1001", "demo");
+                StandInSession.Close(o => o is MessageForm);
+                oSession.WaitForMainForm();
+                StandInSession.WaitFor(() => UI(() => Candles().Count >= 100));
+                // the reply's redraw was queued before this
+                UI(() => { });
+                return oSession;
+            }
+            catch
+            {
+                // a start that failed ends here, or the next test's program would run beside it
+                oSession.Dispose();
+                throw;
+            }
         }
 
         private static CGraphic Chart { get { return Program.m_oForm1.m_oGraphic; } }
@@ -87,14 +96,16 @@ namespace BrameRo.Tests
         }
 
         /// <summary>
-        /// Clicks a button on a page of the open properties dialog.
+        /// Clicks a button on a page of the open properties dialog, focused as a click focuses it.
         /// </summary>
         private static void PageButton(TabPage oPage, string sButton)
         {
             UI(() =>
             {
                 Chart.m_oPropertiesForm.tabControl1.SelectedTab = oPage;
-                oPage.Controls.OfType<Button>().First(o => o.Text == sButton).PerformClick();
+                Button oButton = oPage.Controls.OfType<Button>().First(o => o.Text == sButton);
+                oButton.Focus();
+                oButton.PerformClick();
             });
         }
 
@@ -138,11 +149,14 @@ namespace BrameRo.Tests
                 Assert.All(arCandles.Skip(1).Zip(arCandles, (o1, o0) => o1.dtDateTime - o0.dtDateTime), o => Assert.Equal(TimeSpan.FromMinutes(5), o));
                 Assert.InRange(arCandles.Last().dtDateTime, DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(5));
 
+                // a tick moves the last candle to its price (the quote itself is set before the chart
+                // takes it, and may be the next tick's already)
                 CQuotesInstrument oQuote = Program.GetInstrument("EUR", 'B');
                 float fClose = arCandles.Last().fClose;
-                StandInSession.WaitFor(() => UI(() => oQuote.fValue != fClose && Candles().Last().fClose == oQuote.fValue), 90);
+                StandInSession.WaitFor(() => UI(() => Candles().Last().fClose != fClose), 90);
                 CCandle oLast = UI(() => Candles().Last());
-                Assert.True(oLast.fHigh >= oQuote.fValue && oLast.fLow <= oQuote.fValue);
+                Assert.Contains(oLast.fClose, oQuote.mTickHistory.ToArray().Select(o => o.fValue));
+                Assert.True(oLast.fHigh >= oLast.fClose && oLast.fLow <= oLast.fClose);
 
                 // scrolled to the newest: the scales, the caption and the last price on both scales
                 Click(Chart.m_rect.Width - 2, Chart.m_rect.Height - 2);
@@ -303,11 +317,12 @@ namespace BrameRo.Tests
                 Func<float> oAverage = () => Candles().Skip(Candles().Count - 5).Average(o => o.fClose);
                 Assert.Equal(UI(oAverage), UI(() => (float)oMA.m_arIndicatorLines[0].m_arData[Candles().Count - 1]), 4);
 
-                CIndicator oRSI = arIndicators.Single(o => o is CRSIIndicator);
+                // the indicator of the last page
+                CIndicator oLast = arIndicators.Last();
                 Menu(Program.m_oLocalization.sProperties);
-                PageButton(oRSI.Page, Program.m_oLocalization.sDelete);
-                Assert.DoesNotContain(oRSI, arIndicators);
-                Assert.DoesNotContain(oRSI.Page, UI(() => Chart.m_oPropertiesForm.tabControl1.TabPages.Cast<TabPage>().ToList()));
+                PageButton(oLast.Page, Program.m_oLocalization.sDelete);
+                Assert.DoesNotContain(oLast, arIndicators);
+                Assert.DoesNotContain(oLast.Page, UI(() => Chart.m_oPropertiesForm.tabControl1.TabPages.Cast<TabPage>().ToList()));
 
                 // a tick moves the last close and the average with it
                 float fClose = UI(() => Candles().Last().fClose);
@@ -319,11 +334,13 @@ namespace BrameRo.Tests
         [Fact]
         public void LineStudiesArePlacedByClicksInThePriceOrAnIndicatorsPaneEditedAndDeleted()
         {
-            using (LogIn())
+            // no last price's line, which may lie on the studies
+            using (LogIn(o => o.LastCandleIndicatorEnable = false))
             {
                 Menu(Program.m_oLocalization.sAddIndicator, Program.m_oLocalization.sOscillators, "RSI");
                 CIndicator oRSI = Program.m_config.m_arIndicators.Single();
-                Click(Chart.m_rect.Width - 2, Chart.m_rect.Height - 2);
+                // the oldest candles, whose range the ticks do not change
+                Click(1, Chart.m_rect.Height - 2);
                 float fMin = Chart.m_fLocalMin, fMax = Chart.m_fLocalMax;
                 int nClick = 0;
                 foreach (MenuItem oItem in UI(() => Program.m_oForm1.GraphPage.ContextMenu.MenuItems.Cast<MenuItem>().First(o => o.Text == Program.m_oLocalization.sLineStudies).MenuItems.Cast<MenuItem>().ToList()))
@@ -357,13 +374,14 @@ namespace BrameRo.Tests
                 }
                 Assert.Equal(9, Program.m_config.m_arLineStudies.Count);
 
-                // the horizontal line moved on its page to the middle of the pane, drawn in blue
+                // the horizontal line moved on its page to the middle of the pane, drawn in blue (on the
+                // left scale, where no candle or other study is)
                 CHorizontalLineLS oLine = (CHorizontalLineLS)Program.m_config.m_arLineStudies[0];
                 Menu(Program.m_oLocalization.sProperties);
                 UI(() => Get<TextBox>(oLine, "oCPValueTextBox").Text = ((fMin + fMax) / 2).ToString("F4", System.Globalization.CultureInfo.InvariantCulture));
                 PageButton(oLine.Page, Program.m_oLocalization.sApply);
                 Assert.Equal((float)Math.Round((fMin + fMax) / 2, 4), oLine.m_arControlPoints[0].m_fValue, 4);
-                Assert.Equal(Color.Blue.ToArgb(), Picture().GetPixel(Chart.rAreasRect.Left + 2, PriceY(oLine.m_arControlPoints[0].m_fValue)).ToArgb());
+                Assert.Equal(Color.Blue.ToArgb(), Picture().GetPixel(Chart.rAreasRect.Left - Chart.m_nLeftScaleWidth, PriceY(oLine.m_arControlPoints[0].m_fValue)).ToArgb());
 
                 CLineStudy oRectangle = Program.m_config.m_arLineStudies.Last();
                 Menu(Program.m_oLocalization.sProperties);
@@ -378,9 +396,11 @@ namespace BrameRo.Tests
         {
             using (LogIn())
             {
-                Click(Chart.m_rect.Width - 2, Chart.m_rect.Height - 2);
+                // the oldest candles, whose range the ticks do not change
+                Click(1, Chart.m_rect.Height - 2);
                 float fPrice = (float)Math.Round((Chart.m_fLocalMin + Chart.m_fLocalMax) / 2, 4);
-                float fStep = (Chart.m_fLocalMax - Chart.m_fLocalMin) / Program.m_config.m_nSymbolAreaHeight;
+                // a pixel's price, and half the last of the 4 digits the dialogs show
+                float fStep = (Chart.m_fLocalMax - Chart.m_fLocalMin) / Program.m_config.m_nSymbolAreaHeight + 0.00005f;
                 int nY = PriceY(fPrice);
                 Func<Form, string, float> oPrice = (oForm, sBox) => float.Parse(UI(() => Get<TextBox>(oForm, sBox).Text), System.Globalization.CultureInfo.InvariantCulture);
                 Click(CandleX(Chart.m_nStartIndex + 5), nY, MouseButtons.Right);
@@ -417,6 +437,7 @@ namespace BrameRo.Tests
             {
                 Menu(Program.m_oLocalization.sAddIndicator, Program.m_oLocalization.sOscillators, "RSI");
                 Menu(Program.m_oLocalization.sAddIndicator, Program.m_oLocalization.sTrendIndicators, "Moving Average");
+                Menu(Program.m_oLocalization.sAddIndicator, Program.m_oLocalization.sOscillators, "MACD");
                 CMAIndicator oMA = (CMAIndicator)Program.m_config.m_arIndicators[1];
                 Menu(Program.m_oLocalization.sProperties);
                 UI(() => oMA.oAverangingPeriodUpDown.Value = 9);
@@ -431,6 +452,11 @@ namespace BrameRo.Tests
                 Program.Exit();
                 oSession.WaitForEnd();
 
+                // the end keeps the chart's candles; they are dropped here: the indicators calculate
+                // nothing until the history comes, then over all of it
+                string sData = System.IO.Path.Combine(StandInSession.m_sFolder, "Data");
+                Assert.True(System.IO.File.Exists(System.IO.Path.Combine(sData, "CHFBH.dat")));
+                System.IO.Directory.Delete(sData, true);
                 // a new process starts with no pane height known yet
                 CIndicator.AreaHight = 0;
                 Config.m_nAreaHigth = 0;
@@ -439,12 +465,13 @@ namespace BrameRo.Tests
                 StandInSession.Close(o => o is MessageForm);
                 oSession.WaitForMainForm();
                 List<CIndicator> arIndicators = Program.m_config.m_arIndicators;
-                Assert.Equal(new[] { typeof(CRSIIndicator), typeof(CMAIndicator) }, arIndicators.Select(o => o.GetType()));
+                Assert.Equal(new[] { typeof(CRSIIndicator), typeof(CMAIndicator), typeof(CMACDIndicator) }, arIndicators.Select(o => o.GetType()));
                 Assert.Equal(9, ((CMAIndicator)arIndicators[1]).m_nAverangingPeriod);
                 CLineStudy oStudy = Assert.IsType<CLineLS>(Program.m_config.m_arLineStudies.Single());
                 Assert.Equal(arPoints.Select(o => o.nDateTime + " " + o.m_fValue), oStudy.m_arControlPoints.Select(o => o.nDateTime + " " + o.m_fValue));
                 Assert.Same(arIndicators[0], StandInSession.WaitFor(() => UI(() => oStudy.m_oIndicator)));
-                Assert.Equal(new[] { "RSI", "MA" }, UI(() => Chart.m_oPropertiesForm.tabControl1.TabPages.Cast<TabPage>().Skip(1).Take(2).Select(o => o.Text).ToList()));
+                Assert.Equal(new[] { "RSI", "MA", "MACD" }, UI(() => Chart.m_oPropertiesForm.tabControl1.TabPages.Cast<TabPage>().Skip(1).Take(3).Select(o => o.Text).ToList()));
+                StandInSession.WaitFor(() => UI(() => arIndicators[2].m_arIndicatorLines[0].m_arData.Cast<float>().Count(f => f != float.MinValue) > Candles().Count / 2));
             }
         }
 }
