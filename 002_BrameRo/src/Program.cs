@@ -58,9 +58,9 @@ namespace BrameRo
         {
             m_bExit = false;
             m_bExitCalled = false;
-            // The servers' receive callbacks wait in Control.Invoke while the window's thread may
-            // wait for a web response, which needs a pool thread too: the pool starts new threads
-            // at once instead of one at a time.
+            // The servers' receive callbacks hold pool threads while they wait in Control.Invoke
+            // for the window's thread: the pool starts new threads at once instead of one at a
+            // time.
             ThreadPool.SetMinThreads(64, 64);
             m_config = Config.Instance;
             m_oEncoding = Encoding.GetEncoding(1251);

@@ -62,9 +62,10 @@ namespace BrameRo.Tests
                     StandInSession.Call(oSecond, "Connect");
                     StandInSession.Call(oSecond, "UserLogin");
                 }
-                Form oFirst = StandInSession.WaitFor(() => StandInSession.Find(o => o.GetType().Name == "MessageBoxForm"));
-                StandInSession.WaitFor(() => StandInSession.Find(o => o.GetType().Name == "MessageBoxForm" && o != oFirst));
-                Form oLast = StandInSession.Close(o => o.GetType().Name == "MessageBoxForm" && o.Enabled, DialogResult.OK);
+                System.Predicate<Form> oBox = o => o.GetType().Name == "MessageBoxForm";
+                Form oFirst = StandInSession.WaitFor(() => StandInSession.Find(oBox));
+                StandInSession.WaitFor(() => StandInSession.Find(o => oBox(o) && o != oFirst));
+                Form oLast = StandInSession.Close(o => oBox(o) && o.Enabled, DialogResult.OK);
                 Assert.Equal(Program.m_oLocalization.sNeedCloseAnotherLogon, StandInSession.Get<string>(oLast, "msgbox_text"));
                 oSession.WaitForEnd();
                 Assert.True(Program.m_bExit);
