@@ -908,19 +908,7 @@ namespace BrameRo
         {
             //Проверка обновления
             WebRequest request = WebRequest.Create(Program.m_config.ServerVersionFile);
-            // Mono's request ends its work through the window thread's synchronization context,
-            // which this call holds: the request waits without it.
-            SynchronizationContext oContext = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(null);
-            WebResponse response;
-            try
-            {
-                response = request.GetResponse();
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(oContext);
-            }
+            WebResponse response = request.GetResponse();
             Stream stream = response.GetResponseStream();
             Encoding encode = System.Text.Encoding.GetEncoding("windows-1251");
             StreamReader reader = new StreamReader(stream, encode);

@@ -62,6 +62,11 @@ namespace BrameRo
             // for the window's thread: the pool starts new threads at once instead of one at a
             // time.
             ThreadPool.SetMinThreads(64, 64);
+            // No control installs the window synchronization context on its thread: the password
+            // form and its boxes are made on a receive thread, and with the context installed
+            // there the version request at start held the main window in some runs until its
+            // timeout.
+            WindowsFormsSynchronizationContext.AutoInstall = false;
             m_config = Config.Instance;
             m_oEncoding = Encoding.GetEncoding(1251);
             m_oLocalization = CLocalization.Instance;
