@@ -235,9 +235,9 @@ namespace BrameRo.Tests
                 COrder oPartner = Orders().First(o => o.nID == oDone.nLinkedOrder1ID);
                 WaitFor(() => oPartner.nState == ORDER_STATE.CANCELLED && Math.Abs(Lot("EUR") - 0.1f - oDone.fLot) < 1e-4);
                 int nRow = Array.FindIndex(Orders(), o => o.nID == oDone.nID);
-                // the list is redrawn on the window's thread after the orders change
+                // the list is redrawn on the window's thread after the orders change, and read there
                 ListView oOrders = Get<ListView>(oMain, "ordersListView");
-                WaitFor(() => oOrders.Items.Count > nRow && oOrders.Items[nRow].BackColor == System.Drawing.Color.LightBlue);
+                WaitFor(() => Do(oMain, () => oOrders.Items.Count > nRow && oOrders.Items[nRow].BackColor == System.Drawing.Color.LightBlue));
                 Select(oMain, "ordersListView", nRow, true);
                 Assert.Equal(Program.m_oLocalization.sDeleteDoneOrder + " ?", CloseMessageBox(DialogResult.Yes));
                 WaitFor(() => !Orders().Any(o => o.nID == oDone.nID));
