@@ -354,7 +354,8 @@ namespace BrameRo.Tests
         }
 
         /// <summary>
-        /// Whether no dialog is still ending its loop (hidden yet modal; see Close).
+        /// Whether no dialog is open or still ending its loop (hidden yet modal; see Close): a dialog
+        /// may close itself just after the message box it showed.
         /// </summary>
         public static bool DialogsEnded()
         {
@@ -362,7 +363,7 @@ namespace BrameRo.Tests
             {
                 foreach (Form oForm in Application.OpenForms)
                 {
-                    if (oForm.Modal && !oForm.Visible)
+                    if (oForm.Modal)
                         return false;
                 }
                 return true;
@@ -389,7 +390,7 @@ namespace BrameRo.Tests
         }
 
         /// <summary>
-        /// Ends the program as a server-forced exit does, once no dialog is ending its loop.
+        /// Ends the program as a server-forced exit does, once no dialog is open.
         /// </summary>
         public void End()
         {

@@ -363,11 +363,15 @@ namespace BrameRo.Tests
             {
                 oSession.Start();
                 oSession.LogIn("1003", "start");
-                // the dealer's message, shown while the server's messages wait, may come first
-                bool bMessageFirst = WaitFor(() => Find(o => o is ChangePasswordForm || o is MessageForm)) is MessageForm;
-                if (bMessageFirst)
-                    Close(o => o is MessageForm);
-                ChangePasswordForm oForm = WaitFor(() => Find<ChangePasswordForm>());
+                // the dealer's message may come before the password form or over it; the form
+                // takes no input while the message is up, and a user answers the message first
+                bool bMessageFirst = false;
+                Form oForm;
+                while ((oForm = WaitFor(() => Find(o => o is MessageForm || o is ChangePasswordForm && o.Enabled))) is MessageForm)
+                {
+                    Close(o => o == oForm);
+                    bMessageFirst = true;
+                }
                 Fill(oForm, "textBoxPwd", "fresh", "textBoxPwdCnfrm", "fresh");
                 Click(oForm, "sOkPwd");
                 Assert.Equal(Program.m_oLocalization.sPasswordChanged, CloseMessageBox());
