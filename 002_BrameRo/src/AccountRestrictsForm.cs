@@ -101,7 +101,7 @@ namespace BrameRo
 						sRestrictions += Program.m_oLocalization.arsRestrictsType[(int)oRectrict.nType];
 						switch(oRectrict.nType)
 						{
-                            // The three lot limits show fLot with three decimals and the rest show
+                            // The four lot limits show fLot with three decimals and the rest show
                             // fDeposit with two; 1.5 becomes "1.500" or "1.50". The en-US culture
                             // always gives a dot separator.
                             case RESTRICT_TYPE.rstrMaxLotOper:
@@ -114,7 +114,7 @@ namespace BrameRo
                                 sRestrictions += " "+oRectrict.fLot.ToString("F3", m_oCulture);
                                 break;
                             case RESTRICT_TYPE.rstrMinLot:
-                                sRestrictions += " "+oRectrict.fDeposit.ToString("F2", m_oCulture);
+                                sRestrictions += " "+oRectrict.fLot.ToString("F3", m_oCulture);
                                 break;
                             case RESTRICT_TYPE.rstrMaxLosPos:
                                 sRestrictions += " "+oRectrict.fDeposit.ToString("F2", m_oCulture);

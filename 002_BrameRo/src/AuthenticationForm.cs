@@ -109,8 +109,12 @@ namespace BrameRo
 
         private void InitializeCustumisation()
         {
-            // Each call creates new Bitmaps. This runs at start-up and again on every language
-            // change.
+            // Each call creates new Bitmaps and frees the old ones. This runs at start-up and again
+            // on every language change.
+            if (pictureBox1.Image != null)
+                pictureBox1.Image.Dispose();
+            if (pictureBox2.Image != null)
+                pictureBox2.Image.Dispose();
             pictureBox1.Image = new Bitmap(Program.ApplicationCustumisation.GetPict(Custumisation.PictName.BigLogo));
             pictureBox2.Image = new Bitmap(Program.ApplicationCustumisation.GetPict(Custumisation.PictName.Lightning));
             // Config.LanguageID indexes Custumisation.AllLang, so the combo order has to match

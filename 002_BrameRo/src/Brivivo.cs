@@ -80,10 +80,9 @@ namespace BrameRo
             return cds.ToString();		
 		}
 		/// <summary>
-		/// Rotates by the difference between the two angles, wrapped into 0..359. For example,
-		/// current 270 and target 90 give -180, so 180 is passed. The difference is passed to
-		/// ChangeMode as an absolute angle, which only matches the intended target when
-		/// CurrentOrient is 0.
+		/// Rotates the current angle by the difference between the two angles, wrapped into
+		/// 0..359. For example, current 270 and target 90 give -180, so 270 is turned by 180 and
+		/// ChangeMode gets the absolute angle 90.
 		/// </summary>
 		public static void ChangeModeByNorm(int CurrentOrient, int OrderToOrient)
 		{
@@ -93,11 +92,11 @@ namespace BrameRo
             int l = OrderToOrient - CurrentOrient;
             if (l >= 0)
             {
-                ChangeMode(l);
+                ChangeMode((CurrentOrient + l) % 360);
             }
             else
             {
-                ChangeMode(360 + l);
+                ChangeMode((CurrentOrient + 360 + l) % 360);
             }          
         }
 	}

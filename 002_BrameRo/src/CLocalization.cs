@@ -95,8 +95,8 @@ namespace BrameRo
         private static Object lockFlag = new Object();
 
         /// <summary>
-        /// Writes the cached static instance, not necessarily this object, to the file for the
-        /// current language. FileMode.Create truncates any existing content.
+        /// Writes this object to the file for the current language. FileMode.Create truncates any
+        /// existing content.
         /// </summary>
         public void Save()
         {
@@ -121,9 +121,7 @@ namespace BrameRo
                 using (FileStream oStream = new FileStream(sPath + "\\" + sFileName, FileMode.Create))
                 {
                     XmlSerializer ser = new XmlSerializer(typeof(CLocalization));
-                    // If Instance has never been read or Reload has just run, instance is null
-                    // here. Whatever the serializer then writes replaces the whole file.
-                    ser.Serialize(oStream, instance);
+                    ser.Serialize(oStream, this);
                 }
             }
             catch (Exception e)

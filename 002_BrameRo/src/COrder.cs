@@ -53,7 +53,13 @@ namespace BrameRo
 		{
 			// Scales the stored integer-like price down by the instrument's digits, for example
 			// 123456 with 4 digits gives 12.3456. The int cast caps the divisor at int range.
-			get { return m_fPrice / (int) Math.Pow(10, oInstrument.nPrecisionDigits); }
+			get
+			{
+				if (oInstrument != null)
+					return m_fPrice / (int) Math.Pow(10, oInstrument.nPrecisionDigits);
+
+				return 0;
+			}
 		}
 
 		// лот

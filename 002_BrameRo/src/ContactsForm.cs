@@ -195,6 +195,7 @@ namespace BrameRo
 			// Shown modally, so the contacts form stays blocked until the browser window is
 			// closed.
 			webForm.ShowDialog();
+			webForm.Dispose();
 		}
 
 		/// <summary>
@@ -208,6 +209,7 @@ namespace BrameRo
 			webB.Dock = DockStyle.Fill;
 			webB.Url = new Uri(Custumisation.AllLang[Config.LanguageID].qsNameSiteForexAddress);
 			webForm.ShowDialog();
+			webForm.Dispose();
 		}
 	}
 }

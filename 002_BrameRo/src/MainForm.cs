@@ -948,26 +948,33 @@ namespace BrameRo
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Custumisation.AllLang[Config.LanguageID].DistribNetAdressToDownloadNewVerison);
             request.Method = WebRequestMethods.Http.Get;
-            HttpWebResponse httpStream = (HttpWebResponse)request.GetResponse();
-            Stream stream = httpStream.GetResponseStream();
-            FileStream fileStream = new FileStream("BrameRo.CAB", FileMode.Create);
-
-            byte[] buffer = new byte[4096];
-            Program.m_nProgressMaximum = (int)httpStream.ContentLength;
-            int r = stream.Read(buffer, 0, buffer.Length);
-            while (r > 0)
+            try
             {
-                fileStream.Write(buffer, 0, r);
-                r = stream.Read(buffer, 0, buffer.Length);
-
-                Program.m_nProgressPos += r;
-                if (m_DownloadForm != null && m_DownloadForm.InvokeRequired)
+                using (HttpWebResponse httpStream = (HttpWebResponse)request.GetResponse())
+                using (Stream stream = httpStream.GetResponseStream())
+                using (FileStream fileStream = new FileStream("BrameRo.CAB", FileMode.Create))
                 {
-                    m_DownloadForm.Invoke(new SetProgressMinMaxDelegate(m_DownloadForm.SetProgressMinMax));
+                    byte[] buffer = new byte[4096];
+                    Program.m_nProgressMaximum = (int)httpStream.ContentLength;
+                    int r = stream.Read(buffer, 0, buffer.Length);
+                    while (r > 0)
+                    {
+                        fileStream.Write(buffer, 0, r);
+                        r = stream.Read(buffer, 0, buffer.Length);
+
+                        Program.m_nProgressPos += r;
+                        if (m_DownloadForm != null && m_DownloadForm.InvokeRequired)
+                        {
+                            m_DownloadForm.Invoke(new SetProgressMinMaxDelegate(m_DownloadForm.SetProgressMinMax));
+                        }
+                    }
                 }
             }
-            stream.Close();
-            fileStream.Close();
+            catch (System.Exception)
+            {
+                //ошибка при загрузке обновления
+                return;
+            }
             Process proc = new Process();
             proc.StartInfo.FileName = "BrameRo.CAB";
             proc.Start();
@@ -1584,6 +1591,7 @@ namespace BrameRo
                             ListViewItem item = new ListViewItem(oNews.dtDateTime.ToShortTimeString());
                             item.SubItems.Add(oNews.sText);
                             item.SubItems.Add(oNews.dtDateTime.ToString());
+                            item.Tag = oNews;
                             if (oNews.bRed)
                             {
                                 item.ForeColor = System.Drawing.Color.Red;
@@ -1631,7 +1639,7 @@ namespace BrameRo
             if (indices.Count == 1)
             {
                 newsListView.Items[indices[0]].BackColor = System.Drawing.Color.White;
-                CNews oNews = Program.m_oNewsServer.m_arNews[indices[0]];
+                CNews oNews = (CNews)newsListView.Items[indices[0]].Tag;
                 oNews.m_bReaded = true;
                 if (oNews.bExtended)
                 {

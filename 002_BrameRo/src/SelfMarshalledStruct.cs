@@ -106,7 +106,7 @@ namespace BrameRo
                 if (t.BaseType == typeof(Int16) || t == typeof(Int16))
                     return GetInt16(offset);
                 if (t.BaseType == typeof(UInt32) || t == typeof(UInt32))
-                    return GetInt32(offset);
+                    return GetUInt32(offset);
                 if (t.BaseType == typeof(UInt16) || t == typeof(UInt16))
                     return GetUInt16(offset);
                 if (t.BaseType == typeof(Byte) || t == typeof(Byte))

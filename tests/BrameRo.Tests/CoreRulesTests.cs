@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 using BrameRo.Indicators;
 using BrameRo.LineStudies;
@@ -88,6 +89,35 @@ namespace BrameRo.Tests
             CLineLS oLoadedLine = Assert.IsType<CLineLS>(Assert.Single(oLoaded.m_arLineStudies));
             Assert.Equal(new DateTime(2024, 1, 2), oLoadedLine.m_arControlPoints[0].nDateTime);
             Assert.Equal(SHOW_TYPE.BAR, oLoaded.m_nShowType);
+        }
+
+        [Fact]
+        public void ScreenTurnsFromTheCurrentAngleToTheAskedOneAndTheBufferReadsBack()
+        {
+            string[] arCalls = QuotesRulesTests.CoreDllCalls(() => CScreenRotate.ChangeModeByNorm(90, 180));
+            Assert.Equal(new[] { "ChangeDisplaySettingsEx 2" }, arCalls);
+            devicemodeW oMode = new devicemodeW();
+            oMode.dmPelsWidth = 0x80000000;
+            Assert.Equal(0x80000000, (uint)oMode.Get(typeof(uint), 172));
+        }
+
+        [Fact]
+        public void LanguageFileSavesTheEditedTextsAndLoadsThemBack()
+        {
+            string sFile = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), new[] { "eng.xml", "rus.xml", "chn.xml" }[Config.LanguageID]);
+            byte[] arKept = File.ReadAllBytes(sFile);
+            try
+            {
+                CLocalization.Reload();
+                new CLocalization { sExit = "Quit now" }.Save();
+                CLocalization.Reload();
+                Assert.Equal("Quit now", CLocalization.Instance.sExit);
+            }
+            finally
+            {
+                File.WriteAllBytes(sFile, arKept);
+                CLocalization.Reload();
+            }
         }
     }
 }

@@ -270,6 +270,9 @@ namespace BrameRo.Tests
             int nLanguage = Config.LanguageID;
             string sAddress = Custumisation.AllLang[nLanguage].DistribNetAdressToDownloadNewVerison;
             Custumisation.AllLang[nLanguage].DistribNetAdressToDownloadNewVerison = "http://127.0.0.1:" + ((IPEndPoint)oDownloads.LocalEndpoint).Port + "/ru/BrameRo.CAB";
+            Exception oCrash = null;
+            UnhandledExceptionEventHandler oOnCrash = (o, e) => oCrash = (Exception)e.ExceptionObject;
+            AppDomain.CurrentDomain.UnhandledException += oOnCrash;
             try
             {
                 using (StandInSession oSession = new StandInSession(o => o.ServerVersionFile = new Uri(sVersion).AbsoluteUri))
@@ -294,12 +297,22 @@ namespace BrameRo.Tests
                     Choose(oForm, "menuItemProperties");
                     PropertiesForm oSettings = WaitFor(Find<PropertiesForm>);
                     Post(oSettings, () => oSettings.Controls.OfType<Button>().First(o => o.Text == Program.m_oLocalization.sCheckUpdate).PerformClick());
-                    Assert.Equal(Program.m_oLocalization.sNeedUpdate, CloseMessageBox(DialogResult.No));
+                    Assert.Equal(Program.m_oLocalization.sNeedUpdate, CloseMessageBox(DialogResult.Yes));
+                    // the line breaks before the reply: the download ends and the program goes on
+                    using (TcpClient oDownload = oDownloads.AcceptTcpClient())
+                    {
+                        new StreamReader(oDownload.GetStream()).ReadLine();
+                        oDownload.LingerState = new LingerOption(true, 0);
+                    }
+                    Assert.True(Get<Thread>(oForm, "m_oUpdateThread").Join(10000));
+                    Assert.Null(oCrash);
+                    Close(o => o is UpdateDownloadForm);
                     Close(o => o == oSettings);
                 }
             }
             finally
             {
+                AppDomain.CurrentDomain.UnhandledException -= oOnCrash;
                 Custumisation.AllLang[nLanguage].DistribNetAdressToDownloadNewVerison = sAddress;
                 oDownloads.Stop();
                 File.Delete(sVersion);

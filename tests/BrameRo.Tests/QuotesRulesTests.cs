@@ -222,28 +222,41 @@ namespace BrameRo.Tests
                 oPeer.Expect("LOPT");
                 oPeer.Send("max-headers=30\r\n.\r\n");
                 oPeer.Expect("HISN 30");
-                oPeer.Send("0000000002 13:22:48 13.12.2026 1 1 Евро стабилен\r\n0000000001 09:05:00 12.12.2026 0 0 Second headline\r\n.\r\n");
+                // the oldest first: the list shows the newer one at the top
+                oPeer.Send("0000000001 09:05:00 12.12.2026 0 1 Second headline\r\n0000000002 13:22:48 13.12.2026 1 1 Евро стабилен\r\n.\r\n");
                 oPeer.Expect("STAR");
                 Assert.Equal(2, oServer.m_arNews.Count);
-                CNews oFirst = oServer.m_arNews[0];
+                CNews oFirst = oServer.m_arNews[1];
                 Assert.Equal(2, oFirst.nID);
                 Assert.Equal("Евро стабилен", oFirst.sText);
                 Assert.Equal(new DateTime(2026, 12, 13, 13, 22, 48), oFirst.dtDateTime);
                 Assert.True(oFirst.bRed && oFirst.bExtended);
-                Assert.False(oServer.m_arNews[1].bRed || oServer.m_arNews[1].bExtended);
+                Assert.False(oServer.m_arNews[0].bRed);
+
+                // the top row opens its own news in full
+                using (MainForm oForm = new MainForm())
+                {
+                    Program.m_oNewsServer = oServer;
+                    oForm.Show();
+                    ((TabControl)oForm.Controls.Find("tabControl", true)[0]).SelectedTab = oForm.NewsPage;
+                    oForm.UpdateNewsList();
+                    ListView oList = (ListView)oForm.Controls.Find("newsListView", true)[0];
+                    Assert.Equal("Евро стабилен", oList.Items[0].SubItems[1].Text);
+                    oList.Items[0].Selected = true;
+                    oPeer.Expect("STOP");
+                    oPeer.Send("OK\r\n");
+                    oPeer.Expect("GET 2");
+                    oPeer.Send("2\r\nFull text line 1\r\nFull text line 2\r\n.\r\n");
+                    oPeer.Expect("STAR");
+                    Assert.Equal("Full text line 1Full text line 2.", oServer.m_sExtendedNews);
+                    Assert.True(oFirst.m_bReaded);
+                }
+                Program.m_oNewsServer = null;
 
                 oPeer.Send("I 0000000003 13:22:49 13.12.2026 0 0Pushed headline\r\nD 0000000001 09:05:00 12.12.2026 0 0Second headline\r\n");
                 WaitUntil(() => oServer.m_arNews.Count == 2 && oServer.m_arNews[0].nID == 3);
                 Assert.Equal("Pushed headline", oServer.m_arNews[0].sText);
                 Assert.Same(oFirst, oServer.m_arNews[1]);
-
-                oServer.ShowExtendedNews(oFirst);
-                oPeer.Expect("STOP");
-                oPeer.Send("OK\r\n");
-                oPeer.Expect("GET 2");
-                oPeer.Send("2\r\nFull text line 1\r\nFull text line 2\r\n.\r\n");
-                oPeer.Expect("STAR");
-                Assert.Equal("Full text line 1Full text line 2.", oServer.m_sExtendedNews);
 
                 oServer.Stop();
                 oPeer.Expect("STOP");

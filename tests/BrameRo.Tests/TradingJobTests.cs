@@ -287,7 +287,7 @@ namespace BrameRo.Tests
                 oSession.Start();
                 oSession.LogIn("1002", "demo");
                 List<string> arTypes = Program.m_oLocalization.arsRestrictsType;
-                string sExpected = arTypes[14] + "\r\n" + arTypes[2] + " 0.500\r\n" + arTypes[4] + " 0.500\r\n";
+                string sExpected = arTypes[14] + "\r\n" + arTypes[2] + " 0.500\r\n" + arTypes[4] + " 0.500\r\n" + arTypes[7] + " 0.100\r\n";
                 Assert.Equal(sExpected, Get<Label>(Close(o => o is AccountRestrictsForm), "label1").Text);
                 oSession.WaitForMainForm();
                 // the line drops: the data server logs in again and gets them anew
