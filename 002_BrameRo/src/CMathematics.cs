@@ -275,13 +275,18 @@ namespace BrameRo
             if (Values.Count <= Start)
                 return Result;
 
-            // The last warm-up slot is seeded with the raw value at that position, not with
-            // TmpSum/Level, and the recurrence starts from it.
-            Result[Start - 1] = Values[Start - 1];
+            // The last warm-up slot is seeded with the warm-up average TmpSum/Level, and the
+            // recurrence starts from it; a gap before a value gets a float.MinValue slot and the
+            // recurrence goes on from the last average (gaps at the end get no slot).
+            float fLast = Result[Start - 1] = TmpSum / Level;
             for (int i = Start; i <= End; i++)
             {
                 if (Values[i] != float.MinValue)
-                    Result.Add(Result[i - 1] + Multiplier * (Values[i] - Result[i - 1]));
+                {
+                    while (Result.Count < i)
+                        Result.Add(float.MinValue);
+                    Result.Add(fLast = fLast + Multiplier * (Values[i] - fLast));
+                }
             }
 
             return Result;
@@ -336,6 +341,8 @@ namespace BrameRo
 
                 if (Values[i] != float.MinValue)
                     Result.Add((float)(CMathematics.SumOfArray(Tmp_Summ) / CMathematics.SumOfArray(Pondus)));
+                else
+                    Result.Add(float.MinValue);
 
                 Tmp_Summ.Clear();
             }

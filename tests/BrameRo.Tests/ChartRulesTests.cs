@@ -279,5 +279,24 @@ namespace BrameRo.Tests
             Assert.Equal(new[] { "EUR B M5 300", "EUR B H 400", "EUR B D 700", "EUR B H 100" },
                 typeof(CHistoryServer).GetField("m_arsHisnRequests", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Program.m_oHistoryServer));
         }
+
+        [Fact]
+        public void ExponentialAndWeightedAveragesStartFromTheMeanAndKeepASlotForAGap()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 14, 13, 15, 14, 12);
+            oGraphic.m_oSymbol.m_arData[3] = new CCandle { dtDateTime = ((CCandle)oGraphic.m_oSymbol.m_arData[3]).dtDateTime };
+            CMAIndicator oMA = Add<CMAIndicator>(oGraphic, "Moving Average");
+            oMA.m_nAverangingPeriod = 3;
+            // k = 0.5 from 12, the mean of the first three closes
+            oMA.m_nType = MA_TYPE.EXPONENTIAL;
+            oMA.CalculateData();
+            AssertLine(new[] { _, _, 12, _, 13.5f, 13.75f, 12.875f }, oMA);
+            // weights 1, 2 (the window with the gap is left out)
+            oMA.m_nAverangingPeriod = 2;
+            oMA.m_nType = MA_TYPE.WEIGHTED;
+            oMA.CalculateData();
+            AssertLine(new[] { _, 34f / 3, 40f / 3, _ }, oMA);
+            AssertLine(new[] { 43f / 3, 38f / 3 }, oMA, 0, 5);
+        }
 }
 }
