@@ -473,7 +473,8 @@ namespace BrameRo
                     cp.label.Size = new Size(LABEL_WIDTH, CONTROL_HEIGHT);
 
                     // привязать обработчики
-                    cp.control.Click += new EventHandler(onColorBoxClick);
+                    if (cp.control is PictureBox)
+                        cp.control.Click += new EventHandler(onColorBoxClick);
 
                     // Move down for the next row.
                     current_y += Y_CONTROL_OFFSET;
@@ -513,7 +514,7 @@ namespace BrameRo
 				base.Draw( g, r, bDrawDataScale );
 
                 // Не рисуем файл если данных не достает
-                if (fractal_data.isEmpty())
+                if (fractal_data == null || fractal_data.isEmpty())
                     return;
 
 				CSymbol oSymbol = m_oGraphic.m_oSymbol;

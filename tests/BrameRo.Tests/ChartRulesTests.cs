@@ -298,5 +298,17 @@ namespace BrameRo.Tests
             AssertLine(new[] { _, 34f / 3, 40f / 3, _ }, oMA);
             AssertLine(new[] { 43f / 3, 38f / 3 }, oMA, 0, 5);
         }
+
+        [Fact]
+        public void FractalDrawsNothingBeforeItsCalculationAndItsWidthBoxOpensNoColourDialog()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 11, 13, 15, 14, 12);
+            CFractalIndicator oFractal = new CFractalIndicator(oGraphic);
+            using (Bitmap oBitmap = new Bitmap(100, 100))
+            using (Graphics g = Graphics.FromImage(oBitmap))
+                oFractal.Draw(g, new Rectangle(0, 0, 100, 100), false);
+            Control oWidth = (Control)typeof(CFractalIndicator).GetField("updownLineWidth", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oFractal);
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(oWidth, new object[] { EventArgs.Empty });
+        }
 }
 }
