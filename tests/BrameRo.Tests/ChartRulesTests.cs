@@ -310,5 +310,26 @@ namespace BrameRo.Tests
             Control oWidth = (Control)typeof(CFractalIndicator).GetField("updownLineWidth", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oFractal);
             typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(oWidth, new object[] { EventArgs.Empty });
         }
+
+        [Fact]
+        public void PriceChannelAndVolumeStayOnTheirCandlesOverAGapWhileTicksArrive()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 14, 13, 11, 12, 10);
+            oGraphic.m_oSymbol.m_arData[3] = new CCandle { dtDateTime = ((CCandle)oGraphic.m_oSymbol.m_arData[3]).dtDateTime };
+            CPriceChannelIndicator oChannel = Add<CPriceChannelIndicator>(oGraphic, "Price Channel");
+            CVolumeIndicator oVolume = Add<CVolumeIndicator>(oGraphic, "Volume");
+            // two ticks on a new candle ending at 08:00: high 21, volume 3 + 3
+            CQuotesInstrument oQuote = oGraphic.m_oSymbol.oInstrument;
+            oQuote.fTickVolume = 3;
+            foreach (float fValue in new[] { 20f, 21 })
+            {
+                oQuote.dtValueTime = new DateTime(2024, 1, 2, 7, 30, 0);
+                oQuote.fValue = fValue;
+                oGraphic.TickReceived();
+            }
+            AssertLine(new[] { _, 15f, 13, 13, 21 }, oChannel, 0, 3);
+            AssertLine(new[] { 10f, 11, 12, _, 14, 15, 16, 6 }, oVolume);
+            Assert.Equal(8, oVolume.m_arIndicatorLines[0].m_arData.Count);
+        }
 }
 }

@@ -164,8 +164,8 @@ namespace BrameRo.Indicators
 			// clears them. Any earlier content is left to base.CalculateData.
 			for (int nCounter = 0; nCounter < m_oGraphic.m_oSymbol.m_arData.Count; nCounter++)
 			{
-				// Bars whose OPEN is float.MinValue add no point to either line, so here the line
-				// length can fall below the quote count.
+				// Bars whose OPEN is float.MinValue get float.MinValue on both lines, so each line
+				// keeps one point per quote.
 				if (m_oGraphic.m_oSymbol.GetFieldData(nCounter, SOURCE_FIELD.OPEN) != float.MinValue)
 				{
 					float fHigh = float.MinValue;
@@ -197,6 +197,11 @@ namespace BrameRo.Indicators
 					}
 						m_arIndicatorLines[0].m_arData.Add(fHigh);
 						m_arIndicatorLines[1].m_arData.Add(fLow);
+				}
+				else
+				{
+					m_arIndicatorLines[0].m_arData.Add(float.MinValue);
+					m_arIndicatorLines[1].m_arData.Add(float.MinValue);
 				}
 			}
 		}

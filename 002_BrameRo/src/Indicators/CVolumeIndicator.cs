@@ -79,8 +79,8 @@ namespace BrameRo.Indicators
 			}
 		}
 		/// <summary>
-		/// Only candles with a real open (not Single.MinValue) add a value. After any skipped
-		/// candle, the indicator indexes no longer match candle indexes.
+		/// Only candles with a real open (not Single.MinValue) add a volume; the others add
+		/// Single.MinValue, so the indicator indexes match candle indexes.
 		/// </summary>
 		public override void CalculateData()
 		{
@@ -90,6 +90,8 @@ namespace BrameRo.Indicators
 				CCandle candle = (CCandle)m_oGraphic.m_oSymbol.m_arData[i];
 				if(((CCandle)m_oGraphic.m_oSymbol.m_arData[i]).fOpen != Single.MinValue)
 					((CIndicatorLine)m_arIndicatorLines[0]).m_arData.Add((float)candle.nVolume);
+				else
+					((CIndicatorLine)m_arIndicatorLines[0]).m_arData.Add(Single.MinValue);
 			}
 
 		}
