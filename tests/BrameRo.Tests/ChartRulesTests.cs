@@ -331,5 +331,29 @@ namespace BrameRo.Tests
             AssertLine(new[] { 10f, 11, 12, _, 14, 15, 16, 6 }, oVolume);
             Assert.Equal(8, oVolume.m_arIndicatorLines[0].m_arData.Count);
         }
+
+        [Fact]
+        public void ZigZagWithoutAReversalStaysFlatAndTicksAfterATurnAtTheLastCandleGiveTheFullCalculation()
+        {
+            CGraphic oGraphic = NewChart(10, 10, 10, 10);
+            CZigzagIndicator oZigZag = Add<CZigzagIndicator>(oGraphic, "ZigZag");
+            AssertLine(new[] { 10f, 10, 10, 10 }, oZigZag);
+
+            // the last candle is a high (14 after the low 12); a tick on it, then one on a new candle
+            oGraphic = NewChart(10, 12, 11, 13, 15, 14, 12, 13, 14);
+            oZigZag = Add<CZigzagIndicator>(oGraphic, "ZigZag");
+            oZigZag.m_fReversalParameter = 1.5f;
+            oZigZag.CalculateData();
+            CQuotesInstrument oQuote = oGraphic.m_oSymbol.oInstrument;
+            foreach (int nMinutes in new[] { -30, 30 })
+            {
+                oQuote.dtValueTime = new DateTime(2024, 1, 2, 9, 0, 0).AddMinutes(nMinutes);
+                oQuote.fValue = 14.5f;
+                oGraphic.TickReceived();
+                float[] arTicked = oZigZag.m_arIndicatorLines[0].m_arData.Cast<float>().ToArray();
+                oZigZag.CalculateData();
+                AssertLine(arTicked, oZigZag);
+            }
+        }
 }
 }

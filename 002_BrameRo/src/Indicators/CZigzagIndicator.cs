@@ -376,11 +376,13 @@ namespace BrameRo.Indicators
 			int iIndex = m_oGraphic.m_oSymbol.m_arData.Count-m_oGraphic.m_oSymbol.nFreeSpaceCandles-1;
 
             // The unfinished last leg is drawn to the last real bar using the field that matches
-            // the pending direction, so the line reaches the current price.
+            // the pending direction (the down field, as for bar 0, while there is none yet), so
+            // the line reaches the current price.
             if (iIndex > 0)
 			{
 				switch (NextTop)
 				{
+					case Top.None:
 					case Top.Down:
 						m_result[iIndex] = m_oGraphic.m_oSymbol.GetFieldData(iIndex,m_nFieldDown);
 						break;
@@ -388,9 +390,9 @@ namespace BrameRo.Indicators
 						m_result[iIndex] = m_oGraphic.m_oSymbol.GetFieldData(iIndex, m_nFieldUp);
 						break;
 				}
-				// That bar is recorded as a provisional turning point; CalculateLastValue removes
-				// it first on each update.
-				if (m_TopIndexes[m_TopIndexes.Count-1] < iIndex) {m_TopIndexes.Add(iIndex);};
+				// That bar is recorded as a provisional turning point, also when it is a turning
+				// point already; CalculateLastValue removes it first on each update.
+				if (m_TopIndexes[m_TopIndexes.Count-1] <= iIndex) {m_TopIndexes.Add(iIndex);};
 				
 				
 			}
@@ -413,8 +415,7 @@ namespace BrameRo.Indicators
             base.CalculateLastValue();
 			try{
 				
-				// Drops the provisional end point added by the previous calculation. If that
-				// calculation added none, a real turning point is removed instead.
+				// Drops the provisional end point added by the previous calculation.
 				m_TopIndexes.RemoveAt(m_TopIndexes.Count-1);
 				
 				// Both lists are trimmed together so they stay the same length before new bars are
@@ -508,6 +509,7 @@ namespace BrameRo.Indicators
 				{
 					switch (NextTop)
 					{
+						case Top.None:
 						case Top.Down:
 							m_result[m_result.Count - 1] = m_oGraphic.m_oSymbol.GetFieldData(iIndex,m_nFieldDown);
 							break;
@@ -515,7 +517,7 @@ namespace BrameRo.Indicators
 							m_result[m_result.Count - 1] = m_oGraphic.m_oSymbol.GetFieldData(iIndex, m_nFieldUp);
 							break;
 					};
-					if (m_TopIndexes[m_TopIndexes.Count - 1] < iIndex) { m_TopIndexes.Add(iIndex); };
+					if (m_TopIndexes[m_TopIndexes.Count - 1] <= iIndex) { m_TopIndexes.Add(iIndex); };
 				}
 				
 				int CalculateStart;
@@ -526,8 +528,9 @@ namespace BrameRo.Indicators
 				if (m_TopIndexes.Count == 2) {CalculateStart = 0;}
 				else {CalculateStart = m_TopIndexes.Count -3;}
 				
-				// Only the entries beyond the current line length are copied in; earlier ones
-				// stay.
+				// Only the entries beyond the current line length are copied in, and the last kept
+				// one, the last turning point, which may be the forming candle; earlier ones stay.
+				m_arIndicatorLines[0].m_arData[m_arIndicatorLines[0].m_arData.Count - 1] = m_result[m_arIndicatorLines[0].m_arData.Count - 1];
 				for (int i = m_arIndicatorLines[0].m_arData.Count; i < m_result.Count; i++)
 				{
 					m_arIndicatorLines[0].m_arData.Add(m_result[i]);
