@@ -355,5 +355,11 @@ namespace BrameRo.Tests
                 AssertLine(arTicked, oZigZag);
             }
         }
+
+        [Fact]
+        public void FibonacciFanRaysAreAtTheFibonacciLevelsAndHalfTheMove()
+        {
+            Assert.Equal(new[] { 38.2f, 50f, 61.8f }, BrameRo.LineStudies.CFibonacciFanLS.arFiboLevels);
+        }
 }
 }

@@ -340,6 +340,7 @@ namespace BrameRo.Indicators
             g.DrawLine(oGridPen1, rect.Left, rect.Top, rect.Right, rect.Top);
 
             g.Clip = clip;
+            font.Dispose();
 
             if (Program.m_config.GraphicRightScaleEnable == true)
             {

@@ -184,6 +184,7 @@ namespace BrameRo.Indicators
                         Program.ExceptionMessage(ex);
                     }
                 }
+                oPen.Dispose();
                 Pen oPen2 = new Pen(m_nHorisontalLinesColor);
                 oPen2.Width = m_nHorisontalLinesWidth;
                 // Guide levels use the same scale as the data, so UpdateLocalMinMax must include
@@ -193,6 +194,7 @@ namespace BrameRo.Indicators
                     int nY = r.Bottom - (int)(nScale * (fDoubleValue - m_fLocalMin));
                     g.DrawLine(oPen2, r.Left, nY, r.Right, nY);
                 }
+                oPen2.Dispose();
             }
         }
         /// <summary>

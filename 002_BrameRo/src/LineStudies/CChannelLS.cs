@@ -238,6 +238,8 @@ namespace BrameRo.LineStudies
             g.DrawLine(oPen, nX1, nY1 + dY / 2, nX2, nY2 + dY / 2);
 
             g.Clip = r1;
+            oPen.Dispose();
+            oBoxFont.Dispose();
         }
         public override void ShowProperties()
         {

@@ -29,7 +29,7 @@ namespace BrameRo.LineStudies
         /// Levels are percentages of the move between the control points; Draw divides them by 100.
         /// </summary>
         [XmlIgnore]
-        public static System.Single[] arFiboLevels = new float[3] { 38.2f, 48.7f, 61.8f };
+        public static System.Single[] arFiboLevels = new float[3] { 38.2f, 50f, 61.8f };
 
         /// <summary>
         /// Static, so this one counter is shared by every fan instance, not kept per object.
@@ -224,7 +224,7 @@ namespace BrameRo.LineStudies
             float fCurSpreed, fFiboLevel;
             int nYLeftFibo;
             String sFibo;
-            //// 38.2f, 48.7f, 61.8f
+            //// 38.2f, 50f, 61.8f
             foreach (float fFiboLevelFor in arFiboLevels)
             {
                 fFiboLevel = (float)fFiboLevelFor;
@@ -248,6 +248,8 @@ namespace BrameRo.LineStudies
             g.DrawLine(new Pen(Color.Black), nX1,nY1,nX2,nY2);
 
             g.Clip = oClippingRect;
+            oPen.Dispose();
+            oFibFont.Dispose();
         }
         
         public override void ShowProperties()

@@ -235,6 +235,8 @@ namespace BrameRo.LineStudies
                 x2,
                 r.Bottom - (int)(fYScale * (p.m_fValue - fMin)));
             g.Clip = oSaveClip;
+            oPen.Dispose();
+            mF.Dispose();
         }
 
         /// <summary>

@@ -125,7 +125,8 @@ namespace BrameRo.LineStudies
             if (oControlPoint.m_fValue != float.MinValue && oControlPoint.m_fValue >= fyLocalMin && oControlPoint.m_fValue <= fyLocalMax)
             {
                 int ny = r.Bottom - (int)(fkoefficientYToPixels * (oControlPoint.m_fValue - fyLocalMin));
-                g.DrawLine(new Pen(m_nColor, m_nWidth), r.Left, ny, r.Right, ny);
+                using (Pen oPen = new Pen(m_nColor, m_nWidth))
+                    g.DrawLine(oPen, r.Left, ny, r.Right, ny);
 
                 //Рисуем уровень на шкале если есть эта шкала
                 Font oFontLocal = new Font("Tahoma", 7, FontStyle.Regular);

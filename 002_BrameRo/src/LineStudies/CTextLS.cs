@@ -170,8 +170,9 @@ namespace BrameRo.LineStudies
                     Region oSaveArea = g.Clip.Clone();
                     g.Clip = new Region(r);
                     // m_nWidth is used as the font size.
-                    Font oFontLocal = new Font("Tahoma", m_nWidth, FontStyle.Regular);
-                    g.DrawString(m_sText, oFontLocal, new SolidBrush(m_nColor), nx, ny);
+                    using (Font oFontLocal = new Font("Tahoma", m_nWidth, FontStyle.Regular))
+                    using (SolidBrush oBrush = new SolidBrush(m_nColor))
+                        g.DrawString(m_sText, oFontLocal, oBrush, nx, ny);
                     g.Clip = oSaveArea;
                 }
             }
