@@ -361,10 +361,10 @@ namespace BrameRo
                     else
                     {
 
-                        // Stops at Count - 1 because each step compares with element i + 1; a time
-                        // equal to the last element is never matched here, so the last candle is
-                        // never overwritten.
-                        for (int i = 0; i < m_arData.Count - 1; i++)
+                        // Runs to the last element, so a time equal to it is matched too; an earlier
+                        // element always matches or is followed by a later time first, so the
+                        // comparison with element i + 1 never runs past the end.
+                        for (int i = 0; i < m_arData.Count; i++)
                         {
                             if (oCandle.dtDateTime == ((CCandle)m_arData[i]).dtDateTime)
                             {

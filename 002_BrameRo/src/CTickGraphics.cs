@@ -159,8 +159,8 @@ namespace BrameRo
                                                      mArea.Width - lnDataScaleMaxIndent + 3, miTimeScaleHeight);
                     DrawTimeScale(lGraphics, mArea);
                 }
-                // Pixels per price unit over the padded range; if min equals max the division
-                // gives infinity and the Y values below stop being meaningful.
+                // Pixels per price unit over the padded range, which UpdateLocalMinMax never leaves
+                // flat while there are ticks.
                 float lfScaleY = (float)(mArea.Height / (mfLocalMax - mfLocalMin));
 
                 try
@@ -394,6 +394,12 @@ namespace BrameRo
             }
             if ((mfLocalMax != -1) && (mfLocalMin != -1))
             {
+                // Ticks all at one price are given a range of 5% of that price on each side.
+                if (mfLocalMax == mfLocalMin)
+                {
+                    mfLocalMax = mfLocalMax + mfLocalMax * 0.05f;
+                    mfLocalMin = mfLocalMin - mfLocalMin * 0.05f;
+                }
                 mfLocalMax = mfLocalMax + ((mfLocalMax - mfLocalMin) * 0.05f);
                 // The lower widening uses the already widened max, so it is slightly more than 5%
                 // of the original span.
@@ -428,9 +434,9 @@ namespace BrameRo
             if (mQuotesInstrumentBid != null)
             {
 
-                // With a bid instrument set, its emptiness alone decides whether to skip,
-                // overriding the ask result.
-                if (mQuotesInstrumentBid.mTickHistory.Count == 0)
+                // With a bid instrument set, the scale is skipped only when the ask series is
+                // missing or empty as well.
+                if (mQuotesInstrumentBid.mTickHistory.Count == 0 && (mQuotesInstrumentAsk == null || lbSkip))
                 {
                     lbSkip = true;
 

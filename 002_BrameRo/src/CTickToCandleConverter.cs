@@ -18,7 +18,7 @@ namespace BrameRo
             {
                 dtCorrectTime += Program.m_oForm1.m_oGraphic.m_oSymbol.PeriodInTimeSpan(dtValueTime);
 
-                if ((dtCorrectTime - dtValueTime) > TimeSpan.FromSeconds(0))
+                if ((dtCorrectTime - dtValueTime) >= TimeSpan.FromSeconds(0))
                     IsFindSuit = false;
             }
 

@@ -361,5 +361,36 @@ namespace BrameRo.Tests
         {
             Assert.Equal(new[] { 38.2f, 50f, 61.8f }, BrameRo.LineStudies.CFibonacciFanLS.arFiboLevels);
         }
+
+        [Fact]
+        public void ACandleAtTheLastTimeReplacesItAndATickAtASlotsEndGoesToThatSlotsCandle()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 11);
+            CSymbol oSymbol = oGraphic.m_oSymbol;
+            oSymbol.RemoveEmptyFreeSpaceCandles();
+            oSymbol.AddCandle(new CCandle { dtDateTime = new DateTime(2024, 1, 2, 3, 0, 0), fOpen = 12, fHigh = 14, fLow = 11, fClose = 13 }, true);
+            Assert.Equal(3, oSymbol.m_arData.Count);
+            Assert.Equal(13f, ((CCandle)oSymbol.m_arData[2]).fClose);
+
+            // the last candle ends at 03:00; a tick at 05:00 is in the slot ending at 05:00
+            CQuotesInstrument oQuote = oSymbol.oInstrument;
+            oQuote.dtValueTime = new DateTime(2024, 1, 2, 5, 0, 0);
+            oQuote.fValue = 15;
+            oGraphic.TickReceived();
+            Assert.Equal(new DateTime(2024, 1, 2, 5, 0, 0), ((CCandle)oSymbol.m_arData[3]).dtDateTime);
+        }
+
+        [Fact]
+        public void TickChartOfTicksAtOnePriceHasARange()
+        {
+            NewChart(100);
+            CTickGraphics oTickGraphic = new CTickGraphics(new Rectangle(0, 0, 300, 200), Program.m_oForm1);
+            oTickGraphic.msName = "EUR";
+            oTickGraphic.marTickGraphField.Add("B");
+            foreach (int nSeconds in new[] { 0, 10 })
+                Program.GetInstrument("EUR", 'B').mTickHistory.Add(new CTickHistory { cField = 'B', fValue = 1.25f, dtValueTime = new DateTime(2024, 1, 2, 10, 0, nSeconds) });
+            oTickGraphic.Update();
+            Assert.True(oTickGraphic.mfLocalMax > 1.25f && oTickGraphic.mfLocalMin < 1.25f, oTickGraphic.mfLocalMin + " " + oTickGraphic.mfLocalMax);
+        }
 }
 }
