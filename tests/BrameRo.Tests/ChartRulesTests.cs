@@ -279,5 +279,118 @@ namespace BrameRo.Tests
             Assert.Equal(new[] { "EUR B M5 300", "EUR B H 400", "EUR B D 700", "EUR B H 100" },
                 typeof(CHistoryServer).GetField("m_arsHisnRequests", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Program.m_oHistoryServer));
         }
+
+        [Fact]
+        public void ExponentialAndWeightedAveragesStartFromTheMeanAndKeepASlotForAGap()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 14, 13, 15, 14, 12);
+            oGraphic.m_oSymbol.m_arData[3] = new CCandle { dtDateTime = ((CCandle)oGraphic.m_oSymbol.m_arData[3]).dtDateTime };
+            CMAIndicator oMA = Add<CMAIndicator>(oGraphic, "Moving Average");
+            oMA.m_nAverangingPeriod = 3;
+            // k = 0.5 from 12, the mean of the first three closes
+            oMA.m_nType = MA_TYPE.EXPONENTIAL;
+            oMA.CalculateData();
+            AssertLine(new[] { _, _, 12, _, 13.5f, 13.75f, 12.875f }, oMA);
+            // weights 1, 2 (the window with the gap is left out)
+            oMA.m_nAverangingPeriod = 2;
+            oMA.m_nType = MA_TYPE.WEIGHTED;
+            oMA.CalculateData();
+            AssertLine(new[] { _, 34f / 3, 40f / 3, _ }, oMA);
+            AssertLine(new[] { 43f / 3, 38f / 3 }, oMA, 0, 5);
+        }
+
+        [Fact]
+        public void FractalDrawsNothingBeforeItsCalculationAndItsWidthBoxOpensNoColourDialog()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 11, 13, 15, 14, 12);
+            CFractalIndicator oFractal = new CFractalIndicator(oGraphic);
+            using (Bitmap oBitmap = new Bitmap(100, 100))
+            using (Graphics g = Graphics.FromImage(oBitmap))
+                oFractal.Draw(g, new Rectangle(0, 0, 100, 100), false);
+            Control oWidth = (Control)typeof(CFractalIndicator).GetField("updownLineWidth", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(oFractal);
+            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(oWidth, new object[] { EventArgs.Empty });
+        }
+
+        [Fact]
+        public void PriceChannelAndVolumeStayOnTheirCandlesOverAGapWhileTicksArrive()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 14, 13, 11, 12, 10);
+            oGraphic.m_oSymbol.m_arData[3] = new CCandle { dtDateTime = ((CCandle)oGraphic.m_oSymbol.m_arData[3]).dtDateTime };
+            CPriceChannelIndicator oChannel = Add<CPriceChannelIndicator>(oGraphic, "Price Channel");
+            CVolumeIndicator oVolume = Add<CVolumeIndicator>(oGraphic, "Volume");
+            // two ticks on a new candle ending at 08:00: high 21, volume 3 + 3
+            CQuotesInstrument oQuote = oGraphic.m_oSymbol.oInstrument;
+            oQuote.fTickVolume = 3;
+            foreach (float fValue in new[] { 20f, 21 })
+            {
+                oQuote.dtValueTime = new DateTime(2024, 1, 2, 7, 30, 0);
+                oQuote.fValue = fValue;
+                oGraphic.TickReceived();
+            }
+            AssertLine(new[] { _, 15f, 13, 13, 21 }, oChannel, 0, 3);
+            AssertLine(new[] { 10f, 11, 12, _, 14, 15, 16, 6 }, oVolume);
+            Assert.Equal(8, oVolume.m_arIndicatorLines[0].m_arData.Count);
+        }
+
+        [Fact]
+        public void ZigZagWithoutAReversalStaysFlatAndTicksAfterATurnAtTheLastCandleGiveTheFullCalculation()
+        {
+            CGraphic oGraphic = NewChart(10, 10, 10, 10);
+            CZigzagIndicator oZigZag = Add<CZigzagIndicator>(oGraphic, "ZigZag");
+            AssertLine(new[] { 10f, 10, 10, 10 }, oZigZag);
+
+            // the last candle is a high (14 after the low 12); a tick on it, then one on a new candle
+            oGraphic = NewChart(10, 12, 11, 13, 15, 14, 12, 13, 14);
+            oZigZag = Add<CZigzagIndicator>(oGraphic, "ZigZag");
+            oZigZag.m_fReversalParameter = 1.5f;
+            oZigZag.CalculateData();
+            CQuotesInstrument oQuote = oGraphic.m_oSymbol.oInstrument;
+            foreach (int nMinutes in new[] { -30, 30 })
+            {
+                oQuote.dtValueTime = new DateTime(2024, 1, 2, 9, 0, 0).AddMinutes(nMinutes);
+                oQuote.fValue = 14.5f;
+                oGraphic.TickReceived();
+                float[] arTicked = oZigZag.m_arIndicatorLines[0].m_arData.Cast<float>().ToArray();
+                oZigZag.CalculateData();
+                AssertLine(arTicked, oZigZag);
+            }
+        }
+
+        [Fact]
+        public void FibonacciFanRaysAreAtTheFibonacciLevelsAndHalfTheMove()
+        {
+            Assert.Equal(new[] { 38.2f, 50f, 61.8f }, BrameRo.LineStudies.CFibonacciFanLS.arFiboLevels);
+        }
+
+        [Fact]
+        public void ACandleAtTheLastTimeReplacesItAndATickAtASlotsEndGoesToThatSlotsCandle()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 11);
+            CSymbol oSymbol = oGraphic.m_oSymbol;
+            oSymbol.RemoveEmptyFreeSpaceCandles();
+            oSymbol.AddCandle(new CCandle { dtDateTime = new DateTime(2024, 1, 2, 3, 0, 0), fOpen = 12, fHigh = 14, fLow = 11, fClose = 13 }, true);
+            Assert.Equal(3, oSymbol.m_arData.Count);
+            Assert.Equal(13f, ((CCandle)oSymbol.m_arData[2]).fClose);
+
+            // the last candle ends at 03:00; a tick at 05:00 is in the slot ending at 05:00
+            CQuotesInstrument oQuote = oSymbol.oInstrument;
+            oQuote.dtValueTime = new DateTime(2024, 1, 2, 5, 0, 0);
+            oQuote.fValue = 15;
+            oGraphic.TickReceived();
+            Assert.Equal(new DateTime(2024, 1, 2, 5, 0, 0), ((CCandle)oSymbol.m_arData[3]).dtDateTime);
+        }
+
+        [Fact]
+        public void TickChartOfTicksAtOnePriceHasARange()
+        {
+            NewChart(100);
+            CTickGraphics oTickGraphic = new CTickGraphics(new Rectangle(0, 0, 300, 200), Program.m_oForm1);
+            oTickGraphic.msName = "EUR";
+            oTickGraphic.marTickGraphField.Add("B");
+            foreach (int nSeconds in new[] { 0, 10 })
+                Program.GetInstrument("EUR", 'B').mTickHistory.Add(new CTickHistory { cField = 'B', fValue = 1.25f, dtValueTime = new DateTime(2024, 1, 2, 10, 0, nSeconds) });
+            oTickGraphic.Update();
+            Assert.True(oTickGraphic.mfLocalMax > 1.25f && oTickGraphic.mfLocalMin < 1.25f, oTickGraphic.mfLocalMin + " " + oTickGraphic.mfLocalMax);
+        }
 }
 }
