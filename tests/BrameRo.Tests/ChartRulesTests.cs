@@ -96,6 +96,12 @@ namespace BrameRo.Tests
             oMA.m_fYShift = 10;
             oMA.CalculateData();
             AssertLine(new[] { _, _, _, 12.1f, 13.2f, 14.3f, 15.4f }, oMA);
+            // a Y shift that does not parse is reported and applies nothing
+            oMA.ShowProperties();
+            oMA.oAverangingPeriodUpDown.Value = 5;
+            oMA.oYShiftTextBox.Text = "ten";
+            oMA.OnApplyProperties(null, EventArgs.Empty);
+            Assert.Equal(new object[] { 3, 10f }, new object[] { oMA.m_nAverangingPeriod, oMA.m_fYShift });
         }
 
         [Fact]
@@ -128,6 +134,58 @@ namespace BrameRo.Tests
             fGain = fGain * 13 / 14;
             fLoss = (fLoss * 13 + 1) / 14;
             AssertLine(new[] { _, 100 - 100 / (1 + 14f / 7), fRSI15, 100 - 100 / (1 + fGain / fLoss) }, oRSI, 0, 13);
+        }
+
+        [Fact]
+        public void BollingerBandsKeepOneValuePerCandleAndAWidthThatDoesNotParseAppliesNothing()
+        {
+            // candle 1 has no close: the bands of candles 4 and 5 stay at 4 and 5
+            CGraphic oGraphic = NewChart(10, 12, 11, 13, 15, 14);
+            ((CCandle)oGraphic.m_oSymbol.m_arData[1]).fClose = float.MinValue;
+            CBollingerIndicator oBollinger = Add<CBollingerIndicator>(oGraphic, "Bollinger");
+            oBollinger.m_nPeriod = 3;
+            oBollinger.m_fWidth = 2;
+            oBollinger.CalculateData();
+            float fDeviation4 = (float)Math.Sqrt(8 / 3.0), fDeviation5 = (float)Math.Sqrt(2 / 3.0);
+            AssertLine(new[] { 13 + 2 * fDeviation4, 14 + 2 * fDeviation5 }, oBollinger, 0, 4);
+            AssertLine(new[] { 13 - 2 * fDeviation4, 14 - 2 * fDeviation5 }, oBollinger, 2, 4);
+
+            // the first candle has no open: the average and the bands are still there
+            ((CCandle)oGraphic.m_oSymbol.m_arData[0]).fOpen = float.MinValue;
+            oBollinger.CalculateData();
+            AssertLine(new[] { 13f, 14 }, oBollinger, 1, 4);
+            AssertLine(new[] { 13 + 2 * fDeviation4, 14 + 2 * fDeviation5 }, oBollinger, 0, 4);
+
+            // a width that does not parse is reported and applies nothing
+            oBollinger.ShowProperties();
+            StandInSession.Get<NumericUpDown>(oBollinger, "PeriodUpDown").Value = 5;
+            StandInSession.Get<TextBox>(oBollinger, "BolingerWidthTextBox").Text = "wide";
+            oBollinger.OnApplyProperties(null, EventArgs.Empty);
+            Assert.Equal(new object[] { 3, 2f }, new object[] { oBollinger.m_nPeriod, oBollinger.m_fWidth });
+        }
+
+        /// <summary>
+        /// A candle without a close leaves Momentum's value empty at its place; RAVI has a value
+        /// for the newest candle.
+        /// </summary>
+        [Fact]
+        public void MomentumAndRaviKeepTheirValuesAtTheirCandles()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 11, 13, 15, 14);
+            oGraphic.m_oSymbol.nFreeSpaceCandles = 0;
+            ((CCandle)oGraphic.m_oSymbol.m_arData[2]).fClose = float.MinValue;
+            CMomentumIndicator oMomentum = Add<CMomentumIndicator>(oGraphic, "Momentum");
+            oMomentum.m_nAverangingPeriod = 2;
+            oMomentum.CalculateData();
+            AssertLine(new[] { _, _, _, 100 + 100f / 13, _, 100 + 100f / 14 }, oMomentum);
+
+            ((CCandle)oGraphic.m_oSymbol.m_arData[2]).fClose = 11;
+            CRAVIIndicator oRAVI = Add<CRAVIIndicator>(oGraphic, "RAVI");
+            oRAVI.m_nPeriod1 = 2;
+            oRAVI.m_nPeriod2 = 3;
+            oRAVI.CalculateData();
+            // SMA2 14.5 and SMA3 14
+            AssertLine(new[] { 10000 * 0.5f / 14 }, oRAVI, 0, 5);
         }
 
         [Fact]

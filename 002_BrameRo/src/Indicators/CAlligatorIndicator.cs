@@ -208,7 +208,7 @@ namespace BrameRo.Indicators
             //
             // AlligatorLipsTypeCombo
             //
-            this.AlligatorLipsTypeCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDown;
+            this.AlligatorLipsTypeCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             // The item order SMA, WMA, EMA must match the MA_TYPE values, because the selected
             // index is cast straight to and from MA_TYPE.
             this.AlligatorLipsTypeCombo.Items.Add("SMA");
@@ -313,7 +313,7 @@ namespace BrameRo.Indicators
             //
             // AlligatorTeethTypeCombo
             //
-            this.AlligatorTeethTypeCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDown;
+            this.AlligatorTeethTypeCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             // Same item order as the lips combo, required by the cast to MA_TYPE.
             this.AlligatorTeethTypeCombo.Items.Add("SMA");
             this.AlligatorTeethTypeCombo.Items.Add("WMA");
@@ -412,7 +412,7 @@ namespace BrameRo.Indicators
             //
             // AlligatorJawTypeCombo
             //
-            this.AlligatorJawTypeCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDown;
+            this.AlligatorJawTypeCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             // Same item order as the other type combos, required by the cast to MA_TYPE.
             this.AlligatorJawTypeCombo.Items.Add("SMA");
             this.AlligatorJawTypeCombo.Items.Add("WMA");
@@ -492,7 +492,7 @@ namespace BrameRo.Indicators
             //
             // AlligatorSourceFieldCombo
             //
-            this.AlligatorSourceFieldCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDown;
+            this.AlligatorSourceFieldCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             // The order Open, High, Low, Close must match the SOURCE_FIELD values, because the
             // selected index is cast directly to and from SOURCE_FIELD.
             this.AlligatorSourceFieldCombo.Items.Add("Open");
@@ -693,7 +693,7 @@ namespace BrameRo.Indicators
             m_nTimeShift2 = (int)this.AlligatorTeethShiftUpDown.Value;
             m_nTimeShift3 = (int)this.AlligatorLipsShiftUpDown.Value;
 
-            // An index with nothing selected is cast as it stands.
+            // The combos only offer their items, so each index is a picked item's value.
             m_nType1 = (MA_TYPE)this.AlligatorJawTypeCombo.SelectedIndex;
             m_nType2 = (MA_TYPE)this.AlligatorTeethTypeCombo.SelectedIndex;
             m_nType3 = (MA_TYPE)this.AlligatorLipsTypeCombo.SelectedIndex;

@@ -127,6 +127,7 @@ namespace BrameRo.Indicators
             this.Page.Controls.Add(this.WidthLabel1);
             this.Page.Controls.Add(this.ColorLabel1);
             // SourceFieldCombo
+            SourceFieldCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             SourceFieldCombo.Items.Add("Open");
             SourceFieldCombo.Items.Add("High");
             SourceFieldCombo.Items.Add("Low");
@@ -198,6 +199,7 @@ namespace BrameRo.Indicators
             this.TypeLabel.Size = new System.Drawing.Size(51, 22);
             this.TypeLabel.Text = Program.m_oLocalization.sType;
             // TypeCombo
+            this.TypeCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.TypeCombo.Items.Add("SMA");
             this.TypeCombo.Items.Add("WMA");
             this.TypeCombo.Items.Add("EMA");
@@ -280,9 +282,9 @@ namespace BrameRo.Indicators
 
             CSymbol oSymbol = m_oGraphic.m_oSymbol;
 
-            // The average is skipped when the first candle has no open price. float.MinValue
-            // serves as the marker for a missing value throughout.
-            if (((CCandle)oSymbol.m_arData[0]).fOpen != float.MinValue)
+            // The average is skipped only when there are no candles. float.MinValue serves as the
+            // marker for a missing value throughout.
+            if (oSymbol.m_arData.Count > 0)
                 CMAIndicator.CalculateMAIndicator(oSymbol, m_nField, m_arIndicatorLines[1].m_arData, m_nType, m_nPeriod, 0);
 
             for (int i = 0; i < m_oGraphic.m_oSymbol.m_arData.Count; i++)
@@ -290,8 +292,8 @@ namespace BrameRo.Indicators
                 float fUpLimit=float.MinValue;
                 float fDownLimit = float.MinValue;
 
-                // Bands are added only where the source value exists. Candles without data add
-                // nothing to lines 0 and 2, which can leave them shorter than the average line.
+                // Bands are computed only where the source value exists. Candles without data get
+                // float.MinValue in lines 0 and 2, which keeps them as long as the average line.
                 float fData = m_oGraphic.m_oSymbol.GetFieldData(i, m_nField);
                 if (fData != float.MinValue)
                 {
@@ -316,10 +318,10 @@ namespace BrameRo.Indicators
                         fUpLimit = fBandsMA + this.m_fWidth * fDeviation;
                         fDownLimit = fBandsMA - this.m_fWidth * fDeviation;
                     }
-
-                    m_arIndicatorLines[0].m_arData.Add(fUpLimit);
-                    m_arIndicatorLines[2].m_arData.Add(fDownLimit);
                 }
+
+                m_arIndicatorLines[0].m_arData.Add(fUpLimit);
+                m_arIndicatorLines[2].m_arData.Add(fDownLimit);
             }
         }
 
@@ -401,23 +403,29 @@ namespace BrameRo.Indicators
         }
 
         /// <summary>
-        /// The text box is parsed with en-US rules, so "2,5" fails or misreads. A parse error
-        /// propagates before base.OnApplyProperties runs, and the fields assigned above remain
-        /// changed.
+        /// The text box is parsed with en-US rules, so "2,5" fails or misreads. A parse error is
+        /// reported before any setting is assigned, and base.OnApplyProperties is skipped.
         /// </summary>
         public override void OnApplyProperties(Object sender, EventArgs e)
         {
-            m_nPeriod = (int)PeriodUpDown.Value;
-            m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
-            m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
-            m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
-            m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
-            m_arIndicatorLines[2].m_nColor = ColorBox3.BackColor;
-            m_arIndicatorLines[0].m_nWidth = (int)WidthUpDown1.Value;
-            m_arIndicatorLines[1].m_nWidth = (int)WidthUpDown2.Value;
-            m_arIndicatorLines[2].m_nWidth = (int)WidthUpDown3.Value;
-            m_fWidth = float.Parse(BolingerWidthTextBox.Text, m_oCulture);
-            base.OnApplyProperties(sender, e);
+            try
+            {
+                m_fWidth = float.Parse(BolingerWidthTextBox.Text, m_oCulture);
+                m_nPeriod = (int)PeriodUpDown.Value;
+                m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
+                m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
+                m_arIndicatorLines[0].m_nColor = ColorBox1.BackColor;
+                m_arIndicatorLines[1].m_nColor = ColorBox2.BackColor;
+                m_arIndicatorLines[2].m_nColor = ColorBox3.BackColor;
+                m_arIndicatorLines[0].m_nWidth = (int)WidthUpDown1.Value;
+                m_arIndicatorLines[1].m_nWidth = (int)WidthUpDown2.Value;
+                m_arIndicatorLines[2].m_nWidth = (int)WidthUpDown3.Value;
+                base.OnApplyProperties(sender, e);
+            }
+            catch (Exception ex)
+            {
+                Program.ExceptionMessage(ex);
+            }
         }
     }
 }

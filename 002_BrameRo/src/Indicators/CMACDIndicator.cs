@@ -211,6 +211,7 @@ namespace BrameRo.Indicators
             // 
             // TypeCombo
             // 
+            this.TypeCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.TypeCombo.Items.Add("SMA");
             this.TypeCombo.Items.Add("WMA");
             this.TypeCombo.Items.Add("EMA");
@@ -231,6 +232,7 @@ namespace BrameRo.Indicators
             this.SourceFieldLabel.Location = new System.Drawing.Point(14, 60);
             this.SourceFieldLabel.Size = new System.Drawing.Size(51, 22);
             
+            this.SourceFieldCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.SourceFieldCombo.Items.Add("Open");
             this.SourceFieldCombo.Items.Add("High");
             this.SourceFieldCombo.Items.Add("Low");
@@ -413,8 +415,8 @@ namespace BrameRo.Indicators
             m_nPeriod1 = (int)ShortPeriodUpDown.Value;
             m_nPeriod2 = (int)LongPeriodUpDown.Value;
             m_nPeriod3 = (int)SignalPeriodUpDown.Value;
-            // If nothing is selected, SelectedIndex is -1 and is cast to an enum value that no
-            // item stands for.
+            // The combos only offer their items, so SelectedIndex is the picked item's enum
+            // value.
             m_nType = (MA_TYPE)TypeCombo.SelectedIndex;
             m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
 

@@ -102,9 +102,9 @@ namespace BrameRo.Indicators
 
                 oTypeComboBox.Location = new System.Drawing.Point(133, 7);
                 oTypeComboBox.Size = new System.Drawing.Size(100, 22);
-                // DropDown style lets the user type free text, in which case SelectedIndex can be
-                // -1 and the enum casts receive -1.
-                oTypeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDown;
+                // DropDownList style lets the user only pick an item, so the enum casts never
+                // receive -1 from typed text.
+                oTypeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
                 oTypeComboBox.Items.Add("SMA");
                 oTypeComboBox.Items.Add("WMA");
                 oTypeComboBox.Items.Add("EMA");
@@ -125,7 +125,7 @@ namespace BrameRo.Indicators
 
                 oSourceFieldComboBox.Location = new System.Drawing.Point(133, 127);
                 oSourceFieldComboBox.Size = new System.Drawing.Size(100, 22);
-                oSourceFieldComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDown;
+                oSourceFieldComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
                 oSourceFieldComboBox.Items.Add("Open");
                 oSourceFieldComboBox.Items.Add("High");
                 oSourceFieldComboBox.Items.Add("Low");
@@ -281,19 +281,26 @@ namespace BrameRo.Indicators
 
         public override void OnApplyProperties(object sender, EventArgs e)
         {
-            // Uses en-US parsing, so the shift needs a dot as decimal separator; text that does
-            // not parse throws before any other setting is applied.
-            m_fYShift = float.Parse(oYShiftTextBox.Text, m_oCulture);
-            m_nAverangingPeriod = (int)oAverangingPeriodUpDown.Value;
-            m_nTimeShift = (int)oTimeShiftUpDown.Value;
-            m_nField = (SOURCE_FIELD)oSourceFieldComboBox.SelectedIndex;
-            m_nType = (MA_TYPE)oTypeComboBox.SelectedIndex;
+            try
+            {
+                // Uses en-US parsing, so the shift needs a dot as decimal separator; text that
+                // does not parse is reported before any other setting is applied.
+                m_fYShift = float.Parse(oYShiftTextBox.Text, m_oCulture);
+                m_nAverangingPeriod = (int)oAverangingPeriodUpDown.Value;
+                m_nTimeShift = (int)oTimeShiftUpDown.Value;
+                m_nField = (SOURCE_FIELD)oSourceFieldComboBox.SelectedIndex;
+                m_nType = (MA_TYPE)oTypeComboBox.SelectedIndex;
 
-            m_arIndicatorLines[0].m_nWidth = (int)oLineWidthUpDown.Value;
-            m_arIndicatorLines[0].m_nColor = oColorBox.BackColor;
+                m_arIndicatorLines[0].m_nWidth = (int)oLineWidthUpDown.Value;
+                m_arIndicatorLines[0].m_nColor = oColorBox.BackColor;
 
-            // Fields are assigned first so the base apply sees the new settings.
-            base.OnApplyProperties(sender, e);
+                // Fields are assigned first so the base apply sees the new settings.
+                base.OnApplyProperties(sender, e);
+            }
+            catch (Exception ex)
+            {
+                Program.ExceptionMessage(ex);
+            }
         }
 
         //служебные динамические контролы

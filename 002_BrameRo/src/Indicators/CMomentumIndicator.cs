@@ -85,7 +85,7 @@ namespace BrameRo.Indicators
 
             oSourceFieldComboBox.Location = new Point(133, 95);
             oSourceFieldComboBox.Size = new Size(100, 22);
-            oSourceFieldComboBox.DropDownStyle = ComboBoxStyle.DropDown;
+            oSourceFieldComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             // The item order must match SOURCE_FIELD, because the index is cast to that enum.
             oSourceFieldComboBox.Items.Add("Open");
             oSourceFieldComboBox.Items.Add("High");
@@ -138,7 +138,7 @@ namespace BrameRo.Indicators
                     float fPreviousPrice = m_oGraphic.m_oSymbol.GetFieldData(i - m_nAverangingPeriod, m_nField);
 
                     if (fCurrentPrice == float.MinValue || fPreviousPrice == float.MinValue)
-                        continue;
+                        fMomentum = float.MinValue;
                     else
                         if (fCurrentPrice != 0)
                         fMomentum = 100 + 100 * (fCurrentPrice - fPreviousPrice) / fCurrentPrice; // расчет value
@@ -169,7 +169,7 @@ namespace BrameRo.Indicators
                 float fPreviousPrice = m_oGraphic.m_oSymbol.GetFieldData(m_arIndicatorLines[0].m_arData.Count - m_nAverangingPeriod, m_nField);
 
                 if (fCurrentPrice == float.MinValue || fPreviousPrice == float.MinValue)
-                    return;
+                    fMomentum = float.MinValue;
                 else
                     if (fCurrentPrice != 0)
                     fMomentum = 100 + 100 * (fCurrentPrice - fPreviousPrice) / fCurrentPrice;

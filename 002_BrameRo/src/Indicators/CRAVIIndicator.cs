@@ -60,6 +60,7 @@ namespace BrameRo.Indicators
             Page.Controls.Add(this.Periodlabel2);
             Page.Controls.Add(this.Periodlabel1);
 
+            this.TypeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.TypeComboBox.Items.Add("SMA");
             this.TypeComboBox.Items.Add("WMA");
             this.TypeComboBox.Items.Add("EMA");
@@ -135,10 +136,10 @@ namespace BrameRo.Indicators
             {
                 float fValue = float.MinValue;
 
-                if (i < arMA1.Count - 1)
+                if (i < arMA1.Count)
                 {
                     float fMA1 = (float)arMA1[i];
-                    if (i < arMA2.Count - 1)
+                    if (i < arMA2.Count)
                     {
                         float fMA2 = (float)arMA2[i];
                         if (fMA1 != float.MinValue && fMA2 != float.MinValue && fMA2 != 0)

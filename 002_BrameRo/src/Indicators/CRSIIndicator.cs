@@ -127,6 +127,7 @@ namespace BrameRo.Indicators
 			Page.Controls.Add(MetodsFieldLevel);
 			Page.Controls.Add(SourceFieldMetodCombo);
 
+			MetodsFieldCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			MetodsFieldCombo.Items.Add("SMA");
 			MetodsFieldCombo.Items.Add("WMA");
 			MetodsFieldCombo.Items.Add("EMA");
@@ -150,6 +151,7 @@ namespace BrameRo.Indicators
 			MetodsFieldLabel.Text = "Metods";
 			MetodsFieldLabel.Visible = true;
 
+			SourceFieldMetodCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			SourceFieldMetodCombo.Items.Add("Simple");
 			SourceFieldMetodCombo.Items.Add("Exponent");
 			SourceFieldMetodCombo.Location = new System.Drawing.Point(118, 187);
@@ -247,6 +249,7 @@ namespace BrameRo.Indicators
 			//
 			// SourceFieldCombo
 			// 
+			SourceFieldCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			SourceFieldCombo.Items.Add("Open");
 			SourceFieldCombo.Items.Add("High");
 			SourceFieldCombo.Items.Add("Low");
