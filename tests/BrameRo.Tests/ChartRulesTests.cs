@@ -2,8 +2,10 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Drawing;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml.Serialization;
 using BrameRo.Indicators;
 using Xunit;
 
@@ -186,6 +188,50 @@ namespace BrameRo.Tests
             oRAVI.CalculateData();
             // SMA2 14.5 and SMA3 14
             AssertLine(new[] { 10000 * 0.5f / 14 }, oRAVI, 0, 5);
+        }
+
+        [Fact]
+        public void RsiOfRisingOrFlatPricesAndItsSmoothedValueOnATick()
+        {
+            // 14 rises of 1, then a fall of 1: no loss gives 100; then Wilder's average gain
+            // 13 / 14 and loss 1 / 14
+            float[] arCloses = Enumerable.Range(0, 17).Select(i => 100f + Math.Min(i, 14) - (i == 15 ? 1 : 0) - (i == 16 ? 1 : 0)).ToArray();
+            CGraphic oGraphic = NewChart(arCloses);
+            CRSIIndicator oRSI = Add<CRSIIndicator>(oGraphic, "RSI");
+            AssertLine(new[] { 100, 100 - 100f / 14 }, oRSI, 0, 14);
+            // no move at all is neutral
+            oRSI = Add<CRSIIndicator>(NewChart(Enumerable.Repeat(100f, 17).ToArray()), "RSI");
+            AssertLine(new[] { 50f, 50 }, oRSI, 0, 14);
+
+            // smoothed by an SMA of 3, a tick on the last candle gives what a full calculation gives
+            oGraphic = NewChart(arCloses);
+            oRSI = Add<CRSIIndicator>(oGraphic, "RSI");
+            StandInSession.Get<NumericUpDown>(oRSI, "MetodsFieldLevel").Value = 3;
+            oRSI.CalculateData();
+            oGraphic.m_oSymbol.oInstrument.dtValueTime = new DateTime(2024, 1, 2, 1, 0, 0).AddHours(16).AddMinutes(-10);
+            oGraphic.m_oSymbol.oInstrument.fValue = 112;
+            oGraphic.TickReceived();
+            float fTicked = (float)oRSI.m_arIndicatorLines[0].m_arData[16];
+            oRSI.CalculateData();
+            AssertLine(new[] { fTicked }, oRSI, 0, 16);
+        }
+
+        [Fact]
+        public void RsiSettingsAreKeptInTheSavedChart()
+        {
+            CRSIIndicator oRSI = Add<CRSIIndicator>(NewChart(100, 101), "RSI");
+            oRSI.ShowProperties();
+            StandInSession.Get<NumericUpDown>(oRSI, "PeriodUpDown").Value = 10;
+            StandInSession.Get<ComboBox>(oRSI, "SourceFieldMetodCombo").SelectedIndex = 0;
+            StandInSession.Get<ComboBox>(oRSI, "MetodsFieldCombo").SelectedIndex = 2;
+            StandInSession.Get<NumericUpDown>(oRSI, "MetodsFieldLevel").Value = 3;
+            oRSI.OnApplyProperties(null, EventArgs.Empty);
+            XmlSerializer oSerializer = new XmlSerializer(typeof(Config));
+            StringWriter oWriter = new StringWriter();
+            oSerializer.Serialize(oWriter, Program.m_config);
+            CRSIIndicator oLoaded = ((Config)oSerializer.Deserialize(new StringReader(oWriter.ToString()))).m_arIndicators.OfType<CRSIIndicator>().Single();
+            Assert.Equal(new object[] { 10, CRSIIndicator.ALGORITM_TYPE.Simple, MA_TYPE.EXPONENTIAL, 3 },
+                new object[] { oLoaded.m_nAverangingPeriod, oLoaded.m_Deafult_ALGORITM_TYPE, oLoaded.m_Deafult_MA_TYPE, oLoaded.m_Deafult_MA_TYPE_level });
         }
 
         [Fact]

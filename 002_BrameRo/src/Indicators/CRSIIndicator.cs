@@ -13,20 +13,22 @@ namespace BrameRo.Indicators
 	/// </summary>
 	public class CRSIIndicator:CIndicator
 	{
-		MA_TYPE m_Deafult_MA_TYPE = MA_TYPE.SMA;
-		enum ALGORITM_TYPE {
+		public MA_TYPE m_Deafult_MA_TYPE = MA_TYPE.SMA;
+		public enum ALGORITM_TYPE {
 			Simple,
 			Exponent
 		};
-		ALGORITM_TYPE m_Deafult_ALGORITM_TYPE = ALGORITM_TYPE.Exponent;
-		int m_Deafult_MA_TYPE_level = 1;
-		int m_nAverangingPeriod = 14;
+		public ALGORITM_TYPE m_Deafult_ALGORITM_TYPE = ALGORITM_TYPE.Exponent;
+		public int m_Deafult_MA_TYPE_level = 1;
+		public int m_nAverangingPeriod = 14;
 		public SOURCE_FIELD m_nField = SOURCE_FIELD.CLOSE;
 
 		float fSummUpBack = 0;
 		float fSummDownBack = 0;
 		float fSummDownBackLast = 0;
 		float fSummUpBackLast = 0;
+		// The RSI values before smoothing, one per value of the line.
+		List<float> m_arRSI = new List<float>();
 
 		[XmlIgnore]
 		private Label Signallabel;
@@ -336,14 +338,14 @@ namespace BrameRo.Indicators
 								fSummDown += fSourceDataLast - fSourceData;
 						}
 
-						// A zero down-sum is replaced by 100 to avoid dividing by zero. With an
-						// up-sum of 5 this gives 100 - 100/1.05 ≈ 4.76.
+						// A zero down-sum gives 100 when the price rose and the neutral 50 when it
+						// did not move, instead of dividing by zero.
 						if (fSummDown == 0)
-							fSummDown = 100;
-
-						// RSI = 100 - 100/(1 + up/down). For example, up 6 and down 3 give RS 2
-						// and RSI ≈ 66.67.
-						arTemp.Add(100 - (100 / (1 + fSummUp / fSummDown)));
+							arTemp.Add(fSummUp == 0 ? 50 : 100);
+						else
+							// RSI = 100 - 100/(1 + up/down). For example, up 6 and down 3 give RS 2
+							// and RSI ≈ 66.67.
+							arTemp.Add(100 - (100 / (1 + fSummUp / fSummDown)));
 
 						// Seeds the exponential averages with the window means. For example, an
 						// up-sum of 7 over 14 candles gives 0.5.
@@ -378,9 +380,9 @@ namespace BrameRo.Indicators
 						}
 
 						if (fSummDown == 0)
-							fSummDown = 100;
-
-						arTemp.Add(100 - (100 / (1 + fSummUp / fSummDown)));
+							arTemp.Add(fSummUp == 0 ? 50 : 100);
+						else
+							arTemp.Add(100 - (100 / (1 + fSummUp / fSummDown)));
 
 						fSummUpBackLast = fSummUpBack;
 						fSummDownBackLast = fSummDownBack;
@@ -397,6 +399,7 @@ namespace BrameRo.Indicators
 				nDataCount++;
 			}
 
+			m_arRSI = new List<float>(arTemp);
 			// An index outside 0..2 leaves the raw RSI values unsmoothed.
 			switch (MetodsFieldCombo.SelectedIndex)
 			{
@@ -460,9 +463,9 @@ namespace BrameRo.Indicators
 						}
 
 						if (fSummDown == 0)
-							fSummDown = 100;
-
-						arTemp.Add(100 - (100 / (1 + fSummUp / fSummDown)));
+							arTemp.Add(fSummUp == 0 ? 50 : 100);
+						else
+							arTemp.Add(100 - (100 / (1 + fSummUp / fSummDown)));
 
 						break;
 					case 1://Exponent
@@ -482,9 +485,9 @@ namespace BrameRo.Indicators
 						}
 
 						if (fSummDown == 0)
-							fSummDown = 100;
-
-						arTemp.Add(100 - (100 / (1 + fSummUp / fSummDown)));
+							arTemp.Add(fSummUp == 0 ? 50 : 100);
+						else
+							arTemp.Add(100 - (100 / (1 + fSummUp / fSummDown)));
 
 						// Saved so that the next new candle starts from this candle's averages.
 						fSummUpBackLast = fSummUp;
@@ -492,15 +495,12 @@ namespace BrameRo.Indicators
 						break;
 				}
 
-				List<float> parTemp = new List<float>();
+				// The new raw value follows the raw values of the candles before it, and they are
+				// smoothed as in CalculateData. Only the final result is appended to the line.
+				m_arRSI.RemoveRange(m_arIndicatorLines[0].m_arData.Count, m_arRSI.Count - m_arIndicatorLines[0].m_arData.Count);
+				m_arRSI.Add(arTemp[0]);
 
-				// Takes the last period - 1 stored values and appends the new raw value as the
-				// window for the moving average. Only the final result is appended to the line.
-				for (int i = m_arIndicatorLines[0].m_arData.Count - m_nAverangingPeriod + 1; i < m_arIndicatorLines[0].m_arData.Count; i++)
-					parTemp.Add((float)m_arIndicatorLines[0].m_arData[i]);
-				parTemp.Add(arTemp[0]);
-
-				arTemp = CMathematics.CalculateMA(parTemp, (MA_TYPE)MetodsFieldCombo.SelectedIndex, (int)MetodsFieldLevel.Value, parTemp.Count - (int)MetodsFieldLevel.Value, parTemp.Count - 1);
+				arTemp = CMathematics.CalculateMA(m_arRSI, (MA_TYPE)MetodsFieldCombo.SelectedIndex, (int)MetodsFieldLevel.Value, 0, m_arRSI.Count - 1);
 				
 				m_arIndicatorLines[0].m_arData.Add(arTemp[arTemp.Count - 1]);
 			}
@@ -538,6 +538,9 @@ namespace BrameRo.Indicators
 			m_arIndicatorLines[0].m_nHorisontalLinesWidth = (int)WidthUpDown2.Value;
 			m_arIndicatorLines[0].m_nHorisontalLinesColor = ColorBox2.BackColor;
 			m_nField = (SOURCE_FIELD)SourceFieldCombo.SelectedIndex;
+			m_Deafult_MA_TYPE = (MA_TYPE)MetodsFieldCombo.SelectedIndex;
+			m_Deafult_MA_TYPE_level = (int)MetodsFieldLevel.Value;
+			m_Deafult_ALGORITM_TYPE = (ALGORITM_TYPE)SourceFieldMetodCombo.SelectedIndex;
 			base.OnApplyProperties(sender, e);
 		}
 	}
