@@ -284,10 +284,10 @@ namespace BrameRo.Tests
             oIchimoku.m_nPeriod2 = 3;
             oIchimoku.m_nPeriod3 = 4;
             oIchimoku.CalculateData();
-            AssertLine(new[] { _, 12f, 14, 14.5f }, oIchimoku, 0, 2);
-            AssertLine(new[] { _, 13f, 14 }, oIchimoku, 1, 3);
-            AssertLine(new[] { _, 13.5f, 14.25f }, oIchimoku, 2, 6);
-            AssertLine(new[] { _, 13f }, oIchimoku, 3, 7);
+            AssertLine(new[] { _, 11f, 11.5f, 12, 14, 14.5f }, oIchimoku, 0);
+            AssertLine(new[] { _, 11f, 12, 13, 14 }, oIchimoku, 1, 1);
+            AssertLine(new[] { _, 11.25f, 12, 13.5f, 14.25f }, oIchimoku, 2, 4);
+            AssertLine(new[] { _, 11.5f, 13, 13 }, oIchimoku, 3, 5);
             AssertLine(new[] { 13f, 15 }, oIchimoku, 4);
         }
 

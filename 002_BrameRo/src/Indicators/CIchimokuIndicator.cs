@@ -375,7 +375,7 @@ namespace BrameRo.Indicators
                 float fMin2 = float.MinValue;
                 float fMin3 = float.MinValue;
                 //TENKAN SEN 9 period
-                if(i > m_nPeriod1)
+                if(i >= m_nPeriod1 - 1)
                 {
                     float fMax = float.MinValue;
                     float fMin = float.MaxValue;
@@ -411,7 +411,7 @@ namespace BrameRo.Indicators
                 }
                 m_arIndicatorLines[0].m_arData.Add(fMin1); 
                 ///KIJUN SEN 26 period
-                if (i > m_nPeriod2)
+                if (i >= m_nPeriod2 - 1)
                 {
                     float fMax = float.MinValue;
                     float fMin = float.MaxValue;
@@ -454,7 +454,7 @@ namespace BrameRo.Indicators
                 // candle i.
                 m_arIndicatorLines[2].m_arData.Add(fSum);
                 //SENKOUB
-                if (i > m_nPeriod3)
+                if (i >= m_nPeriod3 - 1)
                 {
                     float fMax = float.MinValue;
                     float fMin = float.MaxValue;
@@ -535,7 +535,7 @@ namespace BrameRo.Indicators
                     float fMin2 = float.MinValue;
                     float fMin3 = float.MinValue;
                     //TENKAN SEN 9 period
-                    if (i > m_nPeriod1)
+                    if (i >= m_nPeriod1 - 1)
                     {
                         float fMax = float.MinValue;
                         float fMin = float.MaxValue;
@@ -566,7 +566,7 @@ namespace BrameRo.Indicators
                     }
                     m_arIndicatorLines[0].m_arData.Add(fMin1);
                     ///KIJUN SEN 26 period
-                    if (i > m_nPeriod2)
+                    if (i >= m_nPeriod2 - 1)
                     {
                         float fMax = float.MinValue;
                         float fMin = float.MaxValue;
@@ -607,7 +607,7 @@ namespace BrameRo.Indicators
                     // value period 2 slots ahead of its candle.
                     m_arIndicatorLines[2].m_arData.Add(fSum);
                     //SENKOUB
-                    if (i > m_nPeriod3)
+                    if (i >= m_nPeriod3 - 1)
                     {
                         float fMax = float.MinValue;
                         float fMin = float.MaxValue;
