@@ -2,8 +2,10 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Drawing;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml.Serialization;
 using BrameRo.Indicators;
 using Xunit;
 
@@ -96,6 +98,12 @@ namespace BrameRo.Tests
             oMA.m_fYShift = 10;
             oMA.CalculateData();
             AssertLine(new[] { _, _, _, 12.1f, 13.2f, 14.3f, 15.4f }, oMA);
+            // a Y shift that does not parse is reported and applies nothing
+            oMA.ShowProperties();
+            oMA.oAverangingPeriodUpDown.Value = 5;
+            oMA.oYShiftTextBox.Text = "ten";
+            oMA.OnApplyProperties(null, EventArgs.Empty);
+            Assert.Equal(new object[] { 3, 10f }, new object[] { oMA.m_nAverangingPeriod, oMA.m_fYShift });
         }
 
         [Fact]
@@ -128,6 +136,102 @@ namespace BrameRo.Tests
             fGain = fGain * 13 / 14;
             fLoss = (fLoss * 13 + 1) / 14;
             AssertLine(new[] { _, 100 - 100 / (1 + 14f / 7), fRSI15, 100 - 100 / (1 + fGain / fLoss) }, oRSI, 0, 13);
+        }
+
+        [Fact]
+        public void BollingerBandsKeepOneValuePerCandleAndAWidthThatDoesNotParseAppliesNothing()
+        {
+            // candle 1 has no close: the bands of candles 4 and 5 stay at 4 and 5
+            CGraphic oGraphic = NewChart(10, 12, 11, 13, 15, 14);
+            ((CCandle)oGraphic.m_oSymbol.m_arData[1]).fClose = float.MinValue;
+            CBollingerIndicator oBollinger = Add<CBollingerIndicator>(oGraphic, "Bollinger");
+            oBollinger.m_nPeriod = 3;
+            oBollinger.m_fWidth = 2;
+            oBollinger.CalculateData();
+            float fDeviation4 = (float)Math.Sqrt(8 / 3.0), fDeviation5 = (float)Math.Sqrt(2 / 3.0);
+            AssertLine(new[] { 13 + 2 * fDeviation4, 14 + 2 * fDeviation5 }, oBollinger, 0, 4);
+            AssertLine(new[] { 13 - 2 * fDeviation4, 14 - 2 * fDeviation5 }, oBollinger, 2, 4);
+
+            // the first candle has no open: the average and the bands are still there
+            ((CCandle)oGraphic.m_oSymbol.m_arData[0]).fOpen = float.MinValue;
+            oBollinger.CalculateData();
+            AssertLine(new[] { 13f, 14 }, oBollinger, 1, 4);
+            AssertLine(new[] { 13 + 2 * fDeviation4, 14 + 2 * fDeviation5 }, oBollinger, 0, 4);
+
+            // a width that does not parse is reported and applies nothing
+            oBollinger.ShowProperties();
+            StandInSession.Get<NumericUpDown>(oBollinger, "PeriodUpDown").Value = 5;
+            StandInSession.Get<TextBox>(oBollinger, "BolingerWidthTextBox").Text = "wide";
+            oBollinger.OnApplyProperties(null, EventArgs.Empty);
+            Assert.Equal(new object[] { 3, 2f }, new object[] { oBollinger.m_nPeriod, oBollinger.m_fWidth });
+        }
+
+        /// <summary>
+        /// A candle without a close leaves Momentum's value empty at its place; RAVI has a value
+        /// for the newest candle.
+        /// </summary>
+        [Fact]
+        public void MomentumAndRaviKeepTheirValuesAtTheirCandles()
+        {
+            CGraphic oGraphic = NewChart(10, 12, 11, 13, 15, 14);
+            oGraphic.m_oSymbol.nFreeSpaceCandles = 0;
+            ((CCandle)oGraphic.m_oSymbol.m_arData[2]).fClose = float.MinValue;
+            CMomentumIndicator oMomentum = Add<CMomentumIndicator>(oGraphic, "Momentum");
+            oMomentum.m_nAverangingPeriod = 2;
+            oMomentum.CalculateData();
+            AssertLine(new[] { _, _, _, 100 + 100f / 13, _, 100 + 100f / 14 }, oMomentum);
+
+            ((CCandle)oGraphic.m_oSymbol.m_arData[2]).fClose = 11;
+            CRAVIIndicator oRAVI = Add<CRAVIIndicator>(oGraphic, "RAVI");
+            oRAVI.m_nPeriod1 = 2;
+            oRAVI.m_nPeriod2 = 3;
+            oRAVI.CalculateData();
+            // SMA2 14.5 and SMA3 14
+            AssertLine(new[] { 10000 * 0.5f / 14 }, oRAVI, 0, 5);
+        }
+
+        [Fact]
+        public void RsiOfRisingOrFlatPricesAndItsSmoothedValueOnATick()
+        {
+            // 14 rises of 1, then a fall of 1: no loss gives 100; then Wilder's average gain
+            // 13 / 14 and loss 1 / 14
+            float[] arCloses = Enumerable.Range(0, 17).Select(i => 100f + Math.Min(i, 14) - (i == 15 ? 1 : 0) - (i == 16 ? 1 : 0)).ToArray();
+            CGraphic oGraphic = NewChart(arCloses);
+            CRSIIndicator oRSI = Add<CRSIIndicator>(oGraphic, "RSI");
+            AssertLine(new[] { 100, 100 - 100f / 14 }, oRSI, 0, 14);
+            // no move at all is neutral
+            oRSI = Add<CRSIIndicator>(NewChart(Enumerable.Repeat(100f, 17).ToArray()), "RSI");
+            AssertLine(new[] { 50f, 50 }, oRSI, 0, 14);
+
+            // smoothed by an SMA of 3, a tick on the last candle gives what a full calculation gives
+            oGraphic = NewChart(arCloses);
+            oRSI = Add<CRSIIndicator>(oGraphic, "RSI");
+            StandInSession.Get<NumericUpDown>(oRSI, "MetodsFieldLevel").Value = 3;
+            oRSI.CalculateData();
+            oGraphic.m_oSymbol.oInstrument.dtValueTime = new DateTime(2024, 1, 2, 1, 0, 0).AddHours(16).AddMinutes(-10);
+            oGraphic.m_oSymbol.oInstrument.fValue = 112;
+            oGraphic.TickReceived();
+            float fTicked = (float)oRSI.m_arIndicatorLines[0].m_arData[16];
+            oRSI.CalculateData();
+            AssertLine(new[] { fTicked }, oRSI, 0, 16);
+        }
+
+        [Fact]
+        public void RsiSettingsAreKeptInTheSavedChart()
+        {
+            CRSIIndicator oRSI = Add<CRSIIndicator>(NewChart(100, 101), "RSI");
+            oRSI.ShowProperties();
+            StandInSession.Get<NumericUpDown>(oRSI, "PeriodUpDown").Value = 10;
+            StandInSession.Get<ComboBox>(oRSI, "SourceFieldMetodCombo").SelectedIndex = 0;
+            StandInSession.Get<ComboBox>(oRSI, "MetodsFieldCombo").SelectedIndex = 2;
+            StandInSession.Get<NumericUpDown>(oRSI, "MetodsFieldLevel").Value = 3;
+            oRSI.OnApplyProperties(null, EventArgs.Empty);
+            XmlSerializer oSerializer = new XmlSerializer(typeof(Config));
+            StringWriter oWriter = new StringWriter();
+            oSerializer.Serialize(oWriter, Program.m_config);
+            CRSIIndicator oLoaded = ((Config)oSerializer.Deserialize(new StringReader(oWriter.ToString()))).m_arIndicators.OfType<CRSIIndicator>().Single();
+            Assert.Equal(new object[] { 10, CRSIIndicator.ALGORITM_TYPE.Simple, MA_TYPE.EXPONENTIAL, 3 },
+                new object[] { oLoaded.m_nAverangingPeriod, oLoaded.m_Deafult_ALGORITM_TYPE, oLoaded.m_Deafult_MA_TYPE, oLoaded.m_Deafult_MA_TYPE_level });
         }
 
         [Fact]
@@ -180,10 +284,10 @@ namespace BrameRo.Tests
             oIchimoku.m_nPeriod2 = 3;
             oIchimoku.m_nPeriod3 = 4;
             oIchimoku.CalculateData();
-            AssertLine(new[] { _, 12f, 14, 14.5f }, oIchimoku, 0, 2);
-            AssertLine(new[] { _, 13f, 14 }, oIchimoku, 1, 3);
-            AssertLine(new[] { _, 13.5f, 14.25f }, oIchimoku, 2, 6);
-            AssertLine(new[] { _, 13f }, oIchimoku, 3, 7);
+            AssertLine(new[] { _, 11f, 11.5f, 12, 14, 14.5f }, oIchimoku, 0);
+            AssertLine(new[] { _, 11f, 12, 13, 14 }, oIchimoku, 1, 1);
+            AssertLine(new[] { _, 11.25f, 12, 13.5f, 14.25f }, oIchimoku, 2, 4);
+            AssertLine(new[] { _, 11.5f, 13, 13 }, oIchimoku, 3, 5);
             AssertLine(new[] { 13f, 15 }, oIchimoku, 4);
         }
 
