@@ -119,8 +119,8 @@ namespace BrameRo
                         {
                             PACKET_ID nPacketID = (PACKET_ID)oReader.ReadByte();                            
                             m_nPacketID = nPacketID;
-                            ushort nDataByte = oReader.ReadUInt16();                            
-                            while (nDataByte > (int)(nByteCount - oReader.BaseStream.Position))
+                            // Waits for the length word, the body and the trailer byte
+                            while ((nByteCount - oReader.BaseStream.Position < 2) || (BitConverter.ToUInt16(mStream.GetBuffer(), (int)oReader.BaseStream.Position) + 3 > (int)(nByteCount - oReader.BaseStream.Position)))
                             {
                                 byte[] arByte = new byte[5000];
                                 int nReadBCount = m_oSocket.Receive(arByte);
@@ -135,6 +135,7 @@ namespace BrameRo
                                 oReader.BaseStream.Write(arByte, 0, nReadBCount);
                                 oReader.BaseStream.Seek(nLastPos, SeekOrigin.Begin);
                             }
+                            ushort nDataByte = oReader.ReadUInt16();
 
                             switch (nPacketID)
                             {
@@ -529,8 +530,6 @@ namespace BrameRo
                                         string strMessage = new string(' ', 0);
                                         try
                                         {
-                                            // Обработка блока с размером сообщения 0
-                                            strMessage = new string((char)oReader.ReadUInt16(), 1);
                                             for(int j=0;j< (int)(nBufferSize/2); j++)
                                                 strMessage += (char)oReader.ReadUInt16();
                                         }

@@ -192,17 +192,23 @@ namespace BrameRo
                         {
                             PACKET_ID nPacketID = (PACKET_ID)oReader.ReadByte();
                             m_nPacketID = nPacketID;
-                            ushort nLen = oReader.ReadUInt16();
-                            while (nLen > (nReceiveLen - oReader.BaseStream.Position))
+                            // Waits for the length word, the body and the trailer byte
+                            while ((nReceiveLen - oReader.BaseStream.Position < 2) || (BitConverter.ToUInt16(mStream.GetBuffer(), (int)oReader.BaseStream.Position) + 3 > (nReceiveLen - oReader.BaseStream.Position)))
                             {
                                 byte[] arBuffer = new byte[5000];
                                 int nRLen = m_oSocket.Receive(arBuffer);
+                                if (nRLen == 0)
+                                {
+                                    Reconnect();
+                                    return;
+                                }
                                 nReceiveLen += nRLen;
                                 long nPos = oReader.BaseStream.Position;
                                 oReader.BaseStream.Seek(0, SeekOrigin.End);
                                 oReader.BaseStream.Write(arBuffer, 0, nRLen);
                                 oReader.BaseStream.Seek(nPos, SeekOrigin.Begin);
                             }
+                            ushort nLen = oReader.ReadUInt16();
 
 
                             switch (nPacketID)
@@ -361,7 +367,10 @@ namespace BrameRo
                                             oReportOperation.m_oDateTime = Program.IDSTimeToDateTime(operation_date_Dt_date, operation_date_Dt_time);
                                             oReportOperation.m_oInstrument = Program.m_oDataServer.GetInstrument(oReader.ReadByte());
                                             oReportOperation.m_fLot = oReader.ReadSingle() / 1000000;
-                                            oReportOperation.m_fRate = (float)oReader.ReadUInt16() / (int)(Math.Pow(10, oReportOperation.m_oInstrument.nPrecisionDigits));
+                                            if (oReportOperation.m_oInstrument == null)
+                                                oReader.ReadUInt16();
+                                            else
+                                                oReportOperation.m_fRate = (float)oReader.ReadUInt16() / (int)(Math.Pow(10, oReportOperation.m_oInstrument.nPrecisionDigits));
                                             oReportOperation.m_nID = oReader.ReadByte();
                                             oReportOperation.m_fProfit = oReader.ReadSingle();
                                             oReportOperation.m_fComission = oReader.ReadSingle();
@@ -375,9 +384,13 @@ namespace BrameRo
                                             CReportPosition oReportPosition = new CReportPosition();
                                             oReportPosition.m_oInstrument = Program.m_oDataServer.GetInstrument(oReader.ReadByte());
                                             oReportPosition.m_fLot = oReader.ReadSingle() / 100;
-                                            oReportPosition.m_fRate = (float)oReader.ReadUInt32() / (int)(Math.Pow(10, oReportPosition.m_oInstrument.nPrecisionDigits));
+                                            if (oReportPosition.m_oInstrument == null)
+                                                oReader.ReadUInt32();
+                                            else
+                                                oReportPosition.m_fRate = (float)oReader.ReadUInt32() / (int)(Math.Pow(10, oReportPosition.m_oInstrument.nPrecisionDigits));
 
-                                            Program.m_oDataServer.m_oReport.m_arPeportPositions.Add(oReportPosition);
+                                            if (oReportPosition.m_oInstrument != null)
+                                                Program.m_oDataServer.m_oReport.m_arPeportPositions.Add(oReportPosition);
                                         }
 
                                         for (int nIdx = 0; nIdx < nNumFunds; nIdx++)

@@ -186,6 +186,11 @@ namespace BrameRo
                                 {
                                     byte[] arbyReceiveMessage = new byte[5000];
                                     int size = m_oSocket.Receive(arbyReceiveMessage);
+                                    if (size == 0)
+                                    {
+                                        Reconnect();
+                                        return;
+                                    }
                                     StringBuilder sbReceive = new StringBuilder();
                                     sbReceive.Append(Encoding.ASCII.GetString(arbyReceiveMessage, 0, size));
 
@@ -254,7 +259,7 @@ namespace BrameRo
                                 // When the chart shown is built from this symbol, the same candles
                                 // are regrouped into the chart's period. The converters return
                                 // restamped copies, so the source symbol keeps its candles.
-                                if (oMySymb.m_oSourceSymbol == oSymbol)
+                                if (oSymbol != null && oMySymb.m_oSourceSymbol == oSymbol)
                                 {
                                     //пересчетное дело
                                     ArrayList new_arData = new ArrayList();
@@ -305,9 +310,9 @@ namespace BrameRo
                                 m_oSocket.Shutdown(System.Net.Sockets.SocketShutdown.Receive);
                                 return;
                         }
-                        // Requests queued while a reply was pending are sent now, HISN queue
+                        // Once the server is ready, one queued request is sent, HISN queue
                         // first, then HIST.
-                        if (m_nState != SERVER_STATE.QUIT)
+                        if (m_nState == SERVER_STATE.READY)
                             if (state.m_oSocket.Connected)
                             {
                                 if (m_arsHisnRequests.Count > 0)
@@ -319,7 +324,7 @@ namespace BrameRo
                                     SendString(".");
                                     m_nState = SERVER_STATE.REQUEST;
                                 }
-                                if (m_arsHistRequests.Count > 0)
+                                else if (m_arsHistRequests.Count > 0)
                                 {
                                     string sStruct = m_arsHistRequests[0];
                                     m_arsHistRequests.RemoveAt(0);

@@ -207,6 +207,11 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
                                 {
                                     byte[] arMore = new byte[5000];
                                     int k = m_oSocket.Receive(arMore);
+                                    if (k == 0)
+                                    {
+                                        Reconnect();
+                                        return;
+                                    }
                                     StringBuilder o = new StringBuilder();
                                     o.Append(
                                         Program.m_oEncoding.GetString(
@@ -267,6 +272,8 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
                                                 break;
                                             case 'U':
                                                 CNews oNews3 = GetNewsByID(nID);
+                                                if (oNews3 == null)
+                                                    break;
                                                 oNews3.sText = sMessage;
                                                 oNews3.dtDateTime = dtDateTime;
                                                 oNews3.bRed = bRed;
@@ -284,6 +291,11 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
                                 {
                                     byte[] arMore = new byte[5000];
                                     int k = m_oSocket.Receive(arMore);
+                                    if (k == 0)
+                                    {
+                                        Reconnect();
+                                        return;
+                                    }
                                     StringBuilder o = new StringBuilder();
                                     o.Append(
                                         Program.m_oEncoding.GetString(
@@ -357,6 +369,11 @@ break;
                                 {
                                     byte[] arMore = new byte[5000];
                                     int k = m_oSocket.Receive(arMore);
+                                    if (k == 0)
+                                    {
+                                        Reconnect();
+                                        return;
+                                    }
                                     StringBuilder o = new StringBuilder();
                                     o.Append(
                                         Program.m_oEncoding.GetString(

@@ -466,11 +466,7 @@ namespace BrameRo
 								// and size 3, the request covers 10:12:30 to 10:15:30.
 								dtEnd = dt.AddMinutes(-miTickHistorySize);
 								
-								sLine += " "+ mTickHistory.sField[0] + " "+ dtEnd.ToString("HH:mm:ss") +" "+ dtEnd.ToString("dd/MM/yyyy") +" "+ dt.ToString("HH:mm:ss") + " "+ dt.ToString("dd/MM/yyyy");
-								// In the format strings "/" is the culture's date separator. Under
-								// a culture that uses '.', the dates come out as dd.MM.yyyy, and
-								// this turns them back to slashes.
-								sLine = sLine.Replace(".", "/");
+								sLine += " "+ mTickHistory.sField[0] + " "+ dtEnd.ToString("HH':'mm':'ss") +" "+ dtEnd.ToString("dd'/'MM'/'yyyy") +" "+ dt.ToString("HH':'mm':'ss") + " "+ dt.ToString("dd'/'MM'/'yyyy");
 
 								SendString("HIST"); 
                     
@@ -507,6 +503,11 @@ namespace BrameRo
 								{
 									Byte[] arCharBuffer = new byte[5000];
 									int iBytesCounter = m_oSocket.Receive(arCharBuffer); 
+									if (iBytesCounter == 0)
+									{
+										Reconnect();
+										return;
+									}
 									StringBuilder sbCharBuffer2 = new StringBuilder();
 									sbCharBuffer2.Append( Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter)); 
 									sIncomingMessage += sbCharBuffer2.ToString();
@@ -619,6 +620,11 @@ namespace BrameRo
 								{
 									Byte[] arCharBuffer = new byte[5000];
 									int iBytesCounter = m_oSocket.Receive(arCharBuffer); 
+									if (iBytesCounter == 0)
+									{
+										Reconnect();
+										return;
+									}
 									StringBuilder sbCharBuffer2 = new StringBuilder();
 									sbCharBuffer2.Append( Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter)); 
 									sIncomingMessage += sbCharBuffer2.ToString();
@@ -706,7 +712,6 @@ namespace BrameRo
 								int iBytesCounter = 0;
 
 								// считывание полных данных
-								sIncomingMessage = "";
 								try
 								{
 									while (!sIncomingMessage.EndsWith(".\r\n"))
@@ -714,6 +719,11 @@ namespace BrameRo
 										iBytesCounter = 0;
 										Byte[] arCharBuffer = new byte[5000];
 										iBytesCounter = m_oSocket.Receive(arCharBuffer);
+										if (iBytesCounter == 0)
+										{
+											Reconnect();
+											return;
+										}
 										StringBuilder sbCharBuffer2 = new StringBuilder();
 										sbCharBuffer2.Append(Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter));
 										sIncomingMessage += sbCharBuffer2.ToString();
@@ -738,7 +748,7 @@ namespace BrameRo
 										continue;
 									CTickHistory	oItemForGraph = ParseTickHistory(sLine);
 
-									if (oRequestedInstrument==null)
+									if (oRequestedInstrument==null && oItemForGraph!=null)
 									{
 										oRequestedInstrument = Program.GetInstrument(oItemForGraph.sName, oItemForGraph.cField);
 										// The previous history is cleared only when the first tick
@@ -764,7 +774,7 @@ namespace BrameRo
 								{
 									string sField = arTickGraphField[0];
 									arTickGraphField.Remove(sField);
-									GetLastTick(oRequestedInstrument.sName, sField);
+									GetLastTick(mRequestedInstrument.sName, sField);
 								}
 								else
 								{
@@ -786,6 +796,11 @@ namespace BrameRo
 									int iBytesCounter = 0;
 									Byte[] arCharBuffer = new byte[5000];
 									iBytesCounter = m_oSocket.Receive(arCharBuffer);
+									if (iBytesCounter == 0)
+									{
+										Reconnect();
+										return;
+									}
 									StringBuilder sbCharBuffer2 = new StringBuilder();
 									sbCharBuffer2.Append(Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter));
 									sIncomingMessage += sbCharBuffer2.ToString();

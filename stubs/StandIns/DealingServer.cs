@@ -446,17 +446,14 @@ namespace StandIns
         }
 
         // ntUserSpecalCondition: status 1 asks for a new password, 2 tells the account is blocked.
-        // The client reads one character more than the size word announces.
         void SendCondition(byte nStatus, string sText)
         {
-            if (sText == "")
-                sText = " ";
             Send(PACKET_ID.ntUserSpecalCondition, w =>
             {
                 w.Write((ushort)m_oAccount.nLoginID);
                 w.Write(m_oAccount.fDeposit);
                 w.Write(nStatus);
-                w.Write((ushort)(2 * (sText.Length - 1)));
+                w.Write((ushort)(2 * sText.Length));
                 w.Write(Encoding.Unicode.GetBytes(sText));
             });
         }
