@@ -61,7 +61,7 @@ namespace BrameRo.Tests
             }
         }
 
-        private static void WaitUntil(Func<bool> oCondition)
+        internal static void WaitUntil(Func<bool> oCondition)
         {
             for (int i = 0; i < 100 && !oCondition(); i++)
                 Thread.Sleep(100);
