@@ -53,6 +53,32 @@ namespace BrameRo.Tests
                 m_oClient.GetStream().Write(arBytes, 0, arBytes.Length);
             }
 
+            public bool Pending()
+            {
+                return m_oListener.Pending();
+            }
+
+            /// <summary>
+            /// The client's next line, or null when none comes within nTimeout milliseconds.
+            /// </summary>
+            public string TryReadLine(int nTimeout)
+            {
+                m_oClient.GetStream().ReadTimeout = nTimeout;
+                try
+                {
+                    return m_oReader.ReadLine();
+                }
+                catch (IOException)
+                {
+                    return null;
+                }
+            }
+
+            public void Close()
+            {
+                m_oClient.Close();
+            }
+
             public void Dispose()
             {
                 if (m_oClient != null)
@@ -76,6 +102,7 @@ namespace BrameRo.Tests
             Program.m_oClient = new CClient { oAccount = new CAccount { sLogin = "demo1" } };
             Program.m_arQuotesInstruments.Clear();
             Program.m_oForm1 = null;
+            Program.m_bExit = false;
             Config.LanguageID = 1;
         }
 
@@ -249,6 +276,121 @@ namespace BrameRo.Tests
                 oPeer.Expect("STOP");
                 oPeer.Send("OK\r\n");
                 oPeer.Expect("QUIT");
+            }
+        }
+
+        /// <summary>
+        /// The server closes the connection in the middle of a message: the client connects
+        /// anew and greets again.
+        /// </summary>
+        private static void CloseMidMessageAndExpectReconnect(CScriptedPeer oPeer, string sPart, string sUser)
+        {
+            oPeer.Send(sPart);
+            Thread.Sleep(200);
+            oPeer.Close();
+            WaitUntil(oPeer.Pending);
+            oPeer.Accept();
+            oPeer.Send("OK stand-in\r\n");
+            oPeer.Expect(sUser);
+        }
+
+        [Fact]
+        public void QuotesTickHistoryKeepsItsFirstChunkAndGoesOnAfterEmptyOrBadReplies()
+        {
+            NewSession();
+            using (CScriptedPeer oPeer = new CScriptedPeer())
+            {
+                Program.m_config.TickerServerPrimaryIP = Program.m_config.TickerServerSecondaryIP = Program.m_config.TickerServerThirdIP = "127.0.0.1";
+                Program.m_config.TickerServerPrimaryIPPort = Program.m_config.TickerServerSecondaryIPPort = Program.m_config.TickerServerThirdIPPort = oPeer.m_nPort;
+                CQuotesServer oServer = new CQuotesServer();
+                oServer.Start();
+                oPeer.Accept();
+                oServer.UpdateTickHistory(".NQ");
+                oPeer.Expect("STOP");
+                oPeer.Send("OK\r\n");
+                oPeer.Expect("HISN", ".NQ A 1", ".");
+                oPeer.Send(".NQ A 13:22:48 13/12/2026 1.0950\r\n.\r\n");
+                oPeer.Expect("STOP");
+                oPeer.Send("OK\r\n");
+                oPeer.Expect("HIST", ".NQ A 13:19:48 13/12/2026 13:22:48 13/12/2026", ".");
+                // no tick lines while the field B is still to fetch: B is asked next
+                oPeer.Send(".\r\n");
+                oPeer.Expect("STOP");
+                oPeer.Send("OK\r\n");
+                oPeer.Expect("HISN", ".NQ B 1", ".");
+                oPeer.Send(".NQ B 13:22:48 13/12/2026 1.0948\r\n.\r\n");
+                oPeer.Expect("STOP");
+                oPeer.Send("OK\r\n");
+                oPeer.Expect("HIST", ".NQ B 13:19:48 13/12/2026 13:22:48 13/12/2026", ".");
+                // the whole reply in one chunk, its first line unreadable
+                oPeer.Send(".NQ B xx yy 1\r\n.NQ B 13:20:00 13/12/2026 1.0940\r\n.\r\n");
+                oPeer.Expect("STAR");
+                Assert.Equal(1.0940f, Assert.Single(Program.GetInstrument(".NQ", 'B').mTickHistory).fValue);
+
+                CloseMidMessageAndExpectReconnect(oPeer, ".NQ B 13:22", "USER anonymous demo1");
+                Program.m_bExit = true;
+                oServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void HistoryRequestsWaitForTheLoginAndGoOutOneAtATime()
+        {
+            NewSession();
+            using (CScriptedPeer oPeer = new CScriptedPeer())
+            {
+                Program.m_config.HistoryServerPrimaryIP = Program.m_config.HistoryServerSecondaryIP = Program.m_config.HistoryServerThirdIP = "127.0.0.1";
+                Program.m_config.HistoryServerPrimaryIPPort = Program.m_config.HistoryServerSecondaryIPPort = Program.m_config.HistoryServerThirdIPPort = oPeer.m_nPort;
+                CHistoryServer oServer = new CHistoryServer();
+                oServer.Start();
+                oPeer.Accept();
+                CSymbol oSymbol = Program.GetSymbol("EUR", 'B', "H");
+                oServer.RequestData(oSymbol, 10);
+                oServer.RequestData(oSymbol, new DateTime(2026, 12, 13, 9, 0, 0), new DateTime(2026, 12, 13, 12, 0, 0));
+                oPeer.Send("OK history stand-in\r\n");
+                oPeer.Expect("USER anonymous demo1");
+                oPeer.Send("OK\r\n");
+                oPeer.Expect("OPT", "keepalive=0", ".");
+                oPeer.Send("OK\r\n");
+                oPeer.Expect("HISN", "EUR B H 10", ".");
+                Assert.Null(oPeer.TryReadLine(500));
+
+                CloseMidMessageAndExpectReconnect(oPeer, "EUR B H 10:00:00 13/12/2026 1.09", "USER anonymous demo1");
+                Program.m_bExit = true;
+                oServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void NewsSkipsAnUpdateOfAnUnknownItemAndReconnectsWhenClosedMidLine()
+        {
+            NewSession();
+            using (CScriptedPeer oPeer = new CScriptedPeer())
+            {
+                Program.m_config.NewsServerPrimaryIP = Program.m_config.NewsServerSecondaryIP = "127.0.0.1";
+                Program.m_config.NewsServerPrimaryIPPort = Program.m_config.NewsServerSecondaryIPPort = oPeer.m_nPort;
+                Program.m_config.EnglishNews = false;
+                CNewsServer oServer = new CNewsServer(Program.m_oClient.oAccount);
+                oServer.Start();
+                oPeer.Accept();
+                oPeer.Send("OK news stand-in\r\n");
+                oPeer.Expect("USER anonymous 123");
+                oPeer.Send("OK\r\n");
+                oPeer.Expect("OPT language=rus");
+                oPeer.Send("OK\r\n");
+                oPeer.Expect("LOPT");
+                oPeer.Send("max-headers=30\r\n.\r\n");
+                oPeer.Expect("HISN 30");
+                oPeer.Send(".\r\n");
+                oPeer.Expect("STAR");
+
+                oPeer.Send("U 0000000009 13:22:49 13.12.2026 0 0Changed headline\r\nI 0000000003 13:22:49 13.12.2026 0 0Pushed headline\r\n");
+                WaitUntil(() => oServer.m_arNews.Count == 1);
+                Assert.Equal(3, oServer.m_arNews[0].nID);
+
+                CloseMidMessageAndExpectReconnect(oPeer, "I 0000000004 13:22", "USER anonymous 123");
+                Program.m_bExit = true;
+                oServer.Stop();
             }
         }
     }
