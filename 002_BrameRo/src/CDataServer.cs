@@ -733,23 +733,31 @@ namespace BrameRo
                     m_oSocket.Close();
                 }
         }
+        private readonly object m_oReconnectLock = new object();
+
         private void Reconnect()
         {/*Повторное подключение к серверу*/
-            if (Program.m_bExit == false)
+            // The keep-alive timer and the receive callback can both find the line broken: the
+            // socket that failed is replaced once.
+            Socket oFailedSocket = m_oSocket;
+            lock (m_oReconnectLock)
             {
-                Program.Log("Data server reconnect");
-                try
+                if (Program.m_bExit == false && oFailedSocket == m_oSocket)
                 {
-                    if (m_oKeepAliveTicker != null)
+                    Program.Log("Data server reconnect");
+                    try
                     {
-                        m_oKeepAliveTicker.Dispose();
-                        m_oKeepAliveTicker = null;
+                        if (m_oKeepAliveTicker != null)
+                        {
+                            m_oKeepAliveTicker.Dispose();
+                            m_oKeepAliveTicker = null;
+                        }
+                        m_oSocket.Shutdown(SocketShutdown.Receive);
+                        m_oSocket.Close();
                     }
-                    m_oSocket.Shutdown(SocketShutdown.Receive);
-                    m_oSocket.Close();
+                    catch (Exception) { }
+                    Start();
                 }
-                catch (Exception) { }
-                Start();
             }
         }
         public void Refresh()

@@ -1104,24 +1104,32 @@ namespace BrameRo
             }
         }
 
+        private readonly object m_oReconnectLock = new object();
+
         private void Reconnect()
         {
-            if (Program.m_bExit)
-                return;
-            Program.Log("Dealer server reconnect");
-            try
+            // The keep-alive timer and the receive callback can both find the line broken: the
+            // socket that failed is replaced once.
+            Socket oFailedSocket = m_oSocket;
+            lock (m_oReconnectLock)
             {
-                if (m_oKeepAliveTicker != null)
+                if (Program.m_bExit || oFailedSocket != m_oSocket)
+                    return;
+                Program.Log("Dealer server reconnect");
+                try
                 {
-                    m_oKeepAliveTicker.Dispose();
-                    m_oKeepAliveTicker = null;
+                    if (m_oKeepAliveTicker != null)
+                    {
+                        m_oKeepAliveTicker.Dispose();
+                        m_oKeepAliveTicker = null;
+                    }
+                    m_oSocket.Shutdown(SocketShutdown.Receive);
+                    m_oSocket.Close();
                 }
-                m_oSocket.Shutdown(SocketShutdown.Receive);
-                m_oSocket.Close();
+                catch (Exception)
+                { }
+                Start();
             }
-            catch (Exception)
-            { }
-            Start();
         }
 
         protected override bool Connect()

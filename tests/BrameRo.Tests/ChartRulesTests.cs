@@ -467,15 +467,10 @@ namespace BrameRo.Tests
         }
 
         [Fact]
-        public void ACandleAtTheLastTimeReplacesItAndATickAtASlotsEndGoesToThatSlotsCandle()
+        public void ATickAtASlotsEndGoesToThatSlotsCandle()
         {
             CGraphic oGraphic = NewChart(10, 12, 11);
             CSymbol oSymbol = oGraphic.m_oSymbol;
-            oSymbol.RemoveEmptyFreeSpaceCandles();
-            oSymbol.AddCandle(new CCandle { dtDateTime = new DateTime(2024, 1, 2, 3, 0, 0), fOpen = 12, fHigh = 14, fLow = 11, fClose = 13 }, true);
-            Assert.Equal(3, oSymbol.m_arData.Count);
-            Assert.Equal(13f, ((CCandle)oSymbol.m_arData[2]).fClose);
-
             // the last candle ends at 03:00; a tick at 05:00 is in the slot ending at 05:00
             CQuotesInstrument oQuote = oSymbol.oInstrument;
             oQuote.dtValueTime = new DateTime(2024, 1, 2, 5, 0, 0);

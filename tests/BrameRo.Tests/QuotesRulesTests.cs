@@ -102,7 +102,8 @@ namespace BrameRo.Tests
             Program.m_oClient = new CClient { oAccount = new CAccount { sLogin = "demo1" } };
             Program.m_arQuotesInstruments.Clear();
             Program.m_oForm1 = null;
-            Program.m_bExit = false;
+            // the servers of earlier tests stay closed; a test that wants a reconnect allows it
+            Program.m_bExit = true;
             Config.LanguageID = 1;
         }
 
@@ -298,6 +299,7 @@ namespace BrameRo.Tests
         /// </summary>
         private static void CloseMidMessageAndExpectReconnect(CScriptedPeer oPeer, string sPart, string sUser)
         {
+            Program.m_bExit = false;
             oPeer.Send(sPart);
             Thread.Sleep(200);
             oPeer.Close();

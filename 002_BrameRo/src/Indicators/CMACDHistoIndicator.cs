@@ -155,6 +155,7 @@ namespace BrameRo.Indicators
 
             // Item order must match the MA_TYPE values, because the selected index is cast to
             // MA_TYPE and back.
+            TypeCombo.DropDownStyle = ComboBoxStyle.DropDownList;
             TypeCombo.Items.Add("SMA");  
             TypeCombo.Items.Add("WMA");
             TypeCombo.Items.Add("EMA");
@@ -169,6 +170,7 @@ namespace BrameRo.Indicators
 
             // Item order must match the SOURCE_FIELD values, for the same index cast in
             // ShowProperties and OnApplyProperties.
+            SourceFieldCombo.DropDownStyle = ComboBoxStyle.DropDownList;
             SourceFieldCombo.Items.Add("Open");
            
             SourceFieldCombo.Items.Add("High");

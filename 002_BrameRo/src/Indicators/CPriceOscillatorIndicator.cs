@@ -68,6 +68,7 @@ namespace BrameRo.Indicators
             Page.Controls.Add(ColorLabel1);
             Page.Controls.Add(Periodlabel2);
             Page.Controls.Add(Periodlabel1);
+            TypeComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             TypeComboBox.Items.Add("SMA");
             TypeComboBox.Items.Add("WMA");
             TypeComboBox.Items.Add("EMA");

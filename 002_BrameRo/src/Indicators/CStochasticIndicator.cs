@@ -235,6 +235,7 @@ namespace BrameRo.Indicators
             // 
             // TypeComboBox
             // 
+            this.TypeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.TypeComboBox.Items.Add("SMA");
             this.TypeComboBox.Items.Add("WMA");
             this.TypeComboBox.Items.Add("EMA");            

@@ -123,21 +123,21 @@ namespace BrameRo.Indicators
             oReversalParameterTextBox.Size = new System.Drawing.Size(81, 22);
             oSourceFieldDownComboBox.Location = new System.Drawing.Point(133, 67);
             oSourceFieldDownComboBox.Size = new System.Drawing.Size(81, 22);
-            oSourceFieldDownComboBox.DropDownStyle = ComboBoxStyle.DropDown;
+            oSourceFieldDownComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             oSourceFieldDownComboBox.Items.Add("Open");
             oSourceFieldDownComboBox.Items.Add("High");
             oSourceFieldDownComboBox.Items.Add("Low");
             oSourceFieldDownComboBox.Items.Add("Close");
             oSourceFieldUpComboBox.Location = new System.Drawing.Point(133, 95);
             oSourceFieldUpComboBox.Size = new System.Drawing.Size(81, 22);
-            oSourceFieldUpComboBox.DropDownStyle = ComboBoxStyle.DropDown;
+            oSourceFieldUpComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             oSourceFieldUpComboBox.Items.Add("Open");
             oSourceFieldUpComboBox.Items.Add("High");
             oSourceFieldUpComboBox.Items.Add("Low");
             oSourceFieldUpComboBox.Items.Add("Close");
             oMethodComboBox.Location = new System.Drawing.Point(133, 15);
             oMethodComboBox.Size = new System.Drawing.Size(81, 22);
-            oMethodComboBox.DropDownStyle = ComboBoxStyle.DropDown;
+            oMethodComboBox.DropDownStyle = ComboBoxStyle.DropDownList;
             oMethodComboBox.Items.Add("Point");
             oMethodComboBox.Items.Add("Percent");
         
