@@ -352,6 +352,7 @@ namespace BrameRo.Tests
         public void HistoryRequestsWaitForTheLoginAndGoOutOneAtATime()
         {
             NewSession();
+            ChartRulesTests.NewChart(10);
             using (CScriptedPeer oPeer = new CScriptedPeer())
             {
                 Program.m_config.HistoryServerPrimaryIP = Program.m_config.HistoryServerSecondaryIP = Program.m_config.HistoryServerThirdIP = "127.0.0.1";
@@ -369,6 +370,9 @@ namespace BrameRo.Tests
                 oPeer.Send("OK\r\n");
                 oPeer.Expect("HISN", "EUR B H 10", ".");
                 Assert.Null(oPeer.TryReadLine(500));
+                // no candles while the chart shown has no source symbol: the next request goes out
+                oPeer.Send(".\r\n");
+                oPeer.Expect("HIST", "EUR B H 09:00:00 13/12/2026 12:00:00 13/12/2026", ".");
 
                 CloseMidMessageAndExpectReconnect(oPeer, "EUR B H 10:00:00 13/12/2026 1.09", "USER anonymous demo1");
                 Program.m_bExit = true;
