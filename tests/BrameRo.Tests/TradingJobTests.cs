@@ -49,6 +49,7 @@ namespace BrameRo.Tests
                 Assert.Equal(new[] { "EUR", "0.100", "1.0950" }, new[] { arEUR[1], arEUR[2], arEUR[6] });
                 Assert.Equal(float.Parse(arEUR[5], m_oCulture) - 1.095f, float.Parse(arEUR[3], m_oCulture) / 100000, 4);
                 Assert.Equal(7, Get<ListView>(oMain, "positionsListView").Columns.Count);
+                WaitFor(() => Rows(oMain, "ordersListView").Length == 2);
                 Assert.Equal(new[] { "", "GBP", "1.2500", "0.100", Program.m_oLocalization.sActive, "Limit" }, Row(oMain, "ordersListView", 0).Take(6));
                 Assert.Equal(new[] { 6, 7 }, Get<ListView>(oMain, "ordersListView").Items.Cast<ListViewItem>().Select(o => o.ImageIndex));
             }
