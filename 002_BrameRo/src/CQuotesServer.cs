@@ -711,10 +711,11 @@ namespace BrameRo
 							{
 								int iBytesCounter = 0;
 
-								// считывание полных данных
+								// считывание полных данных: the reply ends at its "." line, which the
+								// OK of a STOP sent meanwhile from the window's thread may follow
 								try
 								{
-									while (!sIncomingMessage.EndsWith(".\r\n"))
+									while (!sIncomingMessage.EndsWith(".\r\n") && sIncomingMessage.IndexOf("\n.\r\n") < 0)
 									{
 										iBytesCounter = 0;
 										Byte[] arCharBuffer = new byte[5000];
@@ -791,7 +792,7 @@ namespace BrameRo
 						case SERVER_STATE.HISN:
 							try
 							{
-								while (!sIncomingMessage.EndsWith(".\r\n"))
+								while (!sIncomingMessage.EndsWith(".\r\n") && sIncomingMessage.IndexOf("\n.\r\n") < 0)
 								{
 									int iBytesCounter = 0;
 									Byte[] arCharBuffer = new byte[5000];

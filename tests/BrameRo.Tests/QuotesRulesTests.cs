@@ -309,6 +309,21 @@ namespace BrameRo.Tests
             oPeer.Expect(sUser);
         }
 
+        /// <summary>
+        /// The quotes server's tick history of .NQ for one field: the STOP, the last tick, then
+        /// the STOP before the request for the three minutes up to it.
+        /// </summary>
+        private static void AskTickHistory(CScriptedPeer oPeer, string sField)
+        {
+            oPeer.Expect("STOP");
+            oPeer.Send("OK\r\n");
+            oPeer.Expect("HISN", ".NQ " + sField + " 1", ".");
+            oPeer.Send(".NQ " + sField + " 13:22:48 13/12/2026 1.0950\r\n.\r\n");
+            oPeer.Expect("STOP");
+            oPeer.Send("OK\r\n");
+            oPeer.Expect("HIST", ".NQ " + sField + " 13:19:48 13/12/2026 13:22:48 13/12/2026", ".");
+        }
+
         [Fact]
         public void QuotesTickHistoryKeepsItsFirstChunkAndGoesOnAfterEmptyOrBadReplies()
         {
@@ -321,26 +336,27 @@ namespace BrameRo.Tests
                 oServer.Start();
                 oPeer.Accept();
                 oServer.UpdateTickHistory(".NQ");
-                oPeer.Expect("STOP");
-                oPeer.Send("OK\r\n");
-                oPeer.Expect("HISN", ".NQ A 1", ".");
-                oPeer.Send(".NQ A 13:22:48 13/12/2026 1.0950\r\n.\r\n");
-                oPeer.Expect("STOP");
-                oPeer.Send("OK\r\n");
-                oPeer.Expect("HIST", ".NQ A 13:19:48 13/12/2026 13:22:48 13/12/2026", ".");
+                AskTickHistory(oPeer, "A");
                 // no tick lines while the field B is still to fetch: B is asked next
                 oPeer.Send(".\r\n");
-                oPeer.Expect("STOP");
-                oPeer.Send("OK\r\n");
-                oPeer.Expect("HISN", ".NQ B 1", ".");
-                oPeer.Send(".NQ B 13:22:48 13/12/2026 1.0948\r\n.\r\n");
-                oPeer.Expect("STOP");
-                oPeer.Send("OK\r\n");
-                oPeer.Expect("HIST", ".NQ B 13:19:48 13/12/2026 13:22:48 13/12/2026", ".");
+                AskTickHistory(oPeer, "B");
                 // the whole reply in one chunk, its first line unreadable
                 oPeer.Send(".NQ B xx yy 1\r\n.NQ B 13:20:00 13/12/2026 1.0940\r\n.\r\n");
                 oPeer.Expect("STAR");
                 Assert.Equal(1.0940f, Assert.Single(Program.GetInstrument(".NQ", 'B').mTickHistory).fValue);
+
+                // the window asks again while a reply is coming in: the reply ends at its "." line
+                // though the OK of the window's STOP follows it
+                oServer.UpdateTickHistory(".NQ");
+                AskTickHistory(oPeer, "A");
+                oPeer.Send(".NQ A 13:20:00 13/12/2026 1.0951\r\n");
+                Thread.Sleep(300);
+                oServer.UpdateTickHistory(".NQ");
+                oPeer.Expect("STOP");
+                oPeer.Send(".\r\nOK\r\n");
+                AskTickHistory(oPeer, "B");
+                oPeer.Send(".\r\n");
+                oPeer.Expect("STAR");
 
                 CloseMidMessageAndExpectReconnect(oPeer, ".NQ B 13:22", "USER anonymous demo1");
                 Program.m_bExit = true;
