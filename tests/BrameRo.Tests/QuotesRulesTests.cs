@@ -230,26 +230,35 @@ namespace BrameRo.Tests
             }
         }
 
+        /// <summary>
+        /// A news server on the peer, logged in for Russian news up to its history request.
+        /// </summary>
+        private static CNewsServer StartNews(CScriptedPeer oPeer)
+        {
+            Program.m_config.NewsServerPrimaryIP = Program.m_config.NewsServerSecondaryIP = "127.0.0.1";
+            Program.m_config.NewsServerPrimaryIPPort = Program.m_config.NewsServerSecondaryIPPort = oPeer.m_nPort;
+            Program.m_config.EnglishNews = false;
+            CNewsServer oServer = new CNewsServer(Program.m_oClient.oAccount);
+            oServer.Start();
+            oPeer.Accept();
+            oPeer.Send("OK news stand-in\r\n");
+            oPeer.Expect("USER anonymous 123");
+            oPeer.Send("OK\r\n");
+            oPeer.Expect("OPT language=rus");
+            oPeer.Send("OK\r\n");
+            oPeer.Expect("LOPT");
+            oPeer.Send("max-headers=30\r\n.\r\n");
+            oPeer.Expect("HISN 30");
+            return oServer;
+        }
+
         [Fact]
         public void NewsHistoryPushedLinesAndExtendedTextFillTheNews()
         {
             NewSession();
             using (CScriptedPeer oPeer = new CScriptedPeer())
             {
-                Program.m_config.NewsServerPrimaryIP = Program.m_config.NewsServerSecondaryIP = "127.0.0.1";
-                Program.m_config.NewsServerPrimaryIPPort = Program.m_config.NewsServerSecondaryIPPort = oPeer.m_nPort;
-                Program.m_config.EnglishNews = false;
-                CNewsServer oServer = new CNewsServer(Program.m_oClient.oAccount);
-                oServer.Start();
-                oPeer.Accept();
-                oPeer.Send("OK news stand-in\r\n");
-                oPeer.Expect("USER anonymous 123");
-                oPeer.Send("OK\r\n");
-                oPeer.Expect("OPT language=rus");
-                oPeer.Send("OK\r\n");
-                oPeer.Expect("LOPT");
-                oPeer.Send("max-headers=30\r\n.\r\n");
-                oPeer.Expect("HISN 30");
+                CNewsServer oServer = StartNews(oPeer);
                 // the oldest first: the list shows the newer one at the top
                 oPeer.Send("0000000001 09:05:00 12.12.2026 0 1 Second headline\r\n0000000002 13:22:48 13.12.2026 1 1 Евро стабилен\r\n.\r\n");
                 oPeer.Expect("STAR");
@@ -402,20 +411,7 @@ namespace BrameRo.Tests
             NewSession();
             using (CScriptedPeer oPeer = new CScriptedPeer())
             {
-                Program.m_config.NewsServerPrimaryIP = Program.m_config.NewsServerSecondaryIP = "127.0.0.1";
-                Program.m_config.NewsServerPrimaryIPPort = Program.m_config.NewsServerSecondaryIPPort = oPeer.m_nPort;
-                Program.m_config.EnglishNews = false;
-                CNewsServer oServer = new CNewsServer(Program.m_oClient.oAccount);
-                oServer.Start();
-                oPeer.Accept();
-                oPeer.Send("OK news stand-in\r\n");
-                oPeer.Expect("USER anonymous 123");
-                oPeer.Send("OK\r\n");
-                oPeer.Expect("OPT language=rus");
-                oPeer.Send("OK\r\n");
-                oPeer.Expect("LOPT");
-                oPeer.Send("max-headers=30\r\n.\r\n");
-                oPeer.Expect("HISN 30");
+                CNewsServer oServer = StartNews(oPeer);
                 oPeer.Send(".\r\n");
                 oPeer.Expect("STAR");
 
