@@ -866,7 +866,9 @@ namespace BrameRo
                 }
 
                 Show();
-                // A history reply that came before the window had its handle could not redraw it.
+                // Account data and a history reply that came before the window had its handle
+                // could not redraw it.
+                UpdateForm();
                 HistoryDataReceived();
 
                 if (Program.m_config.DealingEnable)
