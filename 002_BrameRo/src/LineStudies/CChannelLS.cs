@@ -220,8 +220,9 @@ namespace BrameRo.LineStudies
 
             // The existing clip is saved and restored at the end so the channel cannot draw
             // outside the plot area without affecting later drawing.
-            Region r1 = g.Clip.Clone();
-            g.Clip = new Region(r);
+            Region r1 = g.Clip;
+            using (Region oClip = new Region(r))
+                g.Clip = oClip;
 
             Pen oPen = new Pen(m_nColor, m_nWidth);
             Font oBoxFont = new Font("Tahoma", 7, FontStyle.Regular);
@@ -238,6 +239,7 @@ namespace BrameRo.LineStudies
             g.DrawLine(oPen, nX1, nY1 + dY / 2, nX2, nY2 + dY / 2);
 
             g.Clip = r1;
+            r1.Dispose();
             oPen.Dispose();
             oBoxFont.Dispose();
         }

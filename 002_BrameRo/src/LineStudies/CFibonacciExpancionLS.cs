@@ -250,9 +250,10 @@ namespace BrameRo.LineStudies
             int y3 = r.Bottom - (int)(verRatio * (cp3.m_fValue - fMinValue));
             // The caller's clip is saved and restored on return, so lines that run past the plot
             // do not spill over the scales.
-            Region oOldRegion = g.Clip.Clone();
+            Region oOldRegion = g.Clip;
 
-            g.Clip = new Region(r);
+            using (Region oClip = new Region(r))
+                g.Clip = oClip;
             Pen oPen = new Pen(m_nColor, (float)m_nWidth);
             oPen.DashStyle = DashStyle.Dash;
             Font font = new Font("Tahoma", 7.0f, FontStyle.Regular);
@@ -272,9 +273,14 @@ namespace BrameRo.LineStudies
 
             // The two legs cp1→cp2 and cp3→cp2 are drawn solid black, independent of the chosen
             // colour and width.
-            g.DrawLine(new Pen(Color.Black), x1, y1, x2, y2);
-            g.DrawLine(new Pen(Color.Black), x3, y3, x2, y2);
+            Pen oBlackPen = new Pen(Color.Black);
+            g.DrawLine(oBlackPen, x1, y1, x2, y2);
+            g.DrawLine(oBlackPen, x3, y3, x2, y2);
             g.Clip = oOldRegion;
+            oOldRegion.Dispose();
+            oBlackPen.Dispose();
+            oPen.Dispose();
+            font.Dispose();
         }
 
         public override void ShowProperties()

@@ -214,13 +214,15 @@ namespace BrameRo.LineStudies
                         nY2 = r.Bottom - (int)(fCoefY * (oCP2.m_fValue - fLocalMin));             
             }
             ////сохранение области рисования окна
-            Region oClippingRect = g.Clip.Clone();
+            Region oClippingRect = g.Clip;
             ////область рисования = окно
-            g.Clip = new Region(r);
+            using (Region oClip = new Region(r))
+                g.Clip = oClip;
             ////цвет и положение веера
             Pen oPen = new Pen(m_nColor, m_nWidth);
 
             Font oFibFont = new Font("Tahoma", 7, FontStyle.Regular);
+            SolidBrush oBrush = new SolidBrush(m_nColor);
             float fCurSpreed, fFiboLevel;
             int nYLeftFibo;
             String sFibo;
@@ -241,15 +243,18 @@ namespace BrameRo.LineStudies
                     int nYRightFibo = nY1 + (r.Right - nX1) * (nYLeftFibo - nY1) / (nX2 - nX1);
                     sFibo = fFiboLevel.ToString("F2", m_oCulture) + "%";
                     g.DrawLine(oPen, nX1, nY1, r.Right, nYRightFibo);
-                    g.DrawString(sFibo, oFibFont, new SolidBrush(m_nColor), nX2, nYLeftFibo);
+                    g.DrawString(sFibo, oFibFont, oBrush, nX2, nYLeftFibo);
                 }
             }
             ////сам веер
-            g.DrawLine(new Pen(Color.Black), nX1,nY1,nX2,nY2);
+            using (Pen oBlackPen = new Pen(Color.Black))
+                g.DrawLine(oBlackPen, nX1,nY1,nX2,nY2);
 
             g.Clip = oClippingRect;
+            oClippingRect.Dispose();
             oPen.Dispose();
             oFibFont.Dispose();
+            oBrush.Dispose();
         }
         
         public override void ShowProperties()

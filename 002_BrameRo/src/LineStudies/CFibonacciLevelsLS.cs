@@ -191,10 +191,12 @@ namespace BrameRo.LineStudies
             
             // The clip is saved and restored so drawing outside r does not leak into the rest of
             // the chart.
-            Region oSaveClip = g.Clip.Clone();
-            g.Clip = new Region(r);
+            Region oSaveClip = g.Clip;
+            using (Region oClip = new Region(r))
+                g.Clip = oClip;
             Pen oPen = new Pen(m_nColor, m_nWidth);
             Font mF = new Font("Tahoma", 7.0f, FontStyle.Regular);
+            SolidBrush oBrush = new SolidBrush(m_nColor);
             float fFiboLevel, fPriceValue;
             int y;
             string s;
@@ -225,11 +227,12 @@ namespace BrameRo.LineStudies
                 s = fFiboLevel.ToString("F2", m_oCulture) + "%";
                 // Lines start at the leftmost point and run to the right edge of the area.
                 g.DrawLine(oPen, x1 > x2 ? x2 : x1, y, r.Right, y);
-                g.DrawString(s, mF, new SolidBrush(m_nColor), x1 > x2 ? x2 : x1, y - 10);
+                g.DrawString(s, mF, oBrush, x1 > x2 ? x2 : x1, y - 10);
             }
 
+            Pen oBlackPen = new Pen(Color.Black);
             g.DrawLine(
-                new Pen(Color.Black),
+                oBlackPen,
                 x1,
                 r.Bottom - (int)(fYScale * (c.m_fValue - fMin)),
                 x2,
@@ -237,6 +240,9 @@ namespace BrameRo.LineStudies
             g.Clip = oSaveClip;
             oPen.Dispose();
             mF.Dispose();
+            oBrush.Dispose();
+            oBlackPen.Dispose();
+            oSaveClip.Dispose();
         }
 
         /// <summary>

@@ -130,6 +130,8 @@ namespace BrameRo.LineStudies
 
                 //Рисуем уровень на шкале если есть эта шкала
                 Font oFontLocal = new Font("Tahoma", 7, FontStyle.Regular);
+                SolidBrush oBrush = new SolidBrush(m_nColor);
+                SolidBrush oWhiteBrush = new SolidBrush(Color.White);
 
                 float fValue = (float)oControlPoint.m_fValue;
                 string sValue = fValue.ToString("F" + nPrecisionDigits.ToString(), m_oCulture);
@@ -140,14 +142,17 @@ namespace BrameRo.LineStudies
                 // line, drawn on each scale whose width is not zero.
                 if (m_oGraphic.m_nRightScaleWidth != 0)
                 {
-                    g.FillRectangle(new SolidBrush(m_nColor), r.Right, ny - nHeight / 2, m_oGraphic.m_nRightScaleWidth, nHeight);
-                    g.DrawString(sValue, oFontLocal, new SolidBrush(Color.White), r.Right + 2, ny - nHeight / 2);
+                    g.FillRectangle(oBrush, r.Right, ny - nHeight / 2, m_oGraphic.m_nRightScaleWidth, nHeight);
+                    g.DrawString(sValue, oFontLocal, oWhiteBrush, r.Right + 2, ny - nHeight / 2);
                 }
                 if (m_oGraphic.m_nLeftScaleWidth != 0)
                 {
-                    g.FillRectangle(new SolidBrush(m_nColor), r.Left - m_oGraphic.m_nLeftScaleWidth, ny - nHeight / 2, m_oGraphic.m_nLeftScaleWidth, nHeight);
-                    g.DrawString(sValue, oFontLocal, new SolidBrush(Color.White), r.Left - m_oGraphic.m_nLeftScaleWidth + 2, ny - nHeight / 2);
+                    g.FillRectangle(oBrush, r.Left - m_oGraphic.m_nLeftScaleWidth, ny - nHeight / 2, m_oGraphic.m_nLeftScaleWidth, nHeight);
+                    g.DrawString(sValue, oFontLocal, oWhiteBrush, r.Left - m_oGraphic.m_nLeftScaleWidth + 2, ny - nHeight / 2);
                 }
+                oFontLocal.Dispose();
+                oBrush.Dispose();
+                oWhiteBrush.Dispose();
             }
         }
 

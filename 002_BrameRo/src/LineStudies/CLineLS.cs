@@ -247,16 +247,19 @@ namespace BrameRo.LineStudies
                 int nY2 = r.Bottom - (int)(fVerticalFactor * (oControlPoint_2.m_fValue - fLocalMin));
                 
                 // define main graphics clipping region               
-                Region oClip = g.Clip.Clone();
+                Region oClip = g.Clip;
                 // Clipping to r keeps an end that is off screen, or outside the price range, from
-                // drawing over the scales or a neighbouring pane. The previous clip is cloned
+                // drawing over the scales or a neighbouring pane. The previous clip is copied
                 // first so it can be put back afterwards.
-                g.Clip = new Region(r);
+                using (Region oArea = new Region(r))
+                    g.Clip = oArea;
 
-                g.DrawLine(new Pen(m_nColor, m_nWidth), nX1, nY1, nX2, nY2);
+                using (Pen oPen = new Pen(m_nColor, m_nWidth))
+                    g.DrawLine(oPen, nX1, nY1, nX2, nY2);
 
                 // restore clipping
                 g.Clip = oClip;
+                oClip.Dispose();
             }
         }
 

@@ -167,13 +167,15 @@ namespace BrameRo.LineStudies
                 {
                     // The clip is saved and restored so that text near the edge cannot spill over
                     // the scales, and later drawing still gets the original clip.
-                    Region oSaveArea = g.Clip.Clone();
-                    g.Clip = new Region(r);
+                    Region oSaveArea = g.Clip;
+                    using (Region oClip = new Region(r))
+                        g.Clip = oClip;
                     // m_nWidth is used as the font size.
                     using (Font oFontLocal = new Font("Tahoma", m_nWidth, FontStyle.Regular))
                     using (SolidBrush oBrush = new SolidBrush(m_nColor))
                         g.DrawString(m_sText, oFontLocal, oBrush, nx, ny);
                     g.Clip = oSaveArea;
+                    oSaveArea.Dispose();
                 }
             }
         }

@@ -255,15 +255,22 @@ namespace BrameRo.LineStudies
 				// math keeps its precision.
 				int nX = (int)(fScaleX / 2) + rSubWindow.X +
 						 rSubWindow.Width * (oPoint.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
-				g.DrawLine(new Pen(m_nColor, m_nWidth), nX, rSubWindow.Top, nX, rSubWindow.Bottom);
+				Pen oPen = new Pen(m_nColor, m_nWidth);
+				SolidBrush oBrush = new SolidBrush(m_nColor);
+				SolidBrush oWhiteBrush = new SolidBrush(Color.White);
+				g.DrawLine(oPen, nX, rSubWindow.Top, nX, rSubWindow.Bottom);
 				Font fntPrice = new Font("Tahoma", 7, FontStyle.Regular);
 				string sPrice = oPoint.DateTime.ToString("dd.MM.yyyy HH:mm");
 				SizeF oSizeText = g.MeasureString(sPrice, fntPrice);
 				// The time label box is drawn below the plot area, centred on the line.
-				g.FillRectangle(new SolidBrush(m_nColor), nX - (int)oSizeText.Width / 2 - 2, rSubWindow.Bottom,
+				g.FillRectangle(oBrush, nX - (int)oSizeText.Width / 2 - 2, rSubWindow.Bottom,
 				                (int)oSizeText.Width + 1, (int)oSizeText.Height + 2);
-				g.DrawString(sPrice, fntPrice, new SolidBrush(Color.White), (float)(nX - oSizeText.Width / 2),
+				g.DrawString(sPrice, fntPrice, oWhiteBrush, (float)(nX - oSizeText.Width / 2),
 				             (float)(rSubWindow.Bottom + 2));
+				oPen.Dispose();
+				fntPrice.Dispose();
+				oBrush.Dispose();
+				oWhiteBrush.Dispose();
 			}
 		}
 
