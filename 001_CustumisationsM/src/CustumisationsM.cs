@@ -73,9 +73,9 @@ namespace CustumisationsM
             AllLang[(byte)Lang.Russian].qsShortNameProduct = @"Brivivo2";
             AllLang[(byte)Lang.Russian].qsNameSite = "www.broker.example";
             AllLang[(byte)Lang.Russian].qsNameSiteForexAddress = "http://www.broker.example";
-            AllLang[(byte)Lang.Russian].qsCopyRigths = "Все права на торговую марку и имя продукта защищены.";
+            AllLang[(byte)Lang.Russian].qsCopyRights = "Все права на торговую марку и имя продукта защищены.";
             AllLang[(byte)Lang.Russian].RegisterDemoAccountUrl = "http://pda.broker.example/pda_vaccounts/";
-            AllLang[(byte)Lang.Russian].DistribNetAdressToDownloadNewVerison = "http://download.broker.example/Mobile/PDA/ru/BrameRo.CAB";
+            AllLang[(byte)Lang.Russian].DistribNetAddressToDownloadNewVersion = "http://download.broker.example/Mobile/PDA/ru/BrameRo.CAB";
             AllLang[(byte)Lang.Russian].DisconnectMessage = "Внимание! Соединение с интернетом потеряно. Повторять попытки соединения?";
 
             AllLang[(byte)Lang.English].qsNameProductCompany = "Trading and Technical Analysis system Brivivo2";
@@ -85,17 +85,16 @@ namespace CustumisationsM
             AllLang[(byte)Lang.English].qsShortNameProduct = "Brivivo2";
             AllLang[(byte)Lang.English].qsNameSite = "www.broker-intl.example";
             AllLang[(byte)Lang.English].qsNameSiteForexAddress = "http://www.broker-intl.example";
-            AllLang[(byte)Lang.English].qsCopyRigths = "All rigths are protect.";
+            AllLang[(byte)Lang.English].qsCopyRights = "All rigths are protect.";
             AllLang[(byte)Lang.English].RegisterDemoAccountUrl = "http://www.broker-intl.example/forex-demo";
-            AllLang[(byte)Lang.English].DistribNetAdressToDownloadNewVerison = "http://download.broker.example/Mobile/PDA/ru/BrameRo.CAB";
+            AllLang[(byte)Lang.English].DistribNetAddressToDownloadNewVersion = "http://download.broker.example/Mobile/PDA/ru/BrameRo.CAB";
             AllLang[(byte)Lang.English].DisconnectMessage = "Attention! Connection with internet was lost. Try again to connect?";
 
-            string qsChineseCompanyName = "Sample Brokerage";
             AllLang[(byte)Lang.Chinese].qsNameProductCompany = "Brivivo2" + @"交易分析平台";
-            AllLang[(byte)Lang.Chinese].qsNameCompany = qsChineseCompanyName;
+            AllLang[(byte)Lang.Chinese].qsNameCompany = "Sample Brokerage";
             {
-                string qsChineseSalesDeparament = "销售部";
-                string qsChineseClientSupportDeparament = "客户服务";
+                string qsChineseSalesDepartment = "销售部";
+                string qsChineseClientSupportDepartment = "客户服务";
                 string qsChinesePhoneHeader = "联系电话";
                 string qsChinesePhoneByOrderDescription = "通过电话进行下单";
                 // Placeholder {0} is the newline, so the text starts with a line break and each
@@ -106,8 +105,8 @@ namespace CustumisationsM
                                                                           @"{2}：support@broker-cn.example{0}" +
                                                                           @"{3}：+86 (0)000-55500100 （{4}）",
                             /*0*/ "\n",
-                            /*1*/ qsChineseSalesDeparament,
-                            /*2*/ qsChineseClientSupportDeparament,
+                            /*1*/ qsChineseSalesDepartment,
+                            /*2*/ qsChineseClientSupportDepartment,
                             /*3*/ qsChinesePhoneHeader,
                             /*4*/ qsChinesePhoneByOrderDescription);
             }
@@ -115,9 +114,9 @@ namespace CustumisationsM
             AllLang[(byte)Lang.Chinese].qsShortNameProduct = @"Brivivo2";
             AllLang[(byte)Lang.Chinese].qsNameSiteForexAddress = "http://www.broker-cn.example";
             AllLang[(byte)Lang.Chinese].qsNameSite = "www.broker-cn.example";
-            AllLang[(byte)Lang.Chinese].qsCopyRigths = "All rigths are protect.";
+            AllLang[(byte)Lang.Chinese].qsCopyRights = "All rigths are protect.";
             AllLang[(byte)Lang.Chinese].RegisterDemoAccountUrl = "http://www.broker-cn.example/forex-demo-cn";
-            AllLang[(byte)Lang.Chinese].DistribNetAdressToDownloadNewVerison = "http://download.broker.example/Mobile/PDA/ru/BrameRo.CAB";
+            AllLang[(byte)Lang.Chinese].DistribNetAddressToDownloadNewVersion = "http://download.broker.example/Mobile/PDA/ru/BrameRo.CAB";
             AllLang[(byte)Lang.Chinese].DisconnectMessage = "注意！网络中断。请重新链接。";
         }
     }
@@ -132,9 +131,9 @@ namespace CustumisationsM
         public string qsShortNameProduct;
         public string qsNameSite;
         public string qsNameSiteForexAddress;
-        public string qsCopyRigths;
+        public string qsCopyRights;
         public string RegisterDemoAccountUrl;
-        public string DistribNetAdressToDownloadNewVerison;
+        public string DistribNetAddressToDownloadNewVersion;
         public string DisconnectMessage;
     }
 }

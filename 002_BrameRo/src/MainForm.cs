@@ -948,7 +948,7 @@ namespace BrameRo
 
         public void DownloadUpdateThread()
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Custumisation.AllLang[Config.LanguageID].DistribNetAdressToDownloadNewVerison);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Custumisation.AllLang[Config.LanguageID].DistribNetAddressToDownloadNewVersion);
             request.Method = WebRequestMethods.Http.Get;
             try
             {

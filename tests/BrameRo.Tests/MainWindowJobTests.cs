@@ -268,8 +268,8 @@ namespace BrameRo.Tests
             TcpListener oDownloads = new TcpListener(IPAddress.Loopback, 0);
             oDownloads.Start();
             int nLanguage = Config.LanguageID;
-            string sAddress = Custumisation.AllLang[nLanguage].DistribNetAdressToDownloadNewVerison;
-            Custumisation.AllLang[nLanguage].DistribNetAdressToDownloadNewVerison = "http://127.0.0.1:" + ((IPEndPoint)oDownloads.LocalEndpoint).Port + "/ru/BrameRo.CAB";
+            string sAddress = Custumisation.AllLang[nLanguage].DistribNetAddressToDownloadNewVersion;
+            Custumisation.AllLang[nLanguage].DistribNetAddressToDownloadNewVersion = "http://127.0.0.1:" + ((IPEndPoint)oDownloads.LocalEndpoint).Port + "/ru/BrameRo.CAB";
             Exception oCrash = null;
             UnhandledExceptionEventHandler oOnCrash = (o, e) => oCrash = (Exception)e.ExceptionObject;
             AppDomain.CurrentDomain.UnhandledException += oOnCrash;
@@ -313,7 +313,7 @@ namespace BrameRo.Tests
             finally
             {
                 AppDomain.CurrentDomain.UnhandledException -= oOnCrash;
-                Custumisation.AllLang[nLanguage].DistribNetAdressToDownloadNewVerison = sAddress;
+                Custumisation.AllLang[nLanguage].DistribNetAddressToDownloadNewVersion = sAddress;
                 oDownloads.Stop();
                 File.Delete(sVersion);
                 File.Delete("BrameRo.CAB");
