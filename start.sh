@@ -5,7 +5,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build BrameRo.sln -c Debug -nologo -v q
-bin=002_BrameRo/bin/Debug/net48
+bin=BrameRo/bin/Debug/net48
 [ -f "$bin/config.xml" ] || cp stubs/config.xml "$bin/config.xml"
 log=stubs/StandIns/bin/stand-ins.log
 mono stubs/StandIns/bin/Debug/net48/StandIns.exe "$bin/config.xml" > "$log" 2>&1 &
