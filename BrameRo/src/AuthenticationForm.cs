@@ -174,7 +174,7 @@ namespace BrameRo
 
 			// Releases the thread waiting on this dialog. bOKStatus and the credentials must be
 			// set before this call, because the waiter reads them next.
-			Program.m_oAuthentificationFormEndDialogEvent.Set();
+			Program.m_oAuthenticationFormEndDialogEvent.Set();
 			// Removes the rotation items added by AddMenu, so rotation is unavailable once
 			// connecting starts.
 			mainMenu1.MenuItems.Clear();
@@ -185,7 +185,7 @@ namespace BrameRo
 			bOKStatus = false;
 			// Cancel and closing both signal with bOKStatus false, so the waiter sees a refusal
 			// whichever way the form ends.
-			Program.m_oAuthentificationFormEndDialogEvent.Set();
+			Program.m_oAuthenticationFormEndDialogEvent.Set();
 		}
 
 		private void OnGUILangChange(object sender, System.EventArgs e)
@@ -215,7 +215,7 @@ namespace BrameRo
         private void AuthenticationForm_Closing(object sender, CancelEventArgs e)
         {
             bOKStatus = false;
-            Program.m_oAuthentificationFormEndDialogEvent.Set();
+            Program.m_oAuthenticationFormEndDialogEvent.Set();
         }
 
         private void lWebAdress_Click_1(object sender, System.EventArgs e)

@@ -36,8 +36,8 @@ namespace BrameRo
         private delegate void UpdateFormDelegate();
         private void UpdateForm()
         {
-            if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired)
-                Program.m_oForm1.Invoke(new UpdateFormDelegate(Program.m_oForm1.UpdateForm));
+            if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired)
+                Program.m_oMainForm.Invoke(new UpdateFormDelegate(Program.m_oMainForm.UpdateForm));
         }
 
         private delegate void ReportReceivedDelegate();
@@ -50,25 +50,25 @@ namespace BrameRo
         private delegate void CloseMainFormDelegate();
         void CloseMainForm()
         {
-            if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired)
+            if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired)
             {
-                Program.m_oForm1.Invoke(new CloseMainFormDelegate(Program.m_oForm1.Close));
-                Program.m_oForm1 = null;
+                Program.m_oMainForm.Invoke(new CloseMainFormDelegate(Program.m_oMainForm.Close));
+                Program.m_oMainForm = null;
             }
         }
 
         private delegate void ShowDealerMessageDelegate();
         void ShowDealerMessageForm()
         {
-            if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired)
-                Program.m_oForm1.Invoke(new ShowDealerMessageDelegate(Program.m_oForm1.ShowDealerMessage));
+            if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired)
+                Program.m_oMainForm.Invoke(new ShowDealerMessageDelegate(Program.m_oMainForm.ShowDealerMessage));
         }
 
         private delegate void ShowAccountRestrictsFormDelegate();
         void ShowAccountRestrictsForm()
         {
-            if (Program.m_oForm1 != null && Program.m_oForm1.InvokeRequired)
-                Program.m_oForm1.Invoke(new ShowAccountRestrictsFormDelegate(Program.m_oForm1.ShowAccountRestrictsForm));
+            if (Program.m_oMainForm != null && Program.m_oMainForm.InvokeRequired)
+                Program.m_oMainForm.Invoke(new ShowAccountRestrictsFormDelegate(Program.m_oMainForm.ShowAccountRestrictsForm));
         }
 
         public CDataServer(CAccount oAccount)

@@ -1499,7 +1499,7 @@ namespace BrameRo
 
 				// Static pane height shared by all indicators, read back through the main form's
 				// chart rather than this instance.
-				CIndicator.AreaHight = Program.m_oForm1.m_oGraphic.rAreasRect.Height;
+				CIndicator.AreaHight = Program.m_oMainForm.m_oGraphic.rAreasRect.Height;
 				Rectangle  r1;
 				// Separate indicator panes are stacked below the price pane. r1 starts with zero
 				// height at the price pane bottom and is moved down by each pane's height.
@@ -2083,7 +2083,7 @@ namespace BrameRo
 				Program.m_oQuotesServer.SubscribeInstrument(sName, 'A');
 				Program.m_oQuotesServer.SubscribeInstrument(sName, 'B');
 				Program.m_oQuotesServer.UpdateInstrumentsData();
-				Program.m_oForm1.UpdateSubscribedInstrument();
+				Program.m_oMainForm.UpdateSubscribedInstrument();
 			}
 			
 			m_oForm.UpdateGraphic();

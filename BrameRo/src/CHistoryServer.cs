@@ -83,11 +83,11 @@ namespace BrameRo
         }
         private void HistoryDataReceived()
         {
-            if (Program.m_oForm1 != null)
-                if (Program.m_oForm1.InvokeRequired)
+            if (Program.m_oMainForm != null)
+                if (Program.m_oMainForm.InvokeRequired)
                 {
                     // Invoke runs the form's handler on its UI thread and waits for it to finish.
-                    Program.m_oForm1.Invoke(new HistoryDataReceivedDelegate(Program.m_oForm1.HistoryDataReceived));
+                    Program.m_oMainForm.Invoke(new HistoryDataReceivedDelegate(Program.m_oMainForm.HistoryDataReceived));
                 }
         }
         delegate void HistoryDataReceivedDelegate();
@@ -255,7 +255,7 @@ namespace BrameRo
                                         oSymbol.AddCandle(newCandle, true);
                                     oSymbol.UpdateEmptyFreeSpaceCandles();
                                 }
-                                CSymbol oMySymb = Program.m_oForm1.m_oGraphic.m_oSymbol;
+                                CSymbol oMySymb = Program.m_oMainForm.m_oGraphic.m_oSymbol;
                                 // When the chart shown is built from this symbol, the same candles
                                 // are regrouped into the chart's period. The converters return
                                 // restamped copies, so the source symbol keeps its candles.

@@ -48,20 +48,20 @@ namespace BrameRo
         }
         void UpdateNewsList()
         {
-            if ((Program.m_oForm1 != null) && (Program.m_oForm1.InvokeRequired))
+            if ((Program.m_oMainForm != null) && (Program.m_oMainForm.InvokeRequired))
             {
                 Object[] oArgs = new Object[0];
-                Program.m_oForm1.Invoke(new UpdateNewsListDelegate(Program.m_oForm1.UpdateNewsList), oArgs);
+                Program.m_oMainForm.Invoke(new UpdateNewsListDelegate(Program.m_oMainForm.UpdateNewsList), oArgs);
             }
         }
         delegate void UpdateNewsListDelegate();
 
         void ShowNewsForm()
         {
-            if ((Program.m_oForm1 != null) && (Program.m_oForm1.InvokeRequired))
+            if ((Program.m_oMainForm != null) && (Program.m_oMainForm.InvokeRequired))
             {
                 Object[] oArgs = new Object[] { };
-                Program.m_oForm1.Invoke(new ShowNewsFormDelegate(Program.m_oForm1.ShowNewsForm), oArgs);
+                Program.m_oMainForm.Invoke(new ShowNewsFormDelegate(Program.m_oMainForm.ShowNewsForm), oArgs);
             }
         }
         delegate void ShowNewsFormDelegate();

@@ -71,9 +71,9 @@ namespace BrameRo
 			{
 				// Marshals to the UI thread only when called from another thread. On the UI thread
 				// nothing is done.
-				if((Program.m_oForm1!=null)&&(Program.m_oForm1.InvokeRequired))
+				if((Program.m_oMainForm!=null)&&(Program.m_oMainForm.InvokeRequired))
 				{
-					Program.m_oForm1.Invoke(new TickReceivedDelegate (Program.m_oForm1.UpdateTickGraphic));
+					Program.m_oMainForm.Invoke(new TickReceivedDelegate (Program.m_oMainForm.UpdateTickGraphic));
 				}
 			}
 			catch(Exception e)
@@ -85,9 +85,9 @@ namespace BrameRo
 		{
 			try
 			{
-				if((Program.m_oForm1!=null)&&(Program.m_oForm1.InvokeRequired)&&(Program.m_oForm1.m_oGraphic!=null))
+				if((Program.m_oMainForm!=null)&&(Program.m_oMainForm.InvokeRequired)&&(Program.m_oMainForm.m_oGraphic!=null))
 				{
-					Program.m_oForm1.Invoke(new HistoryTickReceivedDelegate (Program.m_oForm1.m_oGraphic.TickReceived));
+					Program.m_oMainForm.Invoke(new HistoryTickReceivedDelegate (Program.m_oMainForm.m_oGraphic.TickReceived));
 				}
 			}
 			catch(Exception e)
@@ -118,36 +118,36 @@ namespace BrameRo
 		//--- запускает делегат обновления главного окна 
 		void UpdateForm()
 		{
-			if ((Program.m_oForm1 != null) && Program.m_oForm1.InvokeRequired)
+			if ((Program.m_oMainForm != null) && Program.m_oMainForm.InvokeRequired)
 			{
-				Program.m_oForm1.Invoke( new UpdateFormDelegate(Program.m_oForm1.UpdateForm));
+				Program.m_oMainForm.Invoke( new UpdateFormDelegate(Program.m_oMainForm.UpdateForm));
 			}
 		}
 		//--- запускает делегат обновления главного окна 
 		void UpdatePositions()
 		{
-			if ((Program.m_oForm1 != null) && Program.m_oForm1.InvokeRequired)
+			if ((Program.m_oMainForm != null) && Program.m_oMainForm.InvokeRequired)
 			{
-				Program.m_oForm1.Invoke( new UpdatePositionsDelegate(Program.m_oForm1.UpdatePositions));
+				Program.m_oMainForm.Invoke( new UpdatePositionsDelegate(Program.m_oMainForm.UpdatePositions));
 			}
 		}
 		//--- запускает делегат обновления подписанных инструментов
 		void UpdateSubscribedInstrument()
 		{
-			if ((Program.m_oForm1 != null) && Program.m_oForm1.InvokeRequired)
+			if ((Program.m_oMainForm != null) && Program.m_oMainForm.InvokeRequired)
 			{
-				Program.m_oForm1.Invoke( new UpdateSubscribedInstrumentDelegate(Program.m_oForm1.UpdateSubscribedInstrument));
+				Program.m_oMainForm.Invoke( new UpdateSubscribedInstrumentDelegate(Program.m_oMainForm.UpdateSubscribedInstrument));
 			}
 		}
 		//--- запускает делегат закрытия главного окна
 		void CloseMainForm()
 		{
-			if((Program.m_oForm1!=null)&&(Program.m_oForm1.InvokeRequired))
+			if((Program.m_oMainForm!=null)&&(Program.m_oMainForm.InvokeRequired))
 			{
-				Program.m_oForm1.Invoke( new CloseMainFormDelegate(Program.m_oForm1.Close));
+				Program.m_oMainForm.Invoke( new CloseMainFormDelegate(Program.m_oMainForm.Close));
 				// The form reference is cleared only when the close was marshalled from another
 				// thread.
-				Program.m_oForm1 = null;
+				Program.m_oMainForm = null;
 			}
 		}
 
@@ -536,9 +536,9 @@ namespace BrameRo
 										//---
 										m_oLastChangedInstrument = oCQuotesInstrument;
 										// Only while the main form shows the chart.
-										if (Program.m_oForm1 != null && Program.m_oForm1.m_oGraphic != null &&
-											(sInstrument == Program.m_oForm1.m_oGraphic.m_oSymbol.oInstrument.sName) &&
-											(oCQuotesInstrument.cField ==Program.m_oForm1.m_oGraphic.m_oSymbol.oInstrument.cField))
+										if (Program.m_oMainForm != null && Program.m_oMainForm.m_oGraphic != null &&
+											(sInstrument == Program.m_oMainForm.m_oGraphic.m_oSymbol.oInstrument.sName) &&
+											(oCQuotesInstrument.cField ==Program.m_oMainForm.m_oGraphic.m_oSymbol.oInstrument.cField))
 										{								
 											CTickHistory	oHistory = new CTickHistory();
 
@@ -698,10 +698,10 @@ namespace BrameRo
 									StartQuotesStream();
 								}
 								//---
-								 if ((Program.m_oForm1!=null)&&(Program.m_oForm1.mTickGraphic!=null))
+								 if ((Program.m_oMainForm!=null)&&(Program.m_oMainForm.mTickGraphic!=null))
 								 {
-									 Program.m_oForm1.mTickGraphic.msName = Program.m_config.msTickGraphInstrument;
-									 Program.m_oForm1.mTickGraphic.marTickGraphField = Program.m_config.arTickGraphField;
+									 Program.m_oMainForm.mTickGraphic.msName = Program.m_config.msTickGraphInstrument;
+									 Program.m_oMainForm.mTickGraphic.marTickGraphField = Program.m_config.arTickGraphField;
 									 UpdateTickHistory(Program.m_config.msTickGraphInstrument);
 								 }
 							}			

@@ -286,8 +286,8 @@ namespace BrameRo
             UpdateEmptyFreeSpaceCandles();
             // A first candle whose open is float.MinValue is a placeholder, so a chart holding
             // only placeholders skips indicator calculation.
-            if (Program.m_oForm1 != null && Program.m_oForm1.m_oGraphic != null && ((CCandle)Program.m_oForm1.m_oGraphic.m_oSymbol.m_arData[0]).fOpen != float.MinValue)
-                Program.m_oForm1.m_oGraphic.CalculateIndicators();
+            if (Program.m_oMainForm != null && Program.m_oMainForm.m_oGraphic != null && ((CCandle)Program.m_oMainForm.m_oGraphic.m_oSymbol.m_arData[0]).fOpen != float.MinValue)
+                Program.m_oMainForm.m_oGraphic.CalculateIndicators();
         }
 
         public void Save()
@@ -336,7 +336,7 @@ namespace BrameRo
                 while (m_arData.Count > nCandlesLimit)
                     m_arData.RemoveRange(0, Program.m_config.GraphicsCurrentSymbolCandlesCountToDel);
 
-                Program.m_oForm1.m_oGraphic.CalculateIndicators();
+                Program.m_oMainForm.m_oGraphic.CalculateIndicators();
             }
         }
 

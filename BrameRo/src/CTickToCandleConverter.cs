@@ -7,7 +7,7 @@ namespace BrameRo
         //++
         static CCandle GetLastCandle()
         {
-			return (CCandle)(Program.m_oForm1.m_oGraphic.m_oSymbol.m_arData[Program.m_oForm1.m_oGraphic.m_oSymbol.m_arData.Count - 1]);
+			return (CCandle)(Program.m_oMainForm.m_oGraphic.m_oSymbol.m_arData[Program.m_oMainForm.m_oGraphic.m_oSymbol.m_arData.Count - 1]);
         }
         //++
         static DateTime GetCorrectCandleTime(DateTime dtValueTime, int nPeriodMinutes, DateTime dtLastCanleCorrectTime)
@@ -16,7 +16,7 @@ namespace BrameRo
             bool IsFindSuit = true;
             while (IsFindSuit)
             {
-                dtCorrectTime += Program.m_oForm1.m_oGraphic.m_oSymbol.PeriodInTimeSpan(dtValueTime);
+                dtCorrectTime += Program.m_oMainForm.m_oGraphic.m_oSymbol.PeriodInTimeSpan(dtValueTime);
 
                 if ((dtCorrectTime - dtValueTime) >= TimeSpan.FromSeconds(0))
                     IsFindSuit = false;

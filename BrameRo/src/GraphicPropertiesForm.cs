@@ -159,7 +159,7 @@ namespace BrameRo
 		{
 			try
 			{
-				Program.m_oForm1.m_oGraphic.ApplyProperties();
+				Program.m_oMainForm.m_oGraphic.ApplyProperties();
 				Hide();
 			}
 			catch (Exception ex)

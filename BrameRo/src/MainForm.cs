@@ -860,7 +860,7 @@ namespace BrameRo
                 }
                 UpdateForm();
 
-                while (Program.m_oSpeshalForm != null)
+                while (Program.m_oSpecialForm != null)
                 {
                     Thread.Sleep(500);
                 }
@@ -885,7 +885,7 @@ namespace BrameRo
 
                 CheckUpdate();
                 tabControl.SelectedIndex = 0;
-                if (Program.m_oSpeshalForm != null)
+                if (Program.m_oSpecialForm != null)
                 {
                     this.Visible = false;
                 }

@@ -252,7 +252,7 @@ namespace BrameRo
                 Program.m_oQuotesServer.SubscribeInstrument(oInstrument.sName, 'A');
                 Program.m_oQuotesServer.SubscribeInstrument(oInstrument.sName, 'B');
                 Program.m_oQuotesServer.UpdateInstrumentsData();
-                Program.m_oForm1.UpdateSubscribedInstrument();
+                Program.m_oMainForm.UpdateSubscribedInstrument();
             }
         }
 

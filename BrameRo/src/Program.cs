@@ -27,7 +27,7 @@ namespace BrameRo
         public static CHistoryServer m_oHistoryServer;
         public static CNewsServer m_oNewsServer;
 
-        public static MainForm m_oForm1;
+        public static MainForm m_oMainForm;
         public static NewPositionForm m_oNewPositionForm;
         public static NewOrderForm m_oNewOrderForm;
         public static NewOCOOrderForm m_oNewOCOOrderForm;
@@ -37,11 +37,11 @@ namespace BrameRo
         /// The form a server condition opened at login (password change); the main window waits
         /// while it is open.
         /// </summary>
-        public static Form m_oSpeshalForm;
+        public static Form m_oSpecialForm;
 
         public static List<CQuotesInstrument> m_arQuotesInstruments = new List<CQuotesInstrument>();
 
-        public static EventWaitHandle m_oAuthentificationFormEndDialogEvent = new AutoResetEvent(false);
+        public static EventWaitHandle m_oAuthenticationFormEndDialogEvent = new AutoResetEvent(false);
         public static volatile bool m_bExit;
         public static volatile bool m_bSomeoneConnected;
         public static string m_sDealerMessage = "";
@@ -79,10 +79,10 @@ namespace BrameRo
 
             if (!m_bExit && m_oClient != null && m_oClient.oAccount.IsLogined)
             {
-                m_oForm1 = new MainForm();
-                m_oForm1.CreateForm();
+                m_oMainForm = new MainForm();
+                m_oMainForm.CreateForm();
                 if (!m_bExit)
-                    Application.Run(m_oForm1);
+                    Application.Run(m_oMainForm);
             }
 
             m_bExit = true;
@@ -92,8 +92,8 @@ namespace BrameRo
                     oServer.Stop();
             }
             // The shown chart's candles are kept, as a switch of its symbol keeps them.
-            if (m_oForm1 != null && m_oForm1.m_oGraphic != null)
-                m_oForm1.m_oGraphic.m_oSymbol.Save();
+            if (m_oMainForm != null && m_oMainForm.m_oGraphic != null)
+                m_oMainForm.m_oGraphic.m_oSymbol.Save();
             m_config.Save();
         }
 
@@ -105,7 +105,7 @@ namespace BrameRo
         private static void Login(object oForm)
         {
             AuthenticationForm oAuthenticationForm = (AuthenticationForm)oForm;
-            m_oAuthentificationFormEndDialogEvent.WaitOne();
+            m_oAuthenticationFormEndDialogEvent.WaitOne();
             if (oAuthenticationForm.bOKStatus)
             {
                 m_config.Login = oAuthenticationForm.sLogin;
@@ -138,7 +138,7 @@ namespace BrameRo
                     m_oNewsServer.Start();
             }
             // A password change asked at login comes first.
-            while (m_oSpeshalForm != null)
+            while (m_oSpecialForm != null)
                 Thread.Sleep(100);
             CloseForms(() => new Form[] { oAuthenticationForm });
         }
@@ -255,12 +255,12 @@ namespace BrameRo
 
         public static void ShowChangePWDForm()
         {
-            m_oSpeshalForm = new ChangePasswordForm();
-            m_oSpeshalForm.ShowDialog();
-            m_oSpeshalForm = null;
+            m_oSpecialForm = new ChangePasswordForm();
+            m_oSpecialForm.ShowDialog();
+            m_oSpecialForm = null;
             // The main window hides itself when this form was still open at the end of its start.
-            if (m_oForm1 != null && m_oForm1.IsHandleCreated && !m_bExit)
-                m_oForm1.BeginInvoke(new MethodInvoker(m_oForm1.Show));
+            if (m_oMainForm != null && m_oMainForm.IsHandleCreated && !m_bExit)
+                m_oMainForm.BeginInvoke(new MethodInvoker(m_oMainForm.Show));
         }
 
         public static bool IsNumber(string sText)

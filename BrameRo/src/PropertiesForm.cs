@@ -147,7 +147,7 @@ namespace BrameRo
 		{
 			try
 			{
-				Program.m_oForm1.CheckUpdate();
+				Program.m_oMainForm.CheckUpdate();
 			}
 			catch (Exception ex)
 			{

@@ -44,16 +44,16 @@ namespace BrameRo.Tests
             }
         }
 
-        private static CGraphic Chart { get { return Program.m_oForm1.m_oGraphic; } }
+        private static CGraphic Chart { get { return Program.m_oMainForm.m_oGraphic; } }
 
         private static T UI<T>(Func<T> oGet)
         {
-            return (T)Program.m_oForm1.Invoke(oGet);
+            return (T)Program.m_oMainForm.Invoke(oGet);
         }
 
         private static void UI(Action oDo)
         {
-            Program.m_oForm1.Invoke(oDo);
+            Program.m_oMainForm.Invoke(oDo);
         }
 
         private static List<CCandle> Candles()
@@ -67,7 +67,7 @@ namespace BrameRo.Tests
         private static void Mouse(string sEvent, int nX, int nY, MouseButtons nButton = MouseButtons.Left)
         {
             UI(() => typeof(Control).GetMethod("OnMouse" + sEvent, BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(Program.m_oForm1.GraphPage, new object[] { new MouseEventArgs(nButton, 1, nX, nY, 0) }));
+                .Invoke(Program.m_oMainForm.GraphPage, new object[] { new MouseEventArgs(nButton, 1, nX, nY, 0) }));
         }
 
         private static void Click(int nX, int nY, MouseButtons nButton = MouseButtons.Left)
@@ -83,7 +83,7 @@ namespace BrameRo.Tests
         {
             UI(() =>
             {
-                Menu oMenu = Program.m_oForm1.GraphPage.ContextMenu;
+                Menu oMenu = Program.m_oMainForm.GraphPage.ContextMenu;
                 foreach (string sText in arPath)
                     oMenu = oMenu.MenuItems.Cast<MenuItem>().First(o => o.Text == sText);
                 ((MenuItem)oMenu).PerformClick();
@@ -212,8 +212,8 @@ namespace BrameRo.Tests
             {
                 Menu(Program.m_oLocalization.sZoomIn);
                 Assert.Equal(23, Chart.m_nScreenDataPoints);
-                UI(() => typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Get<ToolBar>(Program.m_oForm1, "toolBar1"),
-                    new object[] { new ToolBarButtonClickEventArgs(Program.m_oForm1.ZoomOutToolBarButton) }));
+                UI(() => typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Get<ToolBar>(Program.m_oMainForm, "toolBar1"),
+                    new object[] { new ToolBarButtonClickEventArgs(Program.m_oMainForm.ZoomOutToolBarButton) }));
                 Assert.Equal(30, Chart.m_nScreenDataPoints);
 
                 // the right end of the scroll strip shows the newest candles; a drag to the right by
@@ -275,13 +275,13 @@ namespace BrameRo.Tests
                 Assert.False(oForm.Visible);
                 Assert.Equal(0, Chart.m_nLeftScaleWidth);
                 Assert.Equal(Color.Ivory.ToArgb(), Picture().GetPixel(2, Chart.rAreasRect.Top + 2).ToArgb());
-                Assert.DoesNotContain(Program.m_oLocalization.sTrading, UI(() => Program.m_oForm1.GraphPage.ContextMenu.MenuItems.Cast<MenuItem>().Select(o => o.Text).ToList()));
+                Assert.DoesNotContain(Program.m_oLocalization.sTrading, UI(() => Program.m_oMainForm.GraphPage.ContextMenu.MenuItems.Cast<MenuItem>().Select(o => o.Text).ToList()));
                 // two days more of hourly candles come with HIST
                 StandInSession.WaitFor(() => UI(() => Candles()[0].dtDateTime == dtFirst.AddDays(-2).AddHours(1)));
 
                 // a later first date drops the candles before it (the toolbar opens the dialog too)
-                UI(() => typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Get<ToolBar>(Program.m_oForm1, "toolBar1"),
-                    new object[] { new ToolBarButtonClickEventArgs(Program.m_oForm1.GraphicsPropertiesToolBarButton) }));
+                UI(() => typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Get<ToolBar>(Program.m_oMainForm, "toolBar1"),
+                    new object[] { new ToolBarButtonClickEventArgs(Program.m_oMainForm.GraphicsPropertiesToolBarButton) }));
                 Assert.True(UI(() => oForm.Visible && oForm.comboBox5.SelectedIndex == 2));
                 UI(() => oForm.dateTimePicker1.Value = dtFirst.AddDays(1));
                 PageButton(oForm.CandlesPage, Program.m_oLocalization.sApply);
@@ -343,7 +343,7 @@ namespace BrameRo.Tests
                 Click(1, Chart.m_rect.Height - 2);
                 float fMin = Chart.m_fLocalMin, fMax = Chart.m_fLocalMax;
                 int nClick = 0;
-                foreach (MenuItem oItem in UI(() => Program.m_oForm1.GraphPage.ContextMenu.MenuItems.Cast<MenuItem>().First(o => o.Text == Program.m_oLocalization.sLineStudies).MenuItems.Cast<MenuItem>().ToList()))
+                foreach (MenuItem oItem in UI(() => Program.m_oMainForm.GraphPage.ContextMenu.MenuItems.Cast<MenuItem>().First(o => o.Text == Program.m_oLocalization.sLineStudies).MenuItems.Cast<MenuItem>().ToList()))
                 {
                     Menu(Program.m_oLocalization.sLineStudies, oItem.Text);
                     CLineStudy oStudy = Program.m_config.m_arLineStudies.Last();

@@ -19,13 +19,13 @@ namespace BrameRo.Tests
     {
         private static readonly float _ = float.MinValue;
         private readonly Config m_oConfig = Program.m_config;
-        private readonly MainForm m_oForm = Program.m_oForm1;
+        private readonly MainForm m_oForm = Program.m_oMainForm;
         private readonly CQuotesServer m_oQuotesServer = Program.m_oQuotesServer;
 
         public void Dispose()
         {
             Program.m_config = m_oConfig;
-            Program.m_oForm1 = m_oForm;
+            Program.m_oMainForm = m_oForm;
             Program.m_oQuotesServer = m_oQuotesServer;
             Program.m_oHistoryServer = null;
             Program.m_arQuotesInstruments.Clear();
@@ -45,7 +45,7 @@ namespace BrameRo.Tests
             Program.m_arQuotesInstruments.Clear();
             MainForm oForm = new MainForm();
             oForm.m_oGraphicContextMenu = new ContextMenu();
-            Program.m_oForm1 = oForm;
+            Program.m_oMainForm = oForm;
             oForm.m_oGraphic = new CGraphic(new Rectangle(0, 0, 600, 400), oForm);
             CSymbol oSymbol = oForm.m_oGraphic.m_oSymbol;
             oSymbol.m_arData.Clear();
@@ -483,7 +483,7 @@ namespace BrameRo.Tests
         public void TickChartOfTicksAtOnePriceHasARange()
         {
             NewChart(100);
-            CTickGraphics oTickGraphic = new CTickGraphics(new Rectangle(0, 0, 300, 200), Program.m_oForm1);
+            CTickGraphics oTickGraphic = new CTickGraphics(new Rectangle(0, 0, 300, 200), Program.m_oMainForm);
             oTickGraphic.msName = "EUR";
             oTickGraphic.marTickGraphField.Add("B");
             foreach (int nSeconds in new[] { 0, 10 })

@@ -37,7 +37,7 @@ namespace BrameRo.Tests
                 Assert.Contains(StandInSession.CloseMessageBox(), Program.m_oLocalization.arsLoginRejectReasons);
                 oSession.WaitForEnd();
                 Assert.True(Program.m_bExit);
-                Assert.Null(Program.m_oForm1);
+                Assert.Null(Program.m_oMainForm);
             }
         }
 

@@ -101,7 +101,7 @@ namespace BrameRo.Tests
             Program.m_oLocalization = CLocalization.Instance;
             Program.m_oClient = new CClient { oAccount = new CAccount { sLogin = "demo1" } };
             Program.m_arQuotesInstruments.Clear();
-            Program.m_oForm1 = null;
+            Program.m_oMainForm = null;
             // the servers of earlier tests stay closed; a test that wants a reconnect allows it
             Program.m_bExit = true;
             Config.LanguageID = 1;
@@ -139,7 +139,7 @@ namespace BrameRo.Tests
             CQuotesInstrument oBid = Program.GetInstrument("EUR", 'B'), oAsk = Program.GetInstrument("EUR", 'A');
             using (MainForm oForm = new MainForm())
             {
-                Program.m_oForm1 = oForm;
+                Program.m_oMainForm = oForm;
                 ListView oList = (ListView)oForm.Controls.Find("AlertsListView", true)[0];
                 string[] arCalls = CoreDllCalls(() =>
                 {
@@ -165,7 +165,7 @@ namespace BrameRo.Tests
                 // SND_FILENAME | SND_ASYNC once, with SND_LOOP continually, nothing without sound
                 Assert.Equal(new[] { "PlaySound ring.wav 131073", "PlaySound bell.wav 131081" }, arCalls);
             }
-            Program.m_oForm1 = null;
+            Program.m_oMainForm = null;
         }
 
         [Fact]

@@ -90,19 +90,19 @@ namespace BrameRo.Tests
             // A window an earlier run left open belongs to a thread that has ended: never found.
             Find(o => !m_arLeft.Add(o));
             Config.Reload();
-            Program.m_oForm1 = null;
+            Program.m_oMainForm = null;
             Program.m_oClient = null;
             Program.m_arQuotesInstruments.Clear();
             Program.m_sDealerMessage = "";
             Program.m_bDealerMessageShown = false;
             Program.m_bSomeoneConnected = false;
-            Program.m_oSpeshalForm = null;
+            Program.m_oSpecialForm = null;
             Program.m_oNewPositionForm = null;
             Program.m_oNewOrderForm = null;
             Program.m_oNewOCOOrderForm = null;
             Program.m_oNewIDOrderForm = null;
             Program.m_oRequestReportForm = null;
-            Program.m_oAuthentificationFormEndDialogEvent.Reset();
+            Program.m_oAuthenticationFormEndDialogEvent.Reset();
             m_oMain = new Thread(Program.Main);
             m_oMain.SetApartmentState(ApartmentState.STA);
             m_oMain.Start();
@@ -321,7 +321,7 @@ namespace BrameRo.Tests
 
         public MainForm WaitForMainForm()
         {
-            return WaitFor(() => Program.m_oForm1 != null && Program.m_oForm1.IsHandleCreated && Program.m_oForm1.Visible ? Program.m_oForm1 : null);
+            return WaitFor(() => Program.m_oMainForm != null && Program.m_oMainForm.IsHandleCreated && Program.m_oMainForm.Visible ? Program.m_oMainForm : null);
         }
 
         /// <summary>

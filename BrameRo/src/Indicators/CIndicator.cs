@@ -97,7 +97,7 @@ namespace BrameRo.Indicators
 
             // AreaHight is shared by all indicators and must be set before Create, because the
             // height property reads it.
-            AreaHight = Program.m_oForm1.m_oGraphic.rAreasRect.Height;
+            AreaHight = Program.m_oMainForm.m_oGraphic.rAreasRect.Height;
 
             Create();
         }
@@ -111,7 +111,7 @@ namespace BrameRo.Indicators
             try
             {
                 if (m_oGraphic == null)
-                    m_oGraphic = Program.m_oForm1.m_oGraphic;
+                    m_oGraphic = Program.m_oMainForm.m_oGraphic;
 
                 if (m_bSymbolArea == true)
                     m_nPrecisionDigits = m_oGraphic.m_oSymbol.oInstrument.nPrecisionDigits;

@@ -18,14 +18,14 @@ namespace BrameRo.LineStudies
                 // -1 means not computed yet; points with no value never look up an index.
                 if (m_nCountedIndex == -1 && m_fValue != float.MinValue)
                 {
-                    m_nCountedIndex = Program.m_oForm1.m_oGraphic.m_oSymbol.GetIndexByTime(DateTime);
+                    m_nCountedIndex = Program.m_oMainForm.m_oGraphic.m_oSymbol.GetIndexByTime(DateTime);
 
                 }
                 return m_nCountedIndex; 
             }
             set 
             {
-                DateTime = Program.m_oForm1.m_oGraphic.m_oSymbol.GetTimeByIndex(value);
+                DateTime = Program.m_oMainForm.m_oGraphic.m_oSymbol.GetTimeByIndex(value);
                 m_nCountedIndex = value;
             }
         }
@@ -39,7 +39,7 @@ namespace BrameRo.LineStudies
             get { return nDateTime; }
             // Setting the time also refreshes the cached index, so both stay in step.
             set { nDateTime = value;
-            m_nCountedIndex = Program.m_oForm1.m_oGraphic.m_oSymbol.GetIndexByTime(value);
+            m_nCountedIndex = Program.m_oMainForm.m_oGraphic.m_oSymbol.GetIndexByTime(value);
             }
         }
         /// <summary>

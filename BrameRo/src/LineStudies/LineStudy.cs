@@ -82,7 +82,7 @@ namespace BrameRo.LineStudies
 		public virtual void Create()
 		{
 			if (m_oGraphic == null)
-				m_oGraphic = Program.m_oForm1.m_oGraphic;
+				m_oGraphic = Program.m_oMainForm.m_oGraphic;
 
 			TabControl oTabControl = m_oGraphic.m_oPropertiesForm.tabControl1;
 			Page = new TabPage();
