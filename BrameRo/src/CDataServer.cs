@@ -199,7 +199,7 @@ namespace BrameRo
                                         {
                                             COrder oOrder = new COrder();
                                             oOrder.nID = (int)oReader.ReadUInt32();
-                                            oOrder.nIstrumentID = oReader.ReadByte();
+                                            oOrder.nInstrumentID = oReader.ReadByte();
                                             oOrder.fLot = oReader.ReadSingle() / 100f;
                                             oOrder.fPrice = oReader.ReadUInt32();
                                             oOrder.nTypeID = oReader.ReadByte();

@@ -269,7 +269,7 @@ namespace BrameRo
                                                 bNewOrder = true;
                                             }
                                             oOrder.nID = nOrderID;
-                                            oOrder.nIstrumentID = nInstrumentID;
+                                            oOrder.nInstrumentID = nInstrumentID;
                                             oOrder.fLot = fLot;
                                             oOrder.fPrice = nPrice;
                                             oOrder.nState = nState;
@@ -498,7 +498,7 @@ namespace BrameRo
                                         {
                                             COrder oOrder = new COrder();
                                             oOrder.nID = (int)oReader.ReadUInt32();
-                                            oOrder.nIstrumentID = oReader.ReadByte();
+                                            oOrder.nInstrumentID = oReader.ReadByte();
                                             oOrder.fLot = (float)oReader.ReadSingle() / 100.0f;
                                             oOrder.fPrice = (float)oReader.ReadUInt32();
                                             oOrder.nTypeID = oReader.ReadByte();

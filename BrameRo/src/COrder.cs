@@ -29,7 +29,7 @@ namespace BrameRo
 		}
 
 		// ID инструмента
-		public int nIstrumentID
+		public int nInstrumentID
 		{
 			get { return m_nInstrumentID; }
 			set { m_nInstrumentID = value; }
@@ -38,7 +38,7 @@ namespace BrameRo
 		// инструмент
 		public CInstrument oInstrument
 		{
-			// Uses the same backing ID as nIstrumentID.
+			// Uses the same backing ID as nInstrumentID.
 			get { return Program.m_oDataServer.GetInstrument(m_nInstrumentID); }
 		}
 
