@@ -174,11 +174,11 @@ namespace BrameRo
                                         for (int i = 0; i < nCountInstrumentInfo; i++)
                                         {
                                             string sName = Program.m_oEncoding.GetString(oReader.ReadBytes(7), 0, 7).TrimEnd(new char[] { (char)0 });
-                                            ushort nSpreadDigits = oReader.ReadUInt16();
-                                            short fBeforeOnePoint = oReader.ReadInt16();
-                                            short fAfterOnePoint = oReader.ReadInt16();
-                                            ushort nQuoteOnePoint = oReader.ReadUInt16();
-                                            CInstrumentInfo oInstrumentInfo = new CInstrumentInfo(sName, nSpreadDigits, fBeforeOnePoint, fAfterOnePoint, nQuoteOnePoint);
+                                            ushort nSpread = oReader.ReadUInt16();
+                                            short nLongSwap = oReader.ReadInt16();
+                                            short nShortSwap = oReader.ReadInt16();
+                                            ushort nPipsPrice = oReader.ReadUInt16();
+                                            CInstrumentInfo oInstrumentInfo = new CInstrumentInfo(sName, nSpread, nLongSwap, nShortSwap, nPipsPrice);
                                             m_arInstrumentInfos.Add(oInstrumentInfo);
                                         }
                                     }

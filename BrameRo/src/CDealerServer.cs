@@ -219,12 +219,12 @@ namespace BrameRo
                                         for (int nIdx = 0; nIdx < nCount; nIdx++)
                                         {
                                             string sName = Program.m_oEncoding.GetString(oReader.ReadBytes(7), 0, 7).TrimEnd('\0');
-                                            ushort nX = oReader.ReadUInt16();
-                                            short nDeltaSpread = oReader.ReadInt16();
-                                            short nSpreadLimit = oReader.ReadInt16();
                                             ushort nSpread = oReader.ReadUInt16();
+                                            short nLongSwap = oReader.ReadInt16();
+                                            short nShortSwap = oReader.ReadInt16();
+                                            ushort nPipsPrice = oReader.ReadUInt16();
 
-                                            CInstrumentInfo oInstrumentInfo = new CInstrumentInfo(sName, nX, nDeltaSpread, nSpreadLimit, nSpread);
+                                            CInstrumentInfo oInstrumentInfo = new CInstrumentInfo(sName, nSpread, nLongSwap, nShortSwap, nPipsPrice);
                                             Program.m_oDataServer.m_arInstrumentInfos.Add(oInstrumentInfo);
                                         }
                                         break;
