@@ -465,7 +465,7 @@ namespace BrameRo
                                     {
                                         m_oAccount.m_arPositions.Clear();
                                         int nCountPosition = (int)nLen / 9;
-                                        for (int nIdxdex = 0; nIdxdex < nCountPosition; nIdxdex++)
+                                        for (int nIdx = 0; nIdx < nCountPosition; nIdx++)
                                         {
                                             CPosition oPosition = new CPosition();
                                             oPosition.nInstrumentID = oReader.ReadByte();
