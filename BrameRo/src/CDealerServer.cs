@@ -354,7 +354,7 @@ namespace BrameRo
                                         Program.m_oDataServer.m_oReport.m_fDeposit = oReader.ReadSingle();
                                         int nNumOperations = oReader.ReadInt16();
                                         int nNumPositions = oReader.ReadInt16();
-                                        int nNumFunds = oReader.ReadInt16();
+                                        int nNumComments = oReader.ReadInt16();
                                         ushort nDate = oReader.ReadUInt16();
                                         ushort nTime = oReader.ReadUInt16();
                                         Program.m_oDataServer.m_oReport.m_oDateTime = Program.IDSTimeToDateTime(nDate, nTime);
@@ -362,9 +362,9 @@ namespace BrameRo
                                         for (int nIdx = 0; nIdx < nNumOperations; nIdx++)
                                         {
                                             CReportOperation oReportOperation = new CReportOperation();
-                                            ushort operation_date_Dt_date = oReader.ReadUInt16();
-                                            ushort operation_date_Dt_time = oReader.ReadUInt16();
-                                            oReportOperation.m_oDateTime = Program.IDSTimeToDateTime(operation_date_Dt_date, operation_date_Dt_time);
+                                            ushort nOperationDate = oReader.ReadUInt16();
+                                            ushort nOperationTime = oReader.ReadUInt16();
+                                            oReportOperation.m_oDateTime = Program.IDSTimeToDateTime(nOperationDate, nOperationTime);
                                             oReportOperation.m_oInstrument = Program.m_oDataServer.GetInstrument(oReader.ReadByte());
                                             oReportOperation.m_fLot = oReader.ReadSingle() / 1000000;
                                             if (oReportOperation.m_oInstrument == null)
@@ -393,7 +393,7 @@ namespace BrameRo
                                                 Program.m_oDataServer.m_oReport.m_arPeportPositions.Add(oReportPosition);
                                         }
 
-                                        for (int nIdx = 0; nIdx < nNumFunds; nIdx++)
+                                        for (int nIdx = 0; nIdx < nNumComments; nIdx++)
                                         {
                                             int nOperationIdx = oReader.ReadUInt16();
                                             int nSize = oReader.ReadByte();
