@@ -878,12 +878,12 @@ namespace BrameRo
             {
 
                 PACKET_ID nPacketID = PACKET_ID.ntLogin182;
-                byte[] pePasswordBuff = new byte[200];
+                byte[] arEncryptedPassword = new byte[200];
                 byte nLangID = (byte)m_oAccount.language;
-                string sPeLogin = m_oAccount.sLogin + " " + m_oAccount.sPassword;
+                string sLoginAndPassword = m_oAccount.sLogin + " " + m_oAccount.sPassword;
 
-                pePasswordBuff = Encrypt(Program.m_oEncoding.GetBytes(sPeLogin));
-                ushort nLen = (ushort)(2 + sPeLogin.Length);
+                arEncryptedPassword = Encrypt(Program.m_oEncoding.GetBytes(sLoginAndPassword));
+                ushort nLen = (ushort)(2 + sLoginAndPassword.Length);
 
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
@@ -900,7 +900,7 @@ namespace BrameRo
                         break;
                 }
                 oWriter.Write(nLangID);
-                oWriter.Write(pePasswordBuff, 0, sPeLogin.Length);
+                oWriter.Write(arEncryptedPassword, 0, sLoginAndPassword.Length);
                 oWriter.Write((byte)nPacketID);
 
 
