@@ -784,13 +784,13 @@ namespace BrameRo
                                         oReader.ReadUInt16();
                                         ushort nBid = oReader.ReadUInt16();
                                         ushort nAsk = oReader.ReadUInt16();
-                                        byte nTrueLife = oReader.ReadByte();
+                                        byte nValidTime = oReader.ReadByte();
                                         CInstrument oInstrument = Program.m_oDataServer.GetInstrument(nInst);
                                         if (oInstrument == null)
                                             break;
                                         oInstrument.fAsk = (float)nAsk / (float)oInstrument.nDivisor;
                                         oInstrument.fBid = (float)nBid / (float)oInstrument.nDivisor;
-                                        oInstrument.nValidTime = nTrueLife;
+                                        oInstrument.nValidTime = nValidTime;
                                         OnPriceReceive();
                                         break;
                                     }
