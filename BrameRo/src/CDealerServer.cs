@@ -29,7 +29,7 @@ namespace BrameRo
         private CInstrument m_oBuySellRequestInstrument;
         private float m_fBuySellRequestLot;
         private bool m_bBuySellRequestIsBuy;
-        private bool m_bReject6Enable = true;//ставим true в тот момент когда получаем ответ на покупку/продажу
+        private bool m_bAfterDealRejectEnable = true;//ставим true в тот момент когда получаем ответ на покупку/продажу
 
         public CDealerServer(CAccount oAccount)
         {
@@ -596,7 +596,7 @@ namespace BrameRo
                                 case PACKET_ID.ntSoldNlf:
                                     {
                                         m_oBuySellRequestInstrument = null;
-                                        m_bReject6Enable = true;
+                                        m_bAfterDealRejectEnable = true;
                                         byte nInstrument = oReader.ReadByte();
                                         oReader.ReadUInt16();
                                         ushort nPrice = oReader.ReadUInt16();
@@ -745,14 +745,14 @@ namespace BrameRo
 
                                         if (nReason == REJECT_REASON.rrAfterDeal)
                                         {
-                                            if (!m_bReject6Enable)
+                                            if (!m_bAfterDealRejectEnable)
                                                 break;
 
                                             MessageBox.Show(Program.m_oLocalization.arsRejectReasons[(byte)nReason]);
                                             break;
                                         }
 
-                                        m_bReject6Enable = true;
+                                        m_bAfterDealRejectEnable = true;
                                     	MessageBox.Show(Program.m_oLocalization.arsRejectReasons[(byte)nReason]);
                                         OnResetButtonStatePositionForm();
                                         break;
@@ -1046,7 +1046,7 @@ namespace BrameRo
                 oWriter.Write((float)fLot * 100);
                 oWriter.Write((byte)nPacketID);
                 SendBuffer(mStream);
-                m_bReject6Enable = false;
+                m_bAfterDealRejectEnable = false;
             }
             catch (Exception oExc)
             {
@@ -1075,7 +1075,7 @@ namespace BrameRo
                 oWriter.Write((float)fLot * 100);
                 oWriter.Write((byte)nPacketID);
                 SendBuffer(mStream);
-                m_bReject6Enable = false;
+                m_bAfterDealRejectEnable = false;
             }
             catch (Exception oExc)
             {
