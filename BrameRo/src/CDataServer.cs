@@ -268,7 +268,7 @@ namespace BrameRo
                                         oReader.ReadUInt16();
                                         int nInstrumentID = oReader.ReadByte();
                                         float fLot = oReader.ReadSingle();
-                                        ushort fRate = oReader.ReadUInt16();
+                                        ushort nRate = oReader.ReadUInt16();
                                         CInstrument oInstrument = GetInstrument(nInstrumentID);
                                         if (oInstrument != null)
                                         {
@@ -282,7 +282,7 @@ namespace BrameRo
                                                 }
                                                 oPosition.nInstrumentID = nInstrumentID;
                                                 oPosition.fLot = fLot / 100f;
-                                                oPosition.fRate = fRate;
+                                                oPosition.fRate = nRate;
                                             }
                                             else
                                             {
