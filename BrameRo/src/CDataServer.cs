@@ -495,15 +495,15 @@ namespace BrameRo
 
                                             for (int i = 0; i < nCommentsCount; i++)
                                             {
-                                                int nPosition = oReader.ReadUInt16();
-                                                byte nLenght = oReader.ReadByte();
-                                                string str = Program.m_oEncoding.GetString(oReader.ReadBytes(nLenght), 0, nLenght);
+                                                int nOperationIdx = oReader.ReadUInt16();
+                                                byte nLength = oReader.ReadByte();
+                                                string strComment = Program.m_oEncoding.GetString(oReader.ReadBytes(nLength), 0, nLength);
 
-                                                if (nPosition >= m_oReport.m_arPeportOperations.Count ||
-                                                    nPosition < 0)
+                                                if (nOperationIdx >= m_oReport.m_arPeportOperations.Count ||
+                                                    nOperationIdx < 0)
                                                     continue;
 
-                                                m_oReport.m_arPeportOperations[nPosition].m_sComment = str;
+                                                m_oReport.m_arPeportOperations[nOperationIdx].m_sComment = strComment;
                                             }
                                         }
                                         catch
