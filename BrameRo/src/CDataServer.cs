@@ -906,8 +906,8 @@ namespace BrameRo
                     // Далее просто пытаемся установить соединение с двумя серверами.
                     while (m_arHostEndPoints.Count > 0)
                     {
-                        Random oRange = new Random();
-                        int nHostNumberInList = oRange.Next(0, m_arHostEndPoints.Count);
+                        Random oRandom = new Random();
+                        int nHostNumberInList = oRandom.Next(0, m_arHostEndPoints.Count);
                         IPEndPoint oHostEndPoint = m_arHostEndPoints[nHostNumberInList];
                         
 
@@ -936,8 +936,8 @@ namespace BrameRo
                             }
                             catch (SocketException soex)
                             {
-                                int nKey = soex.NativeErrorCode;
-                                if (nKey.Equals(10035)) // параллельная нагрузка сетевого сокета во время попытки отравить кидает это исключение. Это тестовая отправка данных. Просто отправляем еще раз
+                                int nErrorCode = soex.NativeErrorCode;
+                                if (nErrorCode.Equals(10035)) // параллельная нагрузка сетевого сокета во время попытки отравить кидает это исключение. Это тестовая отправка данных. Просто отправляем еще раз
                                 {
                                     Thread.Sleep(100);
                                     continue;
