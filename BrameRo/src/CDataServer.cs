@@ -638,10 +638,10 @@ namespace BrameRo
             try
                 {
                     PACKET_ID ntCommand = PACKET_ID.ntTerminalInfo;
-                    string str = Properties.Resources.Version;
+                    string strVersion = Properties.Resources.Version;
                     Encoding encoding = Encoding.Unicode;
-                    byte[] arBytes = encoding.GetBytes(str);
-                    ushort nDataLength = (ushort)(str.Length * 2 + 1);
+                    byte[] arBytes = encoding.GetBytes(strVersion);
+                    ushort nDataLength = (ushort)(strVersion.Length * 2 + 1);
                     byte nTerminalID = 3;// WM
                     MemoryStream mStream = new MemoryStream();
                     BinaryWriter oWriter = new BinaryWriter(mStream);
