@@ -1024,11 +1024,11 @@ namespace BrameRo
             return true;
         }
 
-        public void ChangePassword(string sOldPassword, string sNewPassword,PACKET_ID tempPacketID){
+        public void ChangePassword(string sOldPassword, string sNewPassword,PACKET_ID nRequestPacketID){
                 /*Посылка данных о смене пароля с указанием старого*/
             try
             {
-                PACKET_ID ntCommand = tempPacketID;
+                PACKET_ID ntCommand = nRequestPacketID;
                 byte[] arEncryptedPassword = new byte[1000];
                 string strNewPassword = sOldPassword + "\r" + sNewPassword;
                 arEncryptedPassword = Encrypt(Program.m_oEncoding.GetBytes(strNewPassword));

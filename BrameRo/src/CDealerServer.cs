@@ -1420,11 +1420,11 @@ namespace BrameRo
             }
         }
 
-        public void ChangePassword(string sOldPassword, string sNewPassword, PACKET_ID tempPacketID)
+        public void ChangePassword(string sOldPassword, string sNewPassword, PACKET_ID nRequestPacketID)
         {
             try
             {
-                PACKET_ID nPacketID = tempPacketID;
+                PACKET_ID nPacketID = nRequestPacketID;
                 byte[] arBuffer = new byte[1000];
                 string sPassword = sOldPassword + "\r" + sNewPassword;
                 arBuffer = Encrypt(Program.m_oEncoding.GetBytes(sPassword));
