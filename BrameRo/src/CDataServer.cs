@@ -1030,15 +1030,15 @@ namespace BrameRo
             {
                 PACKET_ID ntCommand = nRequestPacketID;
                 byte[] arEncryptedPassword = new byte[1000];
-                string strNewPassword = sOldPassword + "\r" + sNewPassword;
-                arEncryptedPassword = Encrypt(Program.m_oEncoding.GetBytes(strNewPassword));
+                string strOldAndNewPassword = sOldPassword + "\r" + sNewPassword;
+                arEncryptedPassword = Encrypt(Program.m_oEncoding.GetBytes(strOldAndNewPassword));
                
-                ushort nDataLength = (ushort)strNewPassword.Length;
+                ushort nDataLength = (ushort)strOldAndNewPassword.Length;
                 MemoryStream mStream = new MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)ntCommand);
                 oWriter.Write(nDataLength);
-                oWriter.Write(arEncryptedPassword, 0, strNewPassword.Length);
+                oWriter.Write(arEncryptedPassword, 0, strOldAndNewPassword.Length);
                 oWriter.Write((byte)ntCommand);
                 SendBuffer(mStream);
             }
