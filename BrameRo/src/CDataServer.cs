@@ -586,7 +586,7 @@ namespace BrameRo
                 if (oState.m_oSocket.Connected)
                 {
                     oState.m_oSocket.BeginReceive(oState.m_arBuffer, 0,
-                       100000, SocketFlags.None, new AsyncCallback(ReceiveCallback), oState);
+                       StateObject.m_nBufferSize, SocketFlags.None, new AsyncCallback(ReceiveCallback), oState);
                 }
             }
             catch (SocketException)
@@ -712,7 +712,7 @@ namespace BrameRo
                     m_oKeepAliveTicker = null;
                 }
                 m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallback), null, 10 * 1000, 10 * 1000);
-                m_oSocket.BeginReceive(state.m_arBuffer, 0, 100000, SocketFlags.None, new AsyncCallback(ReceiveCallback), state);
+                m_oSocket.BeginReceive(state.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None, new AsyncCallback(ReceiveCallback), state);
             }
             catch (Exception oException)
             {
