@@ -836,7 +836,7 @@ namespace BrameRo
             {
                 if (oState.m_oSocket.Connected)
                 {
-                    oState.m_oSocket.BeginReceive(oState.m_arBuffer, 0, StateObject.m_nBufferSize, 0, new AsyncCallback(ReceiveCallback), oState);
+                    oState.m_oSocket.BeginReceive(oState.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None, new AsyncCallback(ReceiveCallback), oState);
                 }
             }
             catch (SocketException)
@@ -934,7 +934,7 @@ namespace BrameRo
                 m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallback), null, 10000, 10000);
 
 
-                m_oSocket.BeginReceive(oState.m_arBuffer, 0, StateObject.m_nBufferSize, 0, new AsyncCallback(ReceiveCallback), oState);
+                m_oSocket.BeginReceive(oState.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None, new AsyncCallback(ReceiveCallback), oState);
             }
             catch (Exception oExc)
             {
@@ -1013,7 +1013,7 @@ namespace BrameRo
                 Reconnect();
             try
             {
-                m_oSocket.Send(mStream.GetBuffer(), (int)mStream.Length, 0);
+                m_oSocket.Send(mStream.GetBuffer(), (int)mStream.Length, SocketFlags.None);
             }
             catch (SocketException)
             {
