@@ -17,7 +17,7 @@ namespace BrameRo
 {
     public class CDealerServer : CServer
     {
-        public byte nProtocolVersion = (byte)22;
+        public byte nProtocolVersion = 22;
         CAccount m_oAccount;
         private PACKET_ID m_nPacketID;
 
@@ -215,7 +215,7 @@ namespace BrameRo
                             {
                                 case PACKET_ID.ntInstrInfo:
                                     {
-                                        int nCount = (int)nLen / 15;
+                                        int nCount = nLen / 15;
                                         for (int nIdx = 0; nIdx < nCount; nIdx++)
                                         {
                                             string sName = Program.m_oEncoding.GetString(oReader.ReadBytes(7), 0, 7).TrimEnd('\0');
@@ -293,7 +293,7 @@ namespace BrameRo
                                 case PACKET_ID.ntInstr:
                                     {
                                         Program.m_oDataServer.m_arInstruments.Clear();
-                                        int nCount = (int)nLen / 19;
+                                        int nCount = nLen / 19;
                                         for (int nIdx = 0; nIdx < nCount; nIdx++)
                                         {
                                             CInstrument oInstrument = new CInstrument();
@@ -320,7 +320,7 @@ namespace BrameRo
                                 case PACKET_ID.ntRestricts:
                                     {
                                         m_oAccount.m_arRectricts.Clear();
-                                        int nCount = (int)nLen / 8;
+                                        int nCount = nLen / 8;
                                         for (int nIdx = 0; nIdx < nCount; nIdx++)
                                         {
                                             CRestrict oRestrict = new CRestrict();
@@ -440,7 +440,7 @@ namespace BrameRo
                                 case PACKET_ID.ntLoginAccept:
                                     {
                                         ushort nLoginID = oReader.ReadUInt16();
-                                        m_oAccount.nLoginID = (int)nLoginID;
+                                        m_oAccount.nLoginID = nLoginID;
                                         m_oAccount.IsLogined = true;
                                         m_oServerLoginedEvent.Set();
 
@@ -464,13 +464,13 @@ namespace BrameRo
                                 case PACKET_ID.ntPositionsNlf:
                                     {
                                         m_oAccount.m_arPositions.Clear();
-                                        int nCountPosition = (int)nLen / 9;
+                                        int nCountPosition = nLen / 9;
                                         for (int nIdx = 0; nIdx < nCountPosition; nIdx++)
                                         {
                                             CPosition oPosition = new CPosition();
                                             oPosition.nInstrumentID = oReader.ReadByte();
-                                            oPosition.fLot = (float)oReader.ReadSingle() / 100;
-                                            oPosition.fRate = (float)oReader.ReadUInt32();
+                                            oPosition.fLot = oReader.ReadSingle() / 100;
+                                            oPosition.fRate = oReader.ReadUInt32();
                                             m_oAccount.AddPosition(oPosition);
                                         }
                                         break;
@@ -478,14 +478,14 @@ namespace BrameRo
                                 case PACKET_ID.ntPositionsExNlf:
                                     {
                                         m_oAccount.m_arPositions.Clear();
-                                        int nCount = (int)nLen / 13;
+                                        int nCount = nLen / 13;
                                         for (int nIdx = 0; nIdx < nCount; nIdx++)
                                         {
                                             CPosition oPosition = new CPosition();
                                             oPosition.nInstrumentID = oReader.ReadByte();
-                                            oPosition.fLot = (float)oReader.ReadSingle() / 100;
-                                            oPosition.fRate = (float)oReader.ReadUInt32();
-                                            oPosition.fFullProfit = (float)oReader.ReadSingle();
+                                            oPosition.fLot = oReader.ReadSingle() / 100;
+                                            oPosition.fRate = oReader.ReadUInt32();
+                                            oPosition.fFullProfit = oReader.ReadSingle();
                                             m_oAccount.AddPosition(oPosition);
                                         }
                                         break;
@@ -493,14 +493,14 @@ namespace BrameRo
                                 case PACKET_ID.ntLinkedOrdersExNlf:
                                     {
                                         m_oAccount.m_arOrders.Clear();
-                                        int nCount = (int)nLen / 28;
+                                        int nCount = nLen / 28;
                                         for (int nIdx = 0; nIdx < nCount; nIdx++)
                                         {
                                             COrder oOrder = new COrder();
                                             oOrder.nID = (int)oReader.ReadUInt32();
                                             oOrder.nInstrumentID = oReader.ReadByte();
-                                            oOrder.fLot = (float)oReader.ReadSingle() / 100.0f;
-                                            oOrder.fPrice = (float)oReader.ReadUInt32();
+                                            oOrder.fLot = oReader.ReadSingle() / 100.0f;
+                                            oOrder.fPrice = oReader.ReadUInt32();
                                             oOrder.nTypeID = oReader.ReadByte();
                                             oOrder.nState = (ORDER_STATE)oReader.ReadByte();
                                             ushort nDate = oReader.ReadUInt16();
@@ -534,8 +534,8 @@ namespace BrameRo
                                                 m_oAccount.AddPosition(oPositionMonitoring);
                                             }
                                             oPositionMonitoring.nInstrumentID = nInstrumentID;
-                                            oPositionMonitoring.fLot = (float)fLot / 100;
-                                            oPositionMonitoring.fRate = (float)nRate;
+                                            oPositionMonitoring.fLot = fLot / 100;
+                                            oPositionMonitoring.fRate = nRate;
 
                                         }
                                         else
@@ -576,7 +576,7 @@ namespace BrameRo
                                 case PACKET_ID.ntLoginAcceptCHGK:
                                     {
                                         ushort nLoginID = oReader.ReadUInt16();
-                                        m_oAccount.nLoginID = (int)nLoginID;
+                                        m_oAccount.nLoginID = nLoginID;
                                         m_oAccount.IsLogined = true;
                                         m_oServerLoginedEvent.Set();
 
@@ -701,7 +701,7 @@ namespace BrameRo
                                 case PACKET_ID.ntRejectOrder:
                                     {
                                         OnRejectOrderReceive();
-                                        REJECT_REASON nReason = (REJECT_REASON)(byte)oReader.ReadByte();
+                                        REJECT_REASON nReason = (REJECT_REASON)oReader.ReadByte();
                                         if (nReason == REJECT_REASON.rrCompetRestr)
                                         {
                                             Program.m_oLocalization.arsRejectReasons[(byte)nReason] = String.Format(Program.m_oLocalization.arsRejectReasons[(byte)nReason], Custumisation.AllLang[Config.LanguageID].qsNameSiteForexAddress);
@@ -713,7 +713,7 @@ namespace BrameRo
                                 case PACKET_ID.ntRejectOCO:
                                     {
                                         OnRejectOCOOrderReceive();
-                                        REJECT_REASON nReason = (REJECT_REASON)(byte)oReader.ReadByte();
+                                        REJECT_REASON nReason = (REJECT_REASON)oReader.ReadByte();
                                         if (nReason == REJECT_REASON.rrCompetRestr)
                                         {
                                             Program.m_oLocalization.arsRejectReasons[(byte)nReason] = String.Format(Program.m_oLocalization.arsRejectReasons[(byte)nReason], Custumisation.AllLang[Config.LanguageID].qsNameSiteForexAddress);
@@ -724,7 +724,7 @@ namespace BrameRo
                                 case PACKET_ID.ntRejectIfDone:
                                     {
                                         OnRejectIDOrderReceive();
-                                        REJECT_REASON nReason = (REJECT_REASON)(byte)oReader.ReadByte();
+                                        REJECT_REASON nReason = (REJECT_REASON)oReader.ReadByte();
                                         if (nReason == REJECT_REASON.rrCompetRestr)
                                         {
                                             Program.m_oLocalization.arsRejectReasons[(byte)nReason] = String.Format(Program.m_oLocalization.arsRejectReasons[(byte)nReason], Custumisation.AllLang[Config.LanguageID].qsNameSiteForexAddress);
@@ -734,7 +734,7 @@ namespace BrameRo
                                     }
                                 case PACKET_ID.ntReject:
                                     {
-                                        REJECT_REASON nReason = (REJECT_REASON)(byte)oReader.ReadByte();
+                                        REJECT_REASON nReason = (REJECT_REASON)oReader.ReadByte();
 
                                         m_oBuySellRequestInstrument = null;
 
@@ -859,7 +859,7 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((byte)nPacketID);
 
 
@@ -888,7 +888,7 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write(nProtocolVersion);             // VERSION ОЧЕНЬ ВАЖЕН
                 switch (nLangID)
                 {
@@ -971,10 +971,10 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((byte)oInstrument.nID);
                 oWriter.Write((ushort)m_oAccount.nLoginID);
-                oWriter.Write((float)fLot * 100);
+                oWriter.Write(fLot * 100);
                 oWriter.Write((byte)nPacketID);
 
                 SendBuffer(mStream);
@@ -995,7 +995,7 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((ushort)m_oAccount.nLoginID);
                 oWriter.Write((byte)nPacketID);
 
@@ -1039,11 +1039,11 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((byte)oInstrument.nID);
                 oWriter.Write((ushort)m_oAccount.nLoginID);
                 oWriter.Write(nPrice);
-                oWriter.Write((float)fLot * 100);
+                oWriter.Write(fLot * 100);
                 oWriter.Write((byte)nPacketID);
                 SendBuffer(mStream);
                 m_bAfterDealRejectEnable = false;
@@ -1068,11 +1068,11 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((byte)oInstrument.nID);
                 oWriter.Write((ushort)m_oAccount.nLoginID);
                 oWriter.Write(nPrice);
-                oWriter.Write((float)fLot * 100);
+                oWriter.Write(fLot * 100);
                 oWriter.Write((byte)nPacketID);
                 SendBuffer(mStream);
                 m_bAfterDealRejectEnable = false;
@@ -1093,7 +1093,7 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((byte)nPacketID);
 
                 SendBuffer(mStream);
@@ -1284,12 +1284,12 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((ushort)m_oAccount.nLoginID);
                 oWriter.Write((byte)oInstrument.nID);
                 oWriter.Write((ushort)Math.Round(fPrice * oInstrument.nDivisor));
-                oWriter.Write((byte)nType);
-                oWriter.Write((float)fLot * 100);
+                oWriter.Write(nType);
+                oWriter.Write(fLot * 100);
                 oWriter.Write((byte)nPacketID);
                 SendBuffer(mStream);
             }
@@ -1310,7 +1310,7 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((ushort)m_oAccount.nLoginID);
                 oWriter.Write((uint)oOrder.nID);
                 oWriter.Write((byte)nPacketID);
@@ -1331,11 +1331,11 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((ushort)m_oAccount.nLoginID);
                 oWriter.Write((uint)oOrder.nID);
                 oWriter.Write((ushort)Math.Round(fPrice * oInstrument.nDivisor));
-                oWriter.Write((float)fLot * 100);
+                oWriter.Write(fLot * 100);
                 oWriter.Write((byte)oInstrument.nID);
                 oWriter.Write((byte)nPacketID);
                 SendBuffer(mStream);
@@ -1355,13 +1355,13 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((ushort)m_oAccount.nLoginID);
                 oWriter.Write((byte)oInstrument.nID);
                 oWriter.Write((ushort)Math.Round(fPrice1 * oInstrument.nDivisor));
-                oWriter.Write((float)fLot1 * 100);
+                oWriter.Write(fLot1 * 100);
                 oWriter.Write((ushort)Math.Round(fPrice2 * oInstrument.nDivisor));
-                oWriter.Write((float)fLot2 * 100);
+                oWriter.Write(fLot2 * 100);
                 oWriter.Write((byte)nPacketID);
                 SendBuffer(mStream);
             }
@@ -1380,15 +1380,15 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((ushort)m_oAccount.nLoginID);
                 oWriter.Write((byte)oInstrument.nID);
                 oWriter.Write((ushort)Math.Round(fOpenOrderPrice * oInstrument.nDivisor));
-                oWriter.Write((float)fOpenOrderLot * 100);
+                oWriter.Write(fOpenOrderLot * 100);
                 oWriter.Write((ushort)Math.Round(fIDOrder1Price * oInstrument.nDivisor));
-                oWriter.Write((float)fIDOrder1Lot * 100);
+                oWriter.Write(fIDOrder1Lot * 100);
                 oWriter.Write((ushort)Math.Round(fIDOrder2Price * oInstrument.nDivisor));
-                oWriter.Write((float)fIDOrder2Lot * 100);
+                oWriter.Write(fIDOrder2Lot * 100);
                 oWriter.Write((byte)nPacketID);
                 SendBuffer(mStream);
             }
@@ -1408,7 +1408,7 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((ushort)m_oAccount.nLoginID);
                 oWriter.Write((uint)oOrder.nID);
                 oWriter.Write((byte)nPacketID);
@@ -1432,7 +1432,7 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write(arBuffer, 0, sPassword.Length);
                 oWriter.Write((byte)nPacketID);
                 SendBuffer(mStream);
@@ -1452,7 +1452,7 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write((byte)nPacketID);
                 SendBuffer(mStream);
             }
@@ -1476,7 +1476,7 @@ namespace BrameRo
                 MemoryStream mStream = new System.IO.MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)nPacketID);
-                oWriter.Write((ushort)nLen);
+                oWriter.Write(nLen);
                 oWriter.Write(nDevice);
                 oWriter.Write(arBuffer);
                 oWriter.Write((byte)nPacketID);
