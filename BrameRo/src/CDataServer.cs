@@ -148,7 +148,7 @@ namespace BrameRo
                                         else if (Program.m_bExit == false)
                                         {
                                             MessageBox.Show(Program.m_oLocalization.arsLoginRejectReasons[iReason]);
-                                            Program.Log("DataServer receive ntLoginReject: " + (LOGIN_REJECT_REASON)(byte)iReason);
+                                            Program.Log("DataServer receive ntLoginReject: " + (LOGIN_REJECT_REASON)iReason);
                                         }
                                         m_oServerLoginedEvent.Set();
                                         Program.m_bExit = true;
@@ -299,7 +299,7 @@ namespace BrameRo
                                 case PACKET_ID.ntPasswordChangedFailed:
                                     {//ИЗМЕНЕНИЕ ПАРОЛЯ
                                         LOGIN_REJECT_REASON reason = (LOGIN_REJECT_REASON)oReader.ReadByte();
-                                        int iReason = (int)(byte)reason;
+                                        int iReason = (byte)reason;
                                         if (iReason < Program.m_oLocalization.arsLoginRejectReasons.Count)
                                             MessageBox.Show(Program.m_oLocalization.arsLoginRejectReasons[iReason]);
                                         else
@@ -463,8 +463,8 @@ namespace BrameRo
                                                 ushort nDate = oReader.ReadUInt16();
                                                 ushort nTime = oReader.ReadUInt16();
                                                 oROperation.m_oDateTime = Program.IDSTimeToDateTime(nDate, nTime);
-                                                oROperation.m_oInstrument = GetInstrument((int)oReader.ReadByte());
-                                                oROperation.m_fLot = (float)oReader.ReadSingle() / 1000000f;
+                                                oROperation.m_oInstrument = GetInstrument(oReader.ReadByte());
+                                                oROperation.m_fLot = oReader.ReadSingle() / 1000000f;
                                                 if (oROperation.m_oInstrument == null)
                                                     oReader.ReadUInt16();
                                                 else
@@ -472,9 +472,9 @@ namespace BrameRo
 
 
                                                 oROperation.m_nID = oReader.ReadByte();
-                                                oROperation.m_fProfit = (float)oReader.ReadSingle();
-                                                oROperation.m_fComission = (float)oReader.ReadSingle();
-                                                oROperation.m_fDeposit = (float)oReader.ReadSingle();
+                                                oROperation.m_fProfit = oReader.ReadSingle();
+                                                oROperation.m_fComission = oReader.ReadSingle();
+                                                oROperation.m_fDeposit = oReader.ReadSingle();
 
                                                 m_oReport.m_arPeportOperations.Add(oROperation);
                                             }
@@ -482,8 +482,8 @@ namespace BrameRo
                                             for (int i = 0; i < nPositionsCount; i++)
                                             {
                                                 CReportPosition oRPosition = new CReportPosition();
-                                                oRPosition.m_oInstrument = GetInstrument((int)oReader.ReadByte());
-                                                oRPosition.m_fLot = (float)oReader.ReadSingle() / 100f;
+                                                oRPosition.m_oInstrument = GetInstrument(oReader.ReadByte());
+                                                oRPosition.m_fLot = oReader.ReadSingle() / 100f;
                                                 if (oRPosition.m_oInstrument == null)
                                                     oReader.ReadUInt32();
                                                 else
@@ -526,11 +526,11 @@ namespace BrameRo
                                         oReader.ReadUInt16();
                                         oReader.ReadSingle(); //состояние счета пользователя
                                         WORK_STATION iUserStatus = (WORK_STATION)oReader.ReadByte();
-                                        ushort nBufferSize = (ushort)oReader.ReadUInt16();
+                                        ushort nBufferSize = oReader.ReadUInt16();
                                         string strMessage = new string(' ', 0);
                                         try
                                         {
-                                            for(int j=0;j< (int)(nBufferSize/2); j++)
+                                            for(int j=0;j< nBufferSize/2; j++)
                                                 strMessage += (char)oReader.ReadUInt16();
                                         }
                                         catch { }
@@ -602,7 +602,7 @@ namespace BrameRo
             try
             {
                 PACKET_ID ntCommand = PACKET_ID.ntPingResponse;
-                ushort nDataLength = (ushort)0;
+                ushort nDataLength = 0;
                 MemoryStream mStream = new MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)ntCommand);
@@ -620,7 +620,7 @@ namespace BrameRo
             try
             {
                 PACKET_ID ntCommand = PACKET_ID.ntInit;
-                ushort nDataLength = (ushort)0;
+                ushort nDataLength = 0;
                 MemoryStream mStream = new MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)ntCommand);
@@ -678,14 +678,14 @@ namespace BrameRo
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)ntCommand);
                 oWriter.Write(nDataLength);
-                oWriter.Write((byte)nTerminalID);
+                oWriter.Write(nTerminalID);
                 switch (nLocalizationID)
                 {
                     case 0: nLocalizationID = 2; break;
                     case 2: nLocalizationID = 3; break;
                     default: break;
                 }
-                oWriter.Write((byte)nLocalizationID);
+                oWriter.Write(nLocalizationID);
                 oWriter.Write(arEncryptedPassword, 0, strPassword.Length);
                 oWriter.Write((byte)ntCommand);
                 SendBuffer(mStream);
@@ -765,7 +765,7 @@ namespace BrameRo
             try
             {
                 PACKET_ID ntCommand = PACKET_ID.ntRefresh;
-                ushort nDataLength = (ushort)0;
+                ushort nDataLength = 0;
                 MemoryStream mStream = new MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)ntCommand);
@@ -804,7 +804,7 @@ namespace BrameRo
             try
             {
                 PACKET_ID ntCommand = PACKET_ID.ntPing;
-                ushort nDataLength = (ushort)0;
+                ushort nDataLength = 0;
                 MemoryStream mStream = new MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)ntCommand);
@@ -976,7 +976,7 @@ namespace BrameRo
             try
             {
                 PACKET_ID ntCommand = PACKET_ID.ntChDepo;
-                ushort nDataLength = (ushort)4;
+                ushort nDataLength = 4;
                 MemoryStream mStream = new MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)ntCommand);
@@ -995,7 +995,7 @@ namespace BrameRo
             try
             {
                 PACKET_ID ntCommand = PACKET_ID.ntBriefReport;
-                ushort nDataLength = (ushort)4;
+                ushort nDataLength = 4;
                 MemoryStream mStream = new MemoryStream();
                 BinaryWriter oWriter = new BinaryWriter(mStream);
                 oWriter.Write((byte)ntCommand);
