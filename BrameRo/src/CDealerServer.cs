@@ -775,7 +775,7 @@ namespace BrameRo
                                     }
                                 case PACKET_ID.ntGetRequest:
                                     {
-                                        byte[] arBuffer = oReader.ReadBytes(nLen);
+                                        oReader.ReadBytes(nLen);
                                         break;
                                     }
                                 case PACKET_ID.ntPrice:
