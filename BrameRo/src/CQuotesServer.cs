@@ -530,7 +530,7 @@ namespace BrameRo
 
 										CQuotesInstrument oCQuotesInstrument = Program.GetInstrument(sInstrument, sField[0]);
 										oCQuotesInstrument.dtValueTime  = DateTime.ParseExact(arIncomingParameters[3] + " " + arIncomingParameters[2], "dd'/'MM'/'yyyy' 'HH':'mm':'ss", null);
-										oCQuotesInstrument.fValue = (float)float.Parse(arIncomingParameters[4], oCultureInfo);
+										oCQuotesInstrument.fValue = float.Parse(arIncomingParameters[4], oCultureInfo);
 										oCQuotesInstrument.fTickVolume = float.Parse(arIncomingParameters[5]);
 										
 										//---
@@ -661,16 +661,16 @@ namespace BrameRo
 
 									try
 									{
-										oCQuotesInstrument.fValue = (float)float.Parse(arIncomingParameters[8], oCultureInfo);
+										oCQuotesInstrument.fValue = float.Parse(arIncomingParameters[8], oCultureInfo);
 									}
 									catch(Exception)
 									{}
 
 									try
 									{
-										oCQuotesInstrument.fOpen = (float)float.Parse(arIncomingParameters[5], oCultureInfo);
-										oCQuotesInstrument.fHigh = (float)float.Parse(arIncomingParameters[6], oCultureInfo);
-										oCQuotesInstrument.fLow = (float)float.Parse(arIncomingParameters[7], oCultureInfo);
+										oCQuotesInstrument.fOpen = float.Parse(arIncomingParameters[5], oCultureInfo);
+										oCQuotesInstrument.fHigh = float.Parse(arIncomingParameters[6], oCultureInfo);
+										oCQuotesInstrument.fLow = float.Parse(arIncomingParameters[7], oCultureInfo);
 									}
 									catch(Exception)
 									{}
@@ -1356,7 +1356,7 @@ namespace BrameRo
 				oTItem.sName = sDataItemName;
 				oTItem.cField = sField[0];
 				oTItem.dtValueTime = dtValueTime;
-				oTItem.fValue = (float)float.Parse(sDateValue, mCulture);
+				oTItem.fValue = float.Parse(sDateValue, mCulture);
 			}
 			catch (Exception e)
 			{
