@@ -520,10 +520,10 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
                 {
                     try
                     {
-                        byte[] arReceiveBuffer = new byte[1];
+                        byte[] arPingBytes = new byte[1];
                         // A zero-byte send checks the link. Error 10035 is retried every 100 ms,
                         // and any other socket error drops this endpoint.
-                        m_oSocket.Send(arReceiveBuffer, 0, System.Net.Sockets.SocketFlags.None);
+                        m_oSocket.Send(arPingBytes, 0, System.Net.Sockets.SocketFlags.None);
                         if (m_oSocket.Connected)
                         {
                             Program.Log("History server connected " + localEndPoint.Address.ToString() + ":" + localEndPoint.Port.ToString());

@@ -1295,10 +1295,10 @@ namespace BrameRo
                         try
                         {
     				        // отправляем серверу 0 байт (неблокирующий режим)
-	    			        byte[] tmp = new byte[1];
+	    			        byte[] arPingBytes = new byte[1];
 		    		        // A zero-byte send checks whether the connection is usable. 10035 is
 		    		        // WSAEWOULDBLOCK, so the send is retried after 100 ms.
-		    		        m_oSocket.Send(tmp, 0, SocketFlags.None);
+		    		        m_oSocket.Send(arPingBytes, 0, SocketFlags.None);
 
 						    //проверка что сервер не недоступен
 						    if (m_oSocket.Connected)
