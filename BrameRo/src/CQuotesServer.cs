@@ -453,7 +453,7 @@ namespace BrameRo
 						if (sIncomingMessage.IndexOf("OK") > -1)
 						{
 							DateTime	dt = DateTime.Now;
-							DateTime	dtEnd = DateTime.Now;
+							DateTime	dtStart = DateTime.Now;
 							if (mTickHistory != null)
 							{
 						
@@ -464,9 +464,9 @@ namespace BrameRo
 								dt = mTickHistory.dtValueTime;
 								// miTickHistorySize is in minutes. With a last tick at 10:15:30
 								// and size 3, the request covers 10:12:30 to 10:15:30.
-								dtEnd = dt.AddMinutes(-miTickHistorySize);
+								dtStart = dt.AddMinutes(-miTickHistorySize);
 								
-								sLine += " "+ mTickHistory.sField[0] + " "+ dtEnd.ToString("HH':'mm':'ss") +" "+ dtEnd.ToString("dd'/'MM'/'yyyy") +" "+ dt.ToString("HH':'mm':'ss") + " "+ dt.ToString("dd'/'MM'/'yyyy");
+								sLine += " "+ mTickHistory.sField[0] + " "+ dtStart.ToString("HH':'mm':'ss") +" "+ dtStart.ToString("dd'/'MM'/'yyyy") +" "+ dt.ToString("HH':'mm':'ss") + " "+ dt.ToString("dd'/'MM'/'yyyy");
 
 								SendString("HIST"); 
                     
