@@ -1350,13 +1350,13 @@ namespace BrameRo
 				// The date is in token 3 and the time in token 2, and they are joined as
 				// "dd/MM/yyyy HH:mm:ss".
 				DateTime dtValueTime = DateTime.ParseExact(arIncomingParameters[3] + " " + arIncomingParameters[2], "dd'/'MM'/'yyyy' 'HH':'mm':'ss", null);
-				string sDateValue = arIncomingParameters[4];
+				string sDataValue = arIncomingParameters[4];
 				oTItem = new CTickHistory();
 
 				oTItem.sName = sDataItemName;
 				oTItem.cField = sField[0];
 				oTItem.dtValueTime = dtValueTime;
-				oTItem.fValue = float.Parse(sDateValue, mCulture);
+				oTItem.fValue = float.Parse(sDataValue, mCulture);
 			}
 			catch (Exception e)
 			{
