@@ -352,7 +352,7 @@ namespace BrameRo
                 // callback chain stops only on quit or on a broken socket.
                 if (m_nState != SERVER_STATE.QUIT)
                     if (state.m_oSocket.Connected)
-                        state.m_oSocket.BeginReceive(state.m_arBuffer, 0, 100000, SocketFlags.None, new AsyncCallback(ReceiveCallback), state);
+                        state.m_oSocket.BeginReceive(state.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None, new AsyncCallback(ReceiveCallback), state);
             }
             catch (SocketException)
             {
@@ -367,7 +367,7 @@ namespace BrameRo
                 Connect();
                 StateObject state = new StateObject();
                 state.m_oSocket = m_oSocket;
-                m_oSocket.BeginReceive(state.m_arBuffer, 0, 100000, SocketFlags.None, new AsyncCallback(ReceiveCallback), state);
+                m_oSocket.BeginReceive(state.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None, new AsyncCallback(ReceiveCallback), state);
             }
             catch (Exception e)
             {

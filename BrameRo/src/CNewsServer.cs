@@ -422,7 +422,7 @@ break;
             {
                 if ((m_nState != SERVER_STATE.QUIT) && (oState.m_oSocket.Connected))
                 {
-                    oState.m_oSocket.BeginReceive(oState.m_arBuffer, 0, 100000,
+                    oState.m_oSocket.BeginReceive(oState.m_arBuffer, 0, StateObject.m_nBufferSize,
                         SocketFlags.None, new AsyncCallback(ReceiveCallback), oState);
                 }
             }
@@ -484,7 +484,7 @@ break;
                 StateObject oState = new StateObject();
                 oState.m_oSocket = m_oSocket;
                 m_oSocket.BeginReceive(
-                    oState.m_arBuffer, 0, 100000, SocketFlags.None,
+                    oState.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None,
                     new AsyncCallback(ReceiveCallback), oState);
             }
             catch (Exception e)

@@ -902,11 +902,10 @@ namespace BrameRo
 			// продолжаем слушать сервер
 			try
 			{
-				// The receive is re-armed only while not quitting and still connected. The length
-				// 100000 assumes StateObject's buffer holds at least that many bytes.
+				// The receive is re-armed only while not quitting and still connected.
 				if (m_nState != SERVER_STATE.QUIT && oStateObject.m_oSocket.Connected)
                 {
-        			oStateObject.m_oSocket.BeginReceive(oStateObject.m_arBuffer, 0, 100000, SocketFlags.None,
+        			oStateObject.m_oSocket.BeginReceive(oStateObject.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None,
 			        		new AsyncCallback(ReceiveCallback), oStateObject);
                 }
 			}
@@ -1092,7 +1091,7 @@ namespace BrameRo
 
 				StateObject oStateObject = new StateObject();
 				oStateObject.m_oSocket = m_oSocket;
-				m_oSocket.BeginReceive(oStateObject.m_arBuffer, 0, 100000, SocketFlags.None,
+				m_oSocket.BeginReceive(oStateObject.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None,
 							new AsyncCallback(ReceiveCallback), oStateObject);
 			}
 			catch(Exception e)
