@@ -505,7 +505,7 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
                 // Endpoints are tried in random order, and each failing one is removed. When none
                 // remain, the outer loop resolves the names again.
                 int index = rnd.Next(0, m_arHostEndPoints.Count);
-                System.Net.IPEndPoint localEndPoint = (System.Net.IPEndPoint)m_arHostEndPoints[index];
+                System.Net.IPEndPoint localEndPoint = m_arHostEndPoints[index];
                 try
                 {
                     m_oSocket.Connect(localEndPoint);

@@ -604,7 +604,7 @@ break;
                 {
                     Random rnd = new Random();
                     int nEndPoint = rnd.Next(0, m_arHostEndPoints.Count);
-                    IPEndPoint oEndPoint = (IPEndPoint)m_arHostEndPoints[nEndPoint];
+                    IPEndPoint oEndPoint = m_arHostEndPoints[nEndPoint];
                     try
                     {
                         m_oSocket.Connect(oEndPoint);

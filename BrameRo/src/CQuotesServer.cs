@@ -1271,7 +1271,7 @@ namespace BrameRo
 				    Random rand = new Random();
 				    //берем случайный сервер из списка
 				    int randomNum = rand.Next(0, m_arHostEndPoints.Count);
-				    IPEndPoint oHostEndPoint = (IPEndPoint)m_arHostEndPoints[randomNum];
+				    IPEndPoint oHostEndPoint = m_arHostEndPoints[randomNum];
 
 				    try
 				    {
