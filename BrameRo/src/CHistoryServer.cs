@@ -505,15 +505,15 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
                 // Endpoints are tried in random order, and each failing one is removed. When none
                 // remain, the outer loop resolves the names again.
                 int index = rnd.Next(0, m_arHostEndPoints.Count);
-                System.Net.IPEndPoint localEndPoint = m_arHostEndPoints[index];
+                System.Net.IPEndPoint oHostEndPoint = m_arHostEndPoints[index];
                 try
                 {
-                    m_oSocket.Connect(localEndPoint);
+                    m_oSocket.Connect(oHostEndPoint);
                 }
                 catch (Exception)
                 {
-                    Program.Log("History server connect failed " + localEndPoint.Address.ToString() + ":" + localEndPoint.Port.ToString());
-                    m_arHostEndPoints.Remove(localEndPoint);
+                    Program.Log("History server connect failed " + oHostEndPoint.Address.ToString() + ":" + oHostEndPoint.Port.ToString());
+                    m_arHostEndPoints.Remove(oHostEndPoint);
                     continue;
                 }
                 while (true)
@@ -526,7 +526,7 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
                         m_oSocket.Send(arPingBytes, 0, System.Net.Sockets.SocketFlags.None);
                         if (m_oSocket.Connected)
                         {
-                            Program.Log("History server connected " + localEndPoint.Address.ToString() + ":" + localEndPoint.Port.ToString());
+                            Program.Log("History server connected " + oHostEndPoint.Address.ToString() + ":" + oHostEndPoint.Port.ToString());
 
                             return true;
                         }
@@ -540,8 +540,8 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
                         }
                         else
                         {
-                            Program.Log("History server connect failed " + localEndPoint.Address.ToString() + ":" + localEndPoint.Port.ToString());
-                            m_arHostEndPoints.Remove(localEndPoint);
+                            Program.Log("History server connect failed " + oHostEndPoint.Address.ToString() + ":" + oHostEndPoint.Port.ToString());
+                            m_arHostEndPoints.Remove(oHostEndPoint);
                             break;
                         }
                     }
