@@ -455,8 +455,8 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
 
             try
             {
-                System.Net.IPHostEntry oPrimaryHost = System.Net.Dns.GetHostEntry(sServerName);
-		        foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
+                System.Net.IPHostEntry oSecondaryHost = System.Net.Dns.GetHostEntry(sServerName);
+		        foreach (System.Net.IPAddress ip in oSecondaryHost.AddressList)
 		        {
 		           System.Net.IPEndPoint ep = new System.Net.IPEndPoint(ip, nServerPort);
 		           m_arHostEndPoints.Add(ep);
@@ -471,8 +471,8 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
 
             try
             {
-                System.Net.IPHostEntry oPrimaryHost = System.Net.Dns.GetHostEntry(sServerName);
-		        foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
+                System.Net.IPHostEntry oThirdHost = System.Net.Dns.GetHostEntry(sServerName);
+		        foreach (System.Net.IPAddress ip in oThirdHost.AddressList)
 		        {
 		           System.Net.IPEndPoint ep = new System.Net.IPEndPoint(ip, nServerPort);
 		           m_arHostEndPoints.Add(ep);
