@@ -292,7 +292,7 @@ namespace BrameRo
                                             new_arData.Add(ConvertToComplicatedDate((CCandle)m_arData[index], oMySymb));
                                         }
                                     }
-                                    new_arData = UnionCandls(new_arData);
+                                    new_arData = UnionCandles(new_arData);
                                     for (int i = 0; i < new_arData.Count; i++)
                                         oMySymb.AddCandle((CCandle)new_arData[i], true);
                                     oMySymb.UpdateEmptyFreeSpaceCandles();
@@ -571,17 +571,17 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
             }
 
         }
-        public CCandle ConvertToComplicatedDate(CCandle OldCanlde, CSymbol oSymbol)
+        public CCandle ConvertToComplicatedDate(CCandle OldCandle, CSymbol oSymbol)
         {
-            DateTime day = OldCanlde.dtDateTime.Date;
+            DateTime day = OldCandle.dtDateTime.Date;
 
             // Steps from midnight by the symbol's period until reaching or passing the candle
             // time, so the candle is stamped with the end of its slot. If PeriodInTimeSpan gives
             // one hour, 10:15 becomes 11:00 and 10:00 stays 10:00.
-            for (; ; day += oSymbol.PeriodInTimeSpan(OldCanlde.dtDateTime))
-                if (OldCanlde.dtDateTime <= day)
+            for (; ; day += oSymbol.PeriodInTimeSpan(OldCandle.dtDateTime))
+                if (OldCandle.dtDateTime <= day)
                     break;
-            return new CCandle { dtDateTime = day, fOpen = OldCanlde.fOpen, fHigh = OldCanlde.fHigh, fLow = OldCanlde.fLow, fClose = OldCanlde.fClose, nVolume = OldCanlde.nVolume };
+            return new CCandle { dtDateTime = day, fOpen = OldCandle.fOpen, fHigh = OldCandle.fHigh, fLow = OldCandle.fLow, fClose = OldCandle.fClose, nVolume = OldCandle.nVolume };
         }
 
         /// <summary>
@@ -598,7 +598,7 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
             return new CCandle { dtDateTime = day, fOpen = old_candle.fOpen, fHigh = old_candle.fHigh, fLow = old_candle.fLow, fClose = old_candle.fClose, nVolume = old_candle.nVolume };
         }
 
-        public ArrayList UnionCandls(ArrayList m_arData)
+        public ArrayList UnionCandles(ArrayList m_arData)
         {
             ArrayList new_arData = new ArrayList();
             for (int index = 0; index < m_arData.Count - 1; index++)
