@@ -197,7 +197,7 @@ namespace BrameRo
                                     sReceive += sbReceive.ToString();
                                 }
                                 string[] Lines = sReceive.Split('\n');
-                                ArrayList m_arData = new ArrayList();
+                                ArrayList arData = new ArrayList();
                                 CSymbol oSymbol = null;
                                 foreach (string line_withR in Lines)
                                 {
@@ -235,23 +235,23 @@ namespace BrameRo
                                         candle.nVolume = System.Convert.ToInt32(sStructList[9]);
 
 
-                                        m_arData.Add(candle);
+                                        arData.Add(candle);
                                     }
 
                                 }
                                 // Only the first and last candles are compared. A reply that runs
                                 // newest first is reversed, so candles are added oldest first.
-                                if (m_arData.Count > 1)
+                                if (arData.Count > 1)
                                 {
-                                    CCandle first = (CCandle)m_arData[0];
-                                    CCandle last = (CCandle)m_arData[m_arData.Count - 1];
+                                    CCandle first = (CCandle)arData[0];
+                                    CCandle last = (CCandle)arData[arData.Count - 1];
 
                                     if (first.dtDateTime > last.dtDateTime)
-                                        m_arData.Reverse();
+                                        arData.Reverse();
                                 }
                                 if (oSymbol != null)
                                 {
-                                    foreach (CCandle newCandle in m_arData)
+                                    foreach (CCandle newCandle in arData)
                                         oSymbol.AddCandle(newCandle, true);
                                     oSymbol.UpdateEmptyFreeSpaceCandles();
                                 }
@@ -265,13 +265,13 @@ namespace BrameRo
                                     ArrayList new_arData = new ArrayList();
                                     if (oMySymb.sPeriod == "W")
                                     {
-                                        if (m_arData.Count > 0)
+                                        if (arData.Count > 0)
                                         {
-                                            DateTime prev_date = ((CCandle)m_arData[0]).dtDateTime.Date;
+                                            DateTime prev_date = ((CCandle)arData[0]).dtDateTime.Date;
 
                                             System.TimeSpan week = new System.TimeSpan(7 * 24, 0, 0);
 
-                                            for (int index = 0; index < m_arData.Count; index++)
+                                            for (int index = 0; index < arData.Count; index++)
                                             {
                                                 // ConvertByInterval is called before the anchor
                                                 // moves. With the anchor on day 0, candles on days 0
@@ -279,17 +279,17 @@ namespace BrameRo
                                                 // moves the anchor to day 7, so days 7 to 13 then
                                                 // get day 7. The anchor moves only one week per
                                                 // candle.
-                                                new_arData.Add(ConvertByInterval((CCandle)m_arData[index], prev_date, oMySymb, week));
-                                                if (((CCandle)m_arData[index]).dtDateTime.Date >= prev_date + week)
+                                                new_arData.Add(ConvertByInterval((CCandle)arData[index], prev_date, oMySymb, week));
+                                                if (((CCandle)arData[index]).dtDateTime.Date >= prev_date + week)
                                                     prev_date += week;
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        for (int index = 0; index < m_arData.Count; index++)
+                                        for (int index = 0; index < arData.Count; index++)
                                         {
-                                            new_arData.Add(ConvertToComplicatedDate((CCandle)m_arData[index], oMySymb));
+                                            new_arData.Add(ConvertToComplicatedDate((CCandle)arData[index], oMySymb));
                                         }
                                     }
                                     new_arData = UnionCandles(new_arData);
@@ -598,13 +598,13 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
             return new CCandle { dtDateTime = day, fOpen = old_candle.fOpen, fHigh = old_candle.fHigh, fLow = old_candle.fLow, fClose = old_candle.fClose, nVolume = old_candle.nVolume };
         }
 
-        public ArrayList UnionCandles(ArrayList m_arData)
+        public ArrayList UnionCandles(ArrayList arData)
         {
             ArrayList new_arData = new ArrayList();
-            for (int index = 0; index < m_arData.Count - 1; index++)
+            for (int index = 0; index < arData.Count - 1; index++)
             {
-                CCandle oldcandle = (CCandle)m_arData[index];
-                CCandle newcandle = (CCandle)m_arData[index + 1];
+                CCandle oldcandle = (CCandle)arData[index];
+                CCandle newcandle = (CCandle)arData[index + 1];
                 // Candles with equal time must be next to each other, which holds because the list
                 // is sorted first. The later candle keeps its close, takes the earlier open, the
                 // wider high and low, and the summed volume. The earlier candle is dropped.
@@ -621,7 +621,7 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
             }
             // The last element is always kept, since the loop only adds a candle when the next one
             // differs. With an empty list there is no last element to read.
-            new_arData.Add(m_arData[m_arData.Count - 1]);
+            new_arData.Add(arData[arData.Count - 1]);
             return new_arData;
         }
 
