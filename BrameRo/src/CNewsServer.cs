@@ -106,7 +106,6 @@ namespace BrameRo
                             oState.m_arBuffer, 0, nCount));
                         String sReceive = sb.ToString();
                         m_sReceiveBuffer = sReceive;
-                        CultureInfo culture = new CultureInfo("en-US", true);
                         switch (m_nState)
                         {
                             case SERVER_STATE.CONNECT:
