@@ -215,8 +215,7 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
                                     o.Append(
                                         Program.m_oEncoding.GetString(
                                                     arMore, 0, k));
-                                    string sCombined = sReceive + o.ToString();
-                                    sReceive = sCombined;
+                                    sReceive = sReceive + o.ToString();
                                 }
 
                                 while (true)
@@ -299,8 +298,7 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
                                     o.Append(
                                         Program.m_oEncoding.GetString(
                                                     arMore, 0, k));
-                                    string sCombined = sReceive + o.ToString();
-                                    sReceive = sCombined;
+                                    sReceive = sReceive + o.ToString();
                                 }
                                     m_arNews.Clear();
                                     string[] arHistoryRows = sReceive.Split('\n');
@@ -377,8 +375,7 @@ break;
                                     o.Append(
                                         Program.m_oEncoding.GetString(
                                                     arMore, 0, k));
-                                    string sCombined = sReceive + o.ToString();
-                                    sReceive = sCombined;
+                                    sReceive = sReceive + o.ToString();
                                 }
                                     int nSeek = sReceive.IndexOf(m_oGetExtendedNews.nID.ToString());
                                     sReceive = sReceive.Substring(nSeek, sReceive.Length - nSeek);
@@ -628,8 +625,7 @@ break;
                         }
                         catch (SocketException e)
                         {
-                            int n = e.NativeErrorCode;
-                            if (n.Equals(10035))
+                            if (e.NativeErrorCode.Equals(10035))
                             {
                                 Thread.Sleep(100);
                                 continue;
