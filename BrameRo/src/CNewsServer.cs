@@ -50,8 +50,7 @@ namespace BrameRo
         {
             if ((Program.m_oMainForm != null) && (Program.m_oMainForm.InvokeRequired))
             {
-                Object[] oArgs = new Object[0];
-                Program.m_oMainForm.Invoke(new UpdateNewsListDelegate(Program.m_oMainForm.UpdateNewsList), oArgs);
+                Program.m_oMainForm.Invoke(new UpdateNewsListDelegate(Program.m_oMainForm.UpdateNewsList), new Object[0]);
             }
         }
         delegate void UpdateNewsListDelegate();
@@ -60,8 +59,7 @@ namespace BrameRo
         {
             if ((Program.m_oMainForm != null) && (Program.m_oMainForm.InvokeRequired))
             {
-                Object[] oArgs = new Object[] { };
-                Program.m_oMainForm.Invoke(new ShowNewsFormDelegate(Program.m_oMainForm.ShowNewsForm), oArgs);
+                Program.m_oMainForm.Invoke(new ShowNewsFormDelegate(Program.m_oMainForm.ShowNewsForm), new Object[] { });
             }
         }
         delegate void ShowNewsFormDelegate();
