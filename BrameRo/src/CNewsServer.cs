@@ -203,17 +203,17 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
                                     (sReceive[sReceive.Length - 2] != '\r'))
                                 {
                                     byte[] arMore = new byte[5000];
-                                    int k = m_oSocket.Receive(arMore);
-                                    if (k == 0)
+                                    int nMoreCount = m_oSocket.Receive(arMore);
+                                    if (nMoreCount == 0)
                                     {
                                         Reconnect();
                                         return;
                                     }
-                                    StringBuilder o = new StringBuilder();
-                                    o.Append(
+                                    StringBuilder sbMore = new StringBuilder();
+                                    sbMore.Append(
                                         Program.m_oEncoding.GetString(
-                                                    arMore, 0, k));
-                                    sReceive = sReceive + o.ToString();
+                                                    arMore, 0, nMoreCount));
+                                    sReceive = sReceive + sbMore.ToString();
                                 }
 
                                 while (true)
@@ -286,17 +286,17 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
                                     (sReceive[sReceive.Length - 2] != '\r'))
                                 {
                                     byte[] arMore = new byte[5000];
-                                    int k = m_oSocket.Receive(arMore);
-                                    if (k == 0)
+                                    int nMoreCount = m_oSocket.Receive(arMore);
+                                    if (nMoreCount == 0)
                                     {
                                         Reconnect();
                                         return;
                                     }
-                                    StringBuilder o = new StringBuilder();
-                                    o.Append(
+                                    StringBuilder sbMore = new StringBuilder();
+                                    sbMore.Append(
                                         Program.m_oEncoding.GetString(
-                                                    arMore, 0, k));
-                                    sReceive = sReceive + o.ToString();
+                                                    arMore, 0, nMoreCount));
+                                    sReceive = sReceive + sbMore.ToString();
                                 }
                                     m_arNews.Clear();
                                     string[] arHistoryRows = sReceive.Split('\n');
@@ -363,17 +363,17 @@ break;
                                     (sReceive[sReceive.Length - 2] != '\r'))
                                 {
                                     byte[] arMore = new byte[5000];
-                                    int k = m_oSocket.Receive(arMore);
-                                    if (k == 0)
+                                    int nMoreCount = m_oSocket.Receive(arMore);
+                                    if (nMoreCount == 0)
                                     {
                                         Reconnect();
                                         return;
                                     }
-                                    StringBuilder o = new StringBuilder();
-                                    o.Append(
+                                    StringBuilder sbMore = new StringBuilder();
+                                    sbMore.Append(
                                         Program.m_oEncoding.GetString(
-                                                    arMore, 0, k));
-                                    sReceive = sReceive + o.ToString();
+                                                    arMore, 0, nMoreCount));
+                                    sReceive = sReceive + sbMore.ToString();
                                 }
                                     int nSeek = sReceive.IndexOf(m_oGetExtendedNews.nID.ToString());
                                     sReceive = sReceive.Substring(nSeek, sReceive.Length - nSeek);
