@@ -218,8 +218,8 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
 
                                 while (true)
                                 {
-                                    string[] p = sReceive.Split('\n');
-                                    foreach (string sRow in p)
+                                    string[] arRows = sReceive.Split('\n');
+                                    foreach (string sRow in arRows)
                                     {
                                         if (sRow.Length == 0)
                                             continue;
