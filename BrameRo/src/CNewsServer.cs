@@ -259,21 +259,21 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
                                         switch (nNewsState)
                                         {
                                             case 'I':
-                                                CNews oNews1 = new CNews(nID, sMessage, dtDateTime, bRed, bExtended);
-                                                m_arNews.Insert(0, oNews1);
+                                                CNews oAddedNews = new CNews(nID, sMessage, dtDateTime, bRed, bExtended);
+                                                m_arNews.Insert(0, oAddedNews);
                                                 break;
                                             case 'D':
-                                                CNews oNews2 = GetNewsByID(nID);
-                                                m_arNews.Remove(oNews2);
+                                                CNews oDeletedNews = GetNewsByID(nID);
+                                                m_arNews.Remove(oDeletedNews);
                                                 break;
                                             case 'U':
-                                                CNews oNews3 = GetNewsByID(nID);
-                                                if (oNews3 == null)
+                                                CNews oUpdatedNews = GetNewsByID(nID);
+                                                if (oUpdatedNews == null)
                                                     break;
-                                                oNews3.sText = sMessage;
-                                                oNews3.dtDateTime = dtDateTime;
-                                                oNews3.bRed = bRed;
-                                                oNews3.bExtended = bExtended;
+                                                oUpdatedNews.sText = sMessage;
+                                                oUpdatedNews.dtDateTime = dtDateTime;
+                                                oUpdatedNews.bRed = bRed;
+                                                oUpdatedNews.bExtended = bExtended;
                                                 break;
                                         }
                                     }
