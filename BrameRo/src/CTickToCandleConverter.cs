@@ -25,35 +25,35 @@ namespace BrameRo
             return dtCorrectTime;
         }
         //++
-        public static void OnTickResive(CSymbol m_oSymbol)
+        public static void OnTickResive(CSymbol oSymbol)
         {
-            CQuotesInstrument oQuotesInstrument = m_oSymbol.oInstrument;
+            CQuotesInstrument oQuotesInstrument = oSymbol.oInstrument;
             if (!oQuotesInstrument.bValidValue)
                 return;
 
             CCandle oCandle = null;
-            if (m_oSymbol.m_arData.Count > 0)
+            if (oSymbol.m_arData.Count > 0)
             {
-                oCandle = (CCandle)(m_oSymbol.m_arData[m_oSymbol.m_arData.Count - 1]);
+                oCandle = (CCandle)(oSymbol.m_arData[oSymbol.m_arData.Count - 1]);
                 TimeSpan oTS;
-                if (!m_oSymbol.IntoDay)
-                    oTS = m_oSymbol.PeriodInTimeSpan(oQuotesInstrument.dtValueTime);
+                if (!oSymbol.IntoDay)
+                    oTS = oSymbol.PeriodInTimeSpan(oQuotesInstrument.dtValueTime);
                 else
                     oTS = TimeSpan.FromMinutes(0);
                 if ((oQuotesInstrument.dtValueTime - oCandle.dtDateTime) > oTS) oCandle = null;
                 if (oCandle == null)
                 {
                     oCandle = new CCandle();
-                    oCandle.dtDateTime = GetCorrectCandleTime(oQuotesInstrument.dtValueTime, m_oSymbol.nPeriodMinutes, ((CCandle)(m_oSymbol.m_arData[m_oSymbol.m_arData.Count - 1])).dtDateTime);
+                    oCandle.dtDateTime = GetCorrectCandleTime(oQuotesInstrument.dtValueTime, oSymbol.nPeriodMinutes, ((CCandle)(oSymbol.m_arData[oSymbol.m_arData.Count - 1])).dtDateTime);
                     oCandle.fOpen = oQuotesInstrument.fValue;
                     oCandle.fHigh = oQuotesInstrument.fValue;
                     oCandle.fLow = oQuotesInstrument.fValue;
                     oCandle.fClose = oQuotesInstrument.fValue;
-                    m_oSymbol.m_arData.Add(oCandle);
+                    oSymbol.m_arData.Add(oCandle);
 
 					oCandle.nVolume = (int)(oQuotesInstrument.fTickVolume);
                     // check the limit for feeds
-                    m_oSymbol.CheckTheLimit();
+                    oSymbol.CheckTheLimit();
                 }
                 else
                 {
