@@ -10,9 +10,9 @@ namespace BrameRo
 			return (CCandle)(Program.m_oMainForm.m_oGraphic.m_oSymbol.m_arData[Program.m_oMainForm.m_oGraphic.m_oSymbol.m_arData.Count - 1]);
         }
         //++
-        static DateTime GetCorrectCandleTime(DateTime dtValueTime, int nPeriodMinutes, DateTime dtLastCanleCorrectTime)
+        static DateTime GetCorrectCandleTime(DateTime dtValueTime, int nPeriodMinutes, DateTime dtLastCandleCorrectTime)
         {
-            DateTime dtCorrectTime = dtLastCanleCorrectTime;
+            DateTime dtCorrectTime = dtLastCandleCorrectTime;
             bool IsFindSuit = true;
             while (IsFindSuit)
             {
