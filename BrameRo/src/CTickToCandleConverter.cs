@@ -13,13 +13,13 @@ namespace BrameRo
         static DateTime GetCorrectCandleTime(DateTime dtValueTime, int nPeriodMinutes, DateTime dtLastCandleCorrectTime)
         {
             DateTime dtCorrectTime = dtLastCandleCorrectTime;
-            bool IsFindSuit = true;
-            while (IsFindSuit)
+            bool bIsSearching = true;
+            while (bIsSearching)
             {
                 dtCorrectTime += Program.m_oMainForm.m_oGraphic.m_oSymbol.PeriodInTimeSpan(dtValueTime);
 
                 if ((dtCorrectTime - dtValueTime) >= TimeSpan.FromSeconds(0))
-                    IsFindSuit = false;
+                    bIsSearching = false;
             }
 
             return dtCorrectTime;
