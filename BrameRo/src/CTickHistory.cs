@@ -162,9 +162,7 @@ namespace BrameRo
 		{
 			CTickHistory oTick = (CTickHistory)obj;
 
-			int nRetVal = this.m_dtValueTime.CompareTo(oTick.m_dtValueTime);
-
-			return nRetVal;
+			return this.m_dtValueTime.CompareTo(oTick.m_dtValueTime);
 		}
 
 		#endregion
