@@ -5,7 +5,7 @@ namespace BrameRo.Servers
         public int m_major;
         public int m_minor;
         public int m_release;
-        public int m_chekers;
+        public int m_checkers;
         public int m_build;
 
         public static bool operator >(CVersion Old, CVersion New)
@@ -16,8 +16,8 @@ namespace BrameRo.Servers
                 return Old.m_minor > New.m_minor;
             else if (Old.m_release != New.m_release)
                 return Old.m_release > New.m_release;
-            else if (Old.m_chekers != New.m_chekers)
-                return Old.m_chekers > New.m_chekers;
+            else if (Old.m_checkers != New.m_checkers)
+                return Old.m_checkers > New.m_checkers;
             else if (Old.m_build > New.m_build)
                 return true;
             else
@@ -32,20 +32,20 @@ namespace BrameRo.Servers
                 return Old.m_minor < New.m_minor;
             else if (Old.m_release != New.m_release)
                 return Old.m_release < New.m_release;
-            else if (Old.m_chekers != New.m_chekers)
-                return Old.m_chekers < New.m_chekers;
+            else if (Old.m_checkers != New.m_checkers)
+                return Old.m_checkers < New.m_checkers;
             else if (Old.m_build < New.m_build)
                 return true;
             else
                 return false;
         }
         
-        public CVersion(int Major, int Minor, int Release, int Chekers, int Build)
+        public CVersion(int Major, int Minor, int Release, int Checkers, int Build)
         {
             m_major = Major;
             m_minor = Minor;
             m_release = Release;
-            m_chekers = Chekers;
+            m_checkers = Checkers;
             m_build = Build;
         }
 
@@ -99,13 +99,13 @@ namespace BrameRo.Servers
             m_major = int.Parse(Temp1);
             m_minor = int.Parse(Temp2);
             m_release = int.Parse(Temp3);
-            m_chekers = int.Parse(Temp4);
+            m_checkers = int.Parse(Temp4);
             m_build = int.Parse(Temp5);
         }
 
         public override string ToString()
         {
-            return (m_major.ToString() + "." + m_minor.ToString() + "." + m_release.ToString() + "." + m_chekers.ToString() + "(" + m_build.ToString() + ")");
+            return (m_major.ToString() + "." + m_minor.ToString() + "." + m_release.ToString() + "." + m_checkers.ToString() + "(" + m_build.ToString() + ")");
         }
     }
 }
