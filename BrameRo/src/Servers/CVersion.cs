@@ -52,7 +52,7 @@ namespace BrameRo.Servers
         public CVersion(string Value)
         {
             byte From = 0;
-            string Temp1 = "", Temp2 = "", Temp3 = "", Temp4 = "", Temp5 = "";
+            string sMajor = "", sMinor = "", sRelease = "", sCheckers = "", sBuild = "";
             for (int i = 0; i < Value.Length; i++)
             {
                 if (Value[i] == '.' || Value[i] == '(' || Value[i] == ')')
@@ -66,27 +66,27 @@ namespace BrameRo.Servers
                     {
                         case 0:
                             {
-                                Temp1 += Value[i];
+                                sMajor += Value[i];
                                 break;
                             }
                         case 1:
                             {
-                                Temp2 += Value[i];
+                                sMinor += Value[i];
                                 break;
                             }
                         case 2:
                             {
-                                Temp3 += Value[i];
+                                sRelease += Value[i];
                                 break;
                             }
                         case 3:
                             {
-                                Temp4 += Value[i];
+                                sCheckers += Value[i];
                                 break;
                             }
                         case 4:
                             {
-                                Temp5 += Value[i];
+                                sBuild += Value[i];
                                 break;
                             }
                         default:
@@ -96,11 +96,11 @@ namespace BrameRo.Servers
                     }
                 }
             }
-            m_major = int.Parse(Temp1);
-            m_minor = int.Parse(Temp2);
-            m_release = int.Parse(Temp3);
-            m_checkers = int.Parse(Temp4);
-            m_build = int.Parse(Temp5);
+            m_major = int.Parse(sMajor);
+            m_minor = int.Parse(sMinor);
+            m_release = int.Parse(sRelease);
+            m_checkers = int.Parse(sCheckers);
+            m_build = int.Parse(sBuild);
         }
 
         public override string ToString()
