@@ -51,18 +51,18 @@ namespace BrameRo.Servers
 
         public CVersion(string Value)
         {
-            byte From = 0;
+            byte nPart = 0;
             string sMajor = "", sMinor = "", sRelease = "", sCheckers = "", sBuild = "";
             for (int i = 0; i < Value.Length; i++)
             {
                 if (Value[i] == '.' || Value[i] == '(' || Value[i] == ')')
                 {
-                    From++;
+                    nPart++;
                     continue;
                 }
                 else
                 {
-                    switch (From)
+                    switch (nPart)
                     {
                         case 0:
                             {
