@@ -73,7 +73,7 @@ namespace BrameRo
 				// nothing is done.
 				if((Program.m_oMainForm!=null)&&(Program.m_oMainForm.InvokeRequired))
 				{
-					Program.m_oMainForm.Invoke(new TickReceivedDelegate (Program.m_oMainForm.UpdateTickGraphic));
+					Program.m_oMainForm.Invoke(new HistoryTickReceivedDelegate (Program.m_oMainForm.UpdateTickGraphic));
 				}
 			}
 			catch(Exception e)
@@ -87,7 +87,7 @@ namespace BrameRo
 			{
 				if((Program.m_oMainForm!=null)&&(Program.m_oMainForm.InvokeRequired)&&(Program.m_oMainForm.m_oGraphic!=null))
 				{
-					Program.m_oMainForm.Invoke(new HistoryTickReceivedDelegate (Program.m_oMainForm.m_oGraphic.TickReceived));
+					Program.m_oMainForm.Invoke(new TickReceivedDelegate (Program.m_oMainForm.m_oGraphic.TickReceived));
 				}
 			}
 			catch(Exception e)
