@@ -1338,8 +1338,7 @@ namespace BrameRo
 			CTickHistory oTItem = null;
 
 			//разрезаем данные на части >>>
-			string sLine = asData;
-			string[] arIncomingParameters = sLine.Split(' ');
+			string[] arIncomingParameters = asData.Split(' ');
 
 			//проверяем корректность данных >>>
 			try
