@@ -508,9 +508,9 @@ namespace BrameRo
 										Reconnect();
 										return;
 									}
-									StringBuilder sbCharBuffer2 = new StringBuilder();
-									sbCharBuffer2.Append( Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter)); 
-									sIncomingMessage += sbCharBuffer2.ToString();
+									StringBuilder sbMoreChars = new StringBuilder();
+									sbMoreChars.Append( Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter)); 
+									sIncomingMessage += sbMoreChars.ToString();
 								};
 
 								string[] arIncomingBlocks = sIncomingMessage.Split('\n');
@@ -625,9 +625,9 @@ namespace BrameRo
 										Reconnect();
 										return;
 									}
-									StringBuilder sbCharBuffer2 = new StringBuilder();
-									sbCharBuffer2.Append( Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter)); 
-									sIncomingMessage += sbCharBuffer2.ToString();
+									StringBuilder sbMoreChars = new StringBuilder();
+									sbMoreChars.Append( Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter)); 
+									sIncomingMessage += sbMoreChars.ToString();
 								};
 								string[] arIncomingBlocks = sIncomingMessage.Split('\n');
 								//для каждого инструмента
@@ -725,9 +725,9 @@ namespace BrameRo
 											Reconnect();
 											return;
 										}
-										StringBuilder sbCharBuffer2 = new StringBuilder();
-										sbCharBuffer2.Append(Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter));
-										sIncomingMessage += sbCharBuffer2.ToString();
+										StringBuilder sbMoreChars = new StringBuilder();
+										sbMoreChars.Append(Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter));
+										sIncomingMessage += sbMoreChars.ToString();
 									}
 								}
 								catch (Exception e)
@@ -802,9 +802,9 @@ namespace BrameRo
 										Reconnect();
 										return;
 									}
-									StringBuilder sbCharBuffer2 = new StringBuilder();
-									sbCharBuffer2.Append(Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter));
-									sIncomingMessage += sbCharBuffer2.ToString();
+									StringBuilder sbMoreChars = new StringBuilder();
+									sbMoreChars.Append(Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter));
+									sIncomingMessage += sbMoreChars.ToString();
 								}
 							}
 							catch (Exception e)
