@@ -197,7 +197,7 @@ namespace BrameRo
                                     sReceive += sbReceive.ToString();
                                 }
                                 string[] Lines = sReceive.Split('\n');
-                                ArrayList m_arData = new ArrayList();
+                                ArrayList arData = new ArrayList();
                                 CSymbol oSymbol = null;
                                 foreach (string line_withR in Lines)
                                 {
@@ -235,23 +235,23 @@ namespace BrameRo
                                         candle.nVolume = System.Convert.ToInt32(sStructList[9]);
 
 
-                                        m_arData.Add(candle);
+                                        arData.Add(candle);
                                     }
 
                                 }
                                 // Only the first and last candles are compared. A reply that runs
                                 // newest first is reversed, so candles are added oldest first.
-                                if (m_arData.Count > 1)
+                                if (arData.Count > 1)
                                 {
-                                    CCandle first = (CCandle)m_arData[0];
-                                    CCandle last = (CCandle)m_arData[m_arData.Count - 1];
+                                    CCandle first = (CCandle)arData[0];
+                                    CCandle last = (CCandle)arData[arData.Count - 1];
 
                                     if (first.dtDateTime > last.dtDateTime)
-                                        m_arData.Reverse();
+                                        arData.Reverse();
                                 }
                                 if (oSymbol != null)
                                 {
-                                    foreach (CCandle newCandle in m_arData)
+                                    foreach (CCandle newCandle in arData)
                                         oSymbol.AddCandle(newCandle, true);
                                     oSymbol.UpdateEmptyFreeSpaceCandles();
                                 }
@@ -265,13 +265,13 @@ namespace BrameRo
                                     ArrayList new_arData = new ArrayList();
                                     if (oMySymb.sPeriod == "W")
                                     {
-                                        if (m_arData.Count > 0)
+                                        if (arData.Count > 0)
                                         {
-                                            DateTime prev_date = ((CCandle)m_arData[0]).dtDateTime.Date;
+                                            DateTime prev_date = ((CCandle)arData[0]).dtDateTime.Date;
 
                                             System.TimeSpan week = new System.TimeSpan(7 * 24, 0, 0);
 
-                                            for (int index = 0; index < m_arData.Count; index++)
+                                            for (int index = 0; index < arData.Count; index++)
                                             {
                                                 // ConvertByInterval is called before the anchor
                                                 // moves. With the anchor on day 0, candles on days 0
@@ -279,20 +279,20 @@ namespace BrameRo
                                                 // moves the anchor to day 7, so days 7 to 13 then
                                                 // get day 7. The anchor moves only one week per
                                                 // candle.
-                                                new_arData.Add(ConvertByInterval((CCandle)m_arData[index], prev_date, oMySymb, week));
-                                                if (((CCandle)m_arData[index]).dtDateTime.Date >= prev_date + week)
+                                                new_arData.Add(ConvertByInterval((CCandle)arData[index], prev_date, oMySymb, week));
+                                                if (((CCandle)arData[index]).dtDateTime.Date >= prev_date + week)
                                                     prev_date += week;
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        for (int index = 0; index < m_arData.Count; index++)
+                                        for (int index = 0; index < arData.Count; index++)
                                         {
-                                            new_arData.Add(ConvertToComplicatedDate((CCandle)m_arData[index], oMySymb));
+                                            new_arData.Add(ConvertToComplicatedDate((CCandle)arData[index], oMySymb));
                                         }
                                     }
-                                    new_arData = UnionCandls(new_arData);
+                                    new_arData = UnionCandles(new_arData);
                                     for (int i = 0; i < new_arData.Count; i++)
                                         oMySymb.AddCandle((CCandle)new_arData[i], true);
                                     oMySymb.UpdateEmptyFreeSpaceCandles();
@@ -352,7 +352,7 @@ namespace BrameRo
                 // callback chain stops only on quit or on a broken socket.
                 if (m_nState != SERVER_STATE.QUIT)
                     if (state.m_oSocket.Connected)
-                        state.m_oSocket.BeginReceive(state.m_arBuffer, 0, 100000, SocketFlags.None, new AsyncCallback(ReceiveCallback), state);
+                        state.m_oSocket.BeginReceive(state.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None, new AsyncCallback(ReceiveCallback), state);
             }
             catch (SocketException)
             {
@@ -367,7 +367,7 @@ namespace BrameRo
                 Connect();
                 StateObject state = new StateObject();
                 state.m_oSocket = m_oSocket;
-                m_oSocket.BeginReceive(state.m_arBuffer, 0, 100000, SocketFlags.None, new AsyncCallback(ReceiveCallback), state);
+                m_oSocket.BeginReceive(state.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None, new AsyncCallback(ReceiveCallback), state);
             }
             catch (Exception e)
             {
@@ -455,8 +455,8 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
 
             try
             {
-                System.Net.IPHostEntry oPrimaryHost = System.Net.Dns.GetHostEntry(sServerName);
-		        foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
+                System.Net.IPHostEntry oSecondaryHost = System.Net.Dns.GetHostEntry(sServerName);
+		        foreach (System.Net.IPAddress ip in oSecondaryHost.AddressList)
 		        {
 		           System.Net.IPEndPoint ep = new System.Net.IPEndPoint(ip, nServerPort);
 		           m_arHostEndPoints.Add(ep);
@@ -471,8 +471,8 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
 
             try
             {
-                System.Net.IPHostEntry oPrimaryHost = System.Net.Dns.GetHostEntry(sServerName);
-		        foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
+                System.Net.IPHostEntry oThirdHost = System.Net.Dns.GetHostEntry(sServerName);
+		        foreach (System.Net.IPAddress ip in oThirdHost.AddressList)
 		        {
 		           System.Net.IPEndPoint ep = new System.Net.IPEndPoint(ip, nServerPort);
 		           m_arHostEndPoints.Add(ep);
@@ -505,28 +505,28 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
                 // Endpoints are tried in random order, and each failing one is removed. When none
                 // remain, the outer loop resolves the names again.
                 int index = rnd.Next(0, m_arHostEndPoints.Count);
-                System.Net.IPEndPoint localEndPoint = (System.Net.IPEndPoint)m_arHostEndPoints[index];
+                System.Net.IPEndPoint oHostEndPoint = m_arHostEndPoints[index];
                 try
                 {
-                    m_oSocket.Connect(localEndPoint);
+                    m_oSocket.Connect(oHostEndPoint);
                 }
                 catch (Exception)
                 {
-                    Program.Log("History server connect failed " + localEndPoint.Address.ToString() + ":" + localEndPoint.Port.ToString());
-                    m_arHostEndPoints.Remove(localEndPoint);
+                    Program.Log("History server connect failed " + oHostEndPoint.Address.ToString() + ":" + oHostEndPoint.Port.ToString());
+                    m_arHostEndPoints.Remove(oHostEndPoint);
                     continue;
                 }
                 while (true)
                 {
                     try
                     {
-                        byte[] arReceiveBuffer = new byte[1];
+                        byte[] arPingBytes = new byte[1];
                         // A zero-byte send checks the link. Error 10035 is retried every 100 ms,
                         // and any other socket error drops this endpoint.
-                        m_oSocket.Send(arReceiveBuffer, 0, System.Net.Sockets.SocketFlags.None);
+                        m_oSocket.Send(arPingBytes, 0, System.Net.Sockets.SocketFlags.None);
                         if (m_oSocket.Connected)
                         {
-                            Program.Log("History server connected " + localEndPoint.Address.ToString() + ":" + localEndPoint.Port.ToString());
+                            Program.Log("History server connected " + oHostEndPoint.Address.ToString() + ":" + oHostEndPoint.Port.ToString());
 
                             return true;
                         }
@@ -540,8 +540,8 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
                         }
                         else
                         {
-                            Program.Log("History server connect failed " + localEndPoint.Address.ToString() + ":" + localEndPoint.Port.ToString());
-                            m_arHostEndPoints.Remove(localEndPoint);
+                            Program.Log("History server connect failed " + oHostEndPoint.Address.ToString() + ":" + oHostEndPoint.Port.ToString());
+                            m_arHostEndPoints.Remove(oHostEndPoint);
                             break;
                         }
                     }
@@ -571,17 +571,17 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
             }
 
         }
-        public CCandle ConvertToComplicatedDate(CCandle OldCanlde, CSymbol oSymbol)
+        public CCandle ConvertToComplicatedDate(CCandle OldCandle, CSymbol oSymbol)
         {
-            DateTime day = OldCanlde.dtDateTime.Date;
+            DateTime day = OldCandle.dtDateTime.Date;
 
             // Steps from midnight by the symbol's period until reaching or passing the candle
             // time, so the candle is stamped with the end of its slot. If PeriodInTimeSpan gives
             // one hour, 10:15 becomes 11:00 and 10:00 stays 10:00.
-            for (; ; day += oSymbol.PeriodInTimeSpan(OldCanlde.dtDateTime))
-                if (OldCanlde.dtDateTime <= day)
+            for (; ; day += oSymbol.PeriodInTimeSpan(OldCandle.dtDateTime))
+                if (OldCandle.dtDateTime <= day)
                     break;
-            return new CCandle { dtDateTime = day, fOpen = OldCanlde.fOpen, fHigh = OldCanlde.fHigh, fLow = OldCanlde.fLow, fClose = OldCanlde.fClose, nVolume = OldCanlde.nVolume };
+            return new CCandle { dtDateTime = day, fOpen = OldCandle.fOpen, fHigh = OldCandle.fHigh, fLow = OldCandle.fLow, fClose = OldCandle.fClose, nVolume = OldCandle.nVolume };
         }
 
         /// <summary>
@@ -598,13 +598,13 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
             return new CCandle { dtDateTime = day, fOpen = old_candle.fOpen, fHigh = old_candle.fHigh, fLow = old_candle.fLow, fClose = old_candle.fClose, nVolume = old_candle.nVolume };
         }
 
-        public ArrayList UnionCandls(ArrayList m_arData)
+        public ArrayList UnionCandles(ArrayList arData)
         {
             ArrayList new_arData = new ArrayList();
-            for (int index = 0; index < m_arData.Count - 1; index++)
+            for (int index = 0; index < arData.Count - 1; index++)
             {
-                CCandle oldcandle = (CCandle)m_arData[index];
-                CCandle newcandle = (CCandle)m_arData[index + 1];
+                CCandle oldcandle = (CCandle)arData[index];
+                CCandle newcandle = (CCandle)arData[index + 1];
                 // Candles with equal time must be next to each other, which holds because the list
                 // is sorted first. The later candle keeps its close, takes the earlier open, the
                 // wider high and low, and the summed volume. The earlier candle is dropped.
@@ -621,7 +621,7 @@ foreach (System.Net.IPAddress ip in oPrimaryHost.AddressList)
             }
             // The last element is always kept, since the loop only adds a candle when the next one
             // differs. With an empty list there is no last element to read.
-            new_arData.Add(m_arData[m_arData.Count - 1]);
+            new_arData.Add(arData[arData.Count - 1]);
             return new_arData;
         }
 

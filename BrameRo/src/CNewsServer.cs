@@ -50,8 +50,7 @@ namespace BrameRo
         {
             if ((Program.m_oMainForm != null) && (Program.m_oMainForm.InvokeRequired))
             {
-                Object[] oArgs = new Object[0];
-                Program.m_oMainForm.Invoke(new UpdateNewsListDelegate(Program.m_oMainForm.UpdateNewsList), oArgs);
+                Program.m_oMainForm.Invoke(new UpdateNewsListDelegate(Program.m_oMainForm.UpdateNewsList), new Object[0]);
             }
         }
         delegate void UpdateNewsListDelegate();
@@ -60,8 +59,7 @@ namespace BrameRo
         {
             if ((Program.m_oMainForm != null) && (Program.m_oMainForm.InvokeRequired))
             {
-                Object[] oArgs = new Object[] { };
-                Program.m_oMainForm.Invoke(new ShowNewsFormDelegate(Program.m_oMainForm.ShowNewsForm), oArgs);
+                Program.m_oMainForm.Invoke(new ShowNewsFormDelegate(Program.m_oMainForm.ShowNewsForm), new Object[] { });
             }
         }
         delegate void ShowNewsFormDelegate();
@@ -106,7 +104,6 @@ namespace BrameRo
                             oState.m_arBuffer, 0, nCount));
                         String sReceive = sb.ToString();
                         m_sReceiveBuffer = sReceive;
-                        CultureInfo culture = new CultureInfo("en-US", true);
                         switch (m_nState)
                         {
                             case SERVER_STATE.CONNECT:
@@ -206,24 +203,23 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
                                     (sReceive[sReceive.Length - 2] != '\r'))
                                 {
                                     byte[] arMore = new byte[5000];
-                                    int k = m_oSocket.Receive(arMore);
-                                    if (k == 0)
+                                    int nMoreCount = m_oSocket.Receive(arMore);
+                                    if (nMoreCount == 0)
                                     {
                                         Reconnect();
                                         return;
                                     }
-                                    StringBuilder o = new StringBuilder();
-                                    o.Append(
+                                    StringBuilder sbMore = new StringBuilder();
+                                    sbMore.Append(
                                         Program.m_oEncoding.GetString(
-                                                    arMore, 0, k));
-                                    string sCombined = sReceive + o.ToString();
-                                    sReceive = sCombined;
+                                                    arMore, 0, nMoreCount));
+                                    sReceive = sReceive + sbMore.ToString();
                                 }
 
                                 while (true)
                                 {
-                                    string[] p = sReceive.Split('\n');
-                                    foreach (string sRow in p)
+                                    string[] arRows = sReceive.Split('\n');
+                                    foreach (string sRow in arRows)
                                     {
                                         if (sRow.Length == 0)
                                             continue;
@@ -263,21 +259,21 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
                                         switch (nNewsState)
                                         {
                                             case 'I':
-                                                CNews oNews1 = new CNews(nID, sMessage, dtDateTime, bRed, bExtended);
-                                                m_arNews.Insert(0, oNews1);
+                                                CNews oAddedNews = new CNews(nID, sMessage, dtDateTime, bRed, bExtended);
+                                                m_arNews.Insert(0, oAddedNews);
                                                 break;
                                             case 'D':
-                                                CNews oNews2 = GetNewsByID(nID);
-                                                m_arNews.Remove(oNews2);
+                                                CNews oDeletedNews = GetNewsByID(nID);
+                                                m_arNews.Remove(oDeletedNews);
                                                 break;
                                             case 'U':
-                                                CNews oNews3 = GetNewsByID(nID);
-                                                if (oNews3 == null)
+                                                CNews oUpdatedNews = GetNewsByID(nID);
+                                                if (oUpdatedNews == null)
                                                     break;
-                                                oNews3.sText = sMessage;
-                                                oNews3.dtDateTime = dtDateTime;
-                                                oNews3.bRed = bRed;
-                                                oNews3.bExtended = bExtended;
+                                                oUpdatedNews.sText = sMessage;
+                                                oUpdatedNews.dtDateTime = dtDateTime;
+                                                oUpdatedNews.bRed = bRed;
+                                                oUpdatedNews.bExtended = bExtended;
                                                 break;
                                         }
                                     }
@@ -290,18 +286,17 @@ m_oKeepAliveTicker = new System.Threading.Timer(new TimerCallback(KeepAliveCallb
                                     (sReceive[sReceive.Length - 2] != '\r'))
                                 {
                                     byte[] arMore = new byte[5000];
-                                    int k = m_oSocket.Receive(arMore);
-                                    if (k == 0)
+                                    int nMoreCount = m_oSocket.Receive(arMore);
+                                    if (nMoreCount == 0)
                                     {
                                         Reconnect();
                                         return;
                                     }
-                                    StringBuilder o = new StringBuilder();
-                                    o.Append(
+                                    StringBuilder sbMore = new StringBuilder();
+                                    sbMore.Append(
                                         Program.m_oEncoding.GetString(
-                                                    arMore, 0, k));
-                                    string sCombined = sReceive + o.ToString();
-                                    sReceive = sCombined;
+                                                    arMore, 0, nMoreCount));
+                                    sReceive = sReceive + sbMore.ToString();
                                 }
                                     m_arNews.Clear();
                                     string[] arHistoryRows = sReceive.Split('\n');
@@ -368,18 +363,17 @@ break;
                                     (sReceive[sReceive.Length - 2] != '\r'))
                                 {
                                     byte[] arMore = new byte[5000];
-                                    int k = m_oSocket.Receive(arMore);
-                                    if (k == 0)
+                                    int nMoreCount = m_oSocket.Receive(arMore);
+                                    if (nMoreCount == 0)
                                     {
                                         Reconnect();
                                         return;
                                     }
-                                    StringBuilder o = new StringBuilder();
-                                    o.Append(
+                                    StringBuilder sbMore = new StringBuilder();
+                                    sbMore.Append(
                                         Program.m_oEncoding.GetString(
-                                                    arMore, 0, k));
-                                    string sCombined = sReceive + o.ToString();
-                                    sReceive = sCombined;
+                                                    arMore, 0, nMoreCount));
+                                    sReceive = sReceive + sbMore.ToString();
                                 }
                                     int nSeek = sReceive.IndexOf(m_oGetExtendedNews.nID.ToString());
                                     sReceive = sReceive.Substring(nSeek, sReceive.Length - nSeek);
@@ -422,7 +416,7 @@ break;
             {
                 if ((m_nState != SERVER_STATE.QUIT) && (oState.m_oSocket.Connected))
                 {
-                    oState.m_oSocket.BeginReceive(oState.m_arBuffer, 0, 100000,
+                    oState.m_oSocket.BeginReceive(oState.m_arBuffer, 0, StateObject.m_nBufferSize,
                         SocketFlags.None, new AsyncCallback(ReceiveCallback), oState);
                 }
             }
@@ -484,7 +478,7 @@ break;
                 StateObject oState = new StateObject();
                 oState.m_oSocket = m_oSocket;
                 m_oSocket.BeginReceive(
-                    oState.m_arBuffer, 0, 100000, SocketFlags.None,
+                    oState.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None,
                     new AsyncCallback(ReceiveCallback), oState);
             }
             catch (Exception e)
@@ -604,7 +598,7 @@ break;
                 {
                     Random rnd = new Random();
                     int nEndPoint = rnd.Next(0, m_arHostEndPoints.Count);
-                    IPEndPoint oEndPoint = (IPEndPoint)m_arHostEndPoints[nEndPoint];
+                    IPEndPoint oEndPoint = m_arHostEndPoints[nEndPoint];
                     try
                     {
                         m_oSocket.Connect(oEndPoint);
@@ -629,8 +623,7 @@ break;
                         }
                         catch (SocketException e)
                         {
-                            int n = e.NativeErrorCode;
-                            if (n.Equals(10035))
+                            if (e.NativeErrorCode.Equals(10035))
                             {
                                 Thread.Sleep(100);
                                 continue;

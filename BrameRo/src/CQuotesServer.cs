@@ -73,7 +73,7 @@ namespace BrameRo
 				// nothing is done.
 				if((Program.m_oMainForm!=null)&&(Program.m_oMainForm.InvokeRequired))
 				{
-					Program.m_oMainForm.Invoke(new TickReceivedDelegate (Program.m_oMainForm.UpdateTickGraphic));
+					Program.m_oMainForm.Invoke(new HistoryTickReceivedDelegate (Program.m_oMainForm.UpdateTickGraphic));
 				}
 			}
 			catch(Exception e)
@@ -87,7 +87,7 @@ namespace BrameRo
 			{
 				if((Program.m_oMainForm!=null)&&(Program.m_oMainForm.InvokeRequired)&&(Program.m_oMainForm.m_oGraphic!=null))
 				{
-					Program.m_oMainForm.Invoke(new HistoryTickReceivedDelegate (Program.m_oMainForm.m_oGraphic.TickReceived));
+					Program.m_oMainForm.Invoke(new TickReceivedDelegate (Program.m_oMainForm.m_oGraphic.TickReceived));
 				}
 			}
 			catch(Exception e)
@@ -453,7 +453,7 @@ namespace BrameRo
 						if (sIncomingMessage.IndexOf("OK") > -1)
 						{
 							DateTime	dt = DateTime.Now;
-							DateTime	dtEnd = DateTime.Now;
+							DateTime	dtStart = DateTime.Now;
 							if (mTickHistory != null)
 							{
 						
@@ -464,9 +464,9 @@ namespace BrameRo
 								dt = mTickHistory.dtValueTime;
 								// miTickHistorySize is in minutes. With a last tick at 10:15:30
 								// and size 3, the request covers 10:12:30 to 10:15:30.
-								dtEnd = dt.AddMinutes(-miTickHistorySize);
+								dtStart = dt.AddMinutes(-miTickHistorySize);
 								
-								sLine += " "+ mTickHistory.sField[0] + " "+ dtEnd.ToString("HH':'mm':'ss") +" "+ dtEnd.ToString("dd'/'MM'/'yyyy") +" "+ dt.ToString("HH':'mm':'ss") + " "+ dt.ToString("dd'/'MM'/'yyyy");
+								sLine += " "+ mTickHistory.sField[0] + " "+ dtStart.ToString("HH':'mm':'ss") +" "+ dtStart.ToString("dd'/'MM'/'yyyy") +" "+ dt.ToString("HH':'mm':'ss") + " "+ dt.ToString("dd'/'MM'/'yyyy");
 
 								SendString("HIST"); 
                     
@@ -508,9 +508,9 @@ namespace BrameRo
 										Reconnect();
 										return;
 									}
-									StringBuilder sbCharBuffer2 = new StringBuilder();
-									sbCharBuffer2.Append( Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter)); 
-									sIncomingMessage += sbCharBuffer2.ToString();
+									StringBuilder sbMoreChars = new StringBuilder();
+									sbMoreChars.Append( Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter)); 
+									sIncomingMessage += sbMoreChars.ToString();
 								};
 
 								string[] arIncomingBlocks = sIncomingMessage.Split('\n');
@@ -530,7 +530,7 @@ namespace BrameRo
 
 										CQuotesInstrument oCQuotesInstrument = Program.GetInstrument(sInstrument, sField[0]);
 										oCQuotesInstrument.dtValueTime  = DateTime.ParseExact(arIncomingParameters[3] + " " + arIncomingParameters[2], "dd'/'MM'/'yyyy' 'HH':'mm':'ss", null);
-										oCQuotesInstrument.fValue = (float)float.Parse(arIncomingParameters[4], oCultureInfo);
+										oCQuotesInstrument.fValue = float.Parse(arIncomingParameters[4], oCultureInfo);
 										oCQuotesInstrument.fTickVolume = float.Parse(arIncomingParameters[5]);
 										
 										//---
@@ -625,9 +625,9 @@ namespace BrameRo
 										Reconnect();
 										return;
 									}
-									StringBuilder sbCharBuffer2 = new StringBuilder();
-									sbCharBuffer2.Append( Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter)); 
-									sIncomingMessage += sbCharBuffer2.ToString();
+									StringBuilder sbMoreChars = new StringBuilder();
+									sbMoreChars.Append( Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter)); 
+									sIncomingMessage += sbMoreChars.ToString();
 								};
 								string[] arIncomingBlocks = sIncomingMessage.Split('\n');
 								//для каждого инструмента
@@ -661,16 +661,16 @@ namespace BrameRo
 
 									try
 									{
-										oCQuotesInstrument.fValue = (float)float.Parse(arIncomingParameters[8], oCultureInfo);
+										oCQuotesInstrument.fValue = float.Parse(arIncomingParameters[8], oCultureInfo);
 									}
 									catch(Exception)
 									{}
 
 									try
 									{
-										oCQuotesInstrument.fOpen = (float)float.Parse(arIncomingParameters[5], oCultureInfo);
-										oCQuotesInstrument.fHigh = (float)float.Parse(arIncomingParameters[6], oCultureInfo);
-										oCQuotesInstrument.fLow = (float)float.Parse(arIncomingParameters[7], oCultureInfo);
+										oCQuotesInstrument.fOpen = float.Parse(arIncomingParameters[5], oCultureInfo);
+										oCQuotesInstrument.fHigh = float.Parse(arIncomingParameters[6], oCultureInfo);
+										oCQuotesInstrument.fLow = float.Parse(arIncomingParameters[7], oCultureInfo);
 									}
 									catch(Exception)
 									{}
@@ -725,9 +725,9 @@ namespace BrameRo
 											Reconnect();
 											return;
 										}
-										StringBuilder sbCharBuffer2 = new StringBuilder();
-										sbCharBuffer2.Append(Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter));
-										sIncomingMessage += sbCharBuffer2.ToString();
+										StringBuilder sbMoreChars = new StringBuilder();
+										sbMoreChars.Append(Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter));
+										sIncomingMessage += sbMoreChars.ToString();
 									}
 								}
 								catch (Exception e)
@@ -802,9 +802,9 @@ namespace BrameRo
 										Reconnect();
 										return;
 									}
-									StringBuilder sbCharBuffer2 = new StringBuilder();
-									sbCharBuffer2.Append(Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter));
-									sIncomingMessage += sbCharBuffer2.ToString();
+									StringBuilder sbMoreChars = new StringBuilder();
+									sbMoreChars.Append(Encoding.ASCII.GetString(arCharBuffer, 0, iBytesCounter));
+									sIncomingMessage += sbMoreChars.ToString();
 								}
 							}
 							catch (Exception e)
@@ -902,11 +902,10 @@ namespace BrameRo
 			// продолжаем слушать сервер
 			try
 			{
-				// The receive is re-armed only while not quitting and still connected. The length
-				// 100000 assumes StateObject's buffer holds at least that many bytes.
+				// The receive is re-armed only while not quitting and still connected.
 				if (m_nState != SERVER_STATE.QUIT && oStateObject.m_oSocket.Connected)
                 {
-        			oStateObject.m_oSocket.BeginReceive(oStateObject.m_arBuffer, 0, 100000, SocketFlags.None,
+        			oStateObject.m_oSocket.BeginReceive(oStateObject.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None,
 			        		new AsyncCallback(ReceiveCallback), oStateObject);
                 }
 			}
@@ -1092,7 +1091,7 @@ namespace BrameRo
 
 				StateObject oStateObject = new StateObject();
 				oStateObject.m_oSocket = m_oSocket;
-				m_oSocket.BeginReceive(oStateObject.m_arBuffer, 0, 100000, SocketFlags.None,
+				m_oSocket.BeginReceive(oStateObject.m_arBuffer, 0, StateObject.m_nBufferSize, SocketFlags.None,
 							new AsyncCallback(ReceiveCallback), oStateObject);
 			}
 			catch(Exception e)
@@ -1272,7 +1271,7 @@ namespace BrameRo
 				    Random rand = new Random();
 				    //берем случайный сервер из списка
 				    int randomNum = rand.Next(0, m_arHostEndPoints.Count);
-				    IPEndPoint oHostEndPoint = (IPEndPoint)m_arHostEndPoints[randomNum];
+				    IPEndPoint oHostEndPoint = m_arHostEndPoints[randomNum];
 
 				    try
 				    {
@@ -1295,10 +1294,10 @@ namespace BrameRo
                         try
                         {
     				        // отправляем серверу 0 байт (неблокирующий режим)
-	    			        byte[] tmp = new byte[1];
+	    			        byte[] arPingBytes = new byte[1];
 		    		        // A zero-byte send checks whether the connection is usable. 10035 is
 		    		        // WSAEWOULDBLOCK, so the send is retried after 100 ms.
-		    		        m_oSocket.Send(tmp, 0, SocketFlags.None);
+		    		        m_oSocket.Send(arPingBytes, 0, SocketFlags.None);
 
 						    //проверка что сервер не недоступен
 						    if (m_oSocket.Connected)
@@ -1339,8 +1338,7 @@ namespace BrameRo
 			CTickHistory oTItem = null;
 
 			//разрезаем данные на части >>>
-			string sLine = asData;
-			string[] arIncomingParameters = sLine.Split(' ');
+			string[] arIncomingParameters = asData.Split(' ');
 
 			//проверяем корректность данных >>>
 			try
@@ -1350,13 +1348,13 @@ namespace BrameRo
 				// The date is in token 3 and the time in token 2, and they are joined as
 				// "dd/MM/yyyy HH:mm:ss".
 				DateTime dtValueTime = DateTime.ParseExact(arIncomingParameters[3] + " " + arIncomingParameters[2], "dd'/'MM'/'yyyy' 'HH':'mm':'ss", null);
-				string sDateValue = arIncomingParameters[4];
+				string sDataValue = arIncomingParameters[4];
 				oTItem = new CTickHistory();
 
 				oTItem.sName = sDataItemName;
 				oTItem.cField = sField[0];
 				oTItem.dtValueTime = dtValueTime;
-				oTItem.fValue = (float)float.Parse(sDateValue, mCulture);
+				oTItem.fValue = float.Parse(sDataValue, mCulture);
 			}
 			catch (Exception e)
 			{
