@@ -16,10 +16,10 @@ namespace BrameRo
 {
     public class MainForm : Form
     {
-        public const int С_INSTRUMENT = 1;
-        public const int С_TIME = 2;
-        public const int С_BIDLAST = 3;
-        public const int С_ASK = 4;
+        public const int C_INSTRUMENT = 1;
+        public const int C_TIME = 2;
+        public const int C_BIDLAST = 3;
+        public const int C_ASK = 4;
         public const int C_PERCENT = 5;
         public const int C_PREVRATE1 = 6;
         public const int C_PREVRATE2 = 7;
@@ -29,9 +29,9 @@ namespace BrameRo
         public const int C_MINRATE = 11;
         public const int C_OPENRATE = 12;
         public const int CM_ADDORDER = 1;
-        public const int СM_DELORDER = 2;
-        public const int СM_CHANGEORDER = 3;
-        public const int СM_DELEXCEUTED = 4;
+        public const int CM_DELORDER = 2;
+        public const int CM_CHANGEORDER = 3;
+        public const int CM_DELEXECUTED = 4;
         public const int CM_ADDDEAL = 1;
         public const int CM_CHANGEDEAL = 2;
         //quotes
@@ -2333,19 +2333,19 @@ namespace BrameRo
             mOrderContextMenu.MenuItems.Add(itemOrderAdd);
             //Удалить ордер
             CMenuItem itemOrderCancel = new CMenuItem();
-            itemOrderCancel.Id = СM_DELORDER;
+            itemOrderCancel.Id = CM_DELORDER;
             itemOrderCancel.Text = Program.m_oLocalization.sOrderCancel;
             itemOrderCancel.Click += new EventHandler(this.onOrderCancel);
             mOrderContextMenu.MenuItems.Add(itemOrderCancel);
             //Изменить ордер
             CMenuItem itemOrderChange = new CMenuItem();
-            itemOrderChange.Id = СM_CHANGEORDER;
+            itemOrderChange.Id = CM_CHANGEORDER;
             itemOrderChange.Text = Program.m_oLocalization.sOrderChange;
             itemOrderChange.Click += new EventHandler(this.onOrderChange);
             mOrderContextMenu.MenuItems.Add(itemOrderChange);
             //Удалить исполненный
             CMenuItem itemOrderRemoveExecuted = new CMenuItem();
-            itemOrderRemoveExecuted.Id = СM_DELEXCEUTED;
+            itemOrderRemoveExecuted.Id = CM_DELEXECUTED;
             itemOrderRemoveExecuted.Text = Program.m_oLocalization.sOrderRemoveExecuted;
             itemOrderRemoveExecuted.Click += new EventHandler(this.OnOrderRemoveExecuted);
             mOrderContextMenu.MenuItems.Add(itemOrderRemoveExecuted);
@@ -2363,7 +2363,7 @@ namespace BrameRo
             {
                 switch (item.Id)
                 {
-                    case СM_DELEXCEUTED:
+                    case CM_DELEXECUTED:
                         if ((oOrder != null) &&
                             (oOrder.nState == ORDER_STATE.DONE ||
                             oOrder.nState == ORDER_STATE.CANCELLED))
@@ -2375,7 +2375,7 @@ namespace BrameRo
                             item.Enabled = false;
                         }
                         break;
-                    case СM_DELORDER:
+                    case CM_DELORDER:
                         if ((oOrder != null) &&
                             (oOrder.nState == ORDER_STATE.DONE ||
                             oOrder.nState == ORDER_STATE.CANCELLED))
@@ -2393,7 +2393,7 @@ namespace BrameRo
                             }
                         break;
 
-                    case СM_CHANGEORDER:
+                    case CM_CHANGEORDER:
                         if ((oOrder != null) &&
                             (oOrder.nState == ORDER_STATE.DONE ||
                             oOrder.nState == ORDER_STATE.CANCELLED))
@@ -2586,9 +2586,9 @@ namespace BrameRo
         private void fillQuotesColumnsContextMenu()
         {
             mMenuItems = new List<CMenuItem>();
-            mMenuItems.Add(new CMenuItem(С_TIME, 1, Program.m_oLocalization.sTime));
-            mMenuItems.Add(new CMenuItem(С_BIDLAST, 2, Program.m_oLocalization.sBidLast));
-            mMenuItems.Add(new CMenuItem(С_ASK, 3, Program.m_oLocalization.sAsk));
+            mMenuItems.Add(new CMenuItem(C_TIME, 1, Program.m_oLocalization.sTime));
+            mMenuItems.Add(new CMenuItem(C_BIDLAST, 2, Program.m_oLocalization.sBidLast));
+            mMenuItems.Add(new CMenuItem(C_ASK, 3, Program.m_oLocalization.sAsk));
             mMenuItems.Add(new CMenuItem(C_PERCENT, 4, Program.m_oLocalization.sPercent));
             mMenuItems.Add(new CMenuItem(C_PREVRATE1, 5, Program.m_oLocalization.sPrevRate1));
             mMenuItems.Add(new CMenuItem(C_PREVRATE2, 6, Program.m_oLocalization.sPrevRate2));
@@ -2631,10 +2631,10 @@ namespace BrameRo
 
         private void setDefaultQuotesColumns()
         {
-            Program.m_config.arTickListViewColumns.Add(С_INSTRUMENT);
-            Program.m_config.arTickListViewColumns.Add(С_TIME);
-            Program.m_config.arTickListViewColumns.Add(С_BIDLAST);
-            Program.m_config.arTickListViewColumns.Add(С_ASK);
+            Program.m_config.arTickListViewColumns.Add(C_INSTRUMENT);
+            Program.m_config.arTickListViewColumns.Add(C_TIME);
+            Program.m_config.arTickListViewColumns.Add(C_BIDLAST);
+            Program.m_config.arTickListViewColumns.Add(C_ASK);
         }
 
         private void createQuotesList(bool abSetWidth)
