@@ -2595,8 +2595,8 @@ namespace BrameRo
             mMenuItems.Add(new CMenuItem(C_MAXRATETIME, 7, Program.m_oLocalization.sMaxRateTime));
             mMenuItems.Add(new CMenuItem(C_MINRATETIME, 8, Program.m_oLocalization.sMinRateTime));
             mMenuItems.Add(new CMenuItem(C_MAXRATE, 9, Program.m_oLocalization.sMaxRate));
-            mMenuItems.Add(new CMenuItem(C_MINRATE, C_MAXRATE, Program.m_oLocalization.sMinRate));
-            mMenuItems.Add(new CMenuItem(C_OPENRATE, C_MINRATE, Program.m_oLocalization.sOpenRate));
+            mMenuItems.Add(new CMenuItem(C_MINRATE, 10, Program.m_oLocalization.sMinRate));
+            mMenuItems.Add(new CMenuItem(C_OPENRATE, 11, Program.m_oLocalization.sOpenRate));
         }
 
         private void ticksListView_ColumnClick(object sender, ColumnClickEventArgs e)
