@@ -1031,40 +1031,40 @@ namespace BrameRo
                                     int TickIndex = Program.m_config.arTickListViewColumns[j];
                                     switch (TickIndex)
                                     {
-                                        case 1:
+                                        case C_INSTRUMENT:
                                             oItem.SubItems.Add(Program.getFullName(oInstr.sName));
                                             break;
-                                        case 2:
+                                        case C_TIME:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 3:
+                                        case C_BIDLAST:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 4:
+                                        case C_ASK:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 5:
+                                        case C_PERCENT:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 6:
+                                        case C_PREVRATE1:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 7:
+                                        case C_PREVRATE2:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 8:
+                                        case C_MAXRATETIME:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 9:
+                                        case C_MINRATETIME:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 10:
+                                        case C_MAXRATE:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 11:
+                                        case C_MINRATE:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 12:
+                                        case C_OPENRATE:
                                             oItem.SubItems.Add("");
                                             break;
                                         default:
@@ -1113,10 +1113,10 @@ namespace BrameRo
                                 int TickIndex = Program.m_config.arTickListViewColumns[i];
                                 switch (TickIndex)
                                 {
-                                    case 2:
+                                    case C_TIME:
                                         oItemToRefresh.SubItems[j].Text = oInstr.dtValueTime.ToString("HH':'mm':'ss"); //Time
                                         break;
-                                    case 3:
+                                    case C_BIDLAST:
                                         if (oInstr.cField == 'B' || oInstr.cField == 'L')
                                         {
                                             oItemToRefresh.SubItems[j].Text = oInstr.fValue.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
@@ -1129,35 +1129,35 @@ namespace BrameRo
                                             }
                                         }
                                         break;
-                                    case 4:
+                                    case C_ASK:
                                         if (oInstr.cField == 'A')
                                         {
                                             oItemToRefresh.SubItems[j].Text = oInstr.fValue.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         }
                                         break;
-                                    case 5:
+                                    case C_PERCENT:
                                         float fPercent = (float)((oInstr.fValue / oInstr.fOpen - 1) * 100);
                                         oItemToRefresh.SubItems[j].Text = fPercent.ToString("F2", m_oCulture); //Value
                                         break;
-                                    case 6:
+                                    case C_PREVRATE1:
                                         oItemToRefresh.SubItems[j].Text = oInstr.fLastValue.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         break;
-                                    case 7:
+                                    case C_PREVRATE2:
                                         oItemToRefresh.SubItems[j].Text = oInstr.fLastValue2.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         break;
-                                    case 8:
+                                    case C_MAXRATETIME:
                                         oItemToRefresh.SubItems[j].Text = oInstr.dtHighValueTime.ToString("HH':'mm':'ss"); //Time
                                         break;
-                                    case 9:
+                                    case C_MINRATETIME:
                                         oItemToRefresh.SubItems[j].Text = oInstr.dtLowValueTime.ToString("HH':'mm':'ss"); //Time
                                         break;
-                                    case 10:
+                                    case C_MAXRATE:
                                         oItemToRefresh.SubItems[j].Text = oInstr.fHigh.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         break;
-                                    case 11:
+                                    case C_MINRATE:
                                         oItemToRefresh.SubItems[j].Text = oInstr.fLow.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         break;
-                                    case 12:
+                                    case C_OPENRATE:
                                         oItemToRefresh.SubItems[j].Text = oInstr.fOpen.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         break;
                                 }
@@ -2647,51 +2647,51 @@ namespace BrameRo
                 int TickIndex = Program.m_config.arTickListViewColumns[i];
                 switch (TickIndex)
                 {
-                    case 1:
+                    case C_INSTRUMENT:
                         columnHeader13.Text = Program.m_oLocalization.sInstrument;
                         ticksListView.Columns.Add(columnHeader13);
                         break;
-                    case 2:
+                    case C_TIME:
                         columnHeader14.Text = Program.m_oLocalization.sTime;
                         ticksListView.Columns.Add(columnHeader14);
                         break;
-                    case 3:
+                    case C_BIDLAST:
                         columnHeader15.Text = Program.m_oLocalization.sBidLast;
                         ticksListView.Columns.Add(columnHeader15);
                         break;
-                    case 4:
+                    case C_ASK:
                         columnHeader16.Text = Program.m_oLocalization.sAsk;
                         ticksListView.Columns.Add(columnHeader16);
                         break;
-                    case 5:
+                    case C_PERCENT:
                         columnHeader29.Text = Program.m_oLocalization.sPercent;
                         ticksListView.Columns.Add(columnHeader29);
                         break;
-                    case 6:
+                    case C_PREVRATE1:
                         columnHeader30.Text = Program.m_oLocalization.sPrevRate1;
                         ticksListView.Columns.Add(columnHeader30);
                         break;
-                    case 7:
+                    case C_PREVRATE2:
                         columnHeader31.Text = Program.m_oLocalization.sPrevRate2;
                         ticksListView.Columns.Add(columnHeader31);
                         break;
-                    case 8:
+                    case C_MAXRATETIME:
                         columnHeader27.Text = Program.m_oLocalization.sMaxRateTime;
                         ticksListView.Columns.Add(columnHeader27);
                         break;
-                    case 9:
+                    case C_MINRATETIME:
                         columnHeader28.Text = Program.m_oLocalization.sMinRateTime;
                         ticksListView.Columns.Add(columnHeader28);
                         break;
-                    case 10:
+                    case C_MAXRATE:
                         columnHeader24.Text = Program.m_oLocalization.sMaxRate;
                         ticksListView.Columns.Add(columnHeader24);
                         break;
-                    case 11:
+                    case C_MINRATE:
                         columnHeader25.Text = Program.m_oLocalization.sMinRate;
                         ticksListView.Columns.Add(columnHeader25);
                         break;
-                    case 12:
+                    case C_OPENRATE:
                         columnHeader26.Text = Program.m_oLocalization.sOpenRate;
                         ticksListView.Columns.Add(columnHeader26);
                         break;
