@@ -2157,8 +2157,8 @@ namespace BrameRo
                     {
                         Program.m_oQuotesServer.SubscribeInstrument(oInstr.msName, oInstr.mcField);
                     }
-                    bool bSuscribed = Program.m_oQuotesServer.UpdateInstrumentsData();
-                    if (bSuscribed)
+                    bool bSubscribed = Program.m_oQuotesServer.UpdateInstrumentsData();
+                    if (bSubscribed)
                     {
                         marInstrForsubscription.Clear();
                         if (mHistoryTickTimer != null)
