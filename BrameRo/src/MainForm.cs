@@ -1522,14 +1522,14 @@ namespace BrameRo
         private void menu_item_Click(object sender, EventArgs e)
         {
             MenuItem selectedItem = (MenuItem)sender;
-            bool IstModOnly = false;
+            bool bLastOnly = false;
             string sInstrName = Program.getShortName(selectedItem.Text);
             //получение инструмента
             CQuotesInstrument oInstr = Program.GetInstrument(sInstrName, 'A');
             if (oInstr == null)
             {
                 oInstr = Program.GetInstrument(sInstrName, 'L');
-                IstModOnly = true;
+                bLastOnly = true;
             }
             if (oInstr == null)
             {
@@ -1539,7 +1539,7 @@ namespace BrameRo
             {
                 //если уже есть подписка, при клике отписка, если не задувать инструменты, которые
                 //необходимы для правильной оценки позиций и вывода в закладку тиков
-                if (IstModOnly)
+                if (bLastOnly)
                 {
                     //футурсово
                     Program.m_oQuotesServer.UnsubscribeInstrument(sInstrName, 'L');
@@ -1564,7 +1564,7 @@ namespace BrameRo
             }
             else
             {
-                if (IstModOnly)
+                if (bLastOnly)
                 {
                     //футурсово
                     Program.m_oQuotesServer.SubscribeInstrument(sInstrName, 'L');
