@@ -2604,11 +2604,11 @@ namespace BrameRo
             contextMenuColumns.MenuItems.Clear();
             foreach (CMenuItem itemMenu in mMenuItems)
             {
-                CMenuItem itemTim = new CMenuItem(itemMenu.Id, itemMenu.IOrder, itemMenu.Text);
-                itemTim.Click += new EventHandler(this.menuItemRate_Click);
+                CMenuItem itemColumn = new CMenuItem(itemMenu.Id, itemMenu.IOrder, itemMenu.Text);
+                itemColumn.Click += new EventHandler(this.menuItemRate_Click);
                 if (Program.m_config.arTickListViewColumns.Contains(itemMenu.Id))
-                    itemTim.Checked = true;
-                contextMenuColumns.MenuItems.Add(itemTim);
+                    itemColumn.Checked = true;
+                contextMenuColumns.MenuItems.Add(itemColumn);
             }
             contextMenuColumns.Show(ticksListView, new System.Drawing.Point(45, 0));
         }
