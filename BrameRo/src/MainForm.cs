@@ -952,12 +952,12 @@ namespace BrameRo
             request.Method = WebRequestMethods.Http.Get;
             try
             {
-                using (HttpWebResponse httpStream = (HttpWebResponse)request.GetResponse())
-                using (Stream stream = httpStream.GetResponseStream())
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (Stream stream = response.GetResponseStream())
                 using (FileStream fileStream = new FileStream("BrameRo.CAB", FileMode.Create))
                 {
                     byte[] buffer = new byte[4096];
-                    Program.m_nProgressMaximum = (int)httpStream.ContentLength;
+                    Program.m_nProgressMaximum = (int)response.ContentLength;
                     int r = stream.Read(buffer, 0, buffer.Length);
                     while (r > 0)
                     {
