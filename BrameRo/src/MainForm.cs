@@ -958,13 +958,13 @@ namespace BrameRo
                 {
                     byte[] buffer = new byte[4096];
                     Program.m_nProgressMaximum = (int)response.ContentLength;
-                    int r = stream.Read(buffer, 0, buffer.Length);
-                    while (r > 0)
+                    int nRead = stream.Read(buffer, 0, buffer.Length);
+                    while (nRead > 0)
                     {
-                        fileStream.Write(buffer, 0, r);
-                        r = stream.Read(buffer, 0, buffer.Length);
+                        fileStream.Write(buffer, 0, nRead);
+                        nRead = stream.Read(buffer, 0, buffer.Length);
 
-                        Program.m_nProgressPos += r;
+                        Program.m_nProgressPos += nRead;
                         if (m_DownloadForm != null && m_DownloadForm.InvokeRequired)
                         {
                             m_DownloadForm.Invoke(new SetProgressMinMaxDelegate(m_DownloadForm.SetProgressMinMax));
