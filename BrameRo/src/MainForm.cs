@@ -1493,7 +1493,6 @@ namespace BrameRo
                                 {
                                     if (m_oGraphic != null)
                                     {
-                                        SizeF sizeF = this.CurrentAutoScaleDimensions;
                                         m_oGraphic.ZoomIn();
                                     }
                                 }
@@ -1502,7 +1501,6 @@ namespace BrameRo
                                     {
                                         if (m_oGraphic != null)
                                         {
-                                            SizeF sizeF = this.CurrentAutoScaleDimensions;
                                             m_oGraphic.ZoomOut();
                                         }
                                     }
@@ -2507,7 +2505,6 @@ namespace BrameRo
 
         private void onOrderAdd(object sender, EventArgs e)
         {
-            System.Windows.Forms.ListView.SelectedIndexCollection indices = ordersListView.SelectedIndices;
             COrder oOrder = null;
             Program.m_oNewOrderForm = new NewOrderForm();
             Program.m_oNewOrderForm.SetOrderAsDefault(oOrder);
