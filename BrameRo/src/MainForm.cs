@@ -1136,7 +1136,7 @@ namespace BrameRo
                                         }
                                         break;
                                     case C_PERCENT:
-                                        float fPercent = (float)((oInstr.fValue / oInstr.fOpen - 1) * 100);
+                                        float fPercent = (oInstr.fValue / oInstr.fOpen - 1) * 100;
                                         oItemToRefresh.SubItems[j].Text = fPercent.ToString("F2", m_oCulture); //Value
                                         break;
                                     case C_PREVRATE1:
