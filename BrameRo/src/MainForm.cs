@@ -912,8 +912,7 @@ namespace BrameRo
             WebRequest request = WebRequest.Create(Program.m_config.ServerVersionFile);
             WebResponse response = request.GetResponse();
             Stream stream = response.GetResponseStream();
-            Encoding encode = System.Text.Encoding.GetEncoding("windows-1251");
-            StreamReader reader = new StreamReader(stream, encode);
+            StreamReader reader = new StreamReader(stream, System.Text.Encoding.GetEncoding("windows-1251"));
             try
             {
                 string line = reader.ReadLine();
@@ -2523,10 +2522,7 @@ namespace BrameRo
             Program.m_oNewOrderForm.SetOrderAsDefault(oOrder);
             if (oOrder != null)
             {
-                string sAdd;
-                sAdd = Program.m_oLocalization.sDeleteOrder;
-
-                if (MessageBox.Show(sAdd + " ?", "", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
+                if (MessageBox.Show(Program.m_oLocalization.sDeleteOrder + " ?", "", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
                     MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                 {
                     Program.m_oDealerServer.DelOrder(oOrder);
@@ -2697,10 +2693,8 @@ namespace BrameRo
             //Установить значение в ширину для столбцов
             if (abSetWidth)
             {
-                int wCol;
                 int wsizeCol;
-                wCol = this.Width;
-                wsizeCol = wCol / (ticksListView.Columns.Count - 1);
+                wsizeCol = this.Width / (ticksListView.Columns.Count - 1);
                 for (i = 1; i < (ticksListView.Columns.Count); ++i)
                 {
                     ticksListView.Columns[i].Width = wsizeCol;
