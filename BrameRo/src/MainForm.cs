@@ -16,10 +16,10 @@ namespace BrameRo
 {
     public class MainForm : Form
     {
-        public const int С_INSTRUMENT = 1;
-        public const int С_TIME = 2;
-        public const int С_BIDLAST = 3;
-        public const int С_ASK = 4;
+        public const int C_INSTRUMENT = 1;
+        public const int C_TIME = 2;
+        public const int C_BIDLAST = 3;
+        public const int C_ASK = 4;
         public const int C_PERCENT = 5;
         public const int C_PREVRATE1 = 6;
         public const int C_PREVRATE2 = 7;
@@ -29,9 +29,9 @@ namespace BrameRo
         public const int C_MINRATE = 11;
         public const int C_OPENRATE = 12;
         public const int CM_ADDORDER = 1;
-        public const int СM_DELORDER = 2;
-        public const int СM_CHANGEORDER = 3;
-        public const int СM_DELEXCEUTED = 4;
+        public const int CM_DELORDER = 2;
+        public const int CM_CHANGEORDER = 3;
+        public const int CM_DELEXECUTED = 4;
         public const int CM_ADDDEAL = 1;
         public const int CM_CHANGEDEAL = 2;
         //quotes
@@ -912,8 +912,7 @@ namespace BrameRo
             WebRequest request = WebRequest.Create(Program.m_config.ServerVersionFile);
             WebResponse response = request.GetResponse();
             Stream stream = response.GetResponseStream();
-            Encoding encode = System.Text.Encoding.GetEncoding("windows-1251");
-            StreamReader reader = new StreamReader(stream, encode);
+            StreamReader reader = new StreamReader(stream, System.Text.Encoding.GetEncoding("windows-1251"));
             try
             {
                 string line = reader.ReadLine();
@@ -952,19 +951,19 @@ namespace BrameRo
             request.Method = WebRequestMethods.Http.Get;
             try
             {
-                using (HttpWebResponse httpStream = (HttpWebResponse)request.GetResponse())
-                using (Stream stream = httpStream.GetResponseStream())
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (Stream stream = response.GetResponseStream())
                 using (FileStream fileStream = new FileStream("BrameRo.CAB", FileMode.Create))
                 {
                     byte[] buffer = new byte[4096];
-                    Program.m_nProgressMaximum = (int)httpStream.ContentLength;
-                    int r = stream.Read(buffer, 0, buffer.Length);
-                    while (r > 0)
+                    Program.m_nProgressMaximum = (int)response.ContentLength;
+                    int nRead = stream.Read(buffer, 0, buffer.Length);
+                    while (nRead > 0)
                     {
-                        fileStream.Write(buffer, 0, r);
-                        r = stream.Read(buffer, 0, buffer.Length);
+                        fileStream.Write(buffer, 0, nRead);
+                        nRead = stream.Read(buffer, 0, buffer.Length);
 
-                        Program.m_nProgressPos += r;
+                        Program.m_nProgressPos += nRead;
                         if (m_DownloadForm != null && m_DownloadForm.InvokeRequired)
                         {
                             m_DownloadForm.Invoke(new SetProgressMinMaxDelegate(m_DownloadForm.SetProgressMinMax));
@@ -1031,40 +1030,40 @@ namespace BrameRo
                                     int TickIndex = Program.m_config.arTickListViewColumns[j];
                                     switch (TickIndex)
                                     {
-                                        case 1:
+                                        case C_INSTRUMENT:
                                             oItem.SubItems.Add(Program.getFullName(oInstr.sName));
                                             break;
-                                        case 2:
+                                        case C_TIME:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 3:
+                                        case C_BIDLAST:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 4:
+                                        case C_ASK:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 5:
+                                        case C_PERCENT:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 6:
+                                        case C_PREVRATE1:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 7:
+                                        case C_PREVRATE2:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 8:
+                                        case C_MAXRATETIME:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 9:
+                                        case C_MINRATETIME:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 10:
+                                        case C_MAXRATE:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 11:
+                                        case C_MINRATE:
                                             oItem.SubItems.Add("");
                                             break;
-                                        case 12:
+                                        case C_OPENRATE:
                                             oItem.SubItems.Add("");
                                             break;
                                         default:
@@ -1113,10 +1112,10 @@ namespace BrameRo
                                 int TickIndex = Program.m_config.arTickListViewColumns[i];
                                 switch (TickIndex)
                                 {
-                                    case 2:
+                                    case C_TIME:
                                         oItemToRefresh.SubItems[j].Text = oInstr.dtValueTime.ToString("HH':'mm':'ss"); //Time
                                         break;
-                                    case 3:
+                                    case C_BIDLAST:
                                         if (oInstr.cField == 'B' || oInstr.cField == 'L')
                                         {
                                             oItemToRefresh.SubItems[j].Text = oInstr.fValue.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
@@ -1129,35 +1128,35 @@ namespace BrameRo
                                             }
                                         }
                                         break;
-                                    case 4:
+                                    case C_ASK:
                                         if (oInstr.cField == 'A')
                                         {
                                             oItemToRefresh.SubItems[j].Text = oInstr.fValue.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         }
                                         break;
-                                    case 5:
-                                        float fPercent = (float)((oInstr.fValue / oInstr.fOpen - 1) * 100);
+                                    case C_PERCENT:
+                                        float fPercent = (oInstr.fValue / oInstr.fOpen - 1) * 100;
                                         oItemToRefresh.SubItems[j].Text = fPercent.ToString("F2", m_oCulture); //Value
                                         break;
-                                    case 6:
+                                    case C_PREVRATE1:
                                         oItemToRefresh.SubItems[j].Text = oInstr.fLastValue.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         break;
-                                    case 7:
+                                    case C_PREVRATE2:
                                         oItemToRefresh.SubItems[j].Text = oInstr.fLastValue2.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         break;
-                                    case 8:
+                                    case C_MAXRATETIME:
                                         oItemToRefresh.SubItems[j].Text = oInstr.dtHighValueTime.ToString("HH':'mm':'ss"); //Time
                                         break;
-                                    case 9:
+                                    case C_MINRATETIME:
                                         oItemToRefresh.SubItems[j].Text = oInstr.dtLowValueTime.ToString("HH':'mm':'ss"); //Time
                                         break;
-                                    case 10:
+                                    case C_MAXRATE:
                                         oItemToRefresh.SubItems[j].Text = oInstr.fHigh.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         break;
-                                    case 11:
+                                    case C_MINRATE:
                                         oItemToRefresh.SubItems[j].Text = oInstr.fLow.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         break;
-                                    case 12:
+                                    case C_OPENRATE:
                                         oItemToRefresh.SubItems[j].Text = oInstr.fOpen.ToString("F" + oInstr.nPrecisionDigits.ToString(), m_oCulture); //Value
                                         break;
                                 }
@@ -1493,7 +1492,6 @@ namespace BrameRo
                                 {
                                     if (m_oGraphic != null)
                                     {
-                                        SizeF sizeF = this.CurrentAutoScaleDimensions;
                                         m_oGraphic.ZoomIn();
                                     }
                                 }
@@ -1502,7 +1500,6 @@ namespace BrameRo
                                     {
                                         if (m_oGraphic != null)
                                         {
-                                            SizeF sizeF = this.CurrentAutoScaleDimensions;
                                             m_oGraphic.ZoomOut();
                                         }
                                     }
@@ -1522,14 +1519,14 @@ namespace BrameRo
         private void menu_item_Click(object sender, EventArgs e)
         {
             MenuItem selectedItem = (MenuItem)sender;
-            bool IstModOnly = false;
+            bool bLastOnly = false;
             string sInstrName = Program.getShortName(selectedItem.Text);
             //получение инструмента
             CQuotesInstrument oInstr = Program.GetInstrument(sInstrName, 'A');
             if (oInstr == null)
             {
                 oInstr = Program.GetInstrument(sInstrName, 'L');
-                IstModOnly = true;
+                bLastOnly = true;
             }
             if (oInstr == null)
             {
@@ -1539,7 +1536,7 @@ namespace BrameRo
             {
                 //если уже есть подписка, при клике отписка, если не задувать инструменты, которые
                 //необходимы для правильной оценки позиций и вывода в закладку тиков
-                if (IstModOnly)
+                if (bLastOnly)
                 {
                     //футурсово
                     Program.m_oQuotesServer.UnsubscribeInstrument(sInstrName, 'L');
@@ -1564,7 +1561,7 @@ namespace BrameRo
             }
             else
             {
-                if (IstModOnly)
+                if (bLastOnly)
                 {
                     //футурсово
                     Program.m_oQuotesServer.SubscribeInstrument(sInstrName, 'L');
@@ -2157,8 +2154,8 @@ namespace BrameRo
                     {
                         Program.m_oQuotesServer.SubscribeInstrument(oInstr.msName, oInstr.mcField);
                     }
-                    bool bSuscribed = Program.m_oQuotesServer.UpdateInstrumentsData();
-                    if (bSuscribed)
+                    bool bSubscribed = Program.m_oQuotesServer.UpdateInstrumentsData();
+                    if (bSubscribed)
                     {
                         marInstrForsubscription.Clear();
                         if (mHistoryTickTimer != null)
@@ -2333,19 +2330,19 @@ namespace BrameRo
             mOrderContextMenu.MenuItems.Add(itemOrderAdd);
             //Удалить ордер
             CMenuItem itemOrderCancel = new CMenuItem();
-            itemOrderCancel.Id = СM_DELORDER;
+            itemOrderCancel.Id = CM_DELORDER;
             itemOrderCancel.Text = Program.m_oLocalization.sOrderCancel;
             itemOrderCancel.Click += new EventHandler(this.onOrderCancel);
             mOrderContextMenu.MenuItems.Add(itemOrderCancel);
             //Изменить ордер
             CMenuItem itemOrderChange = new CMenuItem();
-            itemOrderChange.Id = СM_CHANGEORDER;
+            itemOrderChange.Id = CM_CHANGEORDER;
             itemOrderChange.Text = Program.m_oLocalization.sOrderChange;
             itemOrderChange.Click += new EventHandler(this.onOrderChange);
             mOrderContextMenu.MenuItems.Add(itemOrderChange);
             //Удалить исполненный
             CMenuItem itemOrderRemoveExecuted = new CMenuItem();
-            itemOrderRemoveExecuted.Id = СM_DELEXCEUTED;
+            itemOrderRemoveExecuted.Id = CM_DELEXECUTED;
             itemOrderRemoveExecuted.Text = Program.m_oLocalization.sOrderRemoveExecuted;
             itemOrderRemoveExecuted.Click += new EventHandler(this.OnOrderRemoveExecuted);
             mOrderContextMenu.MenuItems.Add(itemOrderRemoveExecuted);
@@ -2363,7 +2360,7 @@ namespace BrameRo
             {
                 switch (item.Id)
                 {
-                    case СM_DELEXCEUTED:
+                    case CM_DELEXECUTED:
                         if ((oOrder != null) &&
                             (oOrder.nState == ORDER_STATE.DONE ||
                             oOrder.nState == ORDER_STATE.CANCELLED))
@@ -2375,7 +2372,7 @@ namespace BrameRo
                             item.Enabled = false;
                         }
                         break;
-                    case СM_DELORDER:
+                    case CM_DELORDER:
                         if ((oOrder != null) &&
                             (oOrder.nState == ORDER_STATE.DONE ||
                             oOrder.nState == ORDER_STATE.CANCELLED))
@@ -2393,7 +2390,7 @@ namespace BrameRo
                             }
                         break;
 
-                    case СM_CHANGEORDER:
+                    case CM_CHANGEORDER:
                         if ((oOrder != null) &&
                             (oOrder.nState == ORDER_STATE.DONE ||
                             oOrder.nState == ORDER_STATE.CANCELLED))
@@ -2507,7 +2504,6 @@ namespace BrameRo
 
         private void onOrderAdd(object sender, EventArgs e)
         {
-            System.Windows.Forms.ListView.SelectedIndexCollection indices = ordersListView.SelectedIndices;
             COrder oOrder = null;
             Program.m_oNewOrderForm = new NewOrderForm();
             Program.m_oNewOrderForm.SetOrderAsDefault(oOrder);
@@ -2526,10 +2522,7 @@ namespace BrameRo
             Program.m_oNewOrderForm.SetOrderAsDefault(oOrder);
             if (oOrder != null)
             {
-                string sAdd;
-                sAdd = Program.m_oLocalization.sDeleteOrder;
-
-                if (MessageBox.Show(sAdd + " ?", "", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
+                if (MessageBox.Show(Program.m_oLocalization.sDeleteOrder + " ?", "", MessageBoxButtons.YesNo, MessageBoxIcon.Question,
                     MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                 {
                     Program.m_oDealerServer.DelOrder(oOrder);
@@ -2586,17 +2579,17 @@ namespace BrameRo
         private void fillQuotesColumnsContextMenu()
         {
             mMenuItems = new List<CMenuItem>();
-            mMenuItems.Add(new CMenuItem(С_TIME, 1, Program.m_oLocalization.sTime));
-            mMenuItems.Add(new CMenuItem(С_BIDLAST, 2, Program.m_oLocalization.sBidLast));
-            mMenuItems.Add(new CMenuItem(С_ASK, 3, Program.m_oLocalization.sAsk));
+            mMenuItems.Add(new CMenuItem(C_TIME, 1, Program.m_oLocalization.sTime));
+            mMenuItems.Add(new CMenuItem(C_BIDLAST, 2, Program.m_oLocalization.sBidLast));
+            mMenuItems.Add(new CMenuItem(C_ASK, 3, Program.m_oLocalization.sAsk));
             mMenuItems.Add(new CMenuItem(C_PERCENT, 4, Program.m_oLocalization.sPercent));
             mMenuItems.Add(new CMenuItem(C_PREVRATE1, 5, Program.m_oLocalization.sPrevRate1));
             mMenuItems.Add(new CMenuItem(C_PREVRATE2, 6, Program.m_oLocalization.sPrevRate2));
             mMenuItems.Add(new CMenuItem(C_MAXRATETIME, 7, Program.m_oLocalization.sMaxRateTime));
             mMenuItems.Add(new CMenuItem(C_MINRATETIME, 8, Program.m_oLocalization.sMinRateTime));
             mMenuItems.Add(new CMenuItem(C_MAXRATE, 9, Program.m_oLocalization.sMaxRate));
-            mMenuItems.Add(new CMenuItem(C_MINRATE, C_MAXRATE, Program.m_oLocalization.sMinRate));
-            mMenuItems.Add(new CMenuItem(C_OPENRATE, C_MINRATE, Program.m_oLocalization.sOpenRate));
+            mMenuItems.Add(new CMenuItem(C_MINRATE, 10, Program.m_oLocalization.sMinRate));
+            mMenuItems.Add(new CMenuItem(C_OPENRATE, 11, Program.m_oLocalization.sOpenRate));
         }
 
         private void ticksListView_ColumnClick(object sender, ColumnClickEventArgs e)
@@ -2604,11 +2597,11 @@ namespace BrameRo
             contextMenuColumns.MenuItems.Clear();
             foreach (CMenuItem itemMenu in mMenuItems)
             {
-                CMenuItem itemTim = new CMenuItem(itemMenu.Id, itemMenu.IOrder, itemMenu.Text);
-                itemTim.Click += new EventHandler(this.menuItemRate_Click);
+                CMenuItem itemColumn = new CMenuItem(itemMenu.Id, itemMenu.IOrder, itemMenu.Text);
+                itemColumn.Click += new EventHandler(this.menuItemRate_Click);
                 if (Program.m_config.arTickListViewColumns.Contains(itemMenu.Id))
-                    itemTim.Checked = true;
-                contextMenuColumns.MenuItems.Add(itemTim);
+                    itemColumn.Checked = true;
+                contextMenuColumns.MenuItems.Add(itemColumn);
             }
             contextMenuColumns.Show(ticksListView, new System.Drawing.Point(45, 0));
         }
@@ -2631,10 +2624,10 @@ namespace BrameRo
 
         private void setDefaultQuotesColumns()
         {
-            Program.m_config.arTickListViewColumns.Add(С_INSTRUMENT);
-            Program.m_config.arTickListViewColumns.Add(С_TIME);
-            Program.m_config.arTickListViewColumns.Add(С_BIDLAST);
-            Program.m_config.arTickListViewColumns.Add(С_ASK);
+            Program.m_config.arTickListViewColumns.Add(C_INSTRUMENT);
+            Program.m_config.arTickListViewColumns.Add(C_TIME);
+            Program.m_config.arTickListViewColumns.Add(C_BIDLAST);
+            Program.m_config.arTickListViewColumns.Add(C_ASK);
         }
 
         private void createQuotesList(bool abSetWidth)
@@ -2647,51 +2640,51 @@ namespace BrameRo
                 int TickIndex = Program.m_config.arTickListViewColumns[i];
                 switch (TickIndex)
                 {
-                    case 1:
+                    case C_INSTRUMENT:
                         columnHeader13.Text = Program.m_oLocalization.sInstrument;
                         ticksListView.Columns.Add(columnHeader13);
                         break;
-                    case 2:
+                    case C_TIME:
                         columnHeader14.Text = Program.m_oLocalization.sTime;
                         ticksListView.Columns.Add(columnHeader14);
                         break;
-                    case 3:
+                    case C_BIDLAST:
                         columnHeader15.Text = Program.m_oLocalization.sBidLast;
                         ticksListView.Columns.Add(columnHeader15);
                         break;
-                    case 4:
+                    case C_ASK:
                         columnHeader16.Text = Program.m_oLocalization.sAsk;
                         ticksListView.Columns.Add(columnHeader16);
                         break;
-                    case 5:
+                    case C_PERCENT:
                         columnHeader29.Text = Program.m_oLocalization.sPercent;
                         ticksListView.Columns.Add(columnHeader29);
                         break;
-                    case 6:
+                    case C_PREVRATE1:
                         columnHeader30.Text = Program.m_oLocalization.sPrevRate1;
                         ticksListView.Columns.Add(columnHeader30);
                         break;
-                    case 7:
+                    case C_PREVRATE2:
                         columnHeader31.Text = Program.m_oLocalization.sPrevRate2;
                         ticksListView.Columns.Add(columnHeader31);
                         break;
-                    case 8:
+                    case C_MAXRATETIME:
                         columnHeader27.Text = Program.m_oLocalization.sMaxRateTime;
                         ticksListView.Columns.Add(columnHeader27);
                         break;
-                    case 9:
+                    case C_MINRATETIME:
                         columnHeader28.Text = Program.m_oLocalization.sMinRateTime;
                         ticksListView.Columns.Add(columnHeader28);
                         break;
-                    case 10:
+                    case C_MAXRATE:
                         columnHeader24.Text = Program.m_oLocalization.sMaxRate;
                         ticksListView.Columns.Add(columnHeader24);
                         break;
-                    case 11:
+                    case C_MINRATE:
                         columnHeader25.Text = Program.m_oLocalization.sMinRate;
                         ticksListView.Columns.Add(columnHeader25);
                         break;
-                    case 12:
+                    case C_OPENRATE:
                         columnHeader26.Text = Program.m_oLocalization.sOpenRate;
                         ticksListView.Columns.Add(columnHeader26);
                         break;
@@ -2700,10 +2693,8 @@ namespace BrameRo
             //Установить значение в ширину для столбцов
             if (abSetWidth)
             {
-                int wCol;
                 int wsizeCol;
-                wCol = this.Width;
-                wsizeCol = wCol / (ticksListView.Columns.Count - 1);
+                wsizeCol = this.Width / (ticksListView.Columns.Count - 1);
                 for (i = 1; i < (ticksListView.Columns.Count); ++i)
                 {
                     ticksListView.Columns[i].Width = wsizeCol;
