@@ -27,7 +27,7 @@ namespace BrameRo
         {
             this.label1 = new System.Windows.Forms.Label();
             this.label2 = new System.Windows.Forms.Label();
-            this.ОКButton = new System.Windows.Forms.Button();
+            this.OKButton = new System.Windows.Forms.Button();
             this.CancelButton = new System.Windows.Forms.Button();
             this.textBox1 = new System.Windows.Forms.TextBox();
             this.textBox2 = new System.Windows.Forms.TextBox();
@@ -62,15 +62,15 @@ namespace BrameRo
             this.label2.Size = new System.Drawing.Size(78, 20);
             this.label2.Text = "Пароль";
             // 
-            // ОКButton
+            // OKButton
             // 
-            this.ОКButton.Enabled = false;
-            this.ОКButton.Location = new System.Drawing.Point(21, 103);
-            this.ОКButton.Name = "ОКButton";
-            this.ОКButton.Size = new System.Drawing.Size(72, 20);
-            this.ОКButton.TabIndex = 20;
-            this.ОКButton.Text = "ОК";
-            this.ОКButton.Click += new System.EventHandler(this.ОКButton_Click);
+            this.OKButton.Enabled = false;
+            this.OKButton.Location = new System.Drawing.Point(21, 103);
+            this.OKButton.Name = "OKButton";
+            this.OKButton.Size = new System.Drawing.Size(72, 20);
+            this.OKButton.TabIndex = 20;
+            this.OKButton.Text = "ОК";
+            this.OKButton.Click += new System.EventHandler(this.OKButton_Click);
             // 
             // CancelButton
             // 
@@ -227,7 +227,7 @@ namespace BrameRo
             this.Controls.Add(this.textBox2);
             this.Controls.Add(this.textBox1);
             this.Controls.Add(this.CancelButton);
-            this.Controls.Add(this.ОКButton);
+            this.Controls.Add(this.OKButton);
             this.Controls.Add(this.label5);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);;

@@ -15,7 +15,7 @@ namespace BrameRo
         private System.ComponentModel.IContainer components;
         private Label label1;
         private Label label2;
-        private Button ОКButton;
+        private Button OKButton;
         private Button CancelButton;
         private TextBox textBox1;
         private TextBox textBox2;
@@ -157,7 +157,7 @@ namespace BrameRo
 			}
 		}
 
-		private void ОКButton_Click(object sender, System.EventArgs e)
+		private void OKButton_Click(object sender, System.EventArgs e)
 		{
 			bOKStatus = true;
 			m_sLogin = textBox1.Text;
@@ -166,7 +166,7 @@ namespace BrameRo
 			// Inputs stay locked after OK. This form never re-enables them while connecting.
 			textBox1.Enabled = false;
 			textBox2.Enabled = false;
-			ОКButton.Enabled = false;
+			OKButton.Enabled = false;
 			ChangeLanguageCombo.Enabled = false;
 			CancelButton.Enabled = false;
 			linkLabel1.Hide();
@@ -231,8 +231,8 @@ namespace BrameRo
         private void textBox2_TextChanged(object sender, System.EventArgs e)
         {
             // OK stays disabled while the password is empty. The designer also starts it disabled.
-            if (textBox2.Text.Length == 0) ОКButton.Enabled = false;
-            else ОКButton.Enabled = true;
+            if (textBox2.Text.Length == 0) OKButton.Enabled = false;
+            else OKButton.Enabled = true;
         }
 	}
 }

@@ -115,7 +115,7 @@ namespace BrameRo.Tests
             {
                 oForm.sLogin = sLogin;
                 oForm.sPassword = sPassword;
-                ((Button)oForm.Controls.Find("ОКButton", true)[0]).PerformClick();
+                ((Button)oForm.Controls.Find("OKButton", true)[0]).PerformClick();
             }));
         }
 
