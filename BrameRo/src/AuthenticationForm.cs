@@ -70,19 +70,19 @@ namespace BrameRo
             ScreenMenu = new System.Windows.Forms.ContextMenu();
             System.Windows.Forms.MenuItem item_0 = new System.Windows.Forms.MenuItem();
             item_0.Text = "0*";
-            item_0.Click += new System.EventHandler(Rotarte_0);
+            item_0.Click += new System.EventHandler(Rotate_0);
 
             System.Windows.Forms.MenuItem item_90 = new System.Windows.Forms.MenuItem();
             item_90.Text = "90*";
-            item_90.Click += new System.EventHandler(Rotarte_90);
+            item_90.Click += new System.EventHandler(Rotate_90);
 
             System.Windows.Forms.MenuItem item_180 = new System.Windows.Forms.MenuItem();
             item_180.Text = "180*";
-            item_180.Click += new System.EventHandler(Rotarte_180);
+            item_180.Click += new System.EventHandler(Rotate_180);
 
             System.Windows.Forms.MenuItem item_270 = new System.Windows.Forms.MenuItem();
             item_270.Text = "270*";
-            item_270.Click += new System.EventHandler(Rotarte_270);
+            item_270.Click += new System.EventHandler(Rotate_270);
 
             this.Menu.MenuItems.Add(item_0);
             this.Menu.MenuItems.Add(item_90);
@@ -90,19 +90,19 @@ namespace BrameRo
             this.Menu.MenuItems.Add(item_270);
         }
 
-        void Rotarte_0(object sender, System.EventArgs e)
+        void Rotate_0(object sender, System.EventArgs e)
         {
             CScreenRotate.ChangeMode(0);
         }
-        void Rotarte_90(object sender, System.EventArgs e)
+        void Rotate_90(object sender, System.EventArgs e)
         {
             CScreenRotate.ChangeMode(90);
         }
-        void Rotarte_180(object sender, System.EventArgs e)
+        void Rotate_180(object sender, System.EventArgs e)
         {
             CScreenRotate.ChangeMode(180);
         }
-        void Rotarte_270(object sender, System.EventArgs e)
+        void Rotate_270(object sender, System.EventArgs e)
         {
             CScreenRotate.ChangeMode(270);
         }
