@@ -54,7 +54,6 @@ namespace BrameRo
 			// rebranding for this language.
 			ChangeLanguageCombo.SelectedIndex = Config.LanguageID;
 
-			SizeF AutoScaleDimensions = CurrentAutoScaleDimensions;
 			linkLabel1.Visible = true;
 			label1.Text = Program.m_oLocalization.sAccount;
 			label2.Text = Program.m_oLocalization.sPassword;
