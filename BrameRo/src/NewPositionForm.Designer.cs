@@ -216,7 +216,7 @@ namespace BrameRo
             // 
             this.timer1.Enabled = true;
             this.timer1.Interval = 500;
-            this.timer1.Tick += new System.EventHandler(this.OnChangeDefualtInstrumentTimer);
+            this.timer1.Tick += new System.EventHandler(this.OnChangeDefaultInstrumentTimer);
             // 
             // NewPositionForm
             // 

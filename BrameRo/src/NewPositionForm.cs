@@ -261,7 +261,7 @@ namespace BrameRo
             UpdateCurrentInstrumentLabels();
         }
 
-        private void OnChangeDefualtInstrumentTimer(object sender, EventArgs e)
+        private void OnChangeDefaultInstrumentTimer(object sender, EventArgs e)
         {
             UpdateCurrentInstrumentLabels();
         }
