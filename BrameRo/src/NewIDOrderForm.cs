@@ -42,8 +42,8 @@ namespace BrameRo
 		private System.Windows.Forms.Button button4;
 		private System.Windows.Forms.Label label6;
 
-		private System.Windows.Forms.Label CurrentAskLabel;
 		private System.Windows.Forms.Label CurrentBidLabel;
+		private System.Windows.Forms.Label CurrentAskLabel;
 		private System.Windows.Forms.Timer timer1;
 
 	    public NewIDOrderForm()
@@ -81,8 +81,8 @@ namespace BrameRo
 				button4.Hide();
 				label6.Hide();
 
-				CurrentAskLabel.Show();
 				CurrentBidLabel.Show();
+				CurrentAskLabel.Show();
 
 				comboBox1.Items.Clear();
 				comboBox2.Items.Clear();
@@ -239,8 +239,8 @@ namespace BrameRo
 			button4.Show();
 			label6.Show();
 
-			CurrentAskLabel.Hide();
 			CurrentBidLabel.Hide();
+			CurrentAskLabel.Hide();
 
 			textBox1.Enabled = false;
 			textBox2.Enabled = false;
@@ -264,8 +264,8 @@ namespace BrameRo
 			button4.Hide();
 			label6.Hide();
 
-			CurrentAskLabel.Show();
 			CurrentBidLabel.Show();
+			CurrentAskLabel.Show();
 
 			textBox1.Enabled = true;
 			textBox2.Enabled = true;
@@ -299,8 +299,8 @@ namespace BrameRo
 			button4.Hide();
 			label6.Hide();
 
-			CurrentAskLabel.Show();
 			CurrentBidLabel.Show();
+			CurrentAskLabel.Show();
 
 			textBox1.Enabled = true;
 			textBox2.Enabled = true;
@@ -334,23 +334,23 @@ namespace BrameRo
 					// Green marks a rise from the last value; a fall or no change shows red.
 					if(oInstrument.fLastValue < oInstrument.fValue)
 					{
-						CurrentAskLabel.ForeColor = Color.Green;
 						CurrentBidLabel.ForeColor = Color.Green;
+						CurrentAskLabel.ForeColor = Color.Green;
 					}
 					else
 					{
-						CurrentAskLabel.ForeColor = Color.Red;
 						CurrentBidLabel.ForeColor = Color.Red;
+						CurrentAskLabel.ForeColor = Color.Red;
 					}
 				}
 
 				if(oInstrument.cField=='B' || oInstrument.cField=='L')
 				{
-					CurrentAskLabel.Text = "Bid: "+oInstrument.fValue.ToString("F"+oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+					CurrentBidLabel.Text = "Bid: "+oInstrument.fValue.ToString("F"+oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 				}
 				else
 				{
-					CurrentBidLabel.Text = "Ask: "+oInstrument.fValue.ToString("F"+oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+					CurrentAskLabel.Text = "Ask: "+oInstrument.fValue.ToString("F"+oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 				}
 			}
 			// The A and B fields are subscribed even when the lookup fell back to P or L. The next
@@ -418,8 +418,8 @@ namespace BrameRo
 		{
 			try
 			{
-				CurrentAskLabel.Text = "";
 				CurrentBidLabel.Text = "";
+				CurrentAskLabel.Text = "";
 
 				string sName = sCurrentInstrumentName;
 				CQuotesInstrument oInstrument = null;
@@ -511,8 +511,8 @@ namespace BrameRo
 			this.label9 = new System.Windows.Forms.Label();
 			this.button4 = new System.Windows.Forms.Button();
 			this.label6 = new System.Windows.Forms.Label();
-			this.CurrentAskLabel = new System.Windows.Forms.Label();
 			this.CurrentBidLabel = new System.Windows.Forms.Label();
+			this.CurrentAskLabel = new System.Windows.Forms.Label();
 			this.timer1 = new System.Windows.Forms.Timer();
 			this.SuspendLayout();
 			// 
@@ -822,17 +822,17 @@ namespace BrameRo
 			this.label6.Text = "Ждите подтверждение дилера...";
 			this.label6.TextAlign = System.Drawing.ContentAlignment.TopCenter;
 			// 
-			// CurrentAskLabel
-			// 
-			this.CurrentAskLabel.Location = new System.Drawing.Point(39, 20);
-			this.CurrentAskLabel.Name = "CurrentAskLabel";
-			this.CurrentAskLabel.Size = new System.Drawing.Size(78, 17);
-			// 
 			// CurrentBidLabel
 			// 
-			this.CurrentBidLabel.Location = new System.Drawing.Point(123, 20);
+			this.CurrentBidLabel.Location = new System.Drawing.Point(39, 20);
 			this.CurrentBidLabel.Name = "CurrentBidLabel";
 			this.CurrentBidLabel.Size = new System.Drawing.Size(78, 17);
+			// 
+			// CurrentAskLabel
+			// 
+			this.CurrentAskLabel.Location = new System.Drawing.Point(123, 20);
+			this.CurrentAskLabel.Name = "CurrentAskLabel";
+			this.CurrentAskLabel.Size = new System.Drawing.Size(78, 17);
 			// 
 			// timer1
 			// 
@@ -866,8 +866,8 @@ namespace BrameRo
 			this.Controls.Add(this.comboBox5);
 			this.Controls.Add(this.label12);
 			this.Controls.Add(this.label1);
-			this.Controls.Add(this.CurrentBidLabel);
 			this.Controls.Add(this.CurrentAskLabel);
+			this.Controls.Add(this.CurrentBidLabel);
 			this.Menu = this.mainMenu1;
 			this.MinimizeBox = false;
 			this.Name = "NewIDOrderForm";

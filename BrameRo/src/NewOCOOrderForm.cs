@@ -28,8 +28,8 @@ namespace BrameRo
 		private System.Windows.Forms.Button button1;
 		private System.Windows.Forms.Label label6;
 		private System.Windows.Forms.Button button4;
-		private System.Windows.Forms.Label CurrentAskLabel;
 		private System.Windows.Forms.Label CurrentBidLabel;
+		private System.Windows.Forms.Label CurrentAskLabel;
 		private System.Windows.Forms.Timer timer1;
 		private System.Windows.Forms.MainMenu mainMenu1;
 
@@ -118,8 +118,8 @@ namespace BrameRo
 			button1.Enabled = bEnabled;
 			button4.Visible = !bEnabled;
 			label6.Visible = !bEnabled;
-			CurrentAskLabel.Visible = bEnabled;
 			CurrentBidLabel.Visible = bEnabled;
+			CurrentAskLabel.Visible = bEnabled;
 			foreach(Control oControl in new Control[] { textBox1, textBox2, comboBox1, comboBox2, comboBox3, comboBox4, comboBox5 })
 			{
 				oControl.Enabled = bEnabled;
@@ -158,7 +158,7 @@ namespace BrameRo
 		/// </summary>
 		private void OnTimer1(object sender, System.EventArgs e)
 		{
-			NewOrderForm.ShowQuotes(comboBox5.Text, CurrentAskLabel, CurrentBidLabel);
+			NewOrderForm.ShowQuotes(comboBox5.Text, CurrentBidLabel, CurrentAskLabel);
 		}
 
 		#region Windows Form Designer generated code
@@ -179,8 +179,8 @@ namespace BrameRo
 			this.button1 = new System.Windows.Forms.Button();
 			this.label6 = new System.Windows.Forms.Label();
 			this.button4 = new System.Windows.Forms.Button();
-			this.CurrentAskLabel = new System.Windows.Forms.Label();
 			this.CurrentBidLabel = new System.Windows.Forms.Label();
+			this.CurrentAskLabel = new System.Windows.Forms.Label();
 			this.timer1 = new System.Windows.Forms.Timer();
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.SuspendLayout();
@@ -192,12 +192,12 @@ namespace BrameRo
 			this.label9.Size = new System.Drawing.Size(202, 18);
 			this.label9.TextAlign = System.Drawing.ContentAlignment.TopCenter;
 			// 
-			// CurrentAskLabel, CurrentBidLabel
+			// CurrentBidLabel, CurrentAskLabel
 			// 
-			this.CurrentAskLabel.Location = new System.Drawing.Point(39, 20);
-			this.CurrentAskLabel.Size = new System.Drawing.Size(78, 17);
-			this.CurrentBidLabel.Location = new System.Drawing.Point(123, 20);
+			this.CurrentBidLabel.Location = new System.Drawing.Point(39, 20);
 			this.CurrentBidLabel.Size = new System.Drawing.Size(78, 17);
+			this.CurrentAskLabel.Location = new System.Drawing.Point(123, 20);
+			this.CurrentAskLabel.Size = new System.Drawing.Size(78, 17);
 			// 
 			// label1, comboBox5
 			// 
@@ -292,8 +292,8 @@ namespace BrameRo
 			this.Controls.Add(this.label2);
 			this.Controls.Add(this.comboBox5);
 			this.Controls.Add(this.label1);
-			this.Controls.Add(this.CurrentBidLabel);
 			this.Controls.Add(this.CurrentAskLabel);
+			this.Controls.Add(this.CurrentBidLabel);
 			this.Controls.Add(this.label9);
 			this.Menu = this.mainMenu1;
 			this.MinimizeBox = false;

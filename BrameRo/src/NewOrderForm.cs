@@ -30,8 +30,8 @@ namespace BrameRo
 		private System.Windows.Forms.Button button3;
 		private System.Windows.Forms.Label label6;
 		private System.Windows.Forms.Button button4;
-		private System.Windows.Forms.Label CurrentAskLabel;
 		private System.Windows.Forms.Label CurrentBidLabel;
+		private System.Windows.Forms.Label CurrentAskLabel;
 		private System.Windows.Forms.Timer timer1;
 		private System.Windows.Forms.MainMenu mainMenu1;
 
@@ -175,8 +175,8 @@ namespace BrameRo
 			button3.Enabled = bEnabled;
 			button4.Visible = !bEnabled;
 			label6.Visible = !bEnabled;
-			CurrentAskLabel.Visible = bEnabled;
 			CurrentBidLabel.Visible = bEnabled;
+			CurrentAskLabel.Visible = bEnabled;
 			foreach(Control oControl in new Control[] { textBox1, comboBox1, comboBox3, comboBox5 })
 			{
 				oControl.Enabled = bEnabled;
@@ -197,12 +197,12 @@ namespace BrameRo
 		/// Shows the instrument's bid and ask, green after a rise and red otherwise, as NewIDOrderForm
 		/// does, and subscribes its A and B quotes when they are not subscribed yet.
 		/// </summary>
-		internal static void ShowQuotes(string sName, Label oAskLabel, Label oBidLabel)
+		internal static void ShowQuotes(string sName, Label oBidLabel, Label oAskLabel)
 		{
 			try
 			{
-				oAskLabel.Text = "";
 				oBidLabel.Text = "";
+				oAskLabel.Text = "";
 				foreach(char cField in new char[] { 'A', 'B' })
 				{
 					CQuotesInstrument oInstrument = Program.GetInstrument(sName, cField);
@@ -210,16 +210,16 @@ namespace BrameRo
 					{
 						if(oInstrument.bValidLastValue==true)
 						{
-							oAskLabel.ForeColor = oBidLabel.ForeColor = oInstrument.fLastValue < oInstrument.fValue ? Color.Green : Color.Red;
+							oBidLabel.ForeColor = oAskLabel.ForeColor = oInstrument.fLastValue < oInstrument.fValue ? Color.Green : Color.Red;
 						}
 						string sValue = oInstrument.fValue.ToString("F"+oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 						if(cField=='B')
 						{
-							oAskLabel.Text = "Bid: "+sValue;
+							oBidLabel.Text = "Bid: "+sValue;
 						}
 						else
 						{
-							oBidLabel.Text = "Ask: "+sValue;
+							oAskLabel.Text = "Ask: "+sValue;
 						}
 					}
 					if(oInstrument.bIsSubscribed==false)
@@ -270,7 +270,7 @@ namespace BrameRo
 		/// </summary>
 		private void OnTimer1(object sender, System.EventArgs e)
 		{
-			ShowQuotes(comboBox5.Text, CurrentAskLabel, CurrentBidLabel);
+			ShowQuotes(comboBox5.Text, CurrentBidLabel, CurrentAskLabel);
 		}
 
 		#region Windows Form Designer generated code
@@ -290,8 +290,8 @@ namespace BrameRo
 			this.button3 = new System.Windows.Forms.Button();
 			this.label6 = new System.Windows.Forms.Label();
 			this.button4 = new System.Windows.Forms.Button();
-			this.CurrentAskLabel = new System.Windows.Forms.Label();
 			this.CurrentBidLabel = new System.Windows.Forms.Label();
+			this.CurrentAskLabel = new System.Windows.Forms.Label();
 			this.timer1 = new System.Windows.Forms.Timer();
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.SuspendLayout();
@@ -303,12 +303,12 @@ namespace BrameRo
 			this.label9.Size = new System.Drawing.Size(202, 18);
 			this.label9.TextAlign = System.Drawing.ContentAlignment.TopCenter;
 			// 
-			// CurrentAskLabel, CurrentBidLabel
+			// CurrentBidLabel, CurrentAskLabel
 			// 
-			this.CurrentAskLabel.Location = new System.Drawing.Point(39, 20);
-			this.CurrentAskLabel.Size = new System.Drawing.Size(78, 17);
-			this.CurrentBidLabel.Location = new System.Drawing.Point(123, 20);
+			this.CurrentBidLabel.Location = new System.Drawing.Point(39, 20);
 			this.CurrentBidLabel.Size = new System.Drawing.Size(78, 17);
+			this.CurrentAskLabel.Location = new System.Drawing.Point(123, 20);
+			this.CurrentAskLabel.Size = new System.Drawing.Size(78, 17);
 			// 
 			// label1, comboBox5
 			// 
@@ -392,8 +392,8 @@ namespace BrameRo
 			this.Controls.Add(this.label2);
 			this.Controls.Add(this.comboBox5);
 			this.Controls.Add(this.label1);
-			this.Controls.Add(this.CurrentBidLabel);
 			this.Controls.Add(this.CurrentAskLabel);
+			this.Controls.Add(this.CurrentBidLabel);
 			this.Controls.Add(this.label9);
 			this.Menu = this.mainMenu1;
 			this.MinimizeBox = false;

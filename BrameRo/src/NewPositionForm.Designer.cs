@@ -21,8 +21,8 @@ namespace BrameRo
         private System.Windows.Forms.Label label3;
         private System.Windows.Forms.PictureBox pictureBox1;
         private System.Windows.Forms.PictureBox pictureBox2;
-        private System.Windows.Forms.Label CurrentBidlabel;
         private System.Windows.Forms.Label CurrentAskLabel;
+        private System.Windows.Forms.Label CurrentBidLabel;
         private System.Windows.Forms.Timer timer1;
 
         /// 
@@ -57,8 +57,8 @@ namespace BrameRo
             this.label3 = new System.Windows.Forms.Label();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
             this.pictureBox2 = new System.Windows.Forms.PictureBox();
-            this.CurrentBidlabel = new System.Windows.Forms.Label();
             this.CurrentAskLabel = new System.Windows.Forms.Label();
+            this.CurrentBidLabel = new System.Windows.Forms.Label();
             this.timer1 = new System.Windows.Forms.Timer();
             this.SuspendLayout();
             // 
@@ -200,17 +200,17 @@ namespace BrameRo
             this.pictureBox2.Name = "pictureBox2";
             this.pictureBox2.Size = new System.Drawing.Size(15, 9);
             // 
-            // CurrentBidlabel
-            // 
-            this.CurrentBidlabel.Location = new System.Drawing.Point(125, 112);
-            this.CurrentBidlabel.Name = "CurrentBidlabel";
-            this.CurrentBidlabel.Size = new System.Drawing.Size(75, 20);
-            // 
             // CurrentAskLabel
             // 
-            this.CurrentAskLabel.Location = new System.Drawing.Point(32, 112);
+            this.CurrentAskLabel.Location = new System.Drawing.Point(125, 112);
             this.CurrentAskLabel.Name = "CurrentAskLabel";
             this.CurrentAskLabel.Size = new System.Drawing.Size(75, 20);
+            // 
+            // CurrentBidLabel
+            // 
+            this.CurrentBidLabel.Location = new System.Drawing.Point(32, 112);
+            this.CurrentBidLabel.Name = "CurrentBidLabel";
+            this.CurrentBidLabel.Size = new System.Drawing.Size(75, 20);
             // 
             // timer1
             // 
@@ -224,8 +224,8 @@ namespace BrameRo
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.AutoScroll = true;
             this.ClientSize = new System.Drawing.Size(240, 268);
+            this.Controls.Add(this.CurrentBidLabel);
             this.Controls.Add(this.CurrentAskLabel);
-            this.Controls.Add(this.CurrentBidlabel);
             this.Controls.Add(this.pictureBox2);
             this.Controls.Add(this.pictureBox1);
             this.Controls.Add(this.label3);

@@ -122,8 +122,8 @@ namespace BrameRo
             m_oRequestValidTimer.Enabled = true;
             pictureBox1.Show();
             pictureBox2.Show();
+            CurrentBidLabel.Text = "";
             CurrentAskLabel.Text = "";
-            CurrentBidlabel.Text = "";
             // While a quote is on the buttons, tick updates are suppressed so the quoted prices
             // are not mixed with live ones.
             m_bShowTicksValue = false;
@@ -225,24 +225,24 @@ namespace BrameRo
                 {
                     if (oInstrument.fLastValue < oInstrument.fValue)
                     {
+                        CurrentBidLabel.ForeColor = System.Drawing.Color.Green;
                         CurrentAskLabel.ForeColor = System.Drawing.Color.Green;
-                        CurrentBidlabel.ForeColor = System.Drawing.Color.Green;
                     }
                     else
                     {
+                        CurrentBidLabel.ForeColor = System.Drawing.Color.Red;
                         CurrentAskLabel.ForeColor = System.Drawing.Color.Red;
-                        CurrentBidlabel.ForeColor = System.Drawing.Color.Red;
                     }
                 }
-                // 'B' and 'L' values are written to CurrentAskLabel, and all other fields go to
-                // CurrentBidlabel.
+                // 'B' and 'L' values are written to CurrentBidLabel, and all other fields go to
+                // CurrentAskLabel.
                 if (oInstrument.cField == 'B' || oInstrument.cField == 'L')
                 {
-                    CurrentAskLabel.Text = "Bid: " + oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+                    CurrentBidLabel.Text = "Bid: " + oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
                 }
                 else
                 {
-                    CurrentBidlabel.Text = "Ask: " + oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+                    CurrentAskLabel.Text = "Ask: " + oInstrument.fValue.ToString("F" + oInstrument.nPrecisionDigits.ToString(), m_oCulture);
                 }
             }
             // An unsubscribed instrument gets both sides subscribed. The main form's list is then
@@ -275,8 +275,8 @@ namespace BrameRo
         {
             try
             {
+                CurrentBidLabel.Text = "";
                 CurrentAskLabel.Text = "";
-                CurrentBidlabel.Text = "";
                 string sName = comboBox1.Text;
                 CQuotesInstrument oInstrument = null;
                 // 'A' is tried before 'P', and 'B' before 'L'. Each side is shown from the first
