@@ -390,7 +390,7 @@ namespace BrameRo
 			{
 				if(e.KeyCode < Keys.NumPad0 || e.KeyCode > Keys.NumPad9)
 				{
-					if(e.KeyCode != Keys.Back && e.KeyValue != 190)
+					if(e.KeyCode != Keys.Back && e.KeyValue != (int)Keys.OemPeriod)
 					{
 						nonNumberEntered = true;
 					}						

@@ -328,7 +328,7 @@ namespace BrameRo
                 {
                     // Backspace and the period key (190) are allowed so that decimal lots can be
                     // typed and edited.
-                    if (e.KeyCode != Keys.Back && e.KeyValue != 190)
+                    if (e.KeyCode != Keys.Back && e.KeyValue != (int)Keys.OemPeriod)
                         nonNumberEntered = true;
                 }
             }
