@@ -94,7 +94,7 @@ namespace BrameRo
 				// example, 0.001 * 3 formats as "0.003".
 				for(int i=1;i<10;i++)
 				{
-					float f = 0.001f*(float)i;
+					float f = 0.001f*i;
 					if(Program.m_oDataServer.IsLotValid(f))
 					{
 						comboBox1.Items.Add(f.ToString("F3",m_oCulture));
@@ -105,7 +105,7 @@ namespace BrameRo
 		
 				for(int i=1;i<10;i++)
 				{
-					float f = 0.01f*(float)i;
+					float f = 0.01f*i;
 					if(Program.m_oDataServer.IsLotValid(f))
 					{
 						comboBox1.Items.Add(f.ToString("F3",m_oCulture));
@@ -116,7 +116,7 @@ namespace BrameRo
 		
 				for(int i=1;i<10;i++)
 				{
-					float f = 0.1f*(float)i;
+					float f = 0.1f*i;
 					if(Program.m_oDataServer.IsLotValid(f))
 					{
 						comboBox1.Items.Add(f.ToString("F3",m_oCulture));
@@ -127,7 +127,7 @@ namespace BrameRo
 
 				for(int i=1;i<1+10;i++)
 				{
-					float f = 1f*(float)i;
+					float f = 1f*i;
 					if(Program.m_oDataServer.IsLotValid(f))
 					{
 						comboBox1.Items.Add(f.ToString("F3",m_oCulture));

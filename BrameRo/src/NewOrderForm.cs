@@ -78,7 +78,7 @@ namespace BrameRo
 			{
 				for(int i=1;i<(fStep==1f ? 11 : 10);i++)
 				{
-					float f = fStep*(float)i;
+					float f = fStep*i;
 					if(Program.m_oDataServer.IsLotValid(f))
 					{
 						oComboBox.Items.Add(f.ToString("F3",m_oCulture));
