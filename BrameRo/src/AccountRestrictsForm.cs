@@ -94,39 +94,39 @@ namespace BrameRo
 				{
 					// Builds one line per restriction: the localized type name, then its amount,
 					// then CRLF.
-					foreach(CRestrict oRectrict in Program.m_oClient.oAccount.m_arRectricts)
+					foreach(CRestrict oRestrict in Program.m_oClient.oAccount.m_arRectricts)
 					{
 						// The enum value is used as an array index, so arsRestrictsType needs an
 						// entry for every RESTRICT_TYPE value.
-						sRestrictions += Program.m_oLocalization.arsRestrictsType[(int)oRectrict.nType];
-						switch(oRectrict.nType)
+						sRestrictions += Program.m_oLocalization.arsRestrictsType[(int)oRestrict.nType];
+						switch(oRestrict.nType)
 						{
                             // The four lot limits show fLot with three decimals and the rest show
                             // fDeposit with two; 1.5 becomes "1.500" or "1.50". The en-US culture
                             // always gives a dot separator.
                             case RESTRICT_TYPE.rstrMaxLotOper:
-                                sRestrictions += " "+oRectrict.fLot.ToString("F3", m_oCulture);
+                                sRestrictions += " "+oRestrict.fLot.ToString("F3", m_oCulture);
                                 break;
                             case RESTRICT_TYPE.rstrMaxLotPos:
-                                sRestrictions += " "+oRectrict.fLot.ToString("F3", m_oCulture);
+                                sRestrictions += " "+oRestrict.fLot.ToString("F3", m_oCulture);
                                 break;
                             case RESTRICT_TYPE.rstrMaxLotAll:
-                                sRestrictions += " "+oRectrict.fLot.ToString("F3", m_oCulture);
+                                sRestrictions += " "+oRestrict.fLot.ToString("F3", m_oCulture);
                                 break;
                             case RESTRICT_TYPE.rstrMinLot:
-                                sRestrictions += " "+oRectrict.fLot.ToString("F3", m_oCulture);
+                                sRestrictions += " "+oRestrict.fLot.ToString("F3", m_oCulture);
                                 break;
                             case RESTRICT_TYPE.rstrMaxLosPos:
-                                sRestrictions += " "+oRectrict.fDeposit.ToString("F2", m_oCulture);
+                                sRestrictions += " "+oRestrict.fDeposit.ToString("F2", m_oCulture);
                                 break;
                             case RESTRICT_TYPE.rstrMaxLosAll:
-                                sRestrictions += " "+oRectrict.fDeposit.ToString("F2", m_oCulture);
+                                sRestrictions += " "+oRestrict.fDeposit.ToString("F2", m_oCulture);
                                 break;
                             case RESTRICT_TYPE.rstrMaxProfPos:
-                                sRestrictions += " "+oRectrict.fDeposit.ToString("F2", m_oCulture);
+                                sRestrictions += " "+oRestrict.fDeposit.ToString("F2", m_oCulture);
                                 break;
 						    case RESTRICT_TYPE.rstrMaxProfAll:
-                                sRestrictions += " "+oRectrict.fDeposit.ToString("F2", m_oCulture);
+                                sRestrictions += " "+oRestrict.fDeposit.ToString("F2", m_oCulture);
 							    break;
                         }
 						sRestrictions += "\r\n";
