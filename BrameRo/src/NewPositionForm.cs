@@ -203,10 +203,10 @@ namespace BrameRo
             m_bShowTicksValue = true;
         }
 
-        public void SetPositionAsDefault(CPosition cPosition)
+        public void SetPositionAsDefault(CPosition oPosition)
         {
-            comboBox1.Text = cPosition.oInstrument.sName;
-            comboBox2.Text = Math.Abs(cPosition.fLot).ToString(m_oCulture);
+            comboBox1.Text = oPosition.oInstrument.sName;
+            comboBox2.Text = Math.Abs(oPosition.fLot).ToString(m_oCulture);
         }
 
         public void SetInstrumentAsDefault(string sInstrument)
