@@ -15,7 +15,7 @@ namespace BrameRo
         private System.ComponentModel.IContainer components;
         private Label label1;
         private Label label2;
-        private Button ОКButton;
+        private Button OKButton;
         private Button CancelButton;
         private TextBox textBox1;
         private TextBox textBox2;
@@ -54,7 +54,6 @@ namespace BrameRo
 			// rebranding for this language.
 			ChangeLanguageCombo.SelectedIndex = Config.LanguageID;
 
-			SizeF AutoScaleDimensions = CurrentAutoScaleDimensions;
 			linkLabel1.Visible = true;
 			label1.Text = Program.m_oLocalization.sAccount;
 			label2.Text = Program.m_oLocalization.sPassword;
@@ -70,19 +69,19 @@ namespace BrameRo
             ScreenMenu = new System.Windows.Forms.ContextMenu();
             System.Windows.Forms.MenuItem item_0 = new System.Windows.Forms.MenuItem();
             item_0.Text = "0*";
-            item_0.Click += new System.EventHandler(Rotarte_0);
+            item_0.Click += new System.EventHandler(Rotate_0);
 
             System.Windows.Forms.MenuItem item_90 = new System.Windows.Forms.MenuItem();
             item_90.Text = "90*";
-            item_90.Click += new System.EventHandler(Rotarte_90);
+            item_90.Click += new System.EventHandler(Rotate_90);
 
             System.Windows.Forms.MenuItem item_180 = new System.Windows.Forms.MenuItem();
             item_180.Text = "180*";
-            item_180.Click += new System.EventHandler(Rotarte_180);
+            item_180.Click += new System.EventHandler(Rotate_180);
 
             System.Windows.Forms.MenuItem item_270 = new System.Windows.Forms.MenuItem();
             item_270.Text = "270*";
-            item_270.Click += new System.EventHandler(Rotarte_270);
+            item_270.Click += new System.EventHandler(Rotate_270);
 
             this.Menu.MenuItems.Add(item_0);
             this.Menu.MenuItems.Add(item_90);
@@ -90,19 +89,19 @@ namespace BrameRo
             this.Menu.MenuItems.Add(item_270);
         }
 
-        void Rotarte_0(object sender, System.EventArgs e)
+        void Rotate_0(object sender, System.EventArgs e)
         {
             CScreenRotate.ChangeMode(0);
         }
-        void Rotarte_90(object sender, System.EventArgs e)
+        void Rotate_90(object sender, System.EventArgs e)
         {
             CScreenRotate.ChangeMode(90);
         }
-        void Rotarte_180(object sender, System.EventArgs e)
+        void Rotate_180(object sender, System.EventArgs e)
         {
             CScreenRotate.ChangeMode(180);
         }
-        void Rotarte_270(object sender, System.EventArgs e)
+        void Rotate_270(object sender, System.EventArgs e)
         {
             CScreenRotate.ChangeMode(270);
         }
@@ -157,7 +156,7 @@ namespace BrameRo
 			}
 		}
 
-		private void ОКButton_Click(object sender, System.EventArgs e)
+		private void OKButton_Click(object sender, System.EventArgs e)
 		{
 			bOKStatus = true;
 			m_sLogin = textBox1.Text;
@@ -166,7 +165,7 @@ namespace BrameRo
 			// Inputs stay locked after OK. This form never re-enables them while connecting.
 			textBox1.Enabled = false;
 			textBox2.Enabled = false;
-			ОКButton.Enabled = false;
+			OKButton.Enabled = false;
 			ChangeLanguageCombo.Enabled = false;
 			CancelButton.Enabled = false;
 			linkLabel1.Hide();
@@ -231,8 +230,8 @@ namespace BrameRo
         private void textBox2_TextChanged(object sender, System.EventArgs e)
         {
             // OK stays disabled while the password is empty. The designer also starts it disabled.
-            if (textBox2.Text.Length == 0) ОКButton.Enabled = false;
-            else ОКButton.Enabled = true;
+            if (textBox2.Text.Length == 0) OKButton.Enabled = false;
+            else OKButton.Enabled = true;
         }
 	}
 }
