@@ -78,8 +78,7 @@ namespace BrameRo.LogicMehanic
 
             foreach (float item in Values)
             {
-                float _temp = (float)item;
-                _result.Add(_temp);
+                _result.Add(item);
             }
 
             return _result;
