@@ -86,9 +86,6 @@ namespace BrameRo
 		/// </summary>
 		public static void ChangeModeByNorm(int CurrentOrient, int OrderToOrient)
 		{
-			// This dm is built but never passed anywhere; ChangeMode builds its own.
-			devicemodeW dm = new devicemodeW();
-            dm.dmFields = DM_Fields.DM_DISPLAYORIENTATION;
             int l = OrderToOrient - CurrentOrient;
             if (l >= 0)
             {
