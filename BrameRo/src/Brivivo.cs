@@ -86,14 +86,14 @@ namespace BrameRo
 		/// </summary>
 		public static void ChangeModeByNorm(int CurrentOrient, int OrderToOrient)
 		{
-            int l = OrderToOrient - CurrentOrient;
-            if (l >= 0)
+            int nDifference = OrderToOrient - CurrentOrient;
+            if (nDifference >= 0)
             {
-                ChangeMode((CurrentOrient + l) % 360);
+                ChangeMode((CurrentOrient + nDifference) % 360);
             }
             else
             {
-                ChangeMode((CurrentOrient + 360 + l) % 360);
+                ChangeMode((CurrentOrient + 360 + nDifference) % 360);
             }          
         }
 	}
