@@ -361,7 +361,7 @@ namespace BrameRo
         /// <param name="Level">Глубина расчета</param>
         /// <param name="NewValues">Новое значения по массиву</param>
         /// <returns></returns>
-        public static float GetNewPontSMA(float MA_Values, int Level, float NewValues)
+        public static float GetNewPointSMA(float MA_Values, int Level, float NewValues)
         {
             return 0;
         }
