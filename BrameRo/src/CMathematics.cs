@@ -326,7 +326,7 @@ namespace BrameRo
                 Pondus.Add(i);
 
             //Результат расчетов для взвешенного окна
-            List<float> Tmp_Summ = new List<float>();
+            List<float> WeightedValues = new List<float>();
 
 
             for (int i = Start; i <= End; i++)
@@ -336,15 +336,15 @@ namespace BrameRo
                 {
                     // Maps window position j to weight index 0..Level-1, so j == i takes the top
                     // weight.
-                    Tmp_Summ.Add(Values[j] * Pondus[j - i + Level - 1]);
+                    WeightedValues.Add(Values[j] * Pondus[j - i + Level - 1]);
                 }
 
                 if (Values[i] != float.MinValue)
-                    Result.Add((float)(CMathematics.SumOfArray(Tmp_Summ) / CMathematics.SumOfArray(Pondus)));
+                    Result.Add((float)(CMathematics.SumOfArray(WeightedValues) / CMathematics.SumOfArray(Pondus)));
                 else
                     Result.Add(float.MinValue);
 
-                Tmp_Summ.Clear();
+                WeightedValues.Clear();
             }
             return Result;
         }
