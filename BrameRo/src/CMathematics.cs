@@ -318,12 +318,12 @@ namespace BrameRo
             }
 
             //Приготовим занчения для скользящего среднего
-            List<float> Pondus = new List<float>();
+            List<float> Weights = new List<float>();
 
             // Weights 1..Level, the newest bar weighted highest, e.g. Level 3 uses 1, 2, 3 with
             // sum 6.
             for (int i = 1; i <= Level; i++)
-                Pondus.Add(i);
+                Weights.Add(i);
 
             //Результат расчетов для взвешенного окна
             List<float> WeightedValues = new List<float>();
@@ -336,11 +336,11 @@ namespace BrameRo
                 {
                     // Maps window position j to weight index 0..Level-1, so j == i takes the top
                     // weight.
-                    WeightedValues.Add(Values[j] * Pondus[j - i + Level - 1]);
+                    WeightedValues.Add(Values[j] * Weights[j - i + Level - 1]);
                 }
 
                 if (Values[i] != float.MinValue)
-                    Result.Add((float)(CMathematics.SumOfArray(WeightedValues) / CMathematics.SumOfArray(Pondus)));
+                    Result.Add((float)(CMathematics.SumOfArray(WeightedValues) / CMathematics.SumOfArray(Weights)));
                 else
                     Result.Add(float.MinValue);
 
