@@ -251,7 +251,7 @@ namespace BrameRo
                 {
                     // The file starts with the precision digits; they apply to the instrument only
                     // if nothing else has set its info yet.
-                    int nPrecisionDigits = (int)oReader.ReadInt32();
+                    int nPrecisionDigits = oReader.ReadInt32();
                     if (m_oInstrument.nInfoSource == INSTRUMENT_INFO_SOURCE.NONE)
                     {
                         m_oInstrument.nPrecisionDigits = nPrecisionDigits;
