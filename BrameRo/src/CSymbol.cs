@@ -262,16 +262,16 @@ namespace BrameRo
                     // exit, and a missing file just leaves the data empty.
                     while (true)
                     {
-                        CCandle o = new CCandle();
-                        o.dtDateTime = DateTime.FromFileTimeUtc(oReader.ReadInt64());
-                        o.fOpen = oReader.ReadSingle();
-                        o.fHigh = oReader.ReadSingle();
-                        o.fLow = oReader.ReadSingle();
-                        o.fClose = oReader.ReadSingle();
-                        o.nVolume = oReader.ReadInt32();
+                        CCandle oCandle = new CCandle();
+                        oCandle.dtDateTime = DateTime.FromFileTimeUtc(oReader.ReadInt64());
+                        oCandle.fOpen = oReader.ReadSingle();
+                        oCandle.fHigh = oReader.ReadSingle();
+                        oCandle.fLow = oReader.ReadSingle();
+                        oCandle.fClose = oReader.ReadSingle();
+                        oCandle.nVolume = oReader.ReadInt32();
                         // Without overwrite, a loaded candle never replaces one already held for
                         // the same time.
-                        AddCandle(o, false);
+                        AddCandle(oCandle, false);
                     }
                 }
             }
