@@ -506,13 +506,13 @@ namespace BrameRo
 
             return ((CCandle)m_arData[nIndex]).dtDateTime;
         }
-        public List<Single> GetListByFild(SOURCE_FIELD m_rec_Fild)
+        public List<Single> GetListByFild(SOURCE_FIELD nField)
         {
            List<Single> Lst = new List<float>();
 
            foreach (CCandle oCandle in m_arData)
            {
-               switch (m_rec_Fild)
+               switch (nField)
                {
                    case SOURCE_FIELD.CLOSE: Lst.Add(oCandle.fClose); break;
                    case SOURCE_FIELD.HIGH: Lst.Add(oCandle.fHigh); break;
