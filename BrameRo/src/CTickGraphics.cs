@@ -161,7 +161,7 @@ namespace BrameRo
                 }
                 // Pixels per price unit over the padded range, which UpdateLocalMinMax never leaves
                 // flat while there are ticks.
-                float lfScaleY = (float)(mArea.Height / (mfLocalMax - mfLocalMin));
+                float lfScaleY = mArea.Height / (mfLocalMax - mfLocalMin);
 
                 try
                 {
@@ -192,8 +192,8 @@ namespace BrameRo
                     // draws no line.
                     for (int i = 1; i < lTickHistoryAsk.Count; i++)
                     {
-                        CTickHistory lTickHistory1 = (CTickHistory)lTickHistoryAsk[i];
-                        CTickHistory lTickHistory2 = (CTickHistory)lTickHistoryAsk[i - 1];
+                        CTickHistory lTickHistory1 = lTickHistoryAsk[i];
+                        CTickHistory lTickHistory2 = lTickHistoryAsk[i - 1];
                         int lnTickX1 = lTickHistory2.X;
                         int lnTickX2 = lTickHistory1.X;
                         // Screen Y grows downwards, so a price is measured up from the bottom
@@ -214,8 +214,8 @@ namespace BrameRo
                     //drew Bid Line
                     for (int i = 1; i < lTickHistoryBid.Count; i++)
                     {
-                        CTickHistory lTickHistory1 = (CTickHistory)lTickHistoryBid[i];
-                        CTickHistory lTickHistory2 = (CTickHistory)lTickHistoryBid[i - 1];
+                        CTickHistory lTickHistory1 = lTickHistoryBid[i];
+                        CTickHistory lTickHistory2 = lTickHistoryBid[i - 1];
                         int lnTickX1 = lTickHistory2.X;
                         int lnTickX2 = lTickHistory1.X;
                         int lnTickY1 = (int)(mArea.Bottom - lfScaleY * (lTickHistory2.fValue - mfLocalMin));
@@ -302,7 +302,7 @@ namespace BrameRo
             float lfVStep = (float)((mfLocalMax - mfLocalMin) * 0.05);
             float lfStart = mfLocalMin + lfVStep;
             float lfFinish = mfLocalMax - lfVStep;
-            float lfStep = ((float)(lfFinish - lfStart)) / lnVPoints;
+            float lfStep = (lfFinish - lfStart) / lnVPoints;
             // The raw step is rounded up to a power of ten, then halved at most twice, giving a
             // step of 1, 2.5 or 5 times a power of ten; e.g. 0.00037 becomes 0.001, then 0.0005.
             if (lfStep > lfpips)
@@ -322,7 +322,7 @@ namespace BrameRo
             }
             // The 0.2 lets a division that ends just short of lfFinish still count.
             int lnDivision = (int)(((lfFinish - lfStart) / lfStep) + 0.2);
-            float lfScaleY = ((float)lnScreenHeight) / ((float)(mfLocalMax - mfLocalMin));
+            float lfScaleY = ((float)lnScreenHeight) / (mfLocalMax - mfLocalMin);
 
             Pen gridPen = new Pen(mColorGrid);
             gridPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
@@ -477,7 +477,7 @@ namespace BrameRo
             int lnoffsetStep = lnPreviousX;
             for (int i = 0; i < mTickHistory.Count; i++)
             {
-                CTickHistory lTickHistory = (CTickHistory)mTickHistory[i];
+                CTickHistory lTickHistory = mTickHistory[i];
                 lDateTime = lTickHistory.dtValueTime;
                 // A new minute starts a new slot.
                 if (lDateTime.Minute != lPrevPrevDate.Minute)
