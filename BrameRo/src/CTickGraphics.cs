@@ -121,8 +121,6 @@ namespace BrameRo
                 int lnDataScaleMaxIndent = 0;
                 Graphics lGraphics = Graphics.FromImage(mBitmap);
 
-                Pen lPenBorder = new Pen(mColorGrid);
-
                 Color lColorBackground = mForm.BackColor; ;
                 lGraphics.FillRectangle(new SolidBrush(lColorBackground), 0, 0, mBitmap.Width, mBitmap.Height);
                 Font lCaptionFont = new Font("Tahoma", 8, FontStyle.Bold);
@@ -155,8 +153,6 @@ namespace BrameRo
                     lnDataScaleMaxIndent = DrawDataScale(lGraphics);
 
 
-                    Rectangle lRectTimeScale = new Rectangle(mArea.Left, mArea.Bottom,
-                                                     mArea.Width - lnDataScaleMaxIndent + 3, miTimeScaleHeight);
                     DrawTimeScale(lGraphics, mArea);
                 }
                 // Pixels per price unit over the padded range, which UpdateLocalMinMax never leaves
@@ -165,17 +161,6 @@ namespace BrameRo
 
                 try
                 {
-                    int lConstWidth = 398;
-                    float ly = 0.02f;
-                    float lfLocaMinb = (float)((mfLocalMax - mfLocalMin) * ly);
-
-                    float loLoMin = mfLocalMin + lfLocaMinb;
-                    float lLocaMax = mfLocalMax - lfLocaMinb;
-                    float lfScaleX = (lLocaMax - loLoMin) / lConstWidth;
-
-                    float lfScaleB = (float)mArea.Height / 396;
-
-
                     List<CTickHistory> lTickHistoryAsk = new List<CTickHistory>();
                     List<CTickHistory> lTickHistoryBid = new List<CTickHistory>();
 
