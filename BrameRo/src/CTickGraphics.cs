@@ -309,9 +309,6 @@ namespace BrameRo
             int lnDivision = (int)(((lfFinish - lfStart) / lfStep) + 0.2);
             float lfScaleY = ((float)lnScreenHeight) / (mfLocalMax - mfLocalMin);
 
-            Pen gridPen = new Pen(mColorGrid);
-            gridPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
-
             // -1 marks an empty range from UpdateLocalMinMax, in which case no grid lines are
             // drawn.
             if ((mfLocalMax != -1) && (mfLocalMin != -1))
