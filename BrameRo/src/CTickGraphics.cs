@@ -395,7 +395,6 @@ namespace BrameRo
         /// </summary>
         void DrawTimeScale(Graphics g, Rectangle r)
         {
-            Pen lPenGrid = new Pen(mColorGrid);
             bool lbSkip = false;
 
             Font lFont = new Font("Tahoma", 7, FontStyle.Regular);
@@ -436,20 +435,11 @@ namespace BrameRo
             // a minute before the first tick, which so opens the first slot
             lPrevPrevDate = mTickHistory[0].dtValueTime.AddMinutes(-1);
 
-            SizeF measure = new SizeF();
-            measure = g.MeasureString("000.000.0000", lFont);
-
-            float lfBarWidth = (float)r.Width * 0.9f / m_nScreenDataPoints;
-
-            int lnScreenHeight = mArea.Height;
-
             // A tenth of the width rounded down to a multiple of 10 is held back, and the rest is
             // split evenly between the minute slots.
             int lnOffsetStep = (mArea.Width / 10) / 10 * 10;
             int lnW = mArea.Width - lnOffsetStep;
             int lnWstep = lnW / m_nScreenDataPoints;
-
-            int lnWstep1 = lnWstep / 60;
 
             DateTime lDateTime = mTickHistory[0].dtValueTime;
 
