@@ -60,15 +60,15 @@ namespace BrameRo
             SizeF lSizeDot = new SizeF();
             lSizeDot = lGraphics.MeasureString(".", lFont);
 
-            // Named width but used as the top offset of the plot area: about 2.2 text lines leave
-            // room for the caption above the grid.
-            int width = (int)(lSize.Height * 2.2);
-            int height = (int)(lSize.Height * 3.7);
+            // The top offset of the plot area: about 2.2 text lines leave room for the caption
+            // above the grid.
+            int lnTopMargin = (int)(lSize.Height * 2.2);
+            int lnVerticalMargin = (int)(lSize.Height * 3.7);
 
             // The left margin is the width of a sample price "0.0000" so price labels fit left of
             // the grid; for a 200x150 area with a 40x13 sample and 3-wide dot this gives X 40, Y
             // 28, width 157, height 102.
-            mArea = new Rectangle((int)(aArea.X + lSize.Width), width, aArea.Width - (int)(lSize.Width) - (int)lSizeDot.Width, aArea.Height - height);
+            mArea = new Rectangle((int)(aArea.X + lSize.Width), lnTopMargin, aArea.Width - (int)(lSize.Width) - (int)lSizeDot.Width, aArea.Height - lnVerticalMargin);
 
             mColorGrid = Color.Black;
             mColorAsk = Color.Green;
