@@ -125,15 +125,15 @@ namespace BrameRo
                 lGraphics.FillRectangle(new SolidBrush(lColorBackground), 0, 0, mBitmap.Width, mBitmap.Height);
                 Font lCaptionFont = new Font("Tahoma", 8, FontStyle.Bold);
 
-                SizeF lSizeCation = new SizeF();
-                lSizeCation = lGraphics.MeasureString(lsCaptionName, lCaptionFont);
+                SizeF lSizeCaption = new SizeF();
+                lSizeCaption = lGraphics.MeasureString(lsCaptionName, lCaptionFont);
 
                 SizeF lSizeDot = new SizeF();
                 lSizeDot = lGraphics.MeasureString(".", lCaptionFont);
 
 
                 // Caption height follows the measured caption font plus 4 pixels of padding.
-                miCaptionHeight = (int)lSizeCation.Height + 4;
+                miCaptionHeight = (int)lSizeCaption.Height + 4;
 
                 miTimeScaleHeight = miCaptionHeight;
 
