@@ -446,7 +446,7 @@ namespace BrameRo
 
             int lnPreviousX = r.Left;
             int lnLastTickX = -1;
-            int lnoffsetStep = lnPreviousX;
+            int lnSlotX = lnPreviousX;
             for (int i = 0; i < mTickHistory.Count; i++)
             {
                 CTickHistory lTickHistory = mTickHistory[i];
@@ -470,18 +470,18 @@ namespace BrameRo
                     SizeF lSize = g.MeasureString(lsData, lFont);
                     g.DrawString(lsData, lFont,
                              new SolidBrush(mColorGrid), lnPreviousX, (int)(r.Bottom + lSize.Height / 2));
-                    lnoffsetStep = lnPreviousX;
+                    lnSlotX = lnPreviousX;
                     lnPreviousX += lnWstep;
 
                 }
                 else
                 {
                     // Within a minute, the tick is placed by its second inside the slot started at
-                    // lnoffsetStep; ticks in the same second share one X.
+                    // lnSlotX; ticks in the same second share one X.
                     float lfStep = lnWstep / 60f;
                     if (lDateTime.Second != lPrevPrevDate.Second)
                     {
-                        lnLastTickX = lnoffsetStep + (int)(lfStep * lDateTime.Second);
+                        lnLastTickX = lnSlotX + (int)(lfStep * lDateTime.Second);
 
 
                     }
