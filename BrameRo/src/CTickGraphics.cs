@@ -431,9 +431,9 @@ namespace BrameRo
             }
             if (lbSkip)
                 return;
-            DateTime lPrevPrevDate;
+            DateTime lPrevDate;
             // a minute before the first tick, which so opens the first slot
-            lPrevPrevDate = mTickHistory[0].dtValueTime.AddMinutes(-1);
+            lPrevDate = mTickHistory[0].dtValueTime.AddMinutes(-1);
 
             // A tenth of the width rounded down to a multiple of 10 is held back, and the rest is
             // split evenly between the minute slots.
@@ -452,7 +452,7 @@ namespace BrameRo
                 CTickHistory lTickHistory = mTickHistory[i];
                 lDateTime = lTickHistory.dtValueTime;
                 // A new minute starts a new slot.
-                if (lDateTime.Minute != lPrevPrevDate.Minute)
+                if (lDateTime.Minute != lPrevDate.Minute)
                 {
                     if (lnLastTickX == -1)
                     {
@@ -479,7 +479,7 @@ namespace BrameRo
                     // Within a minute, the tick is placed by its second inside the slot started at
                     // lnSlotX; ticks in the same second share one X.
                     float lfStep = lnWstep / 60f;
-                    if (lDateTime.Second != lPrevPrevDate.Second)
+                    if (lDateTime.Second != lPrevDate.Second)
                     {
                         lnLastTickX = lnSlotX + (int)(lfStep * lDateTime.Second);
 
@@ -488,7 +488,7 @@ namespace BrameRo
                     lTickHistory.X = lnLastTickX;
                 }
                 lnLastTickX = lTickHistory.X;
-                lPrevPrevDate = lDateTime;
+                lPrevDate = lDateTime;
 
             }
         }
