@@ -177,14 +177,14 @@ namespace BrameRo
                     // draws no line.
                     for (int i = 1; i < lTickHistoryAsk.Count; i++)
                     {
-                        CTickHistory lTickHistory1 = lTickHistoryAsk[i];
-                        CTickHistory lTickHistory2 = lTickHistoryAsk[i - 1];
-                        int lnTickX1 = lTickHistory2.X;
-                        int lnTickX2 = lTickHistory1.X;
+                        CTickHistory lCurrentTick = lTickHistoryAsk[i];
+                        CTickHistory lPreviousTick = lTickHistoryAsk[i - 1];
+                        int lnTickX1 = lPreviousTick.X;
+                        int lnTickX2 = lCurrentTick.X;
                         // Screen Y grows downwards, so a price is measured up from the bottom
                         // edge; mfLocalMin maps to mArea.Bottom.
-                        int lnTickY1 = (int)(mArea.Bottom - lfScaleY * (lTickHistory2.fValue - mfLocalMin));
-                        int lnTickY2 = (int)(mArea.Bottom - lfScaleY * (lTickHistory1.fValue - mfLocalMin));
+                        int lnTickY1 = (int)(mArea.Bottom - lfScaleY * (lPreviousTick.fValue - mfLocalMin));
+                        int lnTickY2 = (int)(mArea.Bottom - lfScaleY * (lCurrentTick.fValue - mfLocalMin));
 
                         // X positions come from the time scale and may run past the right edge;
                         // they are clamped there, while Y is left unclamped.
@@ -199,12 +199,12 @@ namespace BrameRo
                     //drew Bid Line
                     for (int i = 1; i < lTickHistoryBid.Count; i++)
                     {
-                        CTickHistory lTickHistory1 = lTickHistoryBid[i];
-                        CTickHistory lTickHistory2 = lTickHistoryBid[i - 1];
-                        int lnTickX1 = lTickHistory2.X;
-                        int lnTickX2 = lTickHistory1.X;
-                        int lnTickY1 = (int)(mArea.Bottom - lfScaleY * (lTickHistory2.fValue - mfLocalMin));
-                        int lnTickY2 = (int)(mArea.Bottom - lfScaleY * (lTickHistory1.fValue - mfLocalMin));
+                        CTickHistory lCurrentTick = lTickHistoryBid[i];
+                        CTickHistory lPreviousTick = lTickHistoryBid[i - 1];
+                        int lnTickX1 = lPreviousTick.X;
+                        int lnTickX2 = lCurrentTick.X;
+                        int lnTickY1 = (int)(mArea.Bottom - lfScaleY * (lPreviousTick.fValue - mfLocalMin));
+                        int lnTickY2 = (int)(mArea.Bottom - lfScaleY * (lCurrentTick.fValue - mfLocalMin));
 
                         if (lnTickX1 > mArea.Right)
                             lnTickX1 = mArea.Right;
