@@ -222,9 +222,9 @@ namespace BrameRo
                 }
                 lGraphics.Dispose();
             }
-            catch (System.Exception f)
+            catch (System.Exception lException)
             {
-                Program.ExceptionMessage(f);
+                Program.ExceptionMessage(lException);
             }
 
         }
@@ -238,9 +238,9 @@ namespace BrameRo
                 e.Graphics.DrawImage(mBitmap, 0, miYLocation);
 
             }
-            catch (Exception f)
+            catch (Exception lException)
             {
-                Program.ExceptionMessage(f);
+                Program.ExceptionMessage(lException);
             }
         }
         //-------------------------------------------------------------------------
@@ -252,9 +252,9 @@ namespace BrameRo
                 lGraphics.DrawImage(mBitmap, 0, miYLocation);
 
             }
-            catch (Exception f)
+            catch (Exception lException)
             {
-                Program.ExceptionMessage(f);
+                Program.ExceptionMessage(lException);
             }
         }
         //-------------------------------------------------------------------------
