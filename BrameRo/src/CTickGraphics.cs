@@ -118,7 +118,6 @@ namespace BrameRo
                 // The merged history must be rebuilt before scaling and time layout, since both
                 // read mTickHistory.
                 BuildTickHistory();
-                int lnDataScaleMaxIndent = 0;
                 Graphics lGraphics = Graphics.FromImage(mBitmap);
 
                 Color lColorBackground = mForm.BackColor; ;
@@ -150,7 +149,7 @@ namespace BrameRo
                     // drawn, and DrawTimeScale assigns the X of every tick that the line drawing
                     // below uses.
                     UpdateLocalMinMax();
-                    lnDataScaleMaxIndent = DrawDataScale(lGraphics);
+                    DrawDataScale(lGraphics);
 
 
                     DrawTimeScale(lGraphics, mArea);
