@@ -21,14 +21,14 @@ namespace BrameRo
 		/// </summary>
 		public int m_nAreaCount { get { return Program.m_config.m_iAreaCount; } set { Program.m_config.m_iAreaCount = value; } }
 		
-		public int GetCanldelsCount { get { return CanldelsCount; } }
+		public int GetCandlesCount { get { return CandlesCount; } }
 		
 		CultureInfo  m_oCulture     = new CultureInfo("en-US");
 		/// <summary>
 		/// Number of candles requested at startup. Changing the instrument requests a literal 100,
 		/// not this field.
 		/// </summary>
-		int          CanldelsCount  = 100;
+		int          CandlesCount   = 100;
 		bool         m_bSymbolAreaHeightChange;
 
 
@@ -91,7 +91,7 @@ namespace BrameRo
 			}
 
 			m_oSymbol.Load();
-			m_oSymbol.RequestData(CanldelsCount);
+			m_oSymbol.RequestData(CandlesCount);
 			// Opens on the newest 30 candles. With fewer than 30 candles the start index is
 			// clamped to 0.
 			m_nScreenDataPoints = 30;
