@@ -25,8 +25,7 @@ namespace BrameRo
 		
 		CultureInfo  m_oCulture     = new CultureInfo("en-US");
 		/// <summary>
-		/// Number of candles requested at startup. Changing the instrument requests a literal 100,
-		/// not this field.
+		/// Number of candles requested at startup and when the instrument is changed.
 		/// </summary>
 		int          CandlesCount   = 100;
 		bool         m_bSymbolAreaHeightChange;
@@ -2056,7 +2055,7 @@ namespace BrameRo
 			CIndicator.ClearLinesData();
 			
 			m_oSymbol.Load();
-			m_oSymbol.RequestData(100);
+			m_oSymbol.RequestData(CandlesCount);
 
 			bool bSubscribed = false;
 			// Checks whether any tick field of the new name is already subscribed. If not, both A
