@@ -472,7 +472,7 @@ namespace BrameRo
 				if (c1 < 0) { c1 = 0; }
 				if (c2 < 0) { c2 = 0; }
 				if (c3 < 0) { c3 = 0; }
-				Color oKKK = Color.FromArgb(c1, c2, c3);
+				Color oDarkGridColor = Color.FromArgb(c1, c2, c3);
 
 				Color oFontColor = Program.m_config.m_cFontColor;
 				c1 = oFontColor.R - 40;
@@ -481,12 +481,12 @@ namespace BrameRo
 				if (c1 < 0) { c1 = 0; }
 				if (c2 < 0) { c2 = 0; }
 				if (c3 < 0) { c3 = 0; }
-				Color oFKKK = Color.FromArgb(c1, c2, c3);
+				Color oDarkFontColor = Color.FromArgb(c1, c2, c3);
 
 				Pen gridPen1          = new Pen(scaleColor);
-				Pen gridPen2          = new Pen(oKKK);
+				Pen gridPen2          = new Pen(oDarkGridColor);
 				Brush blackTextBrush  = new SolidBrush(oFontColor);
-				Brush grayTextBrush   = new SolidBrush(oFKKK);
+				Brush grayTextBrush   = new SolidBrush(oDarkFontColor);
 				
 				// Skips all grid drawing while the range still holds its sentinels. This happens
 				// when no real candle is visible.
