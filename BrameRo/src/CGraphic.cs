@@ -466,22 +466,22 @@ namespace BrameRo
 			{
 				// Second grid and text colour: each channel darkened by 40 and clamped at 0, so a
 				// dark theme cannot underflow FromArgb.
-				int c1 = scaleColor.R - 40;
-				int c2 = scaleColor.G - 40;
-				int c3 = scaleColor.B - 40;
-				if (c1 < 0) { c1 = 0; }
-				if (c2 < 0) { c2 = 0; }
-				if (c3 < 0) { c3 = 0; }
-				Color oDarkGridColor = Color.FromArgb(c1, c2, c3);
+				int nRed = scaleColor.R - 40;
+				int nGreen = scaleColor.G - 40;
+				int nBlue = scaleColor.B - 40;
+				if (nRed < 0) { nRed = 0; }
+				if (nGreen < 0) { nGreen = 0; }
+				if (nBlue < 0) { nBlue = 0; }
+				Color oDarkGridColor = Color.FromArgb(nRed, nGreen, nBlue);
 
 				Color oFontColor = Program.m_config.m_cFontColor;
-				c1 = oFontColor.R - 40;
-				c2 = oFontColor.G - 40;
-				c3 = oFontColor.B - 40;
-				if (c1 < 0) { c1 = 0; }
-				if (c2 < 0) { c2 = 0; }
-				if (c3 < 0) { c3 = 0; }
-				Color oDarkFontColor = Color.FromArgb(c1, c2, c3);
+				nRed = oFontColor.R - 40;
+				nGreen = oFontColor.G - 40;
+				nBlue = oFontColor.B - 40;
+				if (nRed < 0) { nRed = 0; }
+				if (nGreen < 0) { nGreen = 0; }
+				if (nBlue < 0) { nBlue = 0; }
+				Color oDarkFontColor = Color.FromArgb(nRed, nGreen, nBlue);
 
 				Pen gridPen1          = new Pen(scaleColor);
 				Pen gridPen2          = new Pen(oDarkGridColor);
