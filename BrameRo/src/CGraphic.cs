@@ -413,13 +413,12 @@ namespace BrameRo
 			float minstep = (float)Math.Pow(10, -m_oSymbol.oInstrument.nPrecisionDigits);
 			// Number of labels that fit in the price pane at the font height plus 4 px spacing.
 			int   maxCount = (int)(Program.m_config.m_nSymbolAreaHeight / (size.Height + 4));
-			// Labels are confined to the range shrunk by 2% at each end. Note that priceUp is the
-			// lower bound and priceDown the upper bound.
+			// Labels are confined to the range shrunk by 2% at each end.
 			float distance = (float)((m_fLocalMax - m_fLocalMin) * 0.02);
-			float priceUp = m_fLocalMin + distance;
-			float priceDown = m_fLocalMax - distance;
+			float priceLow = m_fLocalMin + distance;
+			float priceHigh = m_fLocalMax - distance;
 
-			float pricestep = (priceDown - priceUp) / maxCount;
+			float pricestep = (priceHigh - priceLow) / maxCount;
 			float powStep;
 
 			// Rounds the raw step up to a round value: 10^k, then halves it up to twice while it
@@ -454,11 +453,11 @@ namespace BrameRo
 			// Snaps both bounds onto multiples of the step. The sign-dependent offsets make the
 			// (int) cast, which truncates toward zero, round in the same direction for negative
 			// prices.
-			priceUp = (int)(priceUp / pricestep + (priceUp < 0 ? -0.5 : 1.0) - 1) * pricestep;
-			priceDown = (int)(priceDown / pricestep - (priceDown < 0 ? 2.0 : 1.0) + 1) * pricestep;
+			priceLow = (int)(priceLow / pricestep + (priceLow < 0 ? -0.5 : 1.0) - 1) * pricestep;
+			priceHigh = (int)(priceHigh / pricestep - (priceHigh < 0 ? 2.0 : 1.0) + 1) * pricestep;
 	
 			// The +0.2 absorbs float error in the division, so 9.9999 steps counts as 9, not 8.
-			int   count    = (int)((priceDown - priceUp) / pricestep + 0.2);
+			int   count    = (int)((priceHigh - priceLow) / pricestep + 0.2);
 			// Pixels per price unit in the price pane. It divides by zero when max equals min, for
 			// example when all visible candles are identical and flat.
 			float kY       = Program.m_config.m_nSymbolAreaHeight / (m_fLocalMax - m_fLocalMin);
@@ -492,7 +491,7 @@ namespace BrameRo
 				// when no real candle is visible.
 				if (m_fLocalMax != float.MinValue && m_fLocalMin != float.MaxValue)
 				{
-					float   kPrice = priceUp;
+					float   kPrice = priceLow;
 					for (int i=0; i < count; i++)
 					{
 						// The step is added before the first use, so the first line is one step
