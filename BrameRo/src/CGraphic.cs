@@ -665,13 +665,13 @@ namespace BrameRo
 					}
 				}
 				
-				int tmp1;
+				int seconds;
 				// Span in seconds picks the tick spacing. Over 86400 (a day) ticks fall at 0h and
 				// 12h; over 18 h every 6 h; over 7 h every 3 h; over 3 h every hour; over 1 h
 				// every 30 min; over 20 min every 10 min; over 5 min every 5 min; otherwise every
 				// minute.
-				tmp1 = (int)timeDelta.TotalSeconds;
-				if (tmp1 > 86400) {
+				seconds = (int)timeDelta.TotalSeconds;
+				if (seconds > 86400) {
 					oldX      = 0;
 					oldDate   = startDate;
 					// Starts at -1 to read the candle just left of the window. A boundary that
@@ -714,7 +714,7 @@ namespace BrameRo
 						g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
 					}
 				}
-				else if (tmp1 > 64800)  //18 hours
+				else if (seconds > 64800)  //18 hours
 				{
 					oldX      = 0;
 					oldDate   = startDate;
@@ -757,7 +757,7 @@ namespace BrameRo
 						}
 					}
 				}
-				else if (tmp1 > 25200)  //7 hours
+				else if (seconds > 25200)  //7 hours
 				{
 					oldX      = 0;
 					oldDate   = startDate;
@@ -798,7 +798,7 @@ namespace BrameRo
 						}
 					}
 				}
-				else if (tmp1 > 10800)  //3 hours
+				else if (seconds > 10800)  //3 hours
 				{
 					oldX      = 0;
 					oldDate   = startDate;
@@ -843,7 +843,7 @@ namespace BrameRo
 						}
 					}
 				}
-				else if (tmp1 > 3600)
+				else if (seconds > 3600)
 				{
 					oldX      = 0;
 					oldDate   = startDate;
@@ -884,7 +884,7 @@ namespace BrameRo
 						}
 					}
 				}
-				else if (tmp1 > 1200)
+				else if (seconds > 1200)
 				{
 					oldX      = 0;
 					oldDate   = startDate;
@@ -925,7 +925,7 @@ namespace BrameRo
 						}
 					}
 				}
-				else if (tmp1 > 300)
+				else if (seconds > 300)
 				{
 					oldX      = 0;
 					oldDate   = startDate;
