@@ -599,7 +599,7 @@ namespace BrameRo
 			// candle, matching Update.
 			float     kX         = 0.9f * r.Width / m_nScreenDataPoints;
 			int       x, oldX;
-			Brush     bT         = new SolidBrush(Program.m_config.m_cFontColor);
+			Brush     textBrush  = new SolidBrush(Program.m_config.m_cFontColor);
 
 			TimeSpan timeDelta = dtDateTime.Subtract(startDate);
 			// Whole days only. A 4 day 23 hour span still counts as 4 and takes the intraday
@@ -614,7 +614,7 @@ namespace BrameRo
 				{
 					str  = startDate.ToString("dd MMM yyyy");
 					size = g.MeasureString(str, drawFont);
-					g.DrawString(str, drawFont, bT, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
+					g.DrawString(str, drawFont, textBrush, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
 				}
 				else
 				{
@@ -640,11 +640,11 @@ namespace BrameRo
 									str   = oldDate.ToString("dd");
 									size  = g.MeasureString(str, drawFont);
 									if (size.Width < (x - oldX))
-										g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+										g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 								}
 								else
 								{
-									g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+									g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 
 								}
 							}
@@ -661,7 +661,7 @@ namespace BrameRo
 					{
 						str   = oldDate.ToString("dd MMM");
 						size  = g.MeasureString(str, drawFont);
-						g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+						g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 					}
 				}
 				
@@ -697,7 +697,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH") + "h";
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -711,7 +711,7 @@ namespace BrameRo
 					{
 						str   = oldDate.ToString("HH") + "h";
 						size  = g.MeasureString(str, drawFont);
-						g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+						g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 					}
 				}
 				else if (seconds > 64800)  //18 hours
@@ -735,7 +735,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH:mm");
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -753,7 +753,7 @@ namespace BrameRo
 						// run past the right edge.
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
@@ -778,7 +778,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH:mm");
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -794,7 +794,7 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
@@ -824,7 +824,7 @@ namespace BrameRo
 										size  = g.MeasureString(str, drawFont);
 									}
 									if (size.Width < (x - oldX))
-										g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+										g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 								}
 								
 								oldX      = x;
@@ -839,7 +839,7 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
@@ -864,7 +864,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH:mm");
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -880,7 +880,7 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
@@ -905,7 +905,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH:mm");
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -921,7 +921,7 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
@@ -945,7 +945,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH:mm");
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -961,7 +961,7 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
@@ -983,7 +983,7 @@ namespace BrameRo
 									str   = oldDate.ToString("HH:mm");
 									size  = g.MeasureString(str, drawFont);
 									if (size.Width < (x - oldX))
-										g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+										g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 								}
 								
 								oldX      = x;
@@ -998,7 +998,7 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}				
@@ -1013,7 +1013,7 @@ namespace BrameRo
 					{
 						str  = startDate.ToString("MMM yyyy");
 						size = g.MeasureString(str, drawFont);
-						g.DrawString(str, drawFont, bT, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
+						g.DrawString(str, drawFont, textBrush, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
 					}
 					else
 					{
@@ -1039,11 +1039,11 @@ namespace BrameRo
 											str   = oldDate.ToString("MMM");
 											size  = g.MeasureString(str, drawFont);
 											if (size.Width < (x - oldX))
-												g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+												g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 										}
 										else
 										{
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 										}
 									}
 									oldX      = x;
@@ -1055,7 +1055,7 @@ namespace BrameRo
 						if (oldX != 0)
 						{
 							str   = oldDate.ToString("MMM yyyy");
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 						}
 					}
 
@@ -1085,7 +1085,7 @@ namespace BrameRo
 										}
 	
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 									}
 	
 									oldX      = x;
@@ -1098,7 +1098,7 @@ namespace BrameRo
 						if (oldX != 0)
 						{
 							str  = oldDate.ToString("dd.MM");
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 						}
 					}
 					else
@@ -1125,7 +1125,7 @@ namespace BrameRo
 										}
 	
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 									}
 	
 									oldX      = x;
@@ -1138,7 +1138,7 @@ namespace BrameRo
 						if (oldX != 0)
 						{
 							str  = oldDate.ToString("dd.MM");
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 						}
 					}
 				}
@@ -1151,7 +1151,7 @@ namespace BrameRo
 					{
 						str  = startDate.ToString("yyyy");
 						size = g.MeasureString(str, drawFont);
-						g.DrawString(str, drawFont, bT, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
+						g.DrawString(str, drawFont, textBrush, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
 					}
 					else
 					{
@@ -1170,7 +1170,7 @@ namespace BrameRo
 									if (oldX != 0)
 									{
 										str   = oldDate.ToString("yyyy");
-										g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+										g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 									}
 									oldX      = x;
 									g.DrawLine(gridPen1, x, r.Top - t, x, r.Bottom);
@@ -1182,7 +1182,7 @@ namespace BrameRo
 						if (oldX != 0)
 						{
 							str  = oldDate.ToString("yyyy");
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 						}					
 					}
 					if (period < 900)
@@ -1205,7 +1205,7 @@ namespace BrameRo
 										{
 											str   = oldDate.ToString("MMM");
 											size  = g.MeasureString(str, drawFont);
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 										}
 	
 										oldX      = x;
@@ -1218,7 +1218,7 @@ namespace BrameRo
 							if (oldX != 0)
 							{
 								str  = oldDate.ToString("MMM");
-								g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+								g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 							}					
 						} 
 						else if (period > 240)
@@ -1239,7 +1239,7 @@ namespace BrameRo
 										{
 											str   = oldDate.ToString("MMM");
 											size  = g.MeasureString(str, drawFont);
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 										}
 	
 										oldX      = x;
@@ -1252,7 +1252,7 @@ namespace BrameRo
 							if (oldX != 0)
 							{
 								str  = oldDate.ToString("MMM");
-								g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+								g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 							}					
 						}
 						else
@@ -1274,7 +1274,7 @@ namespace BrameRo
 										{
 											str   = oldDate.ToString("MMM");
 											size  = g.MeasureString(str, drawFont);
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 										}
 
 										oldX      = x;
@@ -1287,7 +1287,7 @@ namespace BrameRo
 							if (oldX != 0)
 							{
 								str  = oldDate.ToString("MMM");
-								g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+								g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 							}					
 						}
 					}
