@@ -1809,7 +1809,7 @@ namespace BrameRo
 				
 				if (dif != 0)
 				{
-					int   tmpStartIndex = m_nStartIndex;
+					int   nPrevStartIndex = m_nStartIndex;
 					m_nStartIndex += dif;
 					if (m_nStartIndex < 0)
 					{
@@ -1823,7 +1823,7 @@ namespace BrameRo
 						m_nStartIndex = m_oSymbol.m_arData.Count - m_nScreenDataPoints;
 					}
 
-					if (tmpStartIndex != m_nStartIndex)
+					if (nPrevStartIndex != m_nStartIndex)
 					{
 						m_oForm.UpdateGraphic();
 					}
