@@ -1656,7 +1656,7 @@ namespace BrameRo
 						g.DrawLine(redPen1, rAreasRect.Left, y, rAreasRect.Right, y);
 
 						Font drawFont1 = new Font("Tahoma", Program.m_config.FontSize, FontStyle.Regular);
-						string     str     = ((float)candle1.fClose).ToString("F" + m_oSymbol.oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+						string     str     = candle1.fClose.ToString("F" + m_oSymbol.oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 						strSize = g.MeasureString(str, drawFont1);
 						int   sHeight = (int)strSize.Height;
 
@@ -1853,11 +1853,11 @@ namespace BrameRo
 
 				if (m_nSetControlPoints > 0 && Program.m_config.m_arLineStudies.Count > 0)
 				{
-					CLineStudy oLineStudy = (CLineStudy)Program.m_config.m_arLineStudies[Program.m_config.m_arLineStudies.Count - 1];
+					CLineStudy oLineStudy = Program.m_config.m_arLineStudies[Program.m_config.m_arLineStudies.Count - 1];
 					// Control points are filled in order: with 3 points and 3 remaining, the first
 					// click fills point 0.
 					int        nControlPointNumber = oLineStudy.m_arControlPoints.Count - m_nSetControlPoints;
-					CControlPoint      oControlPoint       = (CControlPoint)oLineStudy.m_arControlPoints[nControlPointNumber];
+					CControlPoint      oControlPoint       = oLineStudy.m_arControlPoints[nControlPointNumber];
 
 					oControlPoint.m_nIndex      = m_nLastClickedIndex;
 
@@ -2497,7 +2497,7 @@ namespace BrameRo
 			// by the removal. Area 0, the price pane, is never matched.
 			for (int i = 0; i < Program.m_config.m_arLineStudies.Count; i++)
 			{
-				CLineStudy oLineStudy = (CLineStudy)Program.m_config.m_arLineStudies[i];
+				CLineStudy oLineStudy = Program.m_config.m_arLineStudies[i];
 				if (oLineStudy.m_nArea == oIndicator.m_nArea && oIndicator.m_nArea != 0)
 				{
 					DeleteLineStudy(oLineStudy);
