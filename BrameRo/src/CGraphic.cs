@@ -1658,19 +1658,19 @@ namespace BrameRo
 						Font drawFont1 = new Font("Tahoma", Program.m_config.FontSize, FontStyle.Regular);
 						string     str     = candle1.fClose.ToString("F" + m_oSymbol.oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 						strSize = g.MeasureString(str, drawFont1);
-						int   sHeight = (int)strSize.Height;
+						int   nTextHeight = (int)strSize.Height;
 
 						if (m_nRightScaleWidth != 0)
 						{
-							g.FillRectangle(redBrush, rAreasRect.Right, y - (sHeight / 2), m_nRightScaleWidth, sHeight);
-							g.DrawString(str, drawFont1, new SolidBrush(Color.White), rAreasRect.Right + 2, y - (sHeight / 2));
+							g.FillRectangle(redBrush, rAreasRect.Right, y - (nTextHeight / 2), m_nRightScaleWidth, nTextHeight);
+							g.DrawString(str, drawFont1, new SolidBrush(Color.White), rAreasRect.Right + 2, y - (nTextHeight / 2));
 						}
 						// The left marker is drawn only when the left scale has a width. Every
 						// path leaves the loop after the first real candle.
 						if (m_nLeftScaleWidth == 0)
 							break;
-						g.FillRectangle(redBrush, rAreasRect.Left - m_nLeftScaleWidth, y - (sHeight / 2), m_nLeftScaleWidth, sHeight);
-						g.DrawString(str, drawFont1, new SolidBrush(Color.White), rAreasRect.Left - m_nLeftScaleWidth + 2, y - (sHeight / 2));
+						g.FillRectangle(redBrush, rAreasRect.Left - m_nLeftScaleWidth, y - (nTextHeight / 2), m_nLeftScaleWidth, nTextHeight);
+						g.DrawString(str, drawFont1, new SolidBrush(Color.White), rAreasRect.Left - m_nLeftScaleWidth + 2, y - (nTextHeight / 2));
 						break;
 					}
 				}
