@@ -86,17 +86,14 @@ namespace BrameRo
 		/// </summary>
 		public static void ChangeModeByNorm(int CurrentOrient, int OrderToOrient)
 		{
-			// This dm is built but never passed anywhere; ChangeMode builds its own.
-			devicemodeW dm = new devicemodeW();
-            dm.dmFields = DM_Fields.DM_DISPLAYORIENTATION;
-            int l = OrderToOrient - CurrentOrient;
-            if (l >= 0)
+            int nDifference = OrderToOrient - CurrentOrient;
+            if (nDifference >= 0)
             {
-                ChangeMode((CurrentOrient + l) % 360);
+                ChangeMode((CurrentOrient + nDifference) % 360);
             }
             else
             {
-                ChangeMode((CurrentOrient + 360 + l) % 360);
+                ChangeMode((CurrentOrient + 360 + nDifference) % 360);
             }          
         }
 	}

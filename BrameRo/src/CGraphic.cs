@@ -21,14 +21,13 @@ namespace BrameRo
 		/// </summary>
 		public int m_nAreaCount { get { return Program.m_config.m_iAreaCount; } set { Program.m_config.m_iAreaCount = value; } }
 		
-		public int GetCanldelsCount { get { return CanldelsCount; } }
+		public int GetCandlesCount { get { return CandlesCount; } }
 		
 		CultureInfo  m_oCulture     = new CultureInfo("en-US");
 		/// <summary>
-		/// Number of candles requested at startup. Changing the instrument requests a literal 100,
-		/// not this field.
+		/// Number of candles requested at startup and when the instrument is changed.
 		/// </summary>
-		int          CanldelsCount  = 100;
+		int          CandlesCount   = 100;
 		bool         m_bSymbolAreaHeightChange;
 
 
@@ -91,7 +90,7 @@ namespace BrameRo
 			}
 
 			m_oSymbol.Load();
-			m_oSymbol.RequestData(CanldelsCount);
+			m_oSymbol.RequestData(CandlesCount);
 			// Opens on the newest 30 candles. With fewer than 30 candles the start index is
 			// clamped to 0.
 			m_nScreenDataPoints = 30;
@@ -414,13 +413,12 @@ namespace BrameRo
 			float minstep = (float)Math.Pow(10, -m_oSymbol.oInstrument.nPrecisionDigits);
 			// Number of labels that fit in the price pane at the font height plus 4 px spacing.
 			int   maxCount = (int)(Program.m_config.m_nSymbolAreaHeight / (size.Height + 4));
-			// Labels are confined to the range shrunk by 2% at each end. Note that priceUp is the
-			// lower bound and priceDown the upper bound.
+			// Labels are confined to the range shrunk by 2% at each end.
 			float distance = (float)((m_fLocalMax - m_fLocalMin) * 0.02);
-			float priceUp = m_fLocalMin + distance;
-			float priceDown = m_fLocalMax - distance;
+			float priceLow = m_fLocalMin + distance;
+			float priceHigh = m_fLocalMax - distance;
 
-			float pricestep = (priceDown - priceUp) / maxCount;
+			float pricestep = (priceHigh - priceLow) / maxCount;
 			float powStep;
 
 			// Rounds the raw step up to a round value: 10^k, then halves it up to twice while it
@@ -455,11 +453,11 @@ namespace BrameRo
 			// Snaps both bounds onto multiples of the step. The sign-dependent offsets make the
 			// (int) cast, which truncates toward zero, round in the same direction for negative
 			// prices.
-			priceUp = (int)(priceUp / pricestep + (priceUp < 0 ? -0.5 : 1.0) - 1) * pricestep;
-			priceDown = (int)(priceDown / pricestep - (priceDown < 0 ? 2.0 : 1.0) + 1) * pricestep;
+			priceLow = (int)(priceLow / pricestep + (priceLow < 0 ? -0.5 : 1.0) - 1) * pricestep;
+			priceHigh = (int)(priceHigh / pricestep - (priceHigh < 0 ? 2.0 : 1.0) + 1) * pricestep;
 	
 			// The +0.2 absorbs float error in the division, so 9.9999 steps counts as 9, not 8.
-			int   count    = (int)((priceDown - priceUp) / pricestep + 0.2);
+			int   count    = (int)((priceHigh - priceLow) / pricestep + 0.2);
 			// Pixels per price unit in the price pane. It divides by zero when max equals min, for
 			// example when all visible candles are identical and flat.
 			float kY       = Program.m_config.m_nSymbolAreaHeight / (m_fLocalMax - m_fLocalMin);
@@ -467,33 +465,33 @@ namespace BrameRo
 			{
 				// Second grid and text colour: each channel darkened by 40 and clamped at 0, so a
 				// dark theme cannot underflow FromArgb.
-				int c1 = scaleColor.R - 40;
-				int c2 = scaleColor.G - 40;
-				int c3 = scaleColor.B - 40;
-				if (c1 < 0) { c1 = 0; }
-				if (c2 < 0) { c2 = 0; }
-				if (c3 < 0) { c3 = 0; }
-				Color oKKK = Color.FromArgb(c1, c2, c3);
+				int nRed = scaleColor.R - 40;
+				int nGreen = scaleColor.G - 40;
+				int nBlue = scaleColor.B - 40;
+				if (nRed < 0) { nRed = 0; }
+				if (nGreen < 0) { nGreen = 0; }
+				if (nBlue < 0) { nBlue = 0; }
+				Color oDarkGridColor = Color.FromArgb(nRed, nGreen, nBlue);
 
 				Color oFontColor = Program.m_config.m_cFontColor;
-				c1 = oFontColor.R - 40;
-				c2 = oFontColor.G - 40;
-				c3 = oFontColor.B - 40;
-				if (c1 < 0) { c1 = 0; }
-				if (c2 < 0) { c2 = 0; }
-				if (c3 < 0) { c3 = 0; }
-				Color oFKKK = Color.FromArgb(c1, c2, c3);
+				nRed = oFontColor.R - 40;
+				nGreen = oFontColor.G - 40;
+				nBlue = oFontColor.B - 40;
+				if (nRed < 0) { nRed = 0; }
+				if (nGreen < 0) { nGreen = 0; }
+				if (nBlue < 0) { nBlue = 0; }
+				Color oDarkFontColor = Color.FromArgb(nRed, nGreen, nBlue);
 
 				Pen gridPen1          = new Pen(scaleColor);
-				Pen gridPen2          = new Pen(oKKK);
+				Pen gridPen2          = new Pen(oDarkGridColor);
 				Brush blackTextBrush  = new SolidBrush(oFontColor);
-				Brush grayTextBrush   = new SolidBrush(oFKKK);
+				Brush grayTextBrush   = new SolidBrush(oDarkFontColor);
 				
 				// Skips all grid drawing while the range still holds its sentinels. This happens
 				// when no real candle is visible.
 				if (m_fLocalMax != float.MinValue && m_fLocalMin != float.MaxValue)
 				{
-					float   kPrice = priceUp;
+					float   kPrice = priceLow;
 					for (int i=0; i < count; i++)
 					{
 						// The step is added before the first use, so the first line is one step
@@ -601,7 +599,7 @@ namespace BrameRo
 			// candle, matching Update.
 			float     kX         = 0.9f * r.Width / m_nScreenDataPoints;
 			int       x, oldX;
-			Brush     bT         = new SolidBrush(Program.m_config.m_cFontColor);
+			Brush     textBrush  = new SolidBrush(Program.m_config.m_cFontColor);
 
 			TimeSpan timeDelta = dtDateTime.Subtract(startDate);
 			// Whole days only. A 4 day 23 hour span still counts as 4 and takes the intraday
@@ -616,7 +614,7 @@ namespace BrameRo
 				{
 					str  = startDate.ToString("dd MMM yyyy");
 					size = g.MeasureString(str, drawFont);
-					g.DrawString(str, drawFont, bT, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
+					g.DrawString(str, drawFont, textBrush, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
 				}
 				else
 				{
@@ -642,11 +640,11 @@ namespace BrameRo
 									str   = oldDate.ToString("dd");
 									size  = g.MeasureString(str, drawFont);
 									if (size.Width < (x - oldX))
-										g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+										g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 								}
 								else
 								{
-									g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+									g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 
 								}
 							}
@@ -663,17 +661,17 @@ namespace BrameRo
 					{
 						str   = oldDate.ToString("dd MMM");
 						size  = g.MeasureString(str, drawFont);
-						g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+						g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 					}
 				}
 				
-				int tmp1;
+				int seconds;
 				// Span in seconds picks the tick spacing. Over 86400 (a day) ticks fall at 0h and
 				// 12h; over 18 h every 6 h; over 7 h every 3 h; over 3 h every hour; over 1 h
 				// every 30 min; over 20 min every 10 min; over 5 min every 5 min; otherwise every
 				// minute.
-				tmp1 = (int)timeDelta.TotalSeconds;
-				if (tmp1 > 86400) {
+				seconds = (int)timeDelta.TotalSeconds;
+				if (seconds > 86400) {
 					oldX      = 0;
 					oldDate   = startDate;
 					// Starts at -1 to read the candle just left of the window. A boundary that
@@ -699,7 +697,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH") + "h";
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -713,10 +711,10 @@ namespace BrameRo
 					{
 						str   = oldDate.ToString("HH") + "h";
 						size  = g.MeasureString(str, drawFont);
-						g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+						g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 					}
 				}
-				else if (tmp1 > 64800)  //18 hours
+				else if (seconds > 64800)  //18 hours
 				{
 					oldX      = 0;
 					oldDate   = startDate;
@@ -737,7 +735,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH:mm");
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -755,11 +753,11 @@ namespace BrameRo
 						// run past the right edge.
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
-				else if (tmp1 > 25200)  //7 hours
+				else if (seconds > 25200)  //7 hours
 				{
 					oldX      = 0;
 					oldDate   = startDate;
@@ -780,7 +778,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH:mm");
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -796,11 +794,11 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
-				else if (tmp1 > 10800)  //3 hours
+				else if (seconds > 10800)  //3 hours
 				{
 					oldX      = 0;
 					oldDate   = startDate;
@@ -826,7 +824,7 @@ namespace BrameRo
 										size  = g.MeasureString(str, drawFont);
 									}
 									if (size.Width < (x - oldX))
-										g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+										g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 								}
 								
 								oldX      = x;
@@ -841,11 +839,11 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
-				else if (tmp1 > 3600)
+				else if (seconds > 3600)
 				{
 					oldX      = 0;
 					oldDate   = startDate;
@@ -866,7 +864,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH:mm");
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -882,11 +880,11 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
-				else if (tmp1 > 1200)
+				else if (seconds > 1200)
 				{
 					oldX      = 0;
 					oldDate   = startDate;
@@ -907,7 +905,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH:mm");
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -923,11 +921,11 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
-				else if (tmp1 > 300)
+				else if (seconds > 300)
 				{
 					oldX      = 0;
 					oldDate   = startDate;
@@ -947,7 +945,7 @@ namespace BrameRo
 										str   = oldDate.ToString("HH:mm");
 										size  = g.MeasureString(str, drawFont);
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 									}
 									
 									oldX      = x;
@@ -963,7 +961,7 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}
@@ -985,7 +983,7 @@ namespace BrameRo
 									str   = oldDate.ToString("HH:mm");
 									size  = g.MeasureString(str, drawFont);
 									if (size.Width < (x - oldX))
-										g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+										g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 								}
 								
 								oldX      = x;
@@ -1000,7 +998,7 @@ namespace BrameRo
 						size  = g.MeasureString(str, drawFont);
 						if ((oldX+size.Width) < r.Right)
 						{
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50);
 						}
 					}
 				}				
@@ -1015,7 +1013,7 @@ namespace BrameRo
 					{
 						str  = startDate.ToString("MMM yyyy");
 						size = g.MeasureString(str, drawFont);
-						g.DrawString(str, drawFont, bT, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
+						g.DrawString(str, drawFont, textBrush, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
 					}
 					else
 					{
@@ -1041,11 +1039,11 @@ namespace BrameRo
 											str   = oldDate.ToString("MMM");
 											size  = g.MeasureString(str, drawFont);
 											if (size.Width < (x - oldX))
-												g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+												g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 										}
 										else
 										{
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 										}
 									}
 									oldX      = x;
@@ -1057,7 +1055,7 @@ namespace BrameRo
 						if (oldX != 0)
 						{
 							str   = oldDate.ToString("MMM yyyy");
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 						}
 					}
 
@@ -1087,7 +1085,7 @@ namespace BrameRo
 										}
 	
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 									}
 	
 									oldX      = x;
@@ -1100,7 +1098,7 @@ namespace BrameRo
 						if (oldX != 0)
 						{
 							str  = oldDate.ToString("dd.MM");
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 						}
 					}
 					else
@@ -1127,7 +1125,7 @@ namespace BrameRo
 										}
 	
 										if (size.Width < (x - oldX))
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 									}
 	
 									oldX      = x;
@@ -1140,7 +1138,7 @@ namespace BrameRo
 						if (oldX != 0)
 						{
 							str  = oldDate.ToString("dd.MM");
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 						}
 					}
 				}
@@ -1153,7 +1151,7 @@ namespace BrameRo
 					{
 						str  = startDate.ToString("yyyy");
 						size = g.MeasureString(str, drawFont);
-						g.DrawString(str, drawFont, bT, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
+						g.DrawString(str, drawFont, textBrush, r.Left + r.Width / 2 - size.Width / 2, r.Top + r.Height / 2 + 2);
 					}
 					else
 					{
@@ -1172,7 +1170,7 @@ namespace BrameRo
 									if (oldX != 0)
 									{
 										str   = oldDate.ToString("yyyy");
-										g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+										g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 									}
 									oldX      = x;
 									g.DrawLine(gridPen1, x, r.Top - t, x, r.Bottom);
@@ -1184,7 +1182,7 @@ namespace BrameRo
 						if (oldX != 0)
 						{
 							str  = oldDate.ToString("yyyy");
-							g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 2 + 2);
+							g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 2 + 2);
 						}					
 					}
 					if (period < 900)
@@ -1207,7 +1205,7 @@ namespace BrameRo
 										{
 											str   = oldDate.ToString("MMM");
 											size  = g.MeasureString(str, drawFont);
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 										}
 	
 										oldX      = x;
@@ -1220,7 +1218,7 @@ namespace BrameRo
 							if (oldX != 0)
 							{
 								str  = oldDate.ToString("MMM");
-								g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+								g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 							}					
 						} 
 						else if (period > 240)
@@ -1241,7 +1239,7 @@ namespace BrameRo
 										{
 											str   = oldDate.ToString("MMM");
 											size  = g.MeasureString(str, drawFont);
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 										}
 	
 										oldX      = x;
@@ -1254,7 +1252,7 @@ namespace BrameRo
 							if (oldX != 0)
 							{
 								str  = oldDate.ToString("MMM");
-								g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+								g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 							}					
 						}
 						else
@@ -1276,7 +1274,7 @@ namespace BrameRo
 										{
 											str   = oldDate.ToString("MMM");
 											size  = g.MeasureString(str, drawFont);
-											g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+											g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 										}
 
 										oldX      = x;
@@ -1289,7 +1287,7 @@ namespace BrameRo
 							if (oldX != 0)
 							{
 								str  = oldDate.ToString("MMM");
-								g.DrawString(str, drawFont, bT, oldX + 1, r.Top + r.Height / 50 + 2);
+								g.DrawString(str, drawFont, textBrush, oldX + 1, r.Top + r.Height / 50 + 2);
 							}					
 						}
 					}
@@ -1658,21 +1656,21 @@ namespace BrameRo
 						g.DrawLine(redPen1, rAreasRect.Left, y, rAreasRect.Right, y);
 
 						Font drawFont1 = new Font("Tahoma", Program.m_config.FontSize, FontStyle.Regular);
-						string     str     = ((float)candle1.fClose).ToString("F" + m_oSymbol.oInstrument.nPrecisionDigits.ToString(), m_oCulture);
+						string     str     = candle1.fClose.ToString("F" + m_oSymbol.oInstrument.nPrecisionDigits.ToString(), m_oCulture);
 						strSize = g.MeasureString(str, drawFont1);
-						int   sHeight = (int)strSize.Height;
+						int   nTextHeight = (int)strSize.Height;
 
 						if (m_nRightScaleWidth != 0)
 						{
-							g.FillRectangle(redBrush, rAreasRect.Right, y - (sHeight / 2), m_nRightScaleWidth, sHeight);
-							g.DrawString(str, drawFont1, new SolidBrush(Color.White), rAreasRect.Right + 2, y - (sHeight / 2));
+							g.FillRectangle(redBrush, rAreasRect.Right, y - (nTextHeight / 2), m_nRightScaleWidth, nTextHeight);
+							g.DrawString(str, drawFont1, new SolidBrush(Color.White), rAreasRect.Right + 2, y - (nTextHeight / 2));
 						}
 						// The left marker is drawn only when the left scale has a width. Every
 						// path leaves the loop after the first real candle.
 						if (m_nLeftScaleWidth == 0)
 							break;
-						g.FillRectangle(redBrush, rAreasRect.Left - m_nLeftScaleWidth, y - (sHeight / 2), m_nLeftScaleWidth, sHeight);
-						g.DrawString(str, drawFont1, new SolidBrush(Color.White), rAreasRect.Left - m_nLeftScaleWidth + 2, y - (sHeight / 2));
+						g.FillRectangle(redBrush, rAreasRect.Left - m_nLeftScaleWidth, y - (nTextHeight / 2), m_nLeftScaleWidth, nTextHeight);
+						g.DrawString(str, drawFont1, new SolidBrush(Color.White), rAreasRect.Left - m_nLeftScaleWidth + 2, y - (nTextHeight / 2));
 						break;
 					}
 				}
@@ -1811,7 +1809,7 @@ namespace BrameRo
 				
 				if (dif != 0)
 				{
-					int   tmpStartIndex = m_nStartIndex;
+					int   nPrevStartIndex = m_nStartIndex;
 					m_nStartIndex += dif;
 					if (m_nStartIndex < 0)
 					{
@@ -1825,7 +1823,7 @@ namespace BrameRo
 						m_nStartIndex = m_oSymbol.m_arData.Count - m_nScreenDataPoints;
 					}
 
-					if (tmpStartIndex != m_nStartIndex)
+					if (nPrevStartIndex != m_nStartIndex)
 					{
 						m_oForm.UpdateGraphic();
 					}
@@ -1855,11 +1853,11 @@ namespace BrameRo
 
 				if (m_nSetControlPoints > 0 && Program.m_config.m_arLineStudies.Count > 0)
 				{
-					CLineStudy oLineStudy = (CLineStudy)Program.m_config.m_arLineStudies[Program.m_config.m_arLineStudies.Count - 1];
+					CLineStudy oLineStudy = Program.m_config.m_arLineStudies[Program.m_config.m_arLineStudies.Count - 1];
 					// Control points are filled in order: with 3 points and 3 remaining, the first
 					// click fills point 0.
 					int        nControlPointNumber = oLineStudy.m_arControlPoints.Count - m_nSetControlPoints;
-					CControlPoint      oControlPoint       = (CControlPoint)oLineStudy.m_arControlPoints[nControlPointNumber];
+					CControlPoint      oControlPoint       = oLineStudy.m_arControlPoints[nControlPointNumber];
 
 					oControlPoint.m_nIndex      = m_nLastClickedIndex;
 
@@ -2056,7 +2054,7 @@ namespace BrameRo
 			CIndicator.ClearLinesData();
 			
 			m_oSymbol.Load();
-			m_oSymbol.RequestData(100);
+			m_oSymbol.RequestData(CandlesCount);
 
 			bool bSubscribed = false;
 			// Checks whether any tick field of the new name is already subscribed. If not, both A
@@ -2499,7 +2497,7 @@ namespace BrameRo
 			// by the removal. Area 0, the price pane, is never matched.
 			for (int i = 0; i < Program.m_config.m_arLineStudies.Count; i++)
 			{
-				CLineStudy oLineStudy = (CLineStudy)Program.m_config.m_arLineStudies[i];
+				CLineStudy oLineStudy = Program.m_config.m_arLineStudies[i];
 				if (oLineStudy.m_nArea == oIndicator.m_nArea && oIndicator.m_nArea != 0)
 				{
 					DeleteLineStudy(oLineStudy);

@@ -318,15 +318,15 @@ namespace BrameRo
             }
 
             //Приготовим занчения для скользящего среднего
-            List<float> Pondus = new List<float>();
+            List<float> Weights = new List<float>();
 
             // Weights 1..Level, the newest bar weighted highest, e.g. Level 3 uses 1, 2, 3 with
             // sum 6.
             for (int i = 1; i <= Level; i++)
-                Pondus.Add(i);
+                Weights.Add(i);
 
             //Результат расчетов для взвешенного окна
-            List<float> Tmp_Summ = new List<float>();
+            List<float> WeightedValues = new List<float>();
 
 
             for (int i = Start; i <= End; i++)
@@ -336,15 +336,15 @@ namespace BrameRo
                 {
                     // Maps window position j to weight index 0..Level-1, so j == i takes the top
                     // weight.
-                    Tmp_Summ.Add(Values[j] * Pondus[j - i + Level - 1]);
+                    WeightedValues.Add(Values[j] * Weights[j - i + Level - 1]);
                 }
 
                 if (Values[i] != float.MinValue)
-                    Result.Add((float)(CMathematics.SumOfArray(Tmp_Summ) / CMathematics.SumOfArray(Pondus)));
+                    Result.Add((float)(CMathematics.SumOfArray(WeightedValues) / CMathematics.SumOfArray(Weights)));
                 else
                     Result.Add(float.MinValue);
 
-                Tmp_Summ.Clear();
+                WeightedValues.Clear();
             }
             return Result;
         }
@@ -361,7 +361,7 @@ namespace BrameRo
         /// <param name="Level">Глубина расчета</param>
         /// <param name="NewValues">Новое значения по массиву</param>
         /// <returns></returns>
-        public static float GetNewPontSMA(float MA_Values, int Level, float NewValues)
+        public static float GetNewPointSMA(float MA_Values, int Level, float NewValues)
         {
             return 0;
         }

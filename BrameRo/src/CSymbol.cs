@@ -251,7 +251,7 @@ namespace BrameRo
                 {
                     // The file starts with the precision digits; they apply to the instrument only
                     // if nothing else has set its info yet.
-                    int nPrecisionDigits = (int)oReader.ReadInt32();
+                    int nPrecisionDigits = oReader.ReadInt32();
                     if (m_oInstrument.nInfoSource == INSTRUMENT_INFO_SOURCE.NONE)
                     {
                         m_oInstrument.nPrecisionDigits = nPrecisionDigits;
@@ -262,16 +262,16 @@ namespace BrameRo
                     // exit, and a missing file just leaves the data empty.
                     while (true)
                     {
-                        CCandle o = new CCandle();
-                        o.dtDateTime = DateTime.FromFileTimeUtc(oReader.ReadInt64());
-                        o.fOpen = oReader.ReadSingle();
-                        o.fHigh = oReader.ReadSingle();
-                        o.fLow = oReader.ReadSingle();
-                        o.fClose = oReader.ReadSingle();
-                        o.nVolume = oReader.ReadInt32();
+                        CCandle oCandle = new CCandle();
+                        oCandle.dtDateTime = DateTime.FromFileTimeUtc(oReader.ReadInt64());
+                        oCandle.fOpen = oReader.ReadSingle();
+                        oCandle.fHigh = oReader.ReadSingle();
+                        oCandle.fLow = oReader.ReadSingle();
+                        oCandle.fClose = oReader.ReadSingle();
+                        oCandle.nVolume = oReader.ReadInt32();
                         // Without overwrite, a loaded candle never replaces one already held for
                         // the same time.
-                        AddCandle(o, false);
+                        AddCandle(oCandle, false);
                     }
                 }
             }
@@ -506,13 +506,13 @@ namespace BrameRo
 
             return ((CCandle)m_arData[nIndex]).dtDateTime;
         }
-        public List<Single> GetListByFild(SOURCE_FIELD m_rec_Fild)
+        public List<Single> GetListByFild(SOURCE_FIELD nField)
         {
            List<Single> Lst = new List<float>();
 
            foreach (CCandle oCandle in m_arData)
            {
-               switch (m_rec_Fild)
+               switch (nField)
                {
                    case SOURCE_FIELD.CLOSE: Lst.Add(oCandle.fClose); break;
                    case SOURCE_FIELD.HIGH: Lst.Add(oCandle.fHigh); break;

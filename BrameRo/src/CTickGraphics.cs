@@ -60,15 +60,15 @@ namespace BrameRo
             SizeF lSizeDot = new SizeF();
             lSizeDot = lGraphics.MeasureString(".", lFont);
 
-            // Named width but used as the top offset of the plot area: about 2.2 text lines leave
-            // room for the caption above the grid.
-            int width = (int)(lSize.Height * 2.2);
-            int height = (int)(lSize.Height * 3.7);
+            // The top offset of the plot area: about 2.2 text lines leave room for the caption
+            // above the grid.
+            int lnTopMargin = (int)(lSize.Height * 2.2);
+            int lnVerticalMargin = (int)(lSize.Height * 3.7);
 
             // The left margin is the width of a sample price "0.0000" so price labels fit left of
             // the grid; for a 200x150 area with a 40x13 sample and 3-wide dot this gives X 40, Y
             // 28, width 157, height 102.
-            mArea = new Rectangle((int)(aArea.X + lSize.Width), width, aArea.Width - (int)(lSize.Width) - (int)lSizeDot.Width, aArea.Height - height);
+            mArea = new Rectangle((int)(aArea.X + lSize.Width), lnTopMargin, aArea.Width - (int)(lSize.Width) - (int)lSizeDot.Width, aArea.Height - lnVerticalMargin);
 
             mColorGrid = Color.Black;
             mColorAsk = Color.Green;
@@ -118,24 +118,21 @@ namespace BrameRo
                 // The merged history must be rebuilt before scaling and time layout, since both
                 // read mTickHistory.
                 BuildTickHistory();
-                int lnDataScaleMaxIndent = 0;
                 Graphics lGraphics = Graphics.FromImage(mBitmap);
-
-                Pen lPenBorder = new Pen(mColorGrid);
 
                 Color lColorBackground = mForm.BackColor; ;
                 lGraphics.FillRectangle(new SolidBrush(lColorBackground), 0, 0, mBitmap.Width, mBitmap.Height);
                 Font lCaptionFont = new Font("Tahoma", 8, FontStyle.Bold);
 
-                SizeF lSizeCation = new SizeF();
-                lSizeCation = lGraphics.MeasureString(lsCaptionName, lCaptionFont);
+                SizeF lSizeCaption = new SizeF();
+                lSizeCaption = lGraphics.MeasureString(lsCaptionName, lCaptionFont);
 
                 SizeF lSizeDot = new SizeF();
                 lSizeDot = lGraphics.MeasureString(".", lCaptionFont);
 
 
                 // Caption height follows the measured caption font plus 4 pixels of padding.
-                miCaptionHeight = (int)lSizeCation.Height + 4;
+                miCaptionHeight = (int)lSizeCaption.Height + 4;
 
                 miTimeScaleHeight = miCaptionHeight;
 
@@ -152,30 +149,17 @@ namespace BrameRo
                     // drawn, and DrawTimeScale assigns the X of every tick that the line drawing
                     // below uses.
                     UpdateLocalMinMax();
-                    lnDataScaleMaxIndent = DrawDataScale(lGraphics);
+                    DrawDataScale(lGraphics);
 
 
-                    Rectangle lRectTimeScale = new Rectangle(mArea.Left, mArea.Bottom,
-                                                     mArea.Width - lnDataScaleMaxIndent + 3, miTimeScaleHeight);
                     DrawTimeScale(lGraphics, mArea);
                 }
                 // Pixels per price unit over the padded range, which UpdateLocalMinMax never leaves
                 // flat while there are ticks.
-                float lfScaleY = (float)(mArea.Height / (mfLocalMax - mfLocalMin));
+                float lfScaleY = mArea.Height / (mfLocalMax - mfLocalMin);
 
                 try
                 {
-                    int lConstWidth = 398;
-                    float ly = 0.02f;
-                    float lfLocaMinb = (float)((mfLocalMax - mfLocalMin) * ly);
-
-                    float loLoMin = mfLocalMin + lfLocaMinb;
-                    float lLocaMax = mfLocalMax - lfLocaMinb;
-                    float lfScaleX = (lLocaMax - loLoMin) / lConstWidth;
-
-                    float lfScaleB = (float)mArea.Height / 396;
-
-
                     List<CTickHistory> lTickHistoryAsk = new List<CTickHistory>();
                     List<CTickHistory> lTickHistoryBid = new List<CTickHistory>();
 
@@ -192,14 +176,14 @@ namespace BrameRo
                     // draws no line.
                     for (int i = 1; i < lTickHistoryAsk.Count; i++)
                     {
-                        CTickHistory lTickHistory1 = (CTickHistory)lTickHistoryAsk[i];
-                        CTickHistory lTickHistory2 = (CTickHistory)lTickHistoryAsk[i - 1];
-                        int lnTickX1 = lTickHistory2.X;
-                        int lnTickX2 = lTickHistory1.X;
+                        CTickHistory lCurrentTick = lTickHistoryAsk[i];
+                        CTickHistory lPreviousTick = lTickHistoryAsk[i - 1];
+                        int lnTickX1 = lPreviousTick.X;
+                        int lnTickX2 = lCurrentTick.X;
                         // Screen Y grows downwards, so a price is measured up from the bottom
                         // edge; mfLocalMin maps to mArea.Bottom.
-                        int lnTickY1 = (int)(mArea.Bottom - lfScaleY * (lTickHistory2.fValue - mfLocalMin));
-                        int lnTickY2 = (int)(mArea.Bottom - lfScaleY * (lTickHistory1.fValue - mfLocalMin));
+                        int lnTickY1 = (int)(mArea.Bottom - lfScaleY * (lPreviousTick.fValue - mfLocalMin));
+                        int lnTickY2 = (int)(mArea.Bottom - lfScaleY * (lCurrentTick.fValue - mfLocalMin));
 
                         // X positions come from the time scale and may run past the right edge;
                         // they are clamped there, while Y is left unclamped.
@@ -214,12 +198,12 @@ namespace BrameRo
                     //drew Bid Line
                     for (int i = 1; i < lTickHistoryBid.Count; i++)
                     {
-                        CTickHistory lTickHistory1 = (CTickHistory)lTickHistoryBid[i];
-                        CTickHistory lTickHistory2 = (CTickHistory)lTickHistoryBid[i - 1];
-                        int lnTickX1 = lTickHistory2.X;
-                        int lnTickX2 = lTickHistory1.X;
-                        int lnTickY1 = (int)(mArea.Bottom - lfScaleY * (lTickHistory2.fValue - mfLocalMin));
-                        int lnTickY2 = (int)(mArea.Bottom - lfScaleY * (lTickHistory1.fValue - mfLocalMin));
+                        CTickHistory lCurrentTick = lTickHistoryBid[i];
+                        CTickHistory lPreviousTick = lTickHistoryBid[i - 1];
+                        int lnTickX1 = lPreviousTick.X;
+                        int lnTickX2 = lCurrentTick.X;
+                        int lnTickY1 = (int)(mArea.Bottom - lfScaleY * (lPreviousTick.fValue - mfLocalMin));
+                        int lnTickY2 = (int)(mArea.Bottom - lfScaleY * (lCurrentTick.fValue - mfLocalMin));
 
                         if (lnTickX1 > mArea.Right)
                             lnTickX1 = mArea.Right;
@@ -237,9 +221,9 @@ namespace BrameRo
                 }
                 lGraphics.Dispose();
             }
-            catch (System.Exception f)
+            catch (System.Exception lException)
             {
-                Program.ExceptionMessage(f);
+                Program.ExceptionMessage(lException);
             }
 
         }
@@ -253,9 +237,9 @@ namespace BrameRo
                 e.Graphics.DrawImage(mBitmap, 0, miYLocation);
 
             }
-            catch (Exception f)
+            catch (Exception lException)
             {
-                Program.ExceptionMessage(f);
+                Program.ExceptionMessage(lException);
             }
         }
         //-------------------------------------------------------------------------
@@ -267,9 +251,9 @@ namespace BrameRo
                 lGraphics.DrawImage(mBitmap, 0, miYLocation);
 
             }
-            catch (Exception f)
+            catch (Exception lException)
             {
-                Program.ExceptionMessage(f);
+                Program.ExceptionMessage(lException);
             }
         }
         //-------------------------------------------------------------------------
@@ -302,7 +286,7 @@ namespace BrameRo
             float lfVStep = (float)((mfLocalMax - mfLocalMin) * 0.05);
             float lfStart = mfLocalMin + lfVStep;
             float lfFinish = mfLocalMax - lfVStep;
-            float lfStep = ((float)(lfFinish - lfStart)) / lnVPoints;
+            float lfStep = (lfFinish - lfStart) / lnVPoints;
             // The raw step is rounded up to a power of ten, then halved at most twice, giving a
             // step of 1, 2.5 or 5 times a power of ten; e.g. 0.00037 becomes 0.001, then 0.0005.
             if (lfStep > lfpips)
@@ -322,10 +306,7 @@ namespace BrameRo
             }
             // The 0.2 lets a division that ends just short of lfFinish still count.
             int lnDivision = (int)(((lfFinish - lfStart) / lfStep) + 0.2);
-            float lfScaleY = ((float)lnScreenHeight) / ((float)(mfLocalMax - mfLocalMin));
-
-            Pen gridPen = new Pen(mColorGrid);
-            gridPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
+            float lfScaleY = ((float)lnScreenHeight) / (mfLocalMax - mfLocalMin);
 
             // -1 marks an empty range from UpdateLocalMinMax, in which case no grid lines are
             // drawn.
@@ -413,7 +394,6 @@ namespace BrameRo
         /// </summary>
         void DrawTimeScale(Graphics g, Rectangle r)
         {
-            Pen lPenGrid = new Pen(mColorGrid);
             bool lbSkip = false;
 
             Font lFont = new Font("Tahoma", 7, FontStyle.Regular);
@@ -450,16 +430,9 @@ namespace BrameRo
             }
             if (lbSkip)
                 return;
-            DateTime lPrevPrevDate;
+            DateTime lPrevDate;
             // a minute before the first tick, which so opens the first slot
-            lPrevPrevDate = mTickHistory[0].dtValueTime.AddMinutes(-1);
-
-            SizeF measure = new SizeF();
-            measure = g.MeasureString("000.000.0000", lFont);
-
-            float lfBarWidth = (float)r.Width * 0.9f / m_nScreenDataPoints;
-
-            int lnScreenHeight = mArea.Height;
+            lPrevDate = mTickHistory[0].dtValueTime.AddMinutes(-1);
 
             // A tenth of the width rounded down to a multiple of 10 is held back, and the rest is
             // split evenly between the minute slots.
@@ -467,20 +440,18 @@ namespace BrameRo
             int lnW = mArea.Width - lnOffsetStep;
             int lnWstep = lnW / m_nScreenDataPoints;
 
-            int lnWstep1 = lnWstep / 60;
-
             DateTime lDateTime = mTickHistory[0].dtValueTime;
 
 
             int lnPreviousX = r.Left;
             int lnLastTickX = -1;
-            int lnoffsetStep = lnPreviousX;
+            int lnSlotX = lnPreviousX;
             for (int i = 0; i < mTickHistory.Count; i++)
             {
-                CTickHistory lTickHistory = (CTickHistory)mTickHistory[i];
+                CTickHistory lTickHistory = mTickHistory[i];
                 lDateTime = lTickHistory.dtValueTime;
                 // A new minute starts a new slot.
-                if (lDateTime.Minute != lPrevPrevDate.Minute)
+                if (lDateTime.Minute != lPrevDate.Minute)
                 {
                     if (lnLastTickX == -1)
                     {
@@ -498,25 +469,25 @@ namespace BrameRo
                     SizeF lSize = g.MeasureString(lsData, lFont);
                     g.DrawString(lsData, lFont,
                              new SolidBrush(mColorGrid), lnPreviousX, (int)(r.Bottom + lSize.Height / 2));
-                    lnoffsetStep = lnPreviousX;
+                    lnSlotX = lnPreviousX;
                     lnPreviousX += lnWstep;
 
                 }
                 else
                 {
                     // Within a minute, the tick is placed by its second inside the slot started at
-                    // lnoffsetStep; ticks in the same second share one X.
+                    // lnSlotX; ticks in the same second share one X.
                     float lfStep = lnWstep / 60f;
-                    if (lDateTime.Second != lPrevPrevDate.Second)
+                    if (lDateTime.Second != lPrevDate.Second)
                     {
-                        lnLastTickX = lnoffsetStep + (int)(lfStep * lDateTime.Second);
+                        lnLastTickX = lnSlotX + (int)(lfStep * lDateTime.Second);
 
 
                     }
                     lTickHistory.X = lnLastTickX;
                 }
                 lnLastTickX = lTickHistory.X;
-                lPrevPrevDate = lDateTime;
+                lPrevDate = lDateTime;
 
             }
         }
