@@ -272,7 +272,7 @@ namespace BrameRo.Indicators
             int nSteps1 = (int)(((fMax - fMin) / fStep) + 0.2);
 
             // Pixels per value unit, measured over the full padded range.
-            float fRir = (float)rect.Height / (m_fLocalMax - m_fLocalMin);
+            float fScale = (float)rect.Height / (m_fLocalMax - m_fLocalMin);
 
             Color oGridColor = Program.m_config.m_cGridColor;
             // The darker shade is 40 lower per channel, clamped at 0.
@@ -306,7 +306,7 @@ namespace BrameRo.Indicators
                     // The first tick drawn is one step above fMin.
                     fTick = fTick + fStep;
 
-                    int y = (int)(rect.Bottom - (fRir * (fTick - m_fLocalMin))) + 1;
+                    int y = (int)(rect.Bottom - (fScale * (fTick - m_fLocalMin))) + 1;
                     // Ticks landing on or outside the panel edges get no line or label.
                     if (y > rect.Top && y < rect.Bottom)
                     {
