@@ -244,9 +244,9 @@ namespace BrameRo.Indicators
             // Number of labels that fit, allowing 4 pixels between text rows.
             int nSteps = (int)(nHeight / (size.Height + 4));
             // Ticks are chosen from a range inset by 2% of the padded span.
-            float fColorMinMax = (float)((m_fLocalMax - m_fLocalMin) * 0.02);
-            float fMin = m_fLocalMin + fColorMinMax;
-            float fMax = m_fLocalMax - fColorMinMax;
+            float fInset = (float)((m_fLocalMax - m_fLocalMin) * 0.02);
+            float fMin = m_fLocalMin + fInset;
+            float fMax = m_fLocalMax - fInset;
             float fStep = (fMax - fMin) / nSteps;
             if (fStep > fMinStep)
             {
