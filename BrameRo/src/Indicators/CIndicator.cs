@@ -234,8 +234,7 @@ namespace BrameRo.Indicators
             int nWidth = 0;
 
             Font font = new Font("Tahoma", Program.m_config.FontSize, FontStyle.Regular);
-            SizeF size = new SizeF();
-            size = g.MeasureString("00", font);
+            SizeF size = g.MeasureString("00", font);
 
             /// y coord
             int nHeight = rect.Height;
