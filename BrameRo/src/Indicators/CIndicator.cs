@@ -449,21 +449,21 @@ namespace BrameRo.Indicators
         /// <summary>
         /// Writes each bar's candle and the first line's value to a file, one row per value.
         /// </summary>
-        public static void IndicatorInFile(CGraphic m_oGraphic, List<CIndicatorLine> m_arIndicatorLines, string name)
+        public static void IndicatorInFile(CGraphic oGraphic, List<CIndicatorLine> arIndicatorLines, string name)
         {
             // Bar data is read at the same index, so the symbol must have at least as many bars as
             // the line has values.
-            for (int k = 0; k < m_arIndicatorLines[0].m_arData.Count; k++)
+            for (int k = 0; k < arIndicatorLines[0].m_arData.Count; k++)
             {
                 // The first row is written with append false and the rest with append true, so
                 // each export starts the file anew.
                 if (k == 0)
                 {
-                    FileOut.ToText("Candle: " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).dtDateTime.ToString() + ",O " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fOpen.ToString() + ",H " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fHigh.ToString() + ",L " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fLow.ToString() + ",C " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fClose.ToString() + "; Value    " + (float)m_arIndicatorLines[0].m_arData[k], name, false);
+                    FileOut.ToText("Candle: " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).dtDateTime.ToString() + ",O " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fOpen.ToString() + ",H " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fHigh.ToString() + ",L " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fLow.ToString() + ",C " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fClose.ToString() + "; Value    " + (float)arIndicatorLines[0].m_arData[k], name, false);
                 }
                 else
                 {
-                    FileOut.ToText("Candle: " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).dtDateTime.ToString() + ",O " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fOpen.ToString() + ",H " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fHigh.ToString() + ",L " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fLow.ToString() + ",C " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fClose.ToString() + "; Value    " + (float)m_arIndicatorLines[0].m_arData[k], name, true);
+                    FileOut.ToText("Candle: " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).dtDateTime.ToString() + ",O " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fOpen.ToString() + ",H " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fHigh.ToString() + ",L " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fLow.ToString() + ",C " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fClose.ToString() + "; Value    " + (float)arIndicatorLines[0].m_arData[k], name, true);
                 }
             }
         }
