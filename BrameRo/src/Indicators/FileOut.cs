@@ -8,14 +8,14 @@ namespace BrameRo.Indicators
     static class FileOut
     {
         /// <summary>
-        /// Writes the log next to the executing assembly; first is passed as StreamWriter's append
+        /// Writes the log next to the executing assembly; append is passed as StreamWriter's append
         /// flag, so true appends and false overwrites.
         /// </summary>
-        public static void ToText(string s, string name, bool first)
+        public static void ToText(string s, string name, bool append)
         {
             string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
 
-            using (StreamWriter w = new StreamWriter(path + "\\" + name + ".log", first))
+            using (StreamWriter w = new StreamWriter(path + "\\" + name + ".log", append))
             {
                 w.WriteLine(s);
             }
