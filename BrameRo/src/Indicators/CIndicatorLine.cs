@@ -98,11 +98,11 @@ namespace BrameRo.Indicators
                     m_fLocalMin = oIndicator.m_fLocalMin;
                     m_fLocalMax = oIndicator.m_fLocalMax;
                 }
-                float nScale = 1f;
+                float fScale = 1f;
                 // A flat range would divide by zero, so the scale stays 1.
                 if (m_fLocalMax != m_fLocalMin)
                 {
-                    nScale = ((float)r.Height) / (m_fLocalMax - m_fLocalMin);
+                    fScale = ((float)r.Height) / (m_fLocalMax - m_fLocalMin);
                 }
                 Pen oPen = new Pen(m_nColor);
                 oPen.Width = m_nWidth;
@@ -149,8 +149,8 @@ namespace BrameRo.Indicators
                                                 // precision across the width.
                                                 int nX = ((int)(fDataSize / 2f)) + r.X + r.Width * (i - nStart) / nLength;
                                                 int nXPrev = ((int)(fDataSize / 2f)) + r.X + r.Width * (nPrevIndex - nStart) / nLength;
-                                                int nY = r.Bottom - (int)(nScale * (fData - m_fLocalMin));
-                                                int nYPrev = r.Bottom - (int)(nScale * (fDataPrev - m_fLocalMin));
+                                                int nY = r.Bottom - (int)(fScale * (fData - m_fLocalMin));
+                                                int nYPrev = r.Bottom - (int)(fScale * (fDataPrev - m_fLocalMin));
                                                 g.DrawLine(oPen, nX, nY, nXPrev, nYPrev);
                                             }
                                         }
@@ -166,10 +166,10 @@ namespace BrameRo.Indicators
                                         if (fData != float.MinValue)
                                         {
                                             int nX = ((int)(fDataSize / 2f)) + r.X + r.Width * (i - nStart) / nLength;
-                                            int nY = r.Bottom - (int)(nScale * (fData - m_fLocalMin));
+                                            int nY = r.Bottom - (int)(fScale * (fData - m_fLocalMin));
                                             // Bottom of the bar; this equals the zero level on the
                                             // scale, so bars rise or fall from zero.
-                                            int nY2 = r.Bottom + (int)(nScale * m_fLocalMin);
+                                            int nY2 = r.Bottom + (int)(fScale * m_fLocalMin);
 
                                             g.DrawLine(oPen, nX, nY, nX, nY2);
                                         }
@@ -191,7 +191,7 @@ namespace BrameRo.Indicators
                 // them in the range.
                 foreach (float fDoubleValue in m_arHorisontalLines)
                 {
-                    int nY = r.Bottom - (int)(nScale * (fDoubleValue - m_fLocalMin));
+                    int nY = r.Bottom - (int)(fScale * (fDoubleValue - m_fLocalMin));
                     g.DrawLine(oPen2, r.Left, nY, r.Right, nY);
                 }
                 oPen2.Dispose();
