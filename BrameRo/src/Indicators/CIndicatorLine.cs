@@ -189,9 +189,9 @@ namespace BrameRo.Indicators
                 oPen2.Width = m_nHorisontalLinesWidth;
                 // Guide levels use the same scale as the data, so UpdateLocalMinMax must include
                 // them in the range.
-                foreach (float fDoubleValue in m_arHorisontalLines)
+                foreach (float fLevel in m_arHorisontalLines)
                 {
-                    int nY = r.Bottom - (int)(fScale * (fDoubleValue - m_fLocalMin));
+                    int nY = r.Bottom - (int)(fScale * (fLevel - m_fLocalMin));
                     g.DrawLine(oPen2, r.Left, nY, r.Right, nY);
                 }
                 oPen2.Dispose();
@@ -253,15 +253,15 @@ namespace BrameRo.Indicators
                         Program.ExceptionMessage(ex);
                     }
                 }
-                foreach (float fDoubleValue in m_arHorisontalLines)
+                foreach (float fLevel in m_arHorisontalLines)
                 {
-                    if (fDoubleValue < m_fLocalMin)
+                    if (fLevel < m_fLocalMin)
                     {
-                        m_fLocalMin = fDoubleValue;
+                        m_fLocalMin = fLevel;
                     }
-                    if (fDoubleValue > m_fLocalMax)
+                    if (fLevel > m_fLocalMax)
                     {
-                        m_fLocalMax = fDoubleValue;
+                        m_fLocalMax = fLevel;
                     }
                 }
                 if (oIndicator.m_bSymbolArea)
