@@ -371,9 +371,9 @@ namespace BrameRo.Indicators
             {
                 // Each of the three values starts as "no value" and stays so when its window is
                 // too short or has a missing close.
-                float fMin1 = float.MinValue;
-                float fMin2 = float.MinValue;
-                float fMin3 = float.MinValue;
+                float fTenkan = float.MinValue;
+                float fKijun = float.MinValue;
+                float fSenkouB = float.MinValue;
                 //TENKAN SEN 9 period
                 if(i >= m_nPeriod1 - 1)
                 {
@@ -406,10 +406,10 @@ namespace BrameRo.Indicators
                     if (fMin != float.MaxValue && fMax != float.MinValue)
                     {
                         // Midpoint of the window range: high 110 and low 100 give 105.
-                        fMin1 = (fMin + fMax) / 2;
+                        fTenkan = (fMin + fMax) / 2;
                     }
                 }
-                m_arIndicatorLines[0].m_arData.Add(fMin1); 
+                m_arIndicatorLines[0].m_arData.Add(fTenkan); 
                 ///KIJUN SEN 26 period
                 if (i >= m_nPeriod2 - 1)
                 {
@@ -437,22 +437,22 @@ namespace BrameRo.Indicators
                     }
                     if (fMin != float.MaxValue && fMax != float.MinValue)
                     {
-                        fMin2 = (fMin + fMax) / 2;
+                        fKijun = (fMin + fMax) / 2;
                     }
                 }
-                m_arIndicatorLines[1].m_arData.Add(fMin2);                
-                float fSum = float.MinValue;
+                m_arIndicatorLines[1].m_arData.Add(fKijun);                
+                float fSenkouA = float.MinValue;
                 //SENKOUA
-                if (fMin1 != float.MinValue && fMin2 != float.MinValue)
+                if (fTenkan != float.MinValue && fKijun != float.MinValue)
                 {
                     // Senkou A is the mean of Tenkan and Kijun for the same candle: 105 and 101
                     // give 103. It is empty whenever either one is empty.
-                    fSum = (fMin1 + fMin2) / 2;
+                    fSenkouA = (fTenkan + fKijun) / 2;
                     
                 }
                 // Because of the padding above, this entry lands period 2 slots to the right of
                 // candle i.
-                m_arIndicatorLines[2].m_arData.Add(fSum);
+                m_arIndicatorLines[2].m_arData.Add(fSenkouA);
                 //SENKOUB
                 if (i >= m_nPeriod3 - 1)
                 {
@@ -480,10 +480,10 @@ namespace BrameRo.Indicators
                     }
                     if (fMin != float.MaxValue && fMax != float.MinValue)
                     {
-                        fMin3 = (fMin + fMax) / 2;
+                        fSenkouB = (fMin + fMax) / 2;
                     }
                 }
-                m_arIndicatorLines[3].m_arData.Add(fMin3);
+                m_arIndicatorLines[3].m_arData.Add(fSenkouB);
                 // Chinkou skips the first period 2 candles, so index k holds the close of candle k
                 // + period 2. This draws each close period 2 candles to the left of its own bar.
                 if (i >= m_nPeriod2)
@@ -531,9 +531,9 @@ namespace BrameRo.Indicators
                 // Runs exactly once, for the last candle index.
                 for (int i = m_oGraphic.m_oSymbol.m_arData.Count - 1; i < m_oGraphic.m_oSymbol.m_arData.Count; i++)
                 {
-                    float fMin1 = float.MinValue;
-                    float fMin2 = float.MinValue;
-                    float fMin3 = float.MinValue;
+                    float fTenkan = float.MinValue;
+                    float fKijun = float.MinValue;
+                    float fSenkouB = float.MinValue;
                     //TENKAN SEN 9 period
                     if (i >= m_nPeriod1 - 1)
                     {
@@ -561,10 +561,10 @@ namespace BrameRo.Indicators
                         }
                         if (fMin != float.MaxValue && fMax != float.MinValue)
                         {
-                            fMin1 = (fMin + fMax) / 2;
+                            fTenkan = (fMin + fMax) / 2;
                         }
                     }
-                    m_arIndicatorLines[0].m_arData.Add(fMin1);
+                    m_arIndicatorLines[0].m_arData.Add(fTenkan);
                     ///KIJUN SEN 26 period
                     if (i >= m_nPeriod2 - 1)
                     {
@@ -592,20 +592,20 @@ namespace BrameRo.Indicators
                         }
                         if (fMin != float.MaxValue && fMax != float.MinValue)
                         {
-                            fMin2 = (fMin + fMax) / 2;
+                            fKijun = (fMin + fMax) / 2;
                         }
                     }
-                    m_arIndicatorLines[1].m_arData.Add(fMin2);
-                    float fSum = float.MinValue;
+                    m_arIndicatorLines[1].m_arData.Add(fKijun);
+                    float fSenkouA = float.MinValue;
                     //SENKOUA
-                    if (fMin1 != float.MinValue && fMin2 != float.MinValue)
+                    if (fTenkan != float.MinValue && fKijun != float.MinValue)
                     {
-                        fSum = (fMin1 + fMin2) / 2;
+                        fSenkouA = (fTenkan + fKijun) / 2;
 
                     }
                     // Like in CalculateData, the padding at the front of this list places the new
                     // value period 2 slots ahead of its candle.
-                    m_arIndicatorLines[2].m_arData.Add(fSum);
+                    m_arIndicatorLines[2].m_arData.Add(fSenkouA);
                     //SENKOUB
                     if (i >= m_nPeriod3 - 1)
                     {
@@ -633,10 +633,10 @@ namespace BrameRo.Indicators
                         }
                         if (fMin != float.MaxValue && fMax != float.MinValue)
                         {
-                            fMin3 = (fMin + fMax) / 2;
+                            fSenkouB = (fMin + fMax) / 2;
                         }
                     }
-                    m_arIndicatorLines[3].m_arData.Add(fMin3);
+                    m_arIndicatorLines[3].m_arData.Add(fSenkouB);
                     // Chinkou keeps its offset by appending only once the candle index reaches
                     // period 2.
                     if (i >= m_nPeriod2)
