@@ -718,13 +718,13 @@ namespace BrameRo.Indicators
                         // left edge of r.
                         int xx = (int)(fGap / 2) + r.X + (r.Width * (x - nStart) / nCount);
                         int y = (r.Bottom - (int)(fGapValue * (fValue1 - m_fLocalMin)));
-                        int ySymbol = (r.Bottom - (int)(fGapValue * (fValue2 - m_fLocalMin)));
-                        // Screen y grows downward, so y < ySymbol means Senkou A is above Senkou
+                        int y2 = (r.Bottom - (int)(fGapValue * (fValue2 - m_fLocalMin)));
+                        // Screen y grows downward, so y < y2 means Senkou A is above Senkou
                         // B, and then line 2's pen is used.
-                        if (y<ySymbol)
-                        g.DrawLine(Pen1, xx, y, xx, ySymbol);
+                        if (y<y2)
+                        g.DrawLine(Pen1, xx, y, xx, y2);
                        else
-                           g.DrawLine(Pen2, xx, y, xx, ySymbol);
+                           g.DrawLine(Pen2, xx, y, xx, y2);
                         
                     }
                 }
