@@ -678,7 +678,7 @@ namespace BrameRo.Indicators
             m_fLocalMax = m_oGraphic.m_fLocalMax;
             // Pixels per price unit: a height of 300 px over a range of 100..130 gives 10 px per
             // unit.
-            float fGapValue = ((float)r.Height / (m_fLocalMax - m_fLocalMin));
+            float fScale = ((float)r.Height / (m_fLocalMax - m_fLocalMin));
 
             
 
@@ -717,8 +717,8 @@ namespace BrameRo.Indicators
                         // x is measured from nStart, so the first visible candle is drawn at the
                         // left edge of r.
                         int xx = (int)(fGap / 2) + r.X + (r.Width * (x - nStart) / nCount);
-                        int y = (r.Bottom - (int)(fGapValue * (fValue1 - m_fLocalMin)));
-                        int y2 = (r.Bottom - (int)(fGapValue * (fValue2 - m_fLocalMin)));
+                        int y = (r.Bottom - (int)(fScale * (fValue1 - m_fLocalMin)));
+                        int y2 = (r.Bottom - (int)(fScale * (fValue2 - m_fLocalMin)));
                         // Screen y grows downward, so y < y2 means Senkou A is above Senkou
                         // B, and then line 2's pen is used.
                         if (y<y2)
