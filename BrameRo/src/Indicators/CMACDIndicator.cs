@@ -360,14 +360,14 @@ namespace BrameRo.Indicators
                 CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, m_nField, out arMAData2,
                     MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
 
-                float oldValue = float.MinValue;
+                float newValue = float.MinValue;
                 float fValue1 = (float)arMAData1[arMAData1.Count-1];
                 float fValue2 = (float)arMAData2[arMAData2.Count-1];
            
                 if (fValue1 != float.MinValue && fValue2 != float.MinValue)
-                    oldValue = fValue1 - fValue2;
+                    newValue = fValue1 - fValue2;
                 
-                m_arIndicatorLines[0].m_arData.Add(oldValue);
+                m_arIndicatorLines[0].m_arData.Add(newValue);
 
                 // The signal point is the m_nType average of the MACD values, as in
                 // CalculateData.
