@@ -270,19 +270,19 @@ namespace BrameRo.Indicators
 
                 }
 
-                ArrayList arMACDData2;
-                ArrayList arMACDData3;
+                ArrayList arMAData1;
+                ArrayList arMAData2;
                 // рассчитываем новую точку
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, this.m_nField, out arMACDData2, MA_TYPE.EXPONENTIAL, m_nPeriod1, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, this.m_nField, out arMAData1, MA_TYPE.EXPONENTIAL, m_nPeriod1, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
                 // Both averages run over all bars, since an exponential average depends on the
                 // whole history.
-                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, this.m_nField, out arMACDData3, MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
+                CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, this.m_nField, out arMAData2, MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
                 // float.MinValue marks a point with no value; it stays so unless both averages
                 // produced one.
                 float nValue1 = float.MinValue;
 
-                float nValue2 = (float)arMACDData2[arMACDData2.Count - 1];
-                float nValue3 = (float)arMACDData3[arMACDData3.Count - 1];
+                float nValue2 = (float)arMAData1[arMAData1.Count - 1];
+                float nValue3 = (float)arMAData2[arMAData2.Count - 1];
 
                 if (nValue2 != float.MinValue && nValue3 != float.MinValue)
                 {
