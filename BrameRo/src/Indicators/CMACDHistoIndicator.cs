@@ -292,10 +292,10 @@ namespace BrameRo.Indicators
 
                 // The signal point is the m_nType average of the MACD values, which include the
                 // value just appended, so the append must come first.
-                List<float> Datalist5 = CMathematics.CalculateMA(arMACDData, m_nType, m_nPeriod3, 0, arMACDData.Count - 1);
+                List<float> arValues = CMathematics.CalculateMA(arMACDData, m_nType, m_nPeriod3, 0, arMACDData.Count - 1);
                 // Appending keeps arMACDSignalData index-aligned with arMACDData, which the loop
                 // below reads by the same index.
-                arMACDSignalData.Add(Datalist5[Datalist5.Count - 1]);
+                arMACDSignalData.Add(arValues[arValues.Count - 1]);
 
                 // This loop runs exactly once, for the newest index, mirroring the per-bar step of
                 // CalculateData.
