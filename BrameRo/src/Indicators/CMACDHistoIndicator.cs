@@ -227,22 +227,22 @@ namespace BrameRo.Indicators
 
             for (Int32 i = 0; i < arMACDData.Count; i++)
             {
-                float nValue = float.MinValue;
+                float fValue = float.MinValue;
 
                 // Bars beyond the end of the signal series get no histogram point at all, while
                 // bars inside it get float.MinValue when either input is empty.
                 if (i <= arMACDSignalData.Count - 1)
                 {
-                    float nValue1 = (float)arMACDData[i];
-                    float nValue2 = (float)arMACDSignalData[i];
+                    float fValue1 = (float)arMACDData[i];
+                    float fValue2 = (float)arMACDSignalData[i];
                     // float.MinValue marks a missing value, so the gap is taken only when both
                     // MACD and signal exist.
-                    if (nValue1 != float.MinValue && nValue2 != float.MinValue)
+                    if (fValue1 != float.MinValue && fValue2 != float.MinValue)
                     {
-                        nValue = nValue1 - nValue2;
+                        fValue = fValue1 - fValue2;
                     }
 
-                    m_arIndicatorLines[0].m_arData.Add(nValue);
+                    m_arIndicatorLines[0].m_arData.Add(fValue);
                 }
 
             }
@@ -279,16 +279,16 @@ namespace BrameRo.Indicators
                 CMathematics.CalculateMA(m_oGraphic.m_oSymbol.m_arData, this.m_nField, out arMAData2, MA_TYPE.EXPONENTIAL, m_nPeriod2, 0, m_oGraphic.m_oSymbol.m_arData.Count - 1);
                 // float.MinValue marks a point with no value; it stays so unless both averages
                 // produced one.
-                float nValue1 = float.MinValue;
+                float fValue1 = float.MinValue;
 
-                float nValue2 = (float)arMAData1[arMAData1.Count - 1];
-                float nValue3 = (float)arMAData2[arMAData2.Count - 1];
+                float fValue2 = (float)arMAData1[arMAData1.Count - 1];
+                float fValue3 = (float)arMAData2[arMAData2.Count - 1];
 
-                if (nValue2 != float.MinValue && nValue3 != float.MinValue)
+                if (fValue2 != float.MinValue && fValue3 != float.MinValue)
                 {
-                    nValue1 = nValue2 - nValue3;
+                    fValue1 = fValue2 - fValue3;
                 }
-                arMACDData.Add(nValue1);
+                arMACDData.Add(fValue1);
 
                 // The signal point is the m_nType average of the MACD values, which include the
                 // value just appended, so the append must come first.
@@ -301,17 +301,17 @@ namespace BrameRo.Indicators
                 // CalculateData.
                 for (Int32 i = arMACDData.Count - 1; i < arMACDData.Count; i++)
                 {
-                    float nValue = float.MinValue;
+                    float fValue = float.MinValue;
 
                     {
-                        nValue1 = (float)arMACDData[i];
-                        nValue2 = (float)arMACDSignalData[i];
-                        if (nValue1 != float.MinValue && nValue2 != float.MinValue)
+                        fValue1 = (float)arMACDData[i];
+                        fValue2 = (float)arMACDSignalData[i];
+                        if (fValue1 != float.MinValue && fValue2 != float.MinValue)
                         {
-                            nValue = nValue1 - nValue2;
+                            fValue = fValue1 - fValue2;
                         }
 
-                        m_arIndicatorLines[0].m_arData.Add(nValue);
+                        m_arIndicatorLines[0].m_arData.Add(fValue);
                     }
 
                 }
