@@ -514,32 +514,32 @@ namespace BrameRo.Indicators
         {
             // The dialog starts on the box's current colour. When the dialog is cancelled, the box
             // keeps its old colour.
-            ColorDialog stColorDialog = new ColorDialog();
-            stColorDialog.Color = this.AlligatorLipsColorBox.BackColor;
+            ColorDialog oColorDialog = new ColorDialog();
+            oColorDialog.Color = this.AlligatorLipsColorBox.BackColor;
             // The properties form owns the dialog, so the dialog stays modal to it.
-            if (stColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
+            if (oColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
             {
-                this.AlligatorLipsColorBox.BackColor = stColorDialog.Color;
+                this.AlligatorLipsColorBox.BackColor = oColorDialog.Color;
             }
         }
 
         private void AlligatorTeethColorBox_Click(object sender, EventArgs e)
         {
-            ColorDialog stColorDialog = new ColorDialog();
-            stColorDialog.Color = this.AlligatorTeethColorBox.BackColor;
-            if (stColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
+            ColorDialog oColorDialog = new ColorDialog();
+            oColorDialog.Color = this.AlligatorTeethColorBox.BackColor;
+            if (oColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
             {
-                this.AlligatorTeethColorBox.BackColor = stColorDialog.Color;
+                this.AlligatorTeethColorBox.BackColor = oColorDialog.Color;
             }
         }
 
         private void AlligatorJawColorBox_Click(object sender, EventArgs e)
         {
-            ColorDialog stColorDialog = new ColorDialog();
-            stColorDialog.Color = this.AlligatorJawColorBox.BackColor;
-            if (stColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
+            ColorDialog oColorDialog = new ColorDialog();
+            oColorDialog.Color = this.AlligatorJawColorBox.BackColor;
+            if (oColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
             {
-                this.AlligatorJawColorBox.BackColor = stColorDialog.Color;
+                this.AlligatorJawColorBox.BackColor = oColorDialog.Color;
             }
         }
 
