@@ -592,9 +592,9 @@ namespace BrameRo.Indicators
                 float fAlligator2 = 0.0f;  // значение МА для второй линии
                 float fAlligator3 = 0.0f;  // значение МА для третьей линии
 
-                List<float> fSeries1 = new List<float>();  // массив данных для первой линии
-                List<float> fSeries2 = new List<float>();  // массив данных для второй линии
-                List<float> fSeries3 = new List<float>();  // массив данных для третьей линии
+                List<float> fSeries1;  // массив данных для первой линии
+                List<float> fSeries2;  // массив данных для второй линии
+                List<float> fSeries3;  // массив данных для третьей линии
 
                 // заполняем массивы данных для каждой линии
                 fSeries1 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData,
