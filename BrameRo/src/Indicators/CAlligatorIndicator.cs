@@ -653,13 +653,13 @@ namespace BrameRo.Indicators
 
             // These assignments throw if a stored period or shift is outside the control's range
             // of 0 to 9999.
-            this.AlligatorJawPeriodUpDown.Value = (System.Decimal)m_nAverangingPeriod1;
-            this.AlligatorTeethPeriodUpDown.Value = (System.Decimal)m_nAverangingPeriod2;
-            this.AlligatorLipsPeriodUpDown.Value = (System.Decimal)m_nAverangingPeriod3;
+            this.AlligatorJawPeriodUpDown.Value = m_nAverangingPeriod1;
+            this.AlligatorTeethPeriodUpDown.Value = m_nAverangingPeriod2;
+            this.AlligatorLipsPeriodUpDown.Value = m_nAverangingPeriod3;
 
-            this.AlligatorJawShiftUpDown.Value = (System.Decimal)m_nTimeShift1;
-            this.AlligatorTeethShiftUpDown.Value = (System.Decimal)m_nTimeShift2;
-            this.AlligatorLipsShiftUpDown.Value = (System.Decimal)m_nTimeShift3;
+            this.AlligatorJawShiftUpDown.Value = m_nTimeShift1;
+            this.AlligatorTeethShiftUpDown.Value = m_nTimeShift2;
+            this.AlligatorLipsShiftUpDown.Value = m_nTimeShift3;
 
             this.AlligatorJawColorBox.BackColor = m_arIndicatorLines[0].m_nColor;
             this.AlligatorTeethColorBox.BackColor = m_arIndicatorLines[1].m_nColor;
@@ -668,9 +668,9 @@ namespace BrameRo.Indicators
 
             // These assignments throw if a stored width is outside the NumericUpDown default range
             // of 0 to 100.
-            this.AlligatorJawLineWidthUpDown.Value = (System.Decimal)m_arIndicatorLines[0].m_nWidth;
-            this.AlligatorTeethLineWidthUpDown.Value = (System.Decimal)m_arIndicatorLines[1].m_nWidth;
-            this.AlligatorLipsLineWidthUpDown.Value = (System.Decimal)m_arIndicatorLines[2].m_nWidth;
+            this.AlligatorJawLineWidthUpDown.Value = m_arIndicatorLines[0].m_nWidth;
+            this.AlligatorTeethLineWidthUpDown.Value = m_arIndicatorLines[1].m_nWidth;
+            this.AlligatorLipsLineWidthUpDown.Value = m_arIndicatorLines[2].m_nWidth;
 
             // Each SOURCE_FIELD value must be a valid index into the four-item combo.
             this.AlligatorSourceFieldCombo.SelectedIndex = (int)m_nField;
