@@ -514,32 +514,32 @@ namespace BrameRo.Indicators
         {
             // The dialog starts on the box's current colour. When the dialog is cancelled, the box
             // keeps its old colour.
-            ColorDialog stColorDialog = new ColorDialog();
-            stColorDialog.Color = this.AlligatorLipsColorBox.BackColor;
+            ColorDialog oColorDialog = new ColorDialog();
+            oColorDialog.Color = this.AlligatorLipsColorBox.BackColor;
             // The properties form owns the dialog, so the dialog stays modal to it.
-            if (stColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
+            if (oColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
             {
-                this.AlligatorLipsColorBox.BackColor = stColorDialog.Color;
+                this.AlligatorLipsColorBox.BackColor = oColorDialog.Color;
             }
         }
 
         private void AlligatorTeethColorBox_Click(object sender, EventArgs e)
         {
-            ColorDialog stColorDialog = new ColorDialog();
-            stColorDialog.Color = this.AlligatorTeethColorBox.BackColor;
-            if (stColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
+            ColorDialog oColorDialog = new ColorDialog();
+            oColorDialog.Color = this.AlligatorTeethColorBox.BackColor;
+            if (oColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
             {
-                this.AlligatorTeethColorBox.BackColor = stColorDialog.Color;
+                this.AlligatorTeethColorBox.BackColor = oColorDialog.Color;
             }
         }
 
         private void AlligatorJawColorBox_Click(object sender, EventArgs e)
         {
-            ColorDialog stColorDialog = new ColorDialog();
-            stColorDialog.Color = this.AlligatorJawColorBox.BackColor;
-            if (stColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
+            ColorDialog oColorDialog = new ColorDialog();
+            oColorDialog.Color = this.AlligatorJawColorBox.BackColor;
+            if (oColorDialog.ShowDialog(this.m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
             {
-                this.AlligatorJawColorBox.BackColor = stColorDialog.Color;
+                this.AlligatorJawColorBox.BackColor = oColorDialog.Color;
             }
         }
 
@@ -592,9 +592,9 @@ namespace BrameRo.Indicators
                 float fAlligator2 = 0.0f;  // значение МА для второй линии
                 float fAlligator3 = 0.0f;  // значение МА для третьей линии
 
-                List<float> fSeries1 = new List<float>();  // массив данных для первой линии
-                List<float> fSeries2 = new List<float>();  // массив данных для второй линии
-                List<float> fSeries3 = new List<float>();  // массив данных для третьей линии
+                List<float> fSeries1;  // массив данных для первой линии
+                List<float> fSeries2;  // массив данных для второй линии
+                List<float> fSeries3;  // массив данных для третьей линии
 
                 // заполняем массивы данных для каждой линии
                 fSeries1 = CConverter.ArrayListToList(m_oGraphic.m_oSymbol.m_arData,
@@ -653,13 +653,13 @@ namespace BrameRo.Indicators
 
             // These assignments throw if a stored period or shift is outside the control's range
             // of 0 to 9999.
-            this.AlligatorJawPeriodUpDown.Value = (System.Decimal)m_nAverangingPeriod1;
-            this.AlligatorTeethPeriodUpDown.Value = (System.Decimal)m_nAverangingPeriod2;
-            this.AlligatorLipsPeriodUpDown.Value = (System.Decimal)m_nAverangingPeriod3;
+            this.AlligatorJawPeriodUpDown.Value = m_nAverangingPeriod1;
+            this.AlligatorTeethPeriodUpDown.Value = m_nAverangingPeriod2;
+            this.AlligatorLipsPeriodUpDown.Value = m_nAverangingPeriod3;
 
-            this.AlligatorJawShiftUpDown.Value = (System.Decimal)m_nTimeShift1;
-            this.AlligatorTeethShiftUpDown.Value = (System.Decimal)m_nTimeShift2;
-            this.AlligatorLipsShiftUpDown.Value = (System.Decimal)m_nTimeShift3;
+            this.AlligatorJawShiftUpDown.Value = m_nTimeShift1;
+            this.AlligatorTeethShiftUpDown.Value = m_nTimeShift2;
+            this.AlligatorLipsShiftUpDown.Value = m_nTimeShift3;
 
             this.AlligatorJawColorBox.BackColor = m_arIndicatorLines[0].m_nColor;
             this.AlligatorTeethColorBox.BackColor = m_arIndicatorLines[1].m_nColor;
@@ -668,9 +668,9 @@ namespace BrameRo.Indicators
 
             // These assignments throw if a stored width is outside the NumericUpDown default range
             // of 0 to 100.
-            this.AlligatorJawLineWidthUpDown.Value = (System.Decimal)m_arIndicatorLines[0].m_nWidth;
-            this.AlligatorTeethLineWidthUpDown.Value = (System.Decimal)m_arIndicatorLines[1].m_nWidth;
-            this.AlligatorLipsLineWidthUpDown.Value = (System.Decimal)m_arIndicatorLines[2].m_nWidth;
+            this.AlligatorJawLineWidthUpDown.Value = m_arIndicatorLines[0].m_nWidth;
+            this.AlligatorTeethLineWidthUpDown.Value = m_arIndicatorLines[1].m_nWidth;
+            this.AlligatorLipsLineWidthUpDown.Value = m_arIndicatorLines[2].m_nWidth;
 
             // Each SOURCE_FIELD value must be a valid index into the four-item combo.
             this.AlligatorSourceFieldCombo.SelectedIndex = (int)m_nField;

@@ -234,8 +234,7 @@ namespace BrameRo.Indicators
             int nWidth = 0;
 
             Font font = new Font("Tahoma", Program.m_config.FontSize, FontStyle.Regular);
-            SizeF size = new SizeF();
-            size = g.MeasureString("00", font);
+            SizeF size = g.MeasureString("00", font);
 
             /// y coord
             int nHeight = rect.Height;
@@ -244,9 +243,9 @@ namespace BrameRo.Indicators
             // Number of labels that fit, allowing 4 pixels between text rows.
             int nSteps = (int)(nHeight / (size.Height + 4));
             // Ticks are chosen from a range inset by 2% of the padded span.
-            float fColorMinMax = (float)((m_fLocalMax - m_fLocalMin) * 0.02);
-            float fMin = m_fLocalMin + fColorMinMax;
-            float fMax = m_fLocalMax - fColorMinMax;
+            float fInset = (float)((m_fLocalMax - m_fLocalMin) * 0.02);
+            float fMin = m_fLocalMin + fInset;
+            float fMax = m_fLocalMax - fInset;
             float fStep = (fMax - fMin) / nSteps;
             if (fStep > fMinStep)
             {
@@ -272,7 +271,7 @@ namespace BrameRo.Indicators
             int nSteps1 = (int)(((fMax - fMin) / fStep) + 0.2);
 
             // Pixels per value unit, measured over the full padded range.
-            float fRir = (float)rect.Height / (m_fLocalMax - m_fLocalMin);
+            float fScale = (float)rect.Height / (m_fLocalMax - m_fLocalMin);
 
             Color oGridColor = Program.m_config.m_cGridColor;
             // The darker shade is 40 lower per channel, clamped at 0.
@@ -306,7 +305,7 @@ namespace BrameRo.Indicators
                     // The first tick drawn is one step above fMin.
                     fTick = fTick + fStep;
 
-                    int y = (int)(rect.Bottom - (fRir * (fTick - m_fLocalMin))) + 1;
+                    int y = (int)(rect.Bottom - (fScale * (fTick - m_fLocalMin))) + 1;
                     // Ticks landing on or outside the panel edges get no line or label.
                     if (y > rect.Top && y < rect.Bottom)
                     {
@@ -450,21 +449,21 @@ namespace BrameRo.Indicators
         /// <summary>
         /// Writes each bar's candle and the first line's value to a file, one row per value.
         /// </summary>
-        public static void IndicatorInFile(CGraphic m_oGraphic, List<CIndicatorLine> m_arIndicatorLines, string name)
+        public static void IndicatorInFile(CGraphic oGraphic, List<CIndicatorLine> arIndicatorLines, string name)
         {
             // Bar data is read at the same index, so the symbol must have at least as many bars as
             // the line has values.
-            for (int k = 0; k < m_arIndicatorLines[0].m_arData.Count; k++)
+            for (int k = 0; k < arIndicatorLines[0].m_arData.Count; k++)
             {
                 // The first row is written with append false and the rest with append true, so
                 // each export starts the file anew.
                 if (k == 0)
                 {
-                    FileOut.ToText("Candle: " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).dtDateTime.ToString() + ",O " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fOpen.ToString() + ",H " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fHigh.ToString() + ",L " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fLow.ToString() + ",C " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fClose.ToString() + "; Value    " + (float)m_arIndicatorLines[0].m_arData[k], name, false);
+                    FileOut.ToText("Candle: " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).dtDateTime.ToString() + ",O " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fOpen.ToString() + ",H " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fHigh.ToString() + ",L " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fLow.ToString() + ",C " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fClose.ToString() + "; Value    " + (float)arIndicatorLines[0].m_arData[k], name, false);
                 }
                 else
                 {
-                    FileOut.ToText("Candle: " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).dtDateTime.ToString() + ",O " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fOpen.ToString() + ",H " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fHigh.ToString() + ",L " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fLow.ToString() + ",C " + ((CCandle)m_oGraphic.m_oSymbol.m_arData[k]).fClose.ToString() + "; Value    " + (float)m_arIndicatorLines[0].m_arData[k], name, true);
+                    FileOut.ToText("Candle: " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).dtDateTime.ToString() + ",O " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fOpen.ToString() + ",H " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fHigh.ToString() + ",L " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fLow.ToString() + ",C " + ((CCandle)oGraphic.m_oSymbol.m_arData[k]).fClose.ToString() + "; Value    " + (float)arIndicatorLines[0].m_arData[k], name, true);
                 }
             }
         }
