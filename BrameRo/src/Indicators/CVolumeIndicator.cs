@@ -16,10 +16,10 @@ namespace BrameRo.Indicators
 		public CVolumeIndicator(CGraphic oGraphic):base("Volume", oGraphic, false)
 		{
 			m_arIndicatorLines.Add(new CIndicatorLine(true));
-			((CIndicatorLine)m_arIndicatorLines[0]).m_nColor = Color.Blue;
-			((CIndicatorLine)m_arIndicatorLines[0]).m_nLineType = LINE_TYPE.HISTOGRAM;
-			((CIndicatorLine)m_arIndicatorLines[0]).AddHorisontalLine(0);
-			((CIndicatorLine)m_arIndicatorLines[0]).m_nHorisontalLinesColor = Color.Blue;
+			m_arIndicatorLines[0].m_nColor = Color.Blue;
+			m_arIndicatorLines[0].m_nLineType = LINE_TYPE.HISTOGRAM;
+			m_arIndicatorLines[0].AddHorisontalLine(0);
+			m_arIndicatorLines[0].m_nHorisontalLinesColor = Color.Blue;
 			m_nPrecisionDigits = 0;
 		}
 
@@ -89,9 +89,9 @@ namespace BrameRo.Indicators
 			{
 				CCandle candle = (CCandle)m_oGraphic.m_oSymbol.m_arData[i];
 				if(((CCandle)m_oGraphic.m_oSymbol.m_arData[i]).fOpen != Single.MinValue)
-					((CIndicatorLine)m_arIndicatorLines[0]).m_arData.Add((float)candle.nVolume);
+					m_arIndicatorLines[0].m_arData.Add((float)candle.nVolume);
 				else
-					((CIndicatorLine)m_arIndicatorLines[0]).m_arData.Add(Single.MinValue);
+					m_arIndicatorLines[0].m_arData.Add(Single.MinValue);
 			}
 
 		}
@@ -104,13 +104,13 @@ namespace BrameRo.Indicators
 				// If the series already matches the candle count, the last bar is still forming.
 				// Its old volume is removed before being re-added, so repeated ticks do not append
 				// duplicates.
-				if(m_oGraphic.m_oSymbol.m_arData.Count == ((CIndicatorLine)m_arIndicatorLines[0]).m_arData.Count)
+				if(m_oGraphic.m_oSymbol.m_arData.Count == m_arIndicatorLines[0].m_arData.Count)
 				{
-					((CIndicatorLine)m_arIndicatorLines[0]).m_arData.RemoveAt(((CIndicatorLine)m_arIndicatorLines[0]).m_arData.Count -1);
+					m_arIndicatorLines[0].m_arData.RemoveAt(m_arIndicatorLines[0].m_arData.Count -1);
 				}
 
 				CCandle candle = (CCandle)m_oGraphic.m_oSymbol.m_arData[m_oGraphic.m_oSymbol.m_arData.Count -1];
-				((CIndicatorLine)m_arIndicatorLines[0]).m_arData.Add((float)candle.nVolume);
+				m_arIndicatorLines[0].m_arData.Add((float)candle.nVolume);
 			}
 			catch(Exception ex)
 			{
@@ -122,17 +122,17 @@ namespace BrameRo.Indicators
 
 		public override void ShowProperties()
 		{
-			this.oColorBox.BackColor = ((CIndicatorLine)m_arIndicatorLines[0]).m_nColor;
-			this.oLineWidthUpDown.Value = ((CIndicatorLine)m_arIndicatorLines[0]).m_nWidth;
+			this.oColorBox.BackColor = m_arIndicatorLines[0].m_nColor;
+			this.oLineWidthUpDown.Value = m_arIndicatorLines[0].m_nWidth;
 		}
 		/// <summary>
 		/// The baseline follows the line colour.
 		/// </summary>
 		public override void OnApplyProperties(object sender, EventArgs e)
 		{
-			((CIndicatorLine)this.m_arIndicatorLines[0]).m_nColor = this.oColorBox.BackColor;
-			((CIndicatorLine)this.m_arIndicatorLines[0]).m_nWidth = (int)this.oLineWidthUpDown.Value;
-			((CIndicatorLine)m_arIndicatorLines[0]).m_nHorisontalLinesColor = oColorBox.BackColor;
+			this.m_arIndicatorLines[0].m_nColor = this.oColorBox.BackColor;
+			this.m_arIndicatorLines[0].m_nWidth = (int)this.oLineWidthUpDown.Value;
+			m_arIndicatorLines[0].m_nHorisontalLinesColor = oColorBox.BackColor;
 
 			base.OnApplyProperties(sender, e);
 		}
