@@ -382,7 +382,7 @@ namespace BrameRo.Indicators
 
                     // The numerator and denominator are stored separately so that smoothing takes
                     // a ratio of sums rather than an average of ratios.
-                    arKData.Add(((float)(oSymbol.GetFieldData(i, SOURCE_FIELD.CLOSE) - fMin)));
+                    arKData.Add(oSymbol.GetFieldData(i, SOURCE_FIELD.CLOSE) - fMin);
 
                     arDData.Add(fMax - fMin);                
                 }
@@ -486,7 +486,7 @@ namespace BrameRo.Indicators
                 }
 
                 // C - LLV (Закрытие - минимум за последние Период1 свечей)
-                arKData.Add((float)(oSymbol.GetFieldData(nCount - 1, SOURCE_FIELD.CLOSE) - fMin));
+                arKData.Add(oSymbol.GetFieldData(nCount - 1, SOURCE_FIELD.CLOSE) - fMin);
 
                 // HHV - LLV
                 arDData.Add(fMax - fMin);
