@@ -324,8 +324,7 @@ namespace BrameRo.Indicators
 				} else {
 					SourceFieldMetodCombo.SelectedIndex = nCurMetod;
 				}
-				int n = SourceFieldMetodCombo.SelectedIndex;
-				switch (n)
+				switch (SourceFieldMetodCombo.SelectedIndex)
 				{
 					case (int)ALGORITM_TYPE.Simple:
 						for (k = i - m_nAverangingPeriod; k < i; k++)
