@@ -297,7 +297,6 @@ namespace BrameRo.Indicators
 
 			int i, k;
 
-			int nDataCount = 0;
 			// Placeholder values so the computed RSI values start after the first period's worth
 			// of positions.
 			for (i = 0; i < m_nAverangingPeriod; i++)
@@ -394,8 +393,6 @@ namespace BrameRo.Indicators
 				// Cleared after every candle because the Simple branch sums into these from zero.
 				fSummUp = 0;
 				fSummDown = 0;
-
-				nDataCount++;
 			}
 
 			m_arRSI = new List<float>(arTemp);
@@ -443,8 +440,6 @@ namespace BrameRo.Indicators
 
 				float fSourceDataLast = 0;
 				float fSourceData = 0;
-
-				int nCurMetod = SourceFieldMetodCombo.SelectedIndex;
 
 				switch (SourceFieldMetodCombo.SelectedIndex)
 				{
