@@ -399,13 +399,13 @@ namespace BrameRo.Indicators
 			// An index outside 0..2 leaves the raw RSI values unsmoothed.
 			switch (MetodsFieldCombo.SelectedIndex)
 			{
-				case 0://SMA
+				case (int)MA_TYPE.SIMPLE:
 					arTemp = CMathematics.SMA(arTemp, (int)MetodsFieldLevel.Value);
 					break;
-				case 1://WMA
+				case (int)MA_TYPE.WEIGHTED:
 					arTemp = CMathematics.WMA(arTemp, (int)MetodsFieldLevel.Value);
 					break;
-				case 2://EMA
+				case (int)MA_TYPE.EXPONENTIAL:
 					arTemp = CMathematics.EMA(arTemp, (int)MetodsFieldLevel.Value);
 					break;
 			}
@@ -443,7 +443,7 @@ namespace BrameRo.Indicators
 
 				switch (SourceFieldMetodCombo.SelectedIndex)
 				{
-					case 0://Simple
+					case (int)ALGORITM_TYPE.Simple:
 						// Reads the last period candles, so the data must hold at least period + 1
 						// entries for the i - 1 read.
 						for (int i = m_oGraphic.m_oSymbol.m_arData.Count - m_nAverangingPeriod; i < m_oGraphic.m_oSymbol.m_arData.Count; i++)
@@ -462,7 +462,7 @@ namespace BrameRo.Indicators
 							arTemp.Add(100 - (100 / (1 + fSummUp / fSummDown)));
 
 						break;
-					case 1://Exponent
+					case (int)ALGORITM_TYPE.Exponent:
 						// The exponential update looks only at the last two candles and the
 						// carried-over averages.
 						fSourceData = m_oGraphic.m_oSymbol.GetFieldData(m_oGraphic.m_oSymbol.m_arData.Count - 1, m_nField);
