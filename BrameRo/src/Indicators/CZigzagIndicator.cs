@@ -187,7 +187,7 @@ namespace BrameRo.Indicators
 		{
 			for (int i = 0; i < tTopIndexes.Count - 1; i++)
 			{
-				LineEncriment(Values, tTopIndexes[i],tTopIndexes[i+1]);
+				LineIncrement(Values, tTopIndexes[i],tTopIndexes[i+1]);
 			}
 		}
 
@@ -196,12 +196,12 @@ namespace BrameRo.Indicators
         /// Start 2 = 10, End 5 = 16 gives step 2 and values 12, 14 at indexes 3 and 4. Start must
         /// be less than End or the division is by zero or negative.
         /// </summary>
-        private void LineEncriment(List<float> Values, int Start, int End)
+        private void LineIncrement(List<float> Values, int Start, int End)
         {
-            float Encriment = (Values[End] - Values[Start]) / (End - Start);
+            float Increment = (Values[End] - Values[Start]) / (End - Start);
             for (int i = Start + 1; i < End; i++)
             {
-                Values[i] = Values[i - 1] + Encriment;
+                Values[i] = Values[i - 1] + Increment;
             }
         }
 
@@ -209,12 +209,12 @@ namespace BrameRo.Indicators
         /// Same interpolation for the untyped list held by the indicator line; its elements must be
         /// boxed floats or the casts throw.
         /// </summary>
-        private void LineEncriment(System.Collections.ArrayList Values, int Start, int End)
+        private void LineIncrement(System.Collections.ArrayList Values, int Start, int End)
         {
-            float Encriment = ((float)Values[End] - (float)Values[Start]) / (End - Start);
+            float Increment = ((float)Values[End] - (float)Values[Start]) / (End - Start);
             for (int i = Start + 1; i < End; i++)
             {
-                Values[i] = (float)Values[i - 1] + Encriment;
+                Values[i] = (float)Values[i - 1] + Increment;
             }
         }
 
@@ -540,7 +540,7 @@ namespace BrameRo.Indicators
 				// float.MinValue placeholders between the points.
 				for (int i = CalculateStart; i < m_TopIndexes.Count-1; i++)
 				{
-					LineEncriment(m_arIndicatorLines[0].m_arData,m_TopIndexes[i],m_TopIndexes[i+1]);
+					LineIncrement(m_arIndicatorLines[0].m_arData,m_TopIndexes[i],m_TopIndexes[i+1]);
 				}
 			}
 			catch(Exception e)
