@@ -223,13 +223,13 @@ namespace BrameRo.Indicators
         /// own direction, that point moves to this bar and the old one is blanked. Returns the new
         /// value of the opposite running extreme, or the old one when nothing moved.
         /// </summary>
-        private float CheckCurrent(SOURCE_FIELD m_nField,Top CurrentTop, int Index,
+        private float CheckCurrent(SOURCE_FIELD nField,Top CurrentTop, int Index,
                                                    List<float> result,List<int> TopIndexes,float LastExtremum,
                                                                                      SOURCE_FIELD LastExtremumType)
         {
             // Если произошло новое продолжение движения,то мы должны убрать промежуточную точку
-            float Current = m_oGraphic.m_oSymbol.GetFieldData(Index, m_nField);
-            float Extremum = m_oGraphic.m_oSymbol.GetFieldData(TopIndexes[TopIndexes.Count - 1], m_nField);
+            float Current = m_oGraphic.m_oSymbol.GetFieldData(Index, nField);
+            float Extremum = m_oGraphic.m_oSymbol.GetFieldData(TopIndexes[TopIndexes.Count - 1], nField);
             // Direction here is the side of the last marked point, so Down means a low that gets
             // lower and Up means a high that gets higher.
             if ((CurrentTop == Top.Down && Current < Extremum) || (CurrentTop == Top.Up && Current > Extremum))
