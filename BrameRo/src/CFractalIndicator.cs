@@ -553,11 +553,11 @@ namespace BrameRo
                         if (x < 0 || x > fractal_data.Count-1 ||  x > (fractal_data.Count-1))
                             continue;
 
-						float High__ = oSymbol.GetFieldData(x, SOURCE_FIELD.HIGH);
-						float Low___ = oSymbol.GetFieldData(x, SOURCE_FIELD.LOW);
+						float high = oSymbol.GetFieldData(x, SOURCE_FIELD.HIGH);
+						float low = oSymbol.GetFieldData(x, SOURCE_FIELD.LOW);
 
                         // Еще одна проверка, но уже от сбоя
-                        if (High__ != float.MinValue && Low___ != float.MinValue)
+                        if (high != float.MinValue && low != float.MinValue)
                         {
 						    // Bar centre: the panel is split into nDataPoints columns and shifted
 						    // by half of dx (90% of a column), e.g. width 900 with 100 points
@@ -565,8 +565,8 @@ namespace BrameRo
 						    int pos_x     = ( (int)(dx / 2) ) + r.X + ( r.Width * (x - nStartIndex) ) / nDataPoints;
 						    // Screen y grows downward, so higher prices are subtracted from the
 						    // bottom edge.
-						    int height_hi = r.Bottom - ( int )(zoom * ( High__ - m_fLocalMin ) );
-						    int height_low = r.Bottom - ( int )(zoom * ( Low___ - m_fLocalMin ) );
+						    int height_hi = r.Bottom - ( int )(zoom * ( high - m_fLocalMin ) );
+						    int height_low = r.Bottom - ( int )(zoom * ( low - m_fLocalMin ) );
 
                             // Every bar in range gets a vertical high-to-low line in its cell's
                             // colour, including grey for EMPTY cells.
