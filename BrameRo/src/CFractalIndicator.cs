@@ -529,15 +529,15 @@ namespace BrameRo
 				float zoom  = r.Height / ( m_fLocalMax - m_fLocalMin );
 
                 // Карандаши для рисования разноцветных покрытий
-                Pen up_brush = new Pen(colorUp);
-                Pen down_brush = new Pen(colorDown);
-                Pen common_brush = new Pen(colorCommon);
-                Pen empty_brush = new Pen(colorEmpty);
+                Pen up_pen = new Pen(colorUp);
+                Pen down_pen = new Pen(colorDown);
+                Pen common_pen = new Pen(colorCommon);
+                Pen empty_pen = new Pen(colorEmpty);
                 // The same width goes to every pen so colour and marker lines match.
-                down_brush.Width = m_nLineWidth;
-                up_brush.Width = m_nLineWidth;
-                common_brush.Width = m_nLineWidth;
-                empty_brush.Width = m_nLineWidth;
+                down_pen.Width = m_nLineWidth;
+                up_pen.Width = m_nLineWidth;
+                common_pen.Width = m_nLineWidth;
+                empty_pen.Width = m_nLineWidth;
 
 
 				//horizontal scale
@@ -573,16 +573,16 @@ namespace BrameRo
                             switch (fractal_data[x].color)
                             {
                                 case FRACTAL_COLOR_TYPE.DOWN:
-                                    g.DrawLine(down_brush, pos_x, height_hi, pos_x, height_low);
+                                    g.DrawLine(down_pen, pos_x, height_hi, pos_x, height_low);
                                     break;
                                 case FRACTAL_COLOR_TYPE.COMMON:
-                                    g.DrawLine(common_brush, pos_x, height_hi, pos_x, height_low);
+                                    g.DrawLine(common_pen, pos_x, height_hi, pos_x, height_low);
                                     break;
                                 case FRACTAL_COLOR_TYPE.UP:
-                                    g.DrawLine(up_brush, pos_x, height_hi, pos_x, height_low);
+                                    g.DrawLine(up_pen, pos_x, height_hi, pos_x, height_low);
                                     break;
                                 case FRACTAL_COLOR_TYPE.EMPTY:
-                                    g.DrawLine(empty_brush, pos_x, height_hi, pos_x, height_low);
+                                    g.DrawLine(empty_pen, pos_x, height_hi, pos_x, height_low);
                                     break;
                             }
 
@@ -591,19 +591,19 @@ namespace BrameRo
                                 case FRACTAL_COVER_TYPE.TOP:
                                     // A caret 8 px above the high whose arms reach half of dx to
                                     // each side and drop 3 px.
-                                    g.DrawLine(up_brush, pos_x, height_hi - 8, pos_x - (int)(dx / 2), height_hi - 5);
-                                    g.DrawLine(up_brush, pos_x, height_hi - 8, pos_x + (int)(dx / 2), height_hi - 5);
+                                    g.DrawLine(up_pen, pos_x, height_hi - 8, pos_x - (int)(dx / 2), height_hi - 5);
+                                    g.DrawLine(up_pen, pos_x, height_hi - 8, pos_x + (int)(dx / 2), height_hi - 5);
                                     break;
                                 case FRACTAL_COVER_TYPE.BOTTOM:
                                     // A mirrored caret 8 px below the low marks a down fractal.
-                                    g.DrawLine(down_brush, pos_x, height_low + 8, pos_x - (int)(dx / 2), height_low + 5);
-                                    g.DrawLine(down_brush, pos_x, height_low + 8, pos_x + (int)(dx / 2), height_low + 5);
+                                    g.DrawLine(down_pen, pos_x, height_low + 8, pos_x - (int)(dx / 2), height_low + 5);
+                                    g.DrawLine(down_pen, pos_x, height_low + 8, pos_x + (int)(dx / 2), height_low + 5);
                                     break;
                                 case FRACTAL_COVER_TYPE.BOTH:
-                                    g.DrawLine(up_brush, pos_x, height_hi - 8, pos_x - (int)(dx / 2), height_hi - 5);
-                                    g.DrawLine(up_brush, pos_x, height_hi - 8, pos_x + (int)(dx / 2), height_hi - 5);
-                                    g.DrawLine(down_brush, pos_x, height_low + 8, pos_x - (int)(dx / 2), height_low + 5);
-                                    g.DrawLine(down_brush, pos_x, height_low + 8, pos_x + (int)(dx / 2), height_low + 5);
+                                    g.DrawLine(up_pen, pos_x, height_hi - 8, pos_x - (int)(dx / 2), height_hi - 5);
+                                    g.DrawLine(up_pen, pos_x, height_hi - 8, pos_x + (int)(dx / 2), height_hi - 5);
+                                    g.DrawLine(down_pen, pos_x, height_low + 8, pos_x - (int)(dx / 2), height_low + 5);
+                                    g.DrawLine(down_pen, pos_x, height_low + 8, pos_x + (int)(dx / 2), height_low + 5);
                                     break;
                             }
 
