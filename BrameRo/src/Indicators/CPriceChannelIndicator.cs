@@ -99,7 +99,7 @@ namespace BrameRo.Indicators
 			// 
 			oColorBox1.Location = new System.Drawing.Point(134, 47);
 			oColorBox1.Size = new System.Drawing.Size(80, 22);
-			oColorBox1.Click += new System.EventHandler(oColorBox_Click);
+			oColorBox1.Click += new System.EventHandler(oColorBox1_Click);
 			// 
 			// m_oLineWidthUpDown1
 			// 
@@ -114,7 +114,7 @@ namespace BrameRo.Indicators
 			// 
 			oColorBox2.Location = new System.Drawing.Point(134,107);
 			oColorBox2.Size = new System.Drawing.Size(80, 22);
-			oColorBox2.Click += new System.EventHandler(oColorBox_Click2);
+			oColorBox2.Click += new System.EventHandler(oColorBox2_Click);
 			// 
 			// m_oLineWidthUpDown2
 			// 
@@ -129,7 +129,7 @@ namespace BrameRo.Indicators
 		/// <summary>
 		/// The colour is only held in the box. It reaches the line when OnApplyProperties runs.
 		/// </summary>
-		private void oColorBox_Click (object sender, System.EventArgs e)
+		private void oColorBox1_Click (object sender, System.EventArgs e)
 		{
 			ColorDialog oColorDialog = new ColorDialog();
 			oColorDialog.Color = oColorBox1.BackColor;
@@ -139,7 +139,7 @@ namespace BrameRo.Indicators
 			}
 		}
 
-		private void oColorBox_Click2 (object sender, System.EventArgs e)
+		private void oColorBox2_Click (object sender, System.EventArgs e)
 		{
 			ColorDialog oColorDialog = new ColorDialog();
 			oColorDialog.Color = oColorBox2.BackColor;
