@@ -297,7 +297,6 @@ namespace BrameRo.Indicators
 
 			int i, k;
 
-			int nDataCount = 0;
 			// Placeholder values so the computed RSI values start after the first period's worth
 			// of positions.
 			for (i = 0; i < m_nAverangingPeriod; i++)
@@ -324,8 +323,7 @@ namespace BrameRo.Indicators
 				} else {
 					SourceFieldMetodCombo.SelectedIndex = nCurMetod;
 				}
-				int n = SourceFieldMetodCombo.SelectedIndex;
-				switch (n)
+				switch (SourceFieldMetodCombo.SelectedIndex)
 				{
 					case (int)ALGORITM_TYPE.Simple:
 						for (k = i - m_nAverangingPeriod; k < i; k++)
@@ -395,21 +393,19 @@ namespace BrameRo.Indicators
 				// Cleared after every candle because the Simple branch sums into these from zero.
 				fSummUp = 0;
 				fSummDown = 0;
-
-				nDataCount++;
 			}
 
 			m_arRSI = new List<float>(arTemp);
 			// An index outside 0..2 leaves the raw RSI values unsmoothed.
 			switch (MetodsFieldCombo.SelectedIndex)
 			{
-				case 0://SMA
+				case (int)MA_TYPE.SIMPLE:
 					arTemp = CMathematics.SMA(arTemp, (int)MetodsFieldLevel.Value);
 					break;
-				case 1://WMA
+				case (int)MA_TYPE.WEIGHTED:
 					arTemp = CMathematics.WMA(arTemp, (int)MetodsFieldLevel.Value);
 					break;
-				case 2://EMA
+				case (int)MA_TYPE.EXPONENTIAL:
 					arTemp = CMathematics.EMA(arTemp, (int)MetodsFieldLevel.Value);
 					break;
 			}
@@ -445,11 +441,9 @@ namespace BrameRo.Indicators
 				float fSourceDataLast = 0;
 				float fSourceData = 0;
 
-				int nCurMetod = SourceFieldMetodCombo.SelectedIndex;
-
 				switch (SourceFieldMetodCombo.SelectedIndex)
 				{
-					case 0://Simple
+					case (int)ALGORITM_TYPE.Simple:
 						// Reads the last period candles, so the data must hold at least period + 1
 						// entries for the i - 1 read.
 						for (int i = m_oGraphic.m_oSymbol.m_arData.Count - m_nAverangingPeriod; i < m_oGraphic.m_oSymbol.m_arData.Count; i++)
@@ -468,7 +462,7 @@ namespace BrameRo.Indicators
 							arTemp.Add(100 - (100 / (1 + fSummUp / fSummDown)));
 
 						break;
-					case 1://Exponent
+					case (int)ALGORITM_TYPE.Exponent:
 						// The exponential update looks only at the last two candles and the
 						// carried-over averages.
 						fSourceData = m_oGraphic.m_oSymbol.GetFieldData(m_oGraphic.m_oSymbol.m_arData.Count - 1, m_nField);

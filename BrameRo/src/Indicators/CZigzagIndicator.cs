@@ -187,7 +187,7 @@ namespace BrameRo.Indicators
 		{
 			for (int i = 0; i < tTopIndexes.Count - 1; i++)
 			{
-				LineEncriment(Values, tTopIndexes[i],tTopIndexes[i+1]);
+				LineIncrement(Values, tTopIndexes[i],tTopIndexes[i+1]);
 			}
 		}
 
@@ -196,12 +196,12 @@ namespace BrameRo.Indicators
         /// Start 2 = 10, End 5 = 16 gives step 2 and values 12, 14 at indexes 3 and 4. Start must
         /// be less than End or the division is by zero or negative.
         /// </summary>
-        private void LineEncriment(List<float> Values, int Start, int End)
+        private void LineIncrement(List<float> Values, int Start, int End)
         {
-            float Encriment = (Values[End] - Values[Start]) / (End - Start);
+            float Increment = (Values[End] - Values[Start]) / (End - Start);
             for (int i = Start + 1; i < End; i++)
             {
-                Values[i] = Values[i - 1] + Encriment;
+                Values[i] = Values[i - 1] + Increment;
             }
         }
 
@@ -209,12 +209,12 @@ namespace BrameRo.Indicators
         /// Same interpolation for the untyped list held by the indicator line; its elements must be
         /// boxed floats or the casts throw.
         /// </summary>
-        private void LineEncriment(System.Collections.ArrayList Values, int Start, int End)
+        private void LineIncrement(System.Collections.ArrayList Values, int Start, int End)
         {
-            float Encriment = ((float)Values[End] - (float)Values[Start]) / (End - Start);
+            float Increment = ((float)Values[End] - (float)Values[Start]) / (End - Start);
             for (int i = Start + 1; i < End; i++)
             {
-                Values[i] = (float)Values[i - 1] + Encriment;
+                Values[i] = (float)Values[i - 1] + Increment;
             }
         }
 
@@ -223,13 +223,13 @@ namespace BrameRo.Indicators
         /// own direction, that point moves to this bar and the old one is blanked. Returns the new
         /// value of the opposite running extreme, or the old one when nothing moved.
         /// </summary>
-        private float CheckCurrent(SOURCE_FIELD m_nField,Top CurrentTop, int Index,
+        private float CheckCurrent(SOURCE_FIELD nField,Top CurrentTop, int Index,
                                                    List<float> result,List<int> TopIndexes,float LastExtremum,
                                                                                      SOURCE_FIELD LastExtremumType)
         {
             // Если произошло новое продолжение движения,то мы должны убрать промежуточную точку
-            float Current = m_oGraphic.m_oSymbol.GetFieldData(Index, m_nField);
-            float Extremum = m_oGraphic.m_oSymbol.GetFieldData(TopIndexes[TopIndexes.Count - 1], m_nField);
+            float Current = m_oGraphic.m_oSymbol.GetFieldData(Index, nField);
+            float Extremum = m_oGraphic.m_oSymbol.GetFieldData(TopIndexes[TopIndexes.Count - 1], nField);
             // Direction here is the side of the last marked point, so Down means a low that gets
             // lower and Up means a high that gets higher.
             if ((CurrentTop == Top.Down && Current < Extremum) || (CurrentTop == Top.Up && Current > Extremum))
@@ -540,7 +540,7 @@ namespace BrameRo.Indicators
 				// float.MinValue placeholders between the points.
 				for (int i = CalculateStart; i < m_TopIndexes.Count-1; i++)
 				{
-					LineEncriment(m_arIndicatorLines[0].m_arData,m_TopIndexes[i],m_TopIndexes[i+1]);
+					LineIncrement(m_arIndicatorLines[0].m_arData,m_TopIndexes[i],m_TopIndexes[i+1]);
 				}
 			}
 			catch(Exception e)
