@@ -259,16 +259,16 @@ namespace BrameRo.LineStudies
 				SolidBrush oBrush = new SolidBrush(m_nColor);
 				SolidBrush oWhiteBrush = new SolidBrush(Color.White);
 				g.DrawLine(oPen, nX, rSubWindow.Top, nX, rSubWindow.Bottom);
-				Font fntPrice = new Font("Tahoma", 7, FontStyle.Regular);
-				string sPrice = oPoint.DateTime.ToString("dd.MM.yyyy HH:mm");
-				SizeF oSizeText = g.MeasureString(sPrice, fntPrice);
+				Font fntTime = new Font("Tahoma", 7, FontStyle.Regular);
+				string sTime = oPoint.DateTime.ToString("dd.MM.yyyy HH:mm");
+				SizeF oSizeText = g.MeasureString(sTime, fntTime);
 				// The time label box is drawn below the plot area, centred on the line.
 				g.FillRectangle(oBrush, nX - (int)oSizeText.Width / 2 - 2, rSubWindow.Bottom,
 				                (int)oSizeText.Width + 1, (int)oSizeText.Height + 2);
-				g.DrawString(sPrice, fntPrice, oWhiteBrush, (float)(nX - oSizeText.Width / 2),
+				g.DrawString(sTime, fntTime, oWhiteBrush, (float)(nX - oSizeText.Width / 2),
 				             (float)(rSubWindow.Bottom + 2));
 				oPen.Dispose();
-				fntPrice.Dispose();
+				fntTime.Dispose();
 				oBrush.Dispose();
 				oWhiteBrush.Dispose();
 			}
