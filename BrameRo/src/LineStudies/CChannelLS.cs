@@ -196,9 +196,9 @@ namespace BrameRo.LineStudies
             // at the bar centre. For example, width 900 and 100 points give 8.1.
             float dBoxW = 0.9f * r.Width / m_oGraphic.m_nScreenDataPoints;
 
-            CControlPoint oCP1 = (CControlPoint)m_arControlPoints[0];
-            CControlPoint oCP2 = (CControlPoint)m_arControlPoints[1];
-            CControlPoint oCP3 = (CControlPoint)m_arControlPoints[2];             
+            CControlPoint oCP1 = m_arControlPoints[0];
+            CControlPoint oCP2 = m_arControlPoints[1];
+            CControlPoint oCP3 = m_arControlPoints[2];             
                      
             // float.MinValue marks a control point with no value yet, so nothing is drawn until
             // all three are placed.

@@ -229,9 +229,9 @@ namespace BrameRo.LineStudies
             // 4 px.
             float horRation = (float)0.9 * r.Width / m_oGraphic.m_nScreenDataPoints;
 
-            CControlPoint cp1 = (CControlPoint)m_arControlPoints[0];
-            CControlPoint cp2 = (CControlPoint)m_arControlPoints[1];
-            CControlPoint cp3 = (CControlPoint)m_arControlPoints[2];
+            CControlPoint cp1 = m_arControlPoints[0];
+            CControlPoint cp2 = m_arControlPoints[1];
+            CControlPoint cp3 = m_arControlPoints[2];
 
             // Single.MinValue marks an unset control point. Drawing stops until all three points
             // are placed.
@@ -287,12 +287,12 @@ namespace BrameRo.LineStudies
         {
             this.oColorBox.BackColor = m_nColor;
             this.oLineWidthUpDown.Value = m_nWidth;
-            this.oCPDateTime1.Value = ((CControlPoint)m_arControlPoints[0]).DateTime;
-            this.oCPValueTextBox1.Text = ((CControlPoint)m_arControlPoints[0]).m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
-            this.oCPDateTime2.Value = ((CControlPoint)m_arControlPoints[1]).DateTime;
-            this.oCPValueTextBox2.Text = ((CControlPoint)m_arControlPoints[1]).m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
-            this.oCPDateTime3.Value = ((CControlPoint)m_arControlPoints[2]).DateTime;
-            this.oCPValueTextBox3.Text = ((CControlPoint)m_arControlPoints[2]).m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
+            this.oCPDateTime1.Value = m_arControlPoints[0].DateTime;
+            this.oCPValueTextBox1.Text = m_arControlPoints[0].m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
+            this.oCPDateTime2.Value = m_arControlPoints[1].DateTime;
+            this.oCPValueTextBox2.Text = m_arControlPoints[1].m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
+            this.oCPDateTime3.Value = m_arControlPoints[2].DateTime;
+            this.oCPValueTextBox3.Text = m_arControlPoints[2].m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
         }
 
         /// <summary>
@@ -305,12 +305,12 @@ namespace BrameRo.LineStudies
             {
                 this.m_nWidth = (int)this.oLineWidthUpDown.Value;
                 this.m_nColor = this.oColorBox.BackColor;
-                ((CControlPoint)m_arControlPoints[0]).DateTime = this.oCPDateTime1.Value;
-                ((CControlPoint)m_arControlPoints[0]).m_fValue = (float)float.Parse(this.oCPValueTextBox1.Text, m_oCulture);
-                ((CControlPoint)m_arControlPoints[1]).DateTime = this.oCPDateTime2.Value;
-                ((CControlPoint)m_arControlPoints[1]).m_fValue = (float)float.Parse(this.oCPValueTextBox2.Text,m_oCulture);
-                ((CControlPoint)m_arControlPoints[2]).DateTime = this.oCPDateTime3.Value;
-                ((CControlPoint)m_arControlPoints[2]).m_fValue = (float)float.Parse(this.oCPValueTextBox3.Text, m_oCulture);
+                m_arControlPoints[0].DateTime = this.oCPDateTime1.Value;
+                m_arControlPoints[0].m_fValue = float.Parse(this.oCPValueTextBox1.Text, m_oCulture);
+                m_arControlPoints[1].DateTime = this.oCPDateTime2.Value;
+                m_arControlPoints[1].m_fValue = float.Parse(this.oCPValueTextBox2.Text,m_oCulture);
+                m_arControlPoints[2].DateTime = this.oCPDateTime3.Value;
+                m_arControlPoints[2].m_fValue = float.Parse(this.oCPValueTextBox3.Text, m_oCulture);
                 // The chart is redrawn before the base apply handler runs.
                 m_oGraphic.m_oForm.UpdateGraphic();
                 base.OnApplyProperties(sender, e);

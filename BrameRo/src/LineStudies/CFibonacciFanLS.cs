@@ -232,7 +232,7 @@ namespace BrameRo.LineStudies
                 fFiboLevel = (float)fFiboLevelFor;
                 // For example, oCP1 = 1.2000, oCP2 = 1.2100 and level 38.2 give 1.2000 + 0.382 *
                 // 0.0100 = 1.20382.
-                fCurSpreed = oCP1.m_fValue + (float)fFiboLevel * (oCP2.m_fValue - oCP1.m_fValue) / 100;
+                fCurSpreed = oCP1.m_fValue + fFiboLevel * (oCP2.m_fValue - oCP1.m_fValue) / 100;
                 ////посчитаем иксы и игрики уровня для линей и текстов
                 nYLeftFibo = r.Bottom - (int)(fCoefY * (fCurSpreed - fLocalMin));
                 //// если точки не лежат на одной вертикали

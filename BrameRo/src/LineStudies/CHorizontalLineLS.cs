@@ -133,7 +133,7 @@ namespace BrameRo.LineStudies
                 SolidBrush oBrush = new SolidBrush(m_nColor);
                 SolidBrush oWhiteBrush = new SolidBrush(Color.White);
 
-                float fValue = (float)oControlPoint.m_fValue;
+                float fValue = oControlPoint.m_fValue;
                 string sValue = fValue.ToString("F" + nPrecisionDigits.ToString(), m_oCulture);
                 SizeF oTextSize = g.MeasureString(sValue, oFontLocal);
 

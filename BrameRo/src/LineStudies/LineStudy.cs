@@ -265,7 +265,7 @@ namespace BrameRo.LineStudies
 				// The time label box is drawn below the plot area, centred on the line.
 				g.FillRectangle(oBrush, nX - (int)oSizeText.Width / 2 - 2, rSubWindow.Bottom,
 				                (int)oSizeText.Width + 1, (int)oSizeText.Height + 2);
-				g.DrawString(sTime, fntTime, oWhiteBrush, (float)(nX - oSizeText.Width / 2),
+				g.DrawString(sTime, fntTime, oWhiteBrush, nX - oSizeText.Width / 2,
 				             (float)(rSubWindow.Bottom + 2));
 				oPen.Dispose();
 				fntTime.Dispose();
