@@ -217,7 +217,7 @@ namespace BrameRo.LineStudies
             // Roughly 90% of one data slot's width. Example: r.Width 900 and 100 screen points
             // give 8.1, and half of that, truncated to 4, is added so each end sits inside its
             // candle slot rather than on the slot's left edge.
-            float fHalfCandleWidth = r.Width * 0.9f / m_oGraphic.m_nScreenDataPoints;
+            float fCandleWidth = r.Width * 0.9f / m_oGraphic.m_nScreenDataPoints;
 
             // ищем точки для отрисовки шумгирики
             CControlPoint oControlPoint_1 = m_arControlPoints[0];
@@ -237,8 +237,8 @@ namespace BrameRo.LineStudies
                 // X maps an index to a slot inside r. Example: r.X 40, r.Width 900, 100 points,
                 // StartIndex 20, index 30 gives 4 + 40 + 900*10/100 = 134. The multiplication
                 // happens before the integer division, so the rounding loss is under one pixel.
-                int nX1 = (int)(fHalfCandleWidth / 2) + r.X + r.Width * (oControlPoint_1.m_nIndex - m_oGraphic.m_nStartIndex) / (m_oGraphic.m_nScreenDataPoints);
-                int nX2 = (int)(fHalfCandleWidth / 2) + r.X + r.Width * (oControlPoint_2.m_nIndex - m_oGraphic.m_nStartIndex) / (m_oGraphic.m_nScreenDataPoints);
+                int nX1 = (int)(fCandleWidth / 2) + r.X + r.Width * (oControlPoint_1.m_nIndex - m_oGraphic.m_nStartIndex) / (m_oGraphic.m_nScreenDataPoints);
+                int nX2 = (int)(fCandleWidth / 2) + r.X + r.Width * (oControlPoint_2.m_nIndex - m_oGraphic.m_nStartIndex) / (m_oGraphic.m_nScreenDataPoints);
 
                 // Y grows downward, so the value is measured up from r.Bottom. Example: r.Height
                 // 300, min 10, max 20 gives a factor of 30, and a value of 15 lands 150 pixels
