@@ -220,7 +220,7 @@ namespace BrameRo.LineStudies
 
             // The existing clip is saved and restored at the end so the channel cannot draw
             // outside the plot area without affecting later drawing.
-            Region r1 = g.Clip;
+            Region oOldClip = g.Clip;
             using (Region oClip = new Region(r))
                 g.Clip = oClip;
 
@@ -238,8 +238,8 @@ namespace BrameRo.LineStudies
             // gives 3.
             g.DrawLine(oPen, nX1, nY1 + dY / 2, nX2, nY2 + dY / 2);
 
-            g.Clip = r1;
-            r1.Dispose();
+            g.Clip = oOldClip;
+            oOldClip.Dispose();
             oPen.Dispose();
             oBoxFont.Dispose();
         }
