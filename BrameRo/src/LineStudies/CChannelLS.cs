@@ -191,10 +191,10 @@ namespace BrameRo.LineStudies
             }
 
             // Pixels per unit of value; equal local min and max divide by zero and give infinity.
-            float dVertRatio = ((float)r.Height) / (fLocalMax - fLocalMin);
+            float fVertRatio = ((float)r.Height) / (fLocalMax - fLocalMin);
             // Candle body width is 90% of one data slot; half of it is added to x so lines start
             // at the bar centre. For example, width 900 and 100 points give 8.1.
-            float dBoxW = 0.9f * r.Width / m_oGraphic.m_nScreenDataPoints;
+            float fBoxW = 0.9f * r.Width / m_oGraphic.m_nScreenDataPoints;
 
             CControlPoint oCP1 = m_arControlPoints[0];
             CControlPoint oCP2 = m_arControlPoints[1];
@@ -210,13 +210,13 @@ namespace BrameRo.LineStudies
             int nX1, nY1, nX2, nY2;
             // The multiplication is done before the integer division to keep precision: width 900,
             // index 30 from start, 100 points gives 270 plus the offsets.
-            nX1 = (int)(dBoxW / 2) + r.X + r.Width * (oCP1.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
-            nX2 = (int)(dBoxW / 2) + r.X + r.Width * (oCP2.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
+            nX1 = (int)(fBoxW / 2) + r.X + r.Width * (oCP1.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
+            nX2 = (int)(fBoxW / 2) + r.X + r.Width * (oCP2.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
             
-            nY1 = r.Bottom - (int)(dVertRatio * (oCP1.m_fValue - fLocalMin));
-            nY2 = r.Bottom - (int)(dVertRatio * (oCP2.m_fValue - fLocalMin));
+            nY1 = r.Bottom - (int)(fVertRatio * (oCP1.m_fValue - fLocalMin));
+            nY2 = r.Bottom - (int)(fVertRatio * (oCP2.m_fValue - fLocalMin));
             // Point 3 uses only its value; its x position is not used.
-            int nY3 = r.Bottom - (int)(dVertRatio * (oCP3.m_fValue - fLocalMin));
+            int nY3 = r.Bottom - (int)(fVertRatio * (oCP3.m_fValue - fLocalMin));
 
             // The existing clip is saved and restored at the end so the channel cannot draw
             // outside the plot area without affecting later drawing.
