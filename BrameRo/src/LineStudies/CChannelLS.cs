@@ -225,7 +225,6 @@ namespace BrameRo.LineStudies
                 g.Clip = oClip;
 
             Pen oPen = new Pen(m_nColor, m_nWidth);
-            Font oBoxFont = new Font("Tahoma", 7, FontStyle.Regular);
             
             // Vertical offset from point 2 to point 3; the second line is the first shifted by
             // this amount, so both stay parallel.
@@ -241,7 +240,6 @@ namespace BrameRo.LineStudies
             g.Clip = oOldClip;
             oOldClip.Dispose();
             oPen.Dispose();
-            oBoxFont.Dispose();
         }
         public override void ShowProperties()
         {

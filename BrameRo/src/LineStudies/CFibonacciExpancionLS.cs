@@ -256,7 +256,6 @@ namespace BrameRo.LineStudies
                 g.Clip = oClip;
             Pen oPen = new Pen(m_nColor, (float)m_nWidth);
             oPen.DashStyle = DashStyle.Dash;
-            Font font = new Font("Tahoma", 7.0f, FontStyle.Regular);
             float value;
             foreach (float fibolevel in arFiboLevels)
             {
@@ -280,7 +279,6 @@ namespace BrameRo.LineStudies
             oOldRegion.Dispose();
             oBlackPen.Dispose();
             oPen.Dispose();
-            font.Dispose();
         }
 
         public override void ShowProperties()
