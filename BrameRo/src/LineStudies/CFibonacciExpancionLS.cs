@@ -227,7 +227,7 @@ namespace BrameRo.LineStudies
             // A bar occupies 90% of its slot. Half of that is added to x so that lines start at
             // bar centres. For example, a width of 300 with 30 points gives 9 px, so the offset is
             // 4 px.
-            float horRation = (float)0.9 * r.Width / m_oGraphic.m_nScreenDataPoints;
+            float horRatio = (float)0.9 * r.Width / m_oGraphic.m_nScreenDataPoints;
 
             CControlPoint cp1 = m_arControlPoints[0];
             CControlPoint cp2 = m_arControlPoints[1];
@@ -242,9 +242,9 @@ namespace BrameRo.LineStudies
 
             // The integer multiplication happens before the division, which keeps sub-slot
             // precision. Points left of m_nStartIndex get negative x values and are clipped.
-            int x1 = (int)(horRation / 2) + r.X + r.Width * (cp1.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
-            int x2 = (int)(horRation / 2) + r.X + r.Width * (cp2.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
-            int x3 = (int)(horRation / 2) + r.X + r.Width * (cp3.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
+            int x1 = (int)(horRatio / 2) + r.X + r.Width * (cp1.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
+            int x2 = (int)(horRatio / 2) + r.X + r.Width * (cp2.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
+            int x3 = (int)(horRatio / 2) + r.X + r.Width * (cp3.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
             int y1 = r.Bottom - (int)(verRatio * (cp1.m_fValue - fMinValue));
             int y2 = r.Bottom - (int)(verRatio * (cp2.m_fValue - fMinValue));
             int y3 = r.Bottom - (int)(verRatio * (cp3.m_fValue - fMinValue));
@@ -262,8 +262,8 @@ namespace BrameRo.LineStudies
                 value = (float)fibolevel;
                 // Level value = v3 + level% × (v2 − v1). For example, v1=10, v2=20, v3=15 at 161.8
                 // gives 15 + 16.18 = 31.18.
-                float verVlue = cp3.m_fValue + value * (cp2.m_fValue - cp1.m_fValue) / 100.0f;
-                int y = r.Bottom - (int)(verRatio * (verVlue - fMinValue));
+                float verValue = cp3.m_fValue + value * (cp2.m_fValue - cp1.m_fValue) / 100.0f;
+                int y = r.Bottom - (int)(verRatio * (verValue - fMinValue));
 
                 // Each level runs from the first point's x to the right edge.
                 g.DrawLine(oPen, x1, y, r.Right, y);
