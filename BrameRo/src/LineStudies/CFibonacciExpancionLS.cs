@@ -256,13 +256,11 @@ namespace BrameRo.LineStudies
                 g.Clip = oClip;
             Pen oPen = new Pen(m_nColor, (float)m_nWidth);
             oPen.DashStyle = DashStyle.Dash;
-            float value;
             foreach (float fibolevel in arFiboLevels)
             {
-                value = (float)fibolevel;
                 // Level value = v3 + level% × (v2 − v1). For example, v1=10, v2=20, v3=15 at 161.8
                 // gives 15 + 16.18 = 31.18.
-                float verValue = cp3.m_fValue + value * (cp2.m_fValue - cp1.m_fValue) / 100.0f;
+                float verValue = cp3.m_fValue + fibolevel * (cp2.m_fValue - cp1.m_fValue) / 100.0f;
                 int y = r.Bottom - (int)(verRatio * (verValue - fMinValue));
 
                 // Each level runs from the first point's x to the right edge.

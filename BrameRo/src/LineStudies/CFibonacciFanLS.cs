@@ -223,13 +223,12 @@ namespace BrameRo.LineStudies
 
             Font oFibFont = new Font("Tahoma", 7, FontStyle.Regular);
             SolidBrush oBrush = new SolidBrush(m_nColor);
-            float fCurSpreed, fFiboLevel;
+            float fCurSpreed;
             int nYLeftFibo;
             String sFibo;
             //// 38.2f, 50f, 61.8f
-            foreach (float fFiboLevelFor in arFiboLevels)
+            foreach (float fFiboLevel in arFiboLevels)
             {
-                fFiboLevel = (float)fFiboLevelFor;
                 // For example, oCP1 = 1.2000, oCP2 = 1.2100 and level 38.2 give 1.2000 + 0.382 *
                 // 0.0100 = 1.20382.
                 fCurSpreed = oCP1.m_fValue + fFiboLevel * (oCP2.m_fValue - oCP1.m_fValue) / 100;

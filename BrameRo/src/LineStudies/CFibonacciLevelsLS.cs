@@ -197,12 +197,11 @@ namespace BrameRo.LineStudies
             Pen oPen = new Pen(m_nColor, m_nWidth);
             Font mF = new Font("Tahoma", 7.0f, FontStyle.Regular);
             SolidBrush oBrush = new SolidBrush(m_nColor);
-            float fFiboLevel, fPriceValue;
+            float fPriceValue;
             int y;
             string s;
-            foreach (float fLevel in arFiboLevels)
+            foreach (float fFiboLevel in arFiboLevels)
             {
-                fFiboLevel = (float)fLevel;
                 if (fFiboLevel == 100 || fFiboLevel == 0)
                 {
                     oPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
