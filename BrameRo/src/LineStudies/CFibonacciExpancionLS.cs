@@ -189,8 +189,7 @@ namespace BrameRo.LineStudies
             ColorDialog colorDlg = new ColorDialog();
             colorDlg.Color = this.oColorBox.BackColor;
 
-            System.Windows.Forms.DialogResult result = colorDlg.ShowDialog(m_oGraphic.m_oPropertiesForm);
-            if (result == DialogResult.OK)
+            if (colorDlg.ShowDialog(m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
             {
                 this.oColorBox.BackColor = colorDlg.Color;
             }
