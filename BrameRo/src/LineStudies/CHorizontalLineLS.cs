@@ -133,8 +133,7 @@ namespace BrameRo.LineStudies
                 SolidBrush oBrush = new SolidBrush(m_nColor);
                 SolidBrush oWhiteBrush = new SolidBrush(Color.White);
 
-                float fValue = oControlPoint.m_fValue;
-                string sValue = fValue.ToString("F" + nPrecisionDigits.ToString(), m_oCulture);
+                string sValue = oControlPoint.m_fValue.ToString("F" + nPrecisionDigits.ToString(), m_oCulture);
                 SizeF oTextSize = g.MeasureString(sValue, oFontLocal);
 
                 int nHeight = (int)oTextSize.Height;
