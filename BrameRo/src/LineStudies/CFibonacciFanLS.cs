@@ -223,7 +223,7 @@ namespace BrameRo.LineStudies
 
             Font oFibFont = new Font("Tahoma", 7, FontStyle.Regular);
             SolidBrush oBrush = new SolidBrush(m_nColor);
-            float fCurSpreed;
+            float fLevelValue;
             int nYLeftFibo;
             String sFibo;
             //// 38.2f, 50f, 61.8f
@@ -231,9 +231,9 @@ namespace BrameRo.LineStudies
             {
                 // For example, oCP1 = 1.2000, oCP2 = 1.2100 and level 38.2 give 1.2000 + 0.382 *
                 // 0.0100 = 1.20382.
-                fCurSpreed = oCP1.m_fValue + fFiboLevel * (oCP2.m_fValue - oCP1.m_fValue) / 100;
+                fLevelValue = oCP1.m_fValue + fFiboLevel * (oCP2.m_fValue - oCP1.m_fValue) / 100;
                 ////посчитаем иксы и игрики уровня для линей и текстов
-                nYLeftFibo = r.Bottom - (int)(fCoefY * (fCurSpreed - fLocalMin));
+                nYLeftFibo = r.Bottom - (int)(fCoefY * (fLevelValue - fLocalMin));
                 //// если точки не лежат на одной вертикали
                 if (nX2 != nX1)
                 {
