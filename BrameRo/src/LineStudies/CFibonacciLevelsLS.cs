@@ -142,11 +142,11 @@ namespace BrameRo.LineStudies
 
         private void oColorBox_Click(object sender, EventArgs e)
         {
-            ColorDialog c = new ColorDialog();
-            c.Color = oColorBox.BackColor;
-            if (c.ShowDialog(m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
+            ColorDialog oDialog = new ColorDialog();
+            oDialog.Color = oColorBox.BackColor;
+            if (oDialog.ShowDialog(m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
             {
-                oColorBox.BackColor = c.Color;
+                oColorBox.BackColor = oDialog.Color;
             }
         }
 
