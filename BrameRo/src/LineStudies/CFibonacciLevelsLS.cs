@@ -178,16 +178,16 @@ namespace BrameRo.LineStudies
             // Each candle uses 90 percent of its slot; half of that centres x on the candle.
             float fXCandle = 0.90f*(float)r.Width / (float)m_oGraphic.m_nScreenDataPoints;
 
-            CControlPoint c = m_arControlPoints[0];
-            CControlPoint p = m_arControlPoints[1];
+            CControlPoint oCP1 = m_arControlPoints[0];
+            CControlPoint oCP2 = m_arControlPoints[1];
 
             // float.MinValue marks a point not yet placed, so nothing is drawn until both exist.
-            if (c.m_fValue == float.MinValue || p.m_fValue == float.MinValue) return;
+            if (oCP1.m_fValue == float.MinValue || oCP2.m_fValue == float.MinValue) return;
 
             // Maps bar index to pixels relative to the first visible bar; points scrolled off give
             // x outside r and are clipped.
-            int x1 = (int)(fXCandle/2) + r.X + (r.Width*(c.m_nIndex - m_oGraphic.m_nStartIndex)) / m_oGraphic.m_nScreenDataPoints;
-            int x2 = (int)(fXCandle/2) + r.X + (r.Width*(p.m_nIndex - m_oGraphic.m_nStartIndex)) / m_oGraphic.m_nScreenDataPoints;
+            int x1 = (int)(fXCandle/2) + r.X + (r.Width*(oCP1.m_nIndex - m_oGraphic.m_nStartIndex)) / m_oGraphic.m_nScreenDataPoints;
+            int x2 = (int)(fXCandle/2) + r.X + (r.Width*(oCP2.m_nIndex - m_oGraphic.m_nStartIndex)) / m_oGraphic.m_nScreenDataPoints;
             
             // The clip is saved and restored so drawing outside r does not leak into the rest of
             // the chart.
@@ -214,11 +214,11 @@ namespace BrameRo.LineStudies
                 // 0.382 × 10 = 103.82.
                 if (x1 > x2)
                 {
-                    fPriceValue = c.m_fValue + fFiboLevel * (p.m_fValue - c.m_fValue) / 100;
+                    fPriceValue = oCP1.m_fValue + fFiboLevel * (oCP2.m_fValue - oCP1.m_fValue) / 100;
                 }
                 else
                 {
-                    fPriceValue = p.m_fValue + fFiboLevel * (c.m_fValue - p.m_fValue) / 100;
+                    fPriceValue = oCP2.m_fValue + fFiboLevel * (oCP1.m_fValue - oCP2.m_fValue) / 100;
                 }
                 // Screen y grows downward, so the price offset above fMin is subtracted from the
                 // bottom.
@@ -233,9 +233,9 @@ namespace BrameRo.LineStudies
             g.DrawLine(
                 oBlackPen,
                 x1,
-                r.Bottom - (int)(fYScale * (c.m_fValue - fMin)),
+                r.Bottom - (int)(fYScale * (oCP1.m_fValue - fMin)),
                 x2,
-                r.Bottom - (int)(fYScale * (p.m_fValue - fMin)));
+                r.Bottom - (int)(fYScale * (oCP2.m_fValue - fMin)));
             g.Clip = oSaveClip;
             oPen.Dispose();
             mF.Dispose();
