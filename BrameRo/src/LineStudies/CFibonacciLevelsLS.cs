@@ -195,7 +195,7 @@ namespace BrameRo.LineStudies
             using (Region oClip = new Region(r))
                 g.Clip = oClip;
             Pen oPen = new Pen(m_nColor, m_nWidth);
-            Font mF = new Font("Tahoma", 7.0f, FontStyle.Regular);
+            Font oFibFont = new Font("Tahoma", 7.0f, FontStyle.Regular);
             SolidBrush oBrush = new SolidBrush(m_nColor);
             float fPriceValue;
             int y;
@@ -226,7 +226,7 @@ namespace BrameRo.LineStudies
                 s = fFiboLevel.ToString("F2", m_oCulture) + "%";
                 // Lines start at the leftmost point and run to the right edge of the area.
                 g.DrawLine(oPen, x1 > x2 ? x2 : x1, y, r.Right, y);
-                g.DrawString(s, mF, oBrush, x1 > x2 ? x2 : x1, y - 10);
+                g.DrawString(s, oFibFont, oBrush, x1 > x2 ? x2 : x1, y - 10);
             }
 
             Pen oBlackPen = new Pen(Color.Black);
@@ -238,7 +238,7 @@ namespace BrameRo.LineStudies
                 r.Bottom - (int)(fYScale * (oCP2.m_fValue - fMin)));
             g.Clip = oSaveClip;
             oPen.Dispose();
-            mF.Dispose();
+            oFibFont.Dispose();
             oBrush.Dispose();
             oBlackPen.Dispose();
             oSaveClip.Dispose();
