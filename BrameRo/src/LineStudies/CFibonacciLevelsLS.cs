@@ -199,7 +199,7 @@ namespace BrameRo.LineStudies
             SolidBrush oBrush = new SolidBrush(m_nColor);
             float fPriceValue;
             int y;
-            string s;
+            string sFibo;
             foreach (float fFiboLevel in arFiboLevels)
             {
                 if (fFiboLevel == 100 || fFiboLevel == 0)
@@ -223,10 +223,10 @@ namespace BrameRo.LineStudies
                 // Screen y grows downward, so the price offset above fMin is subtracted from the
                 // bottom.
                 y = r.Bottom - (int)(fYScale * (fPriceValue - fMin));
-                s = fFiboLevel.ToString("F2", m_oCulture) + "%";
+                sFibo = fFiboLevel.ToString("F2", m_oCulture) + "%";
                 // Lines start at the leftmost point and run to the right edge of the area.
                 g.DrawLine(oPen, x1 > x2 ? x2 : x1, y, r.Right, y);
-                g.DrawString(s, oFibFont, oBrush, x1 > x2 ? x2 : x1, y - 10);
+                g.DrawString(sFibo, oFibFont, oBrush, x1 > x2 ? x2 : x1, y - 10);
             }
 
             Pen oBlackPen = new Pen(Color.Black);
