@@ -202,13 +202,13 @@ namespace BrameRo.LineStudies
                 int nY2 = r.Bottom - (int)(fScale * (oControlPoint2.m_fValue - fLocalMin));
                 // The old clip is kept and restored so later drawing is not limited to this
                 // rectangle.
-                Region nRegion = g.Clip;
+                Region oSaveClip = g.Clip;
                 using (Region oClip = new Region(r))
                     g.Clip = oClip;
                 using (Pen oPen = new Pen(m_nColor, m_nWidth))
                     g.DrawRectangle(oPen, Math.Min(nX, nX2), Math.Min(nY, nY2), Math.Abs(nX2-nX), Math.Abs(nY2-nY));
-                g.Clip = nRegion;
-                nRegion.Dispose();
+                g.Clip = oSaveClip;
+                oSaveClip.Dispose();
             }            
         }
 
