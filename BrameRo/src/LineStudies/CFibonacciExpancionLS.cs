@@ -310,9 +310,9 @@ namespace BrameRo.LineStudies
                 m_oGraphic.m_oForm.UpdateGraphic();
                 base.OnApplyProperties(sender, e);
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Program.ExceptionMessage(e1);
+                Program.ExceptionMessage(ex);
             }
         }
     }
