@@ -189,8 +189,7 @@ namespace BrameRo.LineStudies
             ColorDialog colorDlg = new ColorDialog();
             colorDlg.Color = this.oColorBox.BackColor;
 
-            System.Windows.Forms.DialogResult result = colorDlg.ShowDialog(m_oGraphic.m_oPropertiesForm);
-            if (result == DialogResult.OK)
+            if (colorDlg.ShowDialog(m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
             {
                 this.oColorBox.BackColor = colorDlg.Color;
             }
@@ -227,11 +226,11 @@ namespace BrameRo.LineStudies
             // A bar occupies 90% of its slot. Half of that is added to x so that lines start at
             // bar centres. For example, a width of 300 with 30 points gives 9 px, so the offset is
             // 4 px.
-            float horRation = (float)0.9 * r.Width / m_oGraphic.m_nScreenDataPoints;
+            float horRatio = (float)0.9 * r.Width / m_oGraphic.m_nScreenDataPoints;
 
-            CControlPoint cp1 = (CControlPoint)m_arControlPoints[0];
-            CControlPoint cp2 = (CControlPoint)m_arControlPoints[1];
-            CControlPoint cp3 = (CControlPoint)m_arControlPoints[2];
+            CControlPoint cp1 = m_arControlPoints[0];
+            CControlPoint cp2 = m_arControlPoints[1];
+            CControlPoint cp3 = m_arControlPoints[2];
 
             // Single.MinValue marks an unset control point. Drawing stops until all three points
             // are placed.
@@ -242,9 +241,9 @@ namespace BrameRo.LineStudies
 
             // The integer multiplication happens before the division, which keeps sub-slot
             // precision. Points left of m_nStartIndex get negative x values and are clipped.
-            int x1 = (int)(horRation / 2) + r.X + r.Width * (cp1.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
-            int x2 = (int)(horRation / 2) + r.X + r.Width * (cp2.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
-            int x3 = (int)(horRation / 2) + r.X + r.Width * (cp3.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
+            int x1 = (int)(horRatio / 2) + r.X + r.Width * (cp1.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
+            int x2 = (int)(horRatio / 2) + r.X + r.Width * (cp2.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
+            int x3 = (int)(horRatio / 2) + r.X + r.Width * (cp3.m_nIndex - m_oGraphic.m_nStartIndex) / m_oGraphic.m_nScreenDataPoints;
             int y1 = r.Bottom - (int)(verRatio * (cp1.m_fValue - fMinValue));
             int y2 = r.Bottom - (int)(verRatio * (cp2.m_fValue - fMinValue));
             int y3 = r.Bottom - (int)(verRatio * (cp3.m_fValue - fMinValue));
@@ -256,15 +255,12 @@ namespace BrameRo.LineStudies
                 g.Clip = oClip;
             Pen oPen = new Pen(m_nColor, (float)m_nWidth);
             oPen.DashStyle = DashStyle.Dash;
-            Font font = new Font("Tahoma", 7.0f, FontStyle.Regular);
-            float value;
             foreach (float fibolevel in arFiboLevels)
             {
-                value = (float)fibolevel;
                 // Level value = v3 + level% × (v2 − v1). For example, v1=10, v2=20, v3=15 at 161.8
                 // gives 15 + 16.18 = 31.18.
-                float verVlue = cp3.m_fValue + value * (cp2.m_fValue - cp1.m_fValue) / 100.0f;
-                int y = r.Bottom - (int)(verRatio * (verVlue - fMinValue));
+                float verValue = cp3.m_fValue + fibolevel * (cp2.m_fValue - cp1.m_fValue) / 100.0f;
+                int y = r.Bottom - (int)(verRatio * (verValue - fMinValue));
 
                 // Each level runs from the first point's x to the right edge.
                 g.DrawLine(oPen, x1, y, r.Right, y);
@@ -280,19 +276,18 @@ namespace BrameRo.LineStudies
             oOldRegion.Dispose();
             oBlackPen.Dispose();
             oPen.Dispose();
-            font.Dispose();
         }
 
         public override void ShowProperties()
         {
             this.oColorBox.BackColor = m_nColor;
             this.oLineWidthUpDown.Value = m_nWidth;
-            this.oCPDateTime1.Value = ((CControlPoint)m_arControlPoints[0]).DateTime;
-            this.oCPValueTextBox1.Text = ((CControlPoint)m_arControlPoints[0]).m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
-            this.oCPDateTime2.Value = ((CControlPoint)m_arControlPoints[1]).DateTime;
-            this.oCPValueTextBox2.Text = ((CControlPoint)m_arControlPoints[1]).m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
-            this.oCPDateTime3.Value = ((CControlPoint)m_arControlPoints[2]).DateTime;
-            this.oCPValueTextBox3.Text = ((CControlPoint)m_arControlPoints[2]).m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
+            this.oCPDateTime1.Value = m_arControlPoints[0].DateTime;
+            this.oCPValueTextBox1.Text = m_arControlPoints[0].m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
+            this.oCPDateTime2.Value = m_arControlPoints[1].DateTime;
+            this.oCPValueTextBox2.Text = m_arControlPoints[1].m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
+            this.oCPDateTime3.Value = m_arControlPoints[2].DateTime;
+            this.oCPValueTextBox3.Text = m_arControlPoints[2].m_fValue.ToString("F" + this.nPrecisionDigits.ToString(), m_oCulture);
         }
 
         /// <summary>
@@ -305,19 +300,19 @@ namespace BrameRo.LineStudies
             {
                 this.m_nWidth = (int)this.oLineWidthUpDown.Value;
                 this.m_nColor = this.oColorBox.BackColor;
-                ((CControlPoint)m_arControlPoints[0]).DateTime = this.oCPDateTime1.Value;
-                ((CControlPoint)m_arControlPoints[0]).m_fValue = (float)float.Parse(this.oCPValueTextBox1.Text, m_oCulture);
-                ((CControlPoint)m_arControlPoints[1]).DateTime = this.oCPDateTime2.Value;
-                ((CControlPoint)m_arControlPoints[1]).m_fValue = (float)float.Parse(this.oCPValueTextBox2.Text,m_oCulture);
-                ((CControlPoint)m_arControlPoints[2]).DateTime = this.oCPDateTime3.Value;
-                ((CControlPoint)m_arControlPoints[2]).m_fValue = (float)float.Parse(this.oCPValueTextBox3.Text, m_oCulture);
+                m_arControlPoints[0].DateTime = this.oCPDateTime1.Value;
+                m_arControlPoints[0].m_fValue = float.Parse(this.oCPValueTextBox1.Text, m_oCulture);
+                m_arControlPoints[1].DateTime = this.oCPDateTime2.Value;
+                m_arControlPoints[1].m_fValue = float.Parse(this.oCPValueTextBox2.Text,m_oCulture);
+                m_arControlPoints[2].DateTime = this.oCPDateTime3.Value;
+                m_arControlPoints[2].m_fValue = float.Parse(this.oCPValueTextBox3.Text, m_oCulture);
                 // The chart is redrawn before the base apply handler runs.
                 m_oGraphic.m_oForm.UpdateGraphic();
                 base.OnApplyProperties(sender, e);
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                Program.ExceptionMessage(e1);
+                Program.ExceptionMessage(ex);
             }
         }
     }

@@ -142,11 +142,11 @@ namespace BrameRo.LineStudies
 
         private void oColorBox_Click(object sender, EventArgs e)
         {
-            ColorDialog c = new ColorDialog();
-            c.Color = oColorBox.BackColor;
-            if (c.ShowDialog(m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
+            ColorDialog oDialog = new ColorDialog();
+            oDialog.Color = oColorBox.BackColor;
+            if (oDialog.ShowDialog(m_oGraphic.m_oPropertiesForm) == DialogResult.OK)
             {
-                oColorBox.BackColor = c.Color;
+                oColorBox.BackColor = oDialog.Color;
             }
         }
 
@@ -178,16 +178,16 @@ namespace BrameRo.LineStudies
             // Each candle uses 90 percent of its slot; half of that centres x on the candle.
             float fXCandle = 0.90f*(float)r.Width / (float)m_oGraphic.m_nScreenDataPoints;
 
-            CControlPoint c = m_arControlPoints[0];
-            CControlPoint p = m_arControlPoints[1];
+            CControlPoint oCP1 = m_arControlPoints[0];
+            CControlPoint oCP2 = m_arControlPoints[1];
 
             // float.MinValue marks a point not yet placed, so nothing is drawn until both exist.
-            if (c.m_fValue == float.MinValue || p.m_fValue == float.MinValue) return;
+            if (oCP1.m_fValue == float.MinValue || oCP2.m_fValue == float.MinValue) return;
 
             // Maps bar index to pixels relative to the first visible bar; points scrolled off give
             // x outside r and are clipped.
-            int x1 = (int)(fXCandle/2) + r.X + (r.Width*(c.m_nIndex - m_oGraphic.m_nStartIndex)) / m_oGraphic.m_nScreenDataPoints;
-            int x2 = (int)(fXCandle/2) + r.X + (r.Width*(p.m_nIndex - m_oGraphic.m_nStartIndex)) / m_oGraphic.m_nScreenDataPoints;
+            int x1 = (int)(fXCandle/2) + r.X + (r.Width*(oCP1.m_nIndex - m_oGraphic.m_nStartIndex)) / m_oGraphic.m_nScreenDataPoints;
+            int x2 = (int)(fXCandle/2) + r.X + (r.Width*(oCP2.m_nIndex - m_oGraphic.m_nStartIndex)) / m_oGraphic.m_nScreenDataPoints;
             
             // The clip is saved and restored so drawing outside r does not leak into the rest of
             // the chart.
@@ -195,14 +195,13 @@ namespace BrameRo.LineStudies
             using (Region oClip = new Region(r))
                 g.Clip = oClip;
             Pen oPen = new Pen(m_nColor, m_nWidth);
-            Font mF = new Font("Tahoma", 7.0f, FontStyle.Regular);
+            Font oFibFont = new Font("Tahoma", 7.0f, FontStyle.Regular);
             SolidBrush oBrush = new SolidBrush(m_nColor);
-            float fFiboLevel, fPriceValue;
+            float fPriceValue;
             int y;
-            string s;
-            foreach (float fLevel in arFiboLevels)
+            string sFibo;
+            foreach (float fFiboLevel in arFiboLevels)
             {
-                fFiboLevel = (float)fLevel;
                 if (fFiboLevel == 100 || fFiboLevel == 0)
                 {
                     oPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
@@ -215,31 +214,31 @@ namespace BrameRo.LineStudies
                 // 0.382 × 10 = 103.82.
                 if (x1 > x2)
                 {
-                    fPriceValue = c.m_fValue + fFiboLevel * (p.m_fValue - c.m_fValue) / 100;
+                    fPriceValue = oCP1.m_fValue + fFiboLevel * (oCP2.m_fValue - oCP1.m_fValue) / 100;
                 }
                 else
                 {
-                    fPriceValue = p.m_fValue + fFiboLevel * (c.m_fValue - p.m_fValue) / 100;
+                    fPriceValue = oCP2.m_fValue + fFiboLevel * (oCP1.m_fValue - oCP2.m_fValue) / 100;
                 }
                 // Screen y grows downward, so the price offset above fMin is subtracted from the
                 // bottom.
                 y = r.Bottom - (int)(fYScale * (fPriceValue - fMin));
-                s = fFiboLevel.ToString("F2", m_oCulture) + "%";
+                sFibo = fFiboLevel.ToString("F2", m_oCulture) + "%";
                 // Lines start at the leftmost point and run to the right edge of the area.
                 g.DrawLine(oPen, x1 > x2 ? x2 : x1, y, r.Right, y);
-                g.DrawString(s, mF, oBrush, x1 > x2 ? x2 : x1, y - 10);
+                g.DrawString(sFibo, oFibFont, oBrush, x1 > x2 ? x2 : x1, y - 10);
             }
 
             Pen oBlackPen = new Pen(Color.Black);
             g.DrawLine(
                 oBlackPen,
                 x1,
-                r.Bottom - (int)(fYScale * (c.m_fValue - fMin)),
+                r.Bottom - (int)(fYScale * (oCP1.m_fValue - fMin)),
                 x2,
-                r.Bottom - (int)(fYScale * (p.m_fValue - fMin)));
+                r.Bottom - (int)(fYScale * (oCP2.m_fValue - fMin)));
             g.Clip = oSaveClip;
             oPen.Dispose();
-            mF.Dispose();
+            oFibFont.Dispose();
             oBrush.Dispose();
             oBlackPen.Dispose();
             oSaveClip.Dispose();
