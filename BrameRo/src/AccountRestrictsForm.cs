@@ -87,14 +87,14 @@ namespace BrameRo
 			{
 				// With no restrictions the constructor returns early, and label1 keeps its empty
 				// designer text.
-				if(Program.m_oClient.oAccount.m_arRectricts.Count == 0)
+				if(Program.m_oClient.oAccount.m_arRestricts.Count == 0)
 					return;
 				string sRestrictions = "";
 				try
 				{
 					// Builds one line per restriction: the localized type name, then its amount,
 					// then CRLF.
-					foreach(CRestrict oRestrict in Program.m_oClient.oAccount.m_arRectricts)
+					foreach(CRestrict oRestrict in Program.m_oClient.oAccount.m_arRestricts)
 					{
 						// The enum value is used as an array index, so arsRestrictsType needs an
 						// entry for every RESTRICT_TYPE value.

@@ -20,7 +20,7 @@ namespace BrameRo
 
 		public List<CPosition> m_arPositions = new List<CPosition>();
 		public List<COrder> m_arOrders = new List<COrder>();
-		public List<CRestrict> m_arRectricts = new List<CRestrict>();
+		public List<CRestrict> m_arRestricts = new List<CRestrict>();
 
 		public void AddPosition(CPosition oPosition)
 		{

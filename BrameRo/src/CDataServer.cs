@@ -396,7 +396,7 @@ namespace BrameRo
                                     break;
                                 case PACKET_ID.ntRestricts:
                                     {//Ограниения для счета;
-                                        m_oAccount.m_arRectricts.Clear();
+                                        m_oAccount.m_arRestricts.Clear();
                                         int nCount = nDataByte / 8;
                                         for (int i = 0; i < nCount; i++)
                                         {
@@ -429,7 +429,7 @@ namespace BrameRo
 
                                             oRestrict.fDeposit = oReader.ReadSingle();                    //Депозит в валюте депо 
 
-                                            m_oAccount.m_arRectricts.Add(oRestrict);
+                                            m_oAccount.m_arRestricts.Add(oRestrict);
                                         }
                                         ShowAccountRestrictsForm();
                                     }

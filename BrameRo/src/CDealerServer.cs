@@ -319,7 +319,7 @@ namespace BrameRo
                                     }
                                 case PACKET_ID.ntRestricts:
                                     {
-                                        m_oAccount.m_arRectricts.Clear();
+                                        m_oAccount.m_arRestricts.Clear();
                                         int nCount = nLen / 8;
                                         for (int nIdx = 0; nIdx < nCount; nIdx++)
                                         {
@@ -341,7 +341,7 @@ namespace BrameRo
                                                 case 14: oRestrict.nType = RESTRICT_TYPE.rstrIstrProhibit; break;
                                             }
                                             oRestrict.fDeposit = oReader.ReadSingle();
-                                            m_oAccount.m_arRectricts.Add(oRestrict);
+                                            m_oAccount.m_arRestricts.Add(oRestrict);
                                         }
                                         ShowAccountRestrictsForm();
                                                      

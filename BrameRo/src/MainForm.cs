@@ -1952,7 +1952,7 @@ namespace BrameRo
 
         public void ShowAccountRestrictsForm()
         {
-            if ((Program.m_oClient != null) && (Program.m_oClient.oAccount.m_arRectricts.Count != 0))
+            if ((Program.m_oClient != null) && (Program.m_oClient.oAccount.m_arRestricts.Count != 0))
             {
                 AccountRestrictsForm form = new AccountRestrictsForm();
                 form.ShowDialog();
