@@ -443,8 +443,8 @@ namespace BrameRo
                                     {
                                         try
                                         {
-                                            m_oReport.m_arPeportOperations.Clear();
-                                            m_oReport.m_arPeportPositions.Clear();
+                                            m_oReport.m_arReportOperations.Clear();
+                                            m_oReport.m_arReportPositions.Clear();
 
                                             float fDeposit = oReader.ReadSingle();
                                             int nOperationsCount = oReader.ReadInt16();
@@ -476,7 +476,7 @@ namespace BrameRo
                                                 oROperation.m_fComission = oReader.ReadSingle();
                                                 oROperation.m_fDeposit = oReader.ReadSingle();
 
-                                                m_oReport.m_arPeportOperations.Add(oROperation);
+                                                m_oReport.m_arReportOperations.Add(oROperation);
                                             }
 
                                             for (int i = 0; i < nPositionsCount; i++)
@@ -489,7 +489,7 @@ namespace BrameRo
                                                 else
                                                     oRPosition.m_fRate = (float)oReader.ReadUInt32() / (int)System.Math.Pow(10, oRPosition.m_oInstrument.nPrecisionDigits);
                                                 if (oRPosition.m_oInstrument != null)
-                                                    m_oReport.m_arPeportPositions.Add(oRPosition);
+                                                    m_oReport.m_arReportPositions.Add(oRPosition);
                                             }
 
 
@@ -499,11 +499,11 @@ namespace BrameRo
                                                 byte nLength = oReader.ReadByte();
                                                 string strComment = Program.m_oEncoding.GetString(oReader.ReadBytes(nLength), 0, nLength);
 
-                                                if (nOperationIdx >= m_oReport.m_arPeportOperations.Count ||
+                                                if (nOperationIdx >= m_oReport.m_arReportOperations.Count ||
                                                     nOperationIdx < 0)
                                                     continue;
 
-                                                m_oReport.m_arPeportOperations[nOperationIdx].m_sComment = strComment;
+                                                m_oReport.m_arReportOperations[nOperationIdx].m_sComment = strComment;
                                             }
                                         }
                                         catch

@@ -349,8 +349,8 @@ namespace BrameRo
                                     }
                                 case PACKET_ID.ntReport:
                                     {
-                                        Program.m_oDataServer.m_oReport.m_arPeportOperations.Clear();
-                                        Program.m_oDataServer.m_oReport.m_arPeportPositions.Clear();
+                                        Program.m_oDataServer.m_oReport.m_arReportOperations.Clear();
+                                        Program.m_oDataServer.m_oReport.m_arReportPositions.Clear();
                                         Program.m_oDataServer.m_oReport.m_fDeposit = oReader.ReadSingle();
                                         int nNumOperations = oReader.ReadInt16();
                                         int nNumPositions = oReader.ReadInt16();
@@ -376,7 +376,7 @@ namespace BrameRo
                                             oReportOperation.m_fComission = oReader.ReadSingle();
                                             oReportOperation.m_fDeposit = oReader.ReadSingle();
 
-                                            Program.m_oDataServer.m_oReport.m_arPeportOperations.Add(oReportOperation);
+                                            Program.m_oDataServer.m_oReport.m_arReportOperations.Add(oReportOperation);
                                         }
 
                                         for (int nIdx = 0; nIdx < nNumPositions; nIdx++)
@@ -390,7 +390,7 @@ namespace BrameRo
                                                 oReportPosition.m_fRate = (float)oReader.ReadUInt32() / (int)(Math.Pow(10, oReportPosition.m_oInstrument.nPrecisionDigits));
 
                                             if (oReportPosition.m_oInstrument != null)
-                                                Program.m_oDataServer.m_oReport.m_arPeportPositions.Add(oReportPosition);
+                                                Program.m_oDataServer.m_oReport.m_arReportPositions.Add(oReportPosition);
                                         }
 
                                         for (int nIdx = 0; nIdx < nNumComments; nIdx++)
@@ -399,9 +399,9 @@ namespace BrameRo
                                             int nSize = oReader.ReadByte();
 
                                             string sComment = Program.m_oEncoding.GetString(oReader.ReadBytes(nSize), 0, nSize);
-                                            if ((nOperationIdx >= 0) && (nOperationIdx < Program.m_oDataServer.m_oReport.m_arPeportOperations.Count))
+                                            if ((nOperationIdx >= 0) && (nOperationIdx < Program.m_oDataServer.m_oReport.m_arReportOperations.Count))
                                             {
-                                                Program.m_oDataServer.m_oReport.m_arPeportOperations[nOperationIdx].m_sComment = sComment;
+                                                Program.m_oDataServer.m_oReport.m_arReportOperations[nOperationIdx].m_sComment = sComment;
                                             }
                                         }
 

@@ -50,15 +50,15 @@ namespace BrameRo
     /// </summary>
     public class CReport
     {
-        public List<CReportOperation> m_arPeportOperations; // операция сделки или замыкания
+        public List<CReportOperation> m_arReportOperations; // операция сделки или замыкания
         public float m_fDeposit; 
         public DateTime m_oDateTime;
-        public List<CReportPosition> m_arPeportPositions; // открытая позиция
+        public List<CReportPosition> m_arReportPositions; // открытая позиция
 
         public CReport()
         {
-            m_arPeportOperations = new List<CReportOperation>();
-            m_arPeportPositions = new List<CReportPosition>();
+            m_arReportOperations = new List<CReportOperation>();
+            m_arReportPositions = new List<CReportPosition>();
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace BrameRo
         /// </summary>
         public CReportOperation GetOperation(int nID)
         {
-            foreach (CReportOperation oOperation in m_arPeportOperations)
+            foreach (CReportOperation oOperation in m_arReportOperations)
                 if (oOperation.m_nID == nID)
                     return(oOperation);
             

@@ -75,7 +75,7 @@ namespace BrameRo
                 float fTotalProfit;
                 float fTotalCommission;
 
-                if (oReport.m_arPeportOperations.Count > 0)
+                if (oReport.m_arReportOperations.Count > 0)
                 {
                     sRez += "<TABLE BORDER=1 CELLSPACING=0 WIDTH=\"100%\">\n";
                     sRez += "<TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sDate + "</TH><TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sTime + "</TH><TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sInstr + "</TH><TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sLot + "&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;</TH><TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sPrice + "</TH><TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sOperation + "</TH><TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sProfit + "</TH><TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sCommission + "</TH><TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sDeposit + "</TH><TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sComments + "</TH>\n";
@@ -84,7 +84,7 @@ namespace BrameRo
                     // below still add their stored profit, not the shown value.
                     fTotalProfit = 0;
                     fTotalCommission = 0;
-                    foreach (CReportOperation oOperation in oReport.m_arPeportOperations)
+                    foreach (CReportOperation oOperation in oReport.m_arReportOperations)
                     {
                         sRez += "<TR>";
                         sRez += "<TD>" + oOperation.m_oDateTime.ToString("dd'.'MM'.'yy") + "</TD>";
@@ -124,12 +124,12 @@ namespace BrameRo
 
                 // Open positions are listed only when there are any. Each needs an instrument for
                 // its name and precision.
-                if (oReport.m_arPeportPositions.Count > 0)
+                if (oReport.m_arReportPositions.Count > 0)
                 {
                     sRez += "<P ALIGN=\"LEFT\"><B>" + Program.m_oLocalization.sOpenPositionsAt + " " + oReport.m_oDateTime.ToString() + "</B></P>\n";
                     sRez += "<TABLE BORDER CELLSPACING=0 WIDTH=\"100%\">\n";
                     sRez += "<TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sInstrument + "</TH><TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sLot + "&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;&nbsp;</TH><TH ALIGN=\"LEFT\">" + Program.m_oLocalization.sPrice + "</TH>\n";
-                    foreach (CReportPosition oPosition in oReport.m_arPeportPositions)
+                    foreach (CReportPosition oPosition in oReport.m_arReportPositions)
                     {
                         sRez += "<TR>";
                         sRez += "<TD>" + HtmlEncode(oPosition.m_oInstrument.sName) + "</TD>";

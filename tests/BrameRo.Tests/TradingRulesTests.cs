@@ -233,12 +233,12 @@ namespace BrameRo.Tests
                     }
                 });
                 oPeer.Send(arReport, 0, arReport.Length);
-                QuotesRulesTests.WaitUntil(() => oDataServer.m_oReport.m_arPeportPositions.Count == 1);
-                CReportOperation oOperation = Assert.Single(oDataServer.m_oReport.m_arPeportOperations);
+                QuotesRulesTests.WaitUntil(() => oDataServer.m_oReport.m_arReportPositions.Count == 1);
+                CReportOperation oOperation = Assert.Single(oDataServer.m_oReport.m_arReportOperations);
                 Assert.Null(oOperation.m_oInstrument);
                 Assert.True(float.IsNaN(oOperation.m_fRate));
                 Assert.Equal(5f, oOperation.m_fProfit);
-                Assert.Equal(1.2f, oDataServer.m_oReport.m_arPeportPositions[0].m_fRate);
+                Assert.Equal(1.2f, oDataServer.m_oReport.m_arReportPositions[0].m_fRate);
             }
         }
     }
