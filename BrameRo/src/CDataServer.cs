@@ -473,7 +473,7 @@ namespace BrameRo
 
                                                 oROperation.m_nID = oReader.ReadByte();
                                                 oROperation.m_fProfit = oReader.ReadSingle();
-                                                oROperation.m_fComission = oReader.ReadSingle();
+                                                oROperation.m_fCommission = oReader.ReadSingle();
                                                 oROperation.m_fDeposit = oReader.ReadSingle();
 
                                                 m_oReport.m_arReportOperations.Add(oROperation);

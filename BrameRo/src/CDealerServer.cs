@@ -373,7 +373,7 @@ namespace BrameRo
                                                 oReportOperation.m_fRate = (float)oReader.ReadUInt16() / (int)(Math.Pow(10, oReportOperation.m_oInstrument.nPrecisionDigits));
                                             oReportOperation.m_nID = oReader.ReadByte();
                                             oReportOperation.m_fProfit = oReader.ReadSingle();
-                                            oReportOperation.m_fComission = oReader.ReadSingle();
+                                            oReportOperation.m_fCommission = oReader.ReadSingle();
                                             oReportOperation.m_fDeposit = oReader.ReadSingle();
 
                                             Program.m_oDataServer.m_oReport.m_arReportOperations.Add(oReportOperation);

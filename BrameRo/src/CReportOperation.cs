@@ -41,7 +41,7 @@ namespace BrameRo
 
         //--
         //комиссионное вознаграждение
-        public float m_fComission;
+        public float m_fCommission;
 
         //--
         //комментарии к операции

@@ -101,14 +101,14 @@ namespace BrameRo
                         // shows 500000.00.
                         float f = oOperation.m_nID == 2 ? oOperation.m_fLot * 1000000 : oOperation.m_fProfit;
                         sRez += "<TD>" + f.ToString("F2", m_oCulture) + "</TD>";
-                        sRez += "<TD>" + oOperation.m_fComission.ToString("F2", m_oCulture) + "</TD>";
+                        sRez += "<TD>" + oOperation.m_fCommission.ToString("F2", m_oCulture) + "</TD>";
                         sRez += "<TD>" + oOperation.m_fDeposit.ToString("F2", m_oCulture) + "</TD>";
                         sRez += "<TD>" + HtmlEncode(oOperation.m_sComment) + "</TD>";
 
                         sRez += "</TR>\n";
 
                         fTotalProfit += oOperation.m_fProfit;
-                        fTotalCommission += oOperation.m_fComission;
+                        fTotalCommission += oOperation.m_fCommission;
                     }
                     sRez += "<TR>";
                     // Spans date, time, instrument, lot, price and operation so the totals line up
