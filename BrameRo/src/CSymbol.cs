@@ -506,7 +506,7 @@ namespace BrameRo
 
             return ((CCandle)m_arData[nIndex]).dtDateTime;
         }
-        public List<Single> GetListByFild(SOURCE_FIELD nField)
+        public List<Single> GetListByField(SOURCE_FIELD nField)
         {
            List<Single> Lst = new List<float>();
 

@@ -178,7 +178,7 @@ namespace BrameRo.Indicators
             List<float> fMAValues = new List<float>();
             // The full range of bars, 0 through Count - 1, is averaged without a time offset; the
             // shift comes only from the padding above.
-            fMAValues = CMathematics.CalculateMA(oSymbol.GetListByFild(nField), nType, nAverangingPeriod, 0, oSymbol.m_arData.Count - 1);
+            fMAValues = CMathematics.CalculateMA(oSymbol.GetListByField(nField), nType, nAverangingPeriod, 0, oSymbol.m_arData.Count - 1);
 
             //это нужно, чтобы минимальные и максимальные значения не искажались
             for (int i = 0; i < fMAValues.Count; i++)
