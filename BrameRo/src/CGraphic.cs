@@ -2531,7 +2531,7 @@ namespace BrameRo
 		public void TickReceived()
 		{
 			m_oSymbol.RemoveEmptyFreeSpaceCandles();
-			CTickToCandleConverter.OnTickResive(m_oSymbol);
+			CTickToCandleConverter.OnTickReceive(m_oSymbol);
 			
 			foreach (CIndicator oIndicator in Program.m_config.m_arIndicators)
 			{

@@ -25,7 +25,7 @@ namespace BrameRo
             return dtCorrectTime;
         }
         //++
-        public static void OnTickResive(CSymbol oSymbol)
+        public static void OnTickReceive(CSymbol oSymbol)
         {
             CQuotesInstrument oQuotesInstrument = oSymbol.oInstrument;
             if (!oQuotesInstrument.bValidValue)
