@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.IO;
 using System.Xml.Serialization;
+using CustumisationsM;
 
 namespace BrameRo
 {
@@ -42,13 +43,13 @@ namespace BrameRo
                             string sFileName = "";
                             switch (Config.LanguageID)
                             {
-                                case 0:
+                                case (int)Custumisation.Lang.English:
                                     sFileName = "eng.xml";
                                     break;
-                                case 1:
+                                case (int)Custumisation.Lang.Russian:
                                     sFileName = "rus.xml";
                                     break;
-                                case 2:
+                                case (int)Custumisation.Lang.Chinese:
                                     sFileName = "chn.xml";
                                     break;
                             }
@@ -107,13 +108,13 @@ namespace BrameRo
                 string sFileName = "";
                 switch (Config.LanguageID)
                 {
-                    case 0:
+                    case (int)Custumisation.Lang.English:
                         sFileName = "eng.xml";
                         break;
-                    case 1:
+                    case (int)Custumisation.Lang.Russian:
                         sFileName = "rus.xml";
                         break;
-                    case 2:
+                    case (int)Custumisation.Lang.Chinese:
                         sFileName = "chn.xml";
                         break;
                 }

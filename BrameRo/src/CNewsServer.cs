@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Globalization;
+using CustumisationsM;
 
 namespace BrameRo
 {
@@ -130,7 +131,7 @@ namespace BrameRo
                                 if (sReceive.IndexOf("OK") > -1)
                                 {
                                     m_nState = SERVER_STATE.USER_LOGINED;
-                                    if (Config.LanguageID == 1)
+                                    if (Config.LanguageID == (int)Custumisation.Lang.Russian)
                                     {
                                         if (Program.m_config.EnglishNews && Program.m_config.RussianNews)
                                         {

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using BrameRo.Indicators;
 using BrameRo.LineStudies;
+using CustumisationsM;
 
 namespace BrameRo
 {
@@ -188,7 +189,7 @@ namespace BrameRo
 		/// Static members are never written by XmlSerializer, so the language choice is not kept in
 		/// config.xml.
 		/// </summary>
-		public static int LanguageID = 1;
+		public static int LanguageID = (int)Custumisation.Lang.Russian;
 
 		/// <summary>
 		/// Must be set before m_nSymbolAreaHeight is read. While it is 0, that getter returns 0.
