@@ -1497,7 +1497,7 @@ namespace BrameRo
 
 				// Static pane height shared by all indicators, read back through the main form's
 				// chart rather than this instance.
-				CIndicator.AreaHight = Program.m_oMainForm.m_oGraphic.rAreasRect.Height;
+				CIndicator.AreaHeight = Program.m_oMainForm.m_oGraphic.rAreasRect.Height;
 				Rectangle  r1;
 				// Separate indicator panes are stacked below the price pane. r1 starts with zero
 				// height at the price pane bottom and is moved down by each pane's height.

@@ -458,7 +458,7 @@ namespace BrameRo.Tests
                 Assert.True(System.IO.File.Exists(System.IO.Path.Combine(sData, "CHFBH.dat")));
                 System.IO.Directory.Delete(sData, true);
                 // a new process starts with no pane height known yet
-                CIndicator.AreaHight = 0;
+                CIndicator.AreaHeight = 0;
                 Config.m_nAreaHigth = 0;
                 oSession.Start();
                 oSession.LogIn("1001", "demo");

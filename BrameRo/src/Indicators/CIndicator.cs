@@ -38,9 +38,9 @@ namespace BrameRo.Indicators
         Button oButtonApply;
         Button oButtonDelete;
         [XmlIgnore]
-        public static int AreaHight;
+        public static int AreaHeight;
         /// <summary>
-        /// Panel height as a fraction of AreaHight, so a saved layout keeps its proportion when the
+        /// Panel height as a fraction of AreaHeight, so a saved layout keeps its proportion when the
         /// window size changes.
         /// </summary>
         public float m_fIndicatorAreaPath;
@@ -49,15 +49,15 @@ namespace BrameRo.Indicators
         {
             get
             {
-                // Example: a fraction of 0.25 with AreaHight 400 gives 100 pixels.
-                float fHeight = (float)System.Math.Round(m_fIndicatorAreaPath * AreaHight);
+                // Example: a fraction of 0.25 with AreaHeight 400 gives 100 pixels.
+                float fHeight = (float)System.Math.Round(m_fIndicatorAreaPath * AreaHeight);
                 return (int)fHeight;
             }
             set
             {
-                // While AreaHight is 0 the assignment is ignored, which avoids a division by zero.
-                if (AreaHight != 0)
-                    m_fIndicatorAreaPath = (float)value / AreaHight;
+                // While AreaHeight is 0 the assignment is ignored, which avoids a division by zero.
+                if (AreaHeight != 0)
+                    m_fIndicatorAreaPath = (float)value / AreaHeight;
             }
         }
         [XmlIgnore]
@@ -95,9 +95,9 @@ namespace BrameRo.Indicators
             this.m_bSymbolArea = bSymbolArea;
             this.m_oGraphic = oGraphic;
 
-            // AreaHight is shared by all indicators and must be set before Create, because the
+            // AreaHeight is shared by all indicators and must be set before Create, because the
             // height property reads it.
-            AreaHight = Program.m_oMainForm.m_oGraphic.rAreasRect.Height;
+            AreaHeight = Program.m_oMainForm.m_oGraphic.rAreasRect.Height;
 
             Create();
         }
