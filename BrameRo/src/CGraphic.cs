@@ -1377,7 +1377,7 @@ namespace BrameRo
 			{
 				rAreasRect = new Rectangle(m_rect.Left + m_nLeftScaleWidth, m_rect.Top + m_nCaptionHeight, m_rect.Width - m_nRightScaleWidth - m_nLeftScaleWidth, m_rect.Height - m_nCaptionHeight - m_nScrollBarHeight - m_nTimeScaleHeight);
 				// Publishes the pane height in a static on Config for code elsewhere.
-				Config.m_nAreaHigth = rAreasRect.Height;
+				Config.m_nAreaHeight = rAreasRect.Height;
 				Rectangle rAreas;
 				rAreas = new Rectangle(rAreasRect.Left, rAreasRect.Top, rAreasRect.Width + 3, Program.m_config.m_nSymbolAreaHeight);
 

@@ -147,13 +147,13 @@ namespace BrameRo
 		[XmlIgnore]
 		public int m_nSymbolAreaHeight {
 			get {
-				return (int)(Math.Round(m_nSymbolPart * m_nAreaHigth));
+				return (int)(Math.Round(m_nSymbolPart * m_nAreaHeight));
 			}
 			set {
 				// While the area height is still 0, a set is ignored and the fraction stays as it
 				// was.
-				if(m_nAreaHigth != 0)
-				    m_nSymbolPart = (float)value / m_nAreaHigth;
+				if(m_nAreaHeight != 0)
+				    m_nSymbolPart = (float)value / m_nAreaHeight;
 			}
 		}
 
@@ -195,7 +195,7 @@ namespace BrameRo
 		/// Must be set before m_nSymbolAreaHeight is read. While it is 0, that getter returns 0.
 		/// </summary>
 		[XmlIgnore]
-		public static int m_nAreaHigth = 0;
+		public static int m_nAreaHeight = 0;
 		private static Config instance;
 		public bool GraphicLocatorTransparent = false;
 

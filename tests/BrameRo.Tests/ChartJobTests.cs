@@ -459,7 +459,7 @@ namespace BrameRo.Tests
                 System.IO.Directory.Delete(sData, true);
                 // a new process starts with no pane height known yet
                 CIndicator.AreaHeight = 0;
-                Config.m_nAreaHigth = 0;
+                Config.m_nAreaHeight = 0;
                 oSession.Start();
                 oSession.LogIn("1001", "demo");
                 StandInSession.Close(o => o is MessageForm);
